@@ -1,0 +1,271 @@
+namespace AutoTester3
+{
+	partial class FormC4_MARKMX
+	{
+		private System.ComponentModel.IContainer components = null;
+		private System.Windows.Forms.TextBox TbLog;
+		private System.Windows.Forms.TextBox TbProtokol;
+		private System.Windows.Forms.TreeView treeView1;
+		private System.Windows.Forms.SplitContainer splitContainer4;
+		private System.Windows.Forms.SplitContainer splitContainer5;
+		private System.Windows.Forms.SplitContainer splitContainer6;
+		private System.Windows.Forms.Button BtInfo;
+		
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing) {
+				if (components != null) {
+					components.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+		
+		private void InitializeComponent()
+		{
+			System.Windows.Forms.TreeNode treeNode1 = new System.Windows.Forms.TreeNode("Min power test");
+			System.Windows.Forms.TreeNode treeNode2 = new System.Windows.Forms.TreeNode("Firmware upload SILAB 1");
+			System.Windows.Forms.TreeNode treeNode3 = new System.Windows.Forms.TreeNode("Firmware upload SILAB 2");
+			System.Windows.Forms.TreeNode treeNode4 = new System.Windows.Forms.TreeNode("Test FW upload ST 1");
+			System.Windows.Forms.TreeNode treeNode5 = new System.Windows.Forms.TreeNode("FW upload ST 2");
+			System.Windows.Forms.TreeNode treeNode6 = new System.Windows.Forms.TreeNode("Calibration AI1 1600 Ohm");
+			System.Windows.Forms.TreeNode treeNode7 = new System.Windows.Forms.TreeNode("Calibration AI1 5000 Ohm");
+			System.Windows.Forms.TreeNode treeNode8 = new System.Windows.Forms.TreeNode("Calibration AI9 1600 Ohm");
+			System.Windows.Forms.TreeNode treeNode9 = new System.Windows.Forms.TreeNode("Calibration AI9 5000 Ohm");
+			System.Windows.Forms.TreeNode treeNode10 = new System.Windows.Forms.TreeNode("Calibration AI9 10V");
+			System.Windows.Forms.TreeNode treeNode11 = new System.Windows.Forms.TreeNode("Calibration AI9 20mA");
+			System.Windows.Forms.TreeNode treeNode12 = new System.Windows.Forms.TreeNode("AI test");
+			System.Windows.Forms.TreeNode treeNode13 = new System.Windows.Forms.TreeNode("DO- DI test");
+			System.Windows.Forms.TreeNode treeNode14 = new System.Windows.Forms.TreeNode("AO test");
+			System.Windows.Forms.TreeNode treeNode15 = new System.Windows.Forms.TreeNode("FW upload ST 1 ");
+			System.Windows.Forms.TreeNode treeNode16 = new System.Windows.Forms.TreeNode("Max power test");
+			System.Windows.Forms.TreeNode treeNode17 = new System.Windows.Forms.TreeNode("Set address");
+			System.Windows.Forms.TreeNode treeNode18 = new System.Windows.Forms.TreeNode("Set register list");
+			System.Windows.Forms.TreeNode treeNode19 = new System.Windows.Forms.TreeNode("Create label");
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormC4_MARKMX));
+			this.TbLog = new System.Windows.Forms.TextBox();
+			this.treeView1 = new System.Windows.Forms.TreeView();
+			this.TbProtokol = new System.Windows.Forms.TextBox();
+			this.splitContainer4 = new System.Windows.Forms.SplitContainer();
+			this.splitContainer5 = new System.Windows.Forms.SplitContainer();
+			this.BtInfo = new System.Windows.Forms.Button();
+			this.splitContainer6 = new System.Windows.Forms.SplitContainer();
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer4)).BeginInit();
+			this.splitContainer4.Panel1.SuspendLayout();
+			this.splitContainer4.Panel2.SuspendLayout();
+			this.splitContainer4.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer5)).BeginInit();
+			this.splitContainer5.Panel1.SuspendLayout();
+			this.splitContainer5.Panel2.SuspendLayout();
+			this.splitContainer5.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer6)).BeginInit();
+			this.splitContainer6.Panel1.SuspendLayout();
+			this.splitContainer6.Panel2.SuspendLayout();
+			this.splitContainer6.SuspendLayout();
+			this.SuspendLayout();
+			// 
+			// TbLog
+			// 
+			this.TbLog.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.TbLog.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+			this.TbLog.Location = new System.Drawing.Point(0, 0);
+			this.TbLog.Multiline = true;
+			this.TbLog.Name = "TbLog";
+			this.TbLog.Size = new System.Drawing.Size(367, 188);
+			this.TbLog.TabIndex = 3;
+			this.TbLog.Click += new System.EventHandler(this.TbLog_Click);
+			// 
+			// treeView1
+			// 
+			this.treeView1.CheckBoxes = true;
+			this.treeView1.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.treeView1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+			this.treeView1.Location = new System.Drawing.Point(0, 0);
+			this.treeView1.Name = "treeView1";
+			treeNode1.Checked = true;
+			treeNode1.Name = "Node1";
+			treeNode1.Text = "Min power test";
+			treeNode2.Checked = true;
+			treeNode2.Name = "Node1";
+			treeNode2.Text = "Firmware upload SILAB 1";
+			treeNode3.Checked = true;
+			treeNode3.Name = "Node2";
+			treeNode3.Text = "Firmware upload SILAB 2";
+			treeNode4.Checked = true;
+			treeNode4.Name = "Node0";
+			treeNode4.Text = "Test FW upload ST 1";
+			treeNode5.Checked = true;
+			treeNode5.Name = "Node0";
+			treeNode5.Text = "FW upload ST 2";
+			treeNode6.Checked = true;
+			treeNode6.Name = "Node0";
+			treeNode6.Text = "Calibration AI1 1600 Ohm";
+			treeNode7.Checked = true;
+			treeNode7.Name = "Node1";
+			treeNode7.Text = "Calibration AI1 5000 Ohm";
+			treeNode8.Checked = true;
+			treeNode8.Name = "Node2";
+			treeNode8.Text = "Calibration AI9 1600 Ohm";
+			treeNode9.Checked = true;
+			treeNode9.Name = "Node3";
+			treeNode9.Text = "Calibration AI9 5000 Ohm";
+			treeNode10.Checked = true;
+			treeNode10.Name = "Node4";
+			treeNode10.Text = "Calibration AI9 10V";
+			treeNode11.Checked = true;
+			treeNode11.Name = "Node5";
+			treeNode11.Text = "Calibration AI9 20mA";
+			treeNode12.Checked = true;
+			treeNode12.Name = "Node0";
+			treeNode12.Text = "AI test";
+			treeNode13.Checked = true;
+			treeNode13.Name = "Node1";
+			treeNode13.Text = "DO- DI test";
+			treeNode14.Checked = true;
+			treeNode14.Name = "Node0";
+			treeNode14.Text = "AO test";
+			treeNode15.Checked = true;
+			treeNode15.Name = "Node0";
+			treeNode15.Text = "FW upload ST 1 ";
+			treeNode16.Checked = true;
+			treeNode16.Name = "Node0";
+			treeNode16.Text = "Max power test";
+			treeNode17.Checked = true;
+			treeNode17.Name = "Node0";
+			treeNode17.Text = "Set address";
+			treeNode18.Checked = true;
+			treeNode18.Name = "Node1";
+			treeNode18.Text = "Set register list";
+			treeNode19.Checked = true;
+			treeNode19.Name = "Node2";
+			treeNode19.Text = "Create label";
+			this.treeView1.Nodes.AddRange(new System.Windows.Forms.TreeNode[] {
+			treeNode1,
+			treeNode2,
+			treeNode3,
+			treeNode4,
+			treeNode5,
+			treeNode6,
+			treeNode7,
+			treeNode8,
+			treeNode9,
+			treeNode10,
+			treeNode11,
+			treeNode12,
+			treeNode13,
+			treeNode14,
+			treeNode15,
+			treeNode16,
+			treeNode17,
+			treeNode18,
+			treeNode19});
+			this.treeView1.Scrollable = false;
+			this.treeView1.Size = new System.Drawing.Size(367, 312);
+			this.treeView1.TabIndex = 0;
+			// 
+			// TbProtokol
+			// 
+			this.TbProtokol.AcceptsTab = true;
+			this.TbProtokol.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.TbProtokol.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+			this.TbProtokol.Location = new System.Drawing.Point(0, 0);
+			this.TbProtokol.Multiline = true;
+			this.TbProtokol.Name = "TbProtokol";
+			this.TbProtokol.Size = new System.Drawing.Size(413, 188);
+			this.TbProtokol.TabIndex = 0;
+			this.TbProtokol.Click += new System.EventHandler(this.TbProtokol_Click);
+			// 
+			// splitContainer4
+			// 
+			this.splitContainer4.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.splitContainer4.Location = new System.Drawing.Point(0, 0);
+			this.splitContainer4.Name = "splitContainer4";
+			this.splitContainer4.Orientation = System.Windows.Forms.Orientation.Horizontal;
+			// 
+			// splitContainer4.Panel1
+			// 
+			this.splitContainer4.Panel1.Controls.Add(this.splitContainer5);
+			// 
+			// splitContainer4.Panel2
+			// 
+			this.splitContainer4.Panel2.Controls.Add(this.splitContainer6);
+			this.splitContainer4.Size = new System.Drawing.Size(784, 504);
+			this.splitContainer4.SplitterDistance = 312;
+			this.splitContainer4.TabIndex = 6;
+			// 
+			// splitContainer5
+			// 
+			this.splitContainer5.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.splitContainer5.Location = new System.Drawing.Point(0, 0);
+			this.splitContainer5.Name = "splitContainer5";
+			// 
+			// splitContainer5.Panel1
+			// 
+			this.splitContainer5.Panel1.Controls.Add(this.treeView1);
+			// 
+			// splitContainer5.Panel2
+			// 
+			this.splitContainer5.Panel2.Controls.Add(this.BtInfo);
+			this.splitContainer5.Size = new System.Drawing.Size(784, 312);
+			this.splitContainer5.SplitterDistance = 367;
+			this.splitContainer5.TabIndex = 0;
+			// 
+			// BtInfo
+			// 
+			this.BtInfo.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.BtInfo.Font = new System.Drawing.Font("Microsoft Sans Serif", 48F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+			this.BtInfo.Location = new System.Drawing.Point(0, 0);
+			this.BtInfo.Name = "BtInfo";
+			this.BtInfo.Size = new System.Drawing.Size(413, 312);
+			this.BtInfo.TabIndex = 4;
+			this.BtInfo.Text = "...";
+			this.BtInfo.UseVisualStyleBackColor = true;
+			this.BtInfo.Visible = false;
+			// 
+			// splitContainer6
+			// 
+			this.splitContainer6.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.splitContainer6.Location = new System.Drawing.Point(0, 0);
+			this.splitContainer6.Name = "splitContainer6";
+			// 
+			// splitContainer6.Panel1
+			// 
+			this.splitContainer6.Panel1.Controls.Add(this.TbLog);
+			// 
+			// splitContainer6.Panel2
+			// 
+			this.splitContainer6.Panel2.Controls.Add(this.TbProtokol);
+			this.splitContainer6.Size = new System.Drawing.Size(784, 188);
+			this.splitContainer6.SplitterDistance = 367;
+			this.splitContainer6.TabIndex = 0;
+			// 
+			// FormC4_MARKMX
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(784, 504);
+			this.Controls.Add(this.splitContainer4);
+			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Name = "FormC4_MARKMX";
+			this.Text = "MARKMX";
+			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form_Closed);
+			this.Load += new System.EventHandler(this.Form_Load);
+			this.splitContainer4.Panel1.ResumeLayout(false);
+			this.splitContainer4.Panel2.ResumeLayout(false);
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer4)).EndInit();
+			this.splitContainer4.ResumeLayout(false);
+			this.splitContainer5.Panel1.ResumeLayout(false);
+			this.splitContainer5.Panel2.ResumeLayout(false);
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer5)).EndInit();
+			this.splitContainer5.ResumeLayout(false);
+			this.splitContainer6.Panel1.ResumeLayout(false);
+			this.splitContainer6.Panel1.PerformLayout();
+			this.splitContainer6.Panel2.ResumeLayout(false);
+			this.splitContainer6.Panel2.PerformLayout();
+			((System.ComponentModel.ISupportInitialize)(this.splitContainer6)).EndInit();
+			this.splitContainer6.ResumeLayout(false);
+			this.ResumeLayout(false);
+		}
+	}
+}

@@ -1,0 +1,254 @@
+namespace AutoTester3
+{
+    partial class FormR15_EM
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.Windows.Forms.TreeNode treeNode4 = new System.Windows.Forms.TreeNode("Min power test");
+            System.Windows.Forms.TreeNode treeNode5 = new System.Windows.Forms.TreeNode("Test ETH");
+            System.Windows.Forms.TreeNode treeNode6 = new System.Windows.Forms.TreeNode("Boot from SD");
+            System.Windows.Forms.TreeNode treeNode7 = new System.Windows.Forms.TreeNode("Save protocol");
+            System.Windows.Forms.TreeNode treeNode8 = new System.Windows.Forms.TreeNode("Stick label");
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormR15_EM));
+            this.TbLog = new System.Windows.Forms.TextBox();
+            this.treeView1 = new System.Windows.Forms.TreeView();
+            this.TbProtokol = new System.Windows.Forms.TextBox();
+            this.splitContainer4 = new System.Windows.Forms.SplitContainer();
+            this.splitContainer5 = new System.Windows.Forms.SplitContainer();
+            this.BtInfo = new System.Windows.Forms.Button();
+            this.splitContainer6 = new System.Windows.Forms.SplitContainer();
+            this.splitContainer1 = new System.Windows.Forms.SplitContainer();
+            this.tBkonzole = new System.Windows.Forms.TextBox();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer4)).BeginInit();
+            this.splitContainer4.Panel1.SuspendLayout();
+            this.splitContainer4.Panel2.SuspendLayout();
+            this.splitContainer4.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer5)).BeginInit();
+            this.splitContainer5.Panel1.SuspendLayout();
+            this.splitContainer5.Panel2.SuspendLayout();
+            this.splitContainer5.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer6)).BeginInit();
+            this.splitContainer6.Panel1.SuspendLayout();
+            this.splitContainer6.Panel2.SuspendLayout();
+            this.splitContainer6.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).BeginInit();
+            this.splitContainer1.Panel1.SuspendLayout();
+            this.splitContainer1.Panel2.SuspendLayout();
+            this.splitContainer1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // TbLog
+            // 
+            this.TbLog.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.TbLog.Location = new System.Drawing.Point(0, 0);
+            this.TbLog.Multiline = true;
+            this.TbLog.Name = "TbLog";
+            this.TbLog.Size = new System.Drawing.Size(366, 103);
+            this.TbLog.TabIndex = 3;
+            // 
+            // treeView1
+            // 
+            this.treeView1.CheckBoxes = true;
+            this.treeView1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.treeView1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+            this.treeView1.Location = new System.Drawing.Point(0, 0);
+            this.treeView1.Name = "treeView1";
+            treeNode4.Checked = true;
+            treeNode4.Name = "Node0";
+            treeNode4.Text = "Min power test";
+            treeNode5.Checked = true;
+            treeNode5.Name = "Node1";
+            treeNode5.Text = "Test ETH";
+            treeNode6.Checked = true;
+            treeNode6.Name = "Node2";
+            treeNode6.Text = "Boot from SD";
+            treeNode7.Checked = true;
+            treeNode7.Name = "Node3";
+            treeNode7.Text = "Save protocol";
+            treeNode8.Checked = true;
+            treeNode8.Name = "Node0";
+            treeNode8.Text = "Stick label";
+            this.treeView1.Nodes.AddRange(new System.Windows.Forms.TreeNode[] {
+            treeNode4,
+            treeNode5,
+            treeNode6,
+            treeNode7,
+            treeNode8});
+            this.treeView1.Scrollable = false;
+            this.treeView1.Size = new System.Drawing.Size(367, 289);
+            this.treeView1.TabIndex = 0;
+            // 
+            // TbProtokol
+            // 
+            this.TbProtokol.AcceptsTab = true;
+            this.TbProtokol.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.TbProtokol.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+            this.TbProtokol.Location = new System.Drawing.Point(0, 0);
+            this.TbProtokol.Multiline = true;
+            this.TbProtokol.Name = "TbProtokol";
+            this.TbProtokol.Size = new System.Drawing.Size(414, 211);
+            this.TbProtokol.TabIndex = 0;
+            // 
+            // splitContainer4
+            // 
+            this.splitContainer4.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitContainer4.Location = new System.Drawing.Point(0, 0);
+            this.splitContainer4.Name = "splitContainer4";
+            this.splitContainer4.Orientation = System.Windows.Forms.Orientation.Horizontal;
+            // 
+            // splitContainer4.Panel1
+            // 
+            this.splitContainer4.Panel1.Controls.Add(this.splitContainer5);
+            // 
+            // splitContainer4.Panel2
+            // 
+            this.splitContainer4.Panel2.Controls.Add(this.splitContainer6);
+            this.splitContainer4.Size = new System.Drawing.Size(784, 504);
+            this.splitContainer4.SplitterDistance = 289;
+            this.splitContainer4.TabIndex = 6;
+            // 
+            // splitContainer5
+            // 
+            this.splitContainer5.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitContainer5.Location = new System.Drawing.Point(0, 0);
+            this.splitContainer5.Name = "splitContainer5";
+            // 
+            // splitContainer5.Panel1
+            // 
+            this.splitContainer5.Panel1.Controls.Add(this.treeView1);
+            // 
+            // splitContainer5.Panel2
+            // 
+            this.splitContainer5.Panel2.Controls.Add(this.BtInfo);
+            this.splitContainer5.Size = new System.Drawing.Size(784, 289);
+            this.splitContainer5.SplitterDistance = 367;
+            this.splitContainer5.TabIndex = 0;
+            // 
+            // BtInfo
+            // 
+            this.BtInfo.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.BtInfo.Font = new System.Drawing.Font("Microsoft Sans Serif", 48F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+            this.BtInfo.Location = new System.Drawing.Point(0, 0);
+            this.BtInfo.Name = "BtInfo";
+            this.BtInfo.Size = new System.Drawing.Size(413, 289);
+            this.BtInfo.TabIndex = 4;
+            this.BtInfo.Text = "...";
+            this.BtInfo.UseVisualStyleBackColor = true;
+            this.BtInfo.Visible = false;
+            // 
+            // splitContainer6
+            // 
+            this.splitContainer6.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitContainer6.Location = new System.Drawing.Point(0, 0);
+            this.splitContainer6.Name = "splitContainer6";
+            // 
+            // splitContainer6.Panel1
+            // 
+            this.splitContainer6.Panel1.Controls.Add(this.splitContainer1);
+            // 
+            // splitContainer6.Panel2
+            // 
+            this.splitContainer6.Panel2.Controls.Add(this.TbProtokol);
+            this.splitContainer6.Size = new System.Drawing.Size(784, 211);
+            this.splitContainer6.SplitterDistance = 366;
+            this.splitContainer6.TabIndex = 0;
+            // 
+            // splitContainer1
+            // 
+            this.splitContainer1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitContainer1.Location = new System.Drawing.Point(0, 0);
+            this.splitContainer1.Name = "splitContainer1";
+            this.splitContainer1.Orientation = System.Windows.Forms.Orientation.Horizontal;
+            // 
+            // splitContainer1.Panel1
+            // 
+            this.splitContainer1.Panel1.Controls.Add(this.tBkonzole);
+            // 
+            // splitContainer1.Panel2
+            // 
+            this.splitContainer1.Panel2.Controls.Add(this.TbLog);
+            this.splitContainer1.Size = new System.Drawing.Size(366, 211);
+            this.splitContainer1.SplitterDistance = 104;
+            this.splitContainer1.TabIndex = 4;
+            // 
+            // tBkonzole
+            // 
+            this.tBkonzole.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tBkonzole.Location = new System.Drawing.Point(0, 0);
+            this.tBkonzole.Multiline = true;
+            this.tBkonzole.Name = "tBkonzole";
+            this.tBkonzole.ScrollBars = System.Windows.Forms.ScrollBars.Horizontal;
+            this.tBkonzole.Size = new System.Drawing.Size(366, 104);
+            this.tBkonzole.TabIndex = 4;
+            // 
+            // FormR15_EM
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(784, 504);
+            this.Controls.Add(this.splitContainer4);
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Name = "FormR15_EM";
+            this.Text = "EM";
+            this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form_FormClosed);
+            this.Load += new System.EventHandler(this.Form_Load);
+            this.splitContainer4.Panel1.ResumeLayout(false);
+            this.splitContainer4.Panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer4)).EndInit();
+            this.splitContainer4.ResumeLayout(false);
+            this.splitContainer5.Panel1.ResumeLayout(false);
+            this.splitContainer5.Panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer5)).EndInit();
+            this.splitContainer5.ResumeLayout(false);
+            this.splitContainer6.Panel1.ResumeLayout(false);
+            this.splitContainer6.Panel2.ResumeLayout(false);
+            this.splitContainer6.Panel2.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer6)).EndInit();
+            this.splitContainer6.ResumeLayout(false);
+            this.splitContainer1.Panel1.ResumeLayout(false);
+            this.splitContainer1.Panel1.PerformLayout();
+            this.splitContainer1.Panel2.ResumeLayout(false);
+            this.splitContainer1.Panel2.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).EndInit();
+            this.splitContainer1.ResumeLayout(false);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+        private System.Windows.Forms.TextBox TbLog;
+        private System.Windows.Forms.TextBox TbProtokol;
+        private System.Windows.Forms.TreeView treeView1;
+        private System.Windows.Forms.SplitContainer splitContainer4;
+        private System.Windows.Forms.SplitContainer splitContainer5;
+        private System.Windows.Forms.SplitContainer splitContainer6;
+        private System.Windows.Forms.Button BtInfo;
+        private System.Windows.Forms.SplitContainer splitContainer1;
+        private System.Windows.Forms.TextBox tBkonzole;
+    }
+}
