@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using RIGOL_DP8xx; 
 using System.Linq;
 
 

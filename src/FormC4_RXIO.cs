@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using WinSCP;
-using RIGOL_DP8xx;
 using System.Net.NetworkInformation;
 
 using System.Web.Script.Serialization;

@@ -250,26 +250,12 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Sends the log over SMTP on port 25 without TLS, with a 10 s timeout. SendAsync returns
-        /// at once, so Start goes on while the message is sent.
+        /// Sends the log through the shared SendEmail. SendAsync returns at once, so Start goes on
+        /// while the message is sent.
         /// </summary>
         private void SendEmail(string subject, string body)
         {
-            MailAddress from = new MailAddress(FormStart.kazetaNAME + "@alrator.example", FormStart.kazetaNAME);
-            // The recipient's display name is the form's Text caption.
-            MailAddress to = new MailAddress("tester@alrator.example", Text);
-
-            SmtpClient sc = new SmtpClient();
-            sc.Host = "mail.alrator.example";
-            sc.Port = 25;
-            sc.EnableSsl = false;
-            sc.Timeout = 10000;
-
-            MailMessage m = new MailMessage(from, to);
-            m.Subject = subject;
-            m.Body = body;
-
-            sc.SendAsync(m, null);
+            new SendEmail().SEND(subject, body);
         }
 
         /// <summary>

@@ -468,7 +468,7 @@ namespace AutoTester3
                 try
                 {
                     FileInfo fileInfo = new FileInfo(file);
-                    FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://192.168.1.99/" + fileInfo.Name));
+                    FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + findsetting.FindValueOf("HT10XIP") + "/" + fileInfo.Name));
                     request.Credentials = new NetworkCredential(user, password);
                     request.KeepAlive = false;
                     request.Timeout = 5000;

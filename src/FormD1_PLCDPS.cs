@@ -992,7 +992,7 @@ namespace AutoTester3
             catch
             {
                 Ping pingSender = new Ping();
-                PingReply reply = pingSender.Send("192.168.1.10");
+                PingReply reply = pingSender.Send(findsetting.FindValueOf("BoardIP"));
                 Writelog("Test ping 192.168.1.10");
                 if (reply.Status != System.Net.NetworkInformation.IPStatus.Success)
                 {

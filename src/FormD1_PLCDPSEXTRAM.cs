@@ -523,7 +523,7 @@ namespace AutoTester3
                 // failures. If the ping answers, the method carries on even though login did not
                 // complete.
                 System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
-                PingReply reply = pingSender.Send("192.168.1.10");
+                PingReply reply = pingSender.Send(findsetting.FindValueOf("BoardIP"));
                 Writelog("Test ping 192.168.1.10");
                 if (reply.Status != IPStatus.Success)
                 {

@@ -22,13 +22,9 @@ using System.IO.Ports;
 using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZENSATIA;
-using ZENSATIA.Checking;
 using ESG.Drivers.SscpClient;
 using ESG.Drivers.SscpParser;
 using Modbus_Poll_CS;
-using HEIDENHAIN_REMO;
-using MGBasic;
 using WinSCP;
 
 namespace AutoTester3
@@ -1201,7 +1197,7 @@ namespace AutoTester3
                 Ping ping = new Ping();
                 PingReply pingstatus;
 
-                pingstatus = ping.Send("192.168.1.10");
+                pingstatus = ping.Send(findsetting.FindValueOf("BoardIP"));
                 Writelog("Test ping 192.168.1.10");
                 if (pingstatus.Status != IPStatus.Success)
                 {
@@ -1576,7 +1572,7 @@ namespace AutoTester3
 
                 // The serial number is sent to the board's snconfig.cgi as the sn query value; the
                 // response body is only logged, not checked.
-                string cmd = "http://192.168.1.10/snconfig.cgi?sn=" + sn;
+                string cmd = "http://" + findsetting.FindValueOf("BoardIP") + "/snconfig.cgi?sn=" + sn;
                 Writelog("Nastavovací příkaz : " + cmd);
 
                 //Nastavím nove sn
@@ -1599,7 +1595,7 @@ namespace AutoTester3
                 ModbusMaskWriteFunction(1, 9, 255, (ushort)(17));
                 System.Threading.Thread.Sleep(5000);
                 ////Načti sn z výrobku
-                cmd = "http://192.168.1.10/snconfig.cgi?read=1";
+                cmd = "http://" + findsetting.FindValueOf("BoardIP") + "/snconfig.cgi?read=1";
                 Writelog("Nastavovací příkaz : " + cmd);
                 request = (HttpWebRequest)WebRequest.Create(cmd);
                 using (HttpWebResponse response1 = (HttpWebResponse)request.GetResponse())

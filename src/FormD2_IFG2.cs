@@ -55,7 +55,7 @@ namespace AutoTester3
         private string[] rozdelenaradka;
         private string mac1 = "";
         private string mac2 = "";
-        private string ip2="192.168.1.10";
+        private string ip2=new FindSettings().FindValueOf("BoardIP");
         private System.ComponentModel.IContainer components = null;
         public FormD2_IFG2()
         {
@@ -261,7 +261,7 @@ namespace AutoTester3
             {
                 Thread.Sleep(2000);
                 ModbusMaskWriteFunction(1, 9, 255,4) ;
-                if (!PingModule("192.168.1.10"))
+                if (!PingModule(findsetting.FindValueOf("BoardIP")))
                 {
                     ShowError("Ping on 192.168.1.10 - ERROR");
                 }

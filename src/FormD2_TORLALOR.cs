@@ -200,7 +200,7 @@ namespace AutoTester3
             {
                 Thread.Sleep(2000);
                 MODBUS.MaskWriteFunction(1, 9, 255, 4, TbLog);
-                if (!PingModule("192.168.1.10"))
+                if (!PingModule(findsetting.FindValueOf("BoardIP")))
                 {
                     ShowError("Ping on 192.168.1.10 - ERROR");
                 }

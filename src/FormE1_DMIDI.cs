@@ -101,7 +101,7 @@ namespace AutoTester3
         /// <summary>
         /// Address pinged by TESTETH2 to prove that the second network port is alive.
         /// </summary>
-        private string IP2 = "192.168.2.240";
+        private string IP2 = new FindSettings().FindValueOf("BoardIP2");
 
         /// <summary>
         /// The three scanned serial codes; the main board code is used for uploads, labels and the

@@ -159,7 +159,7 @@ namespace AutoTester3
                     RestartModule();
                     WaitResetModule();
 
-                    moduleip = "192.168.1.159";
+                    moduleip = findsetting.FindValueOf("HGP115IP");
                 }
             }
             /// <summary> 

@@ -398,7 +398,7 @@ namespace AutoTester3
             RIGOL_DP832A.CH1_Set_ON();
             System.Threading.Thread.Sleep(8000);
 
-            RIGOL_DP832A.CH1_ReadPower(out power);
+            RIGOL_DP832A.CH1_ReadPower(ref power);
             string stringpower = power.ToString().PadRight(4, '0').Substring(0, 3);
 
             if (power > 1.3 & power < 1.8)
@@ -1456,7 +1456,7 @@ namespace AutoTester3
               
         private void ModbusTCPReadFunction(Byte address, UInt16 register)
         {
-            MODBUSTCP.Connect("192.168.1.10", 502);
+            MODBUSTCP.Connect(findsetting.FindValueOf("BoardIP"), 502);
             MODBUSTCP.SendFc3(address, register, 1, ref values);
             MODBUSTCP.Close();
         }

@@ -1715,7 +1715,7 @@ namespace AutoTester3
         {
             // Opens a fresh Modbus TCP connection on the standard port 502 for each call, reads
             // one register into values and closes.
-            MODBUSTCP.Connect("192.168.1.10", 502);
+            MODBUSTCP.Connect(findsetting.FindValueOf("BoardIP"), 502);
             MODBUSTCP.SendFc3(address, register, 1, ref values);
             MODBUSTCP.Close();
         }

@@ -1013,6 +1013,7 @@ namespace AutoTester3
 
             try
             {
+                client.Connect(new TcpConnectionParameters("192.168.1.10", 12346, false)); client.Login(plcAddr, "admin", "rw", "", 10);
                 client.SetPlcUtcRtc(plcAddr, time_to_set);
                 Writelog("Proběhlo zapsání času.");
             }
@@ -1099,7 +1100,7 @@ namespace AutoTester3
         {
             try
             {
-                TcpClient tcpClient = new TcpClient("192.168.1.10", 80);
+                TcpClient tcpClient = new TcpClient(findsetting.FindValueOf("BoardIP"), 80);
                 Writelog("host: 192.168.1.10:80");
             }
             catch
@@ -1832,7 +1833,7 @@ namespace AutoTester3
                     WinSCP.SessionOptions sessionOptions = new WinSCP.SessionOptions
                     {
                         Protocol = WinSCP.Protocol.Scp,
-                        HostName = "192.168.1.10",
+                        HostName = findsetting.FindValueOf("BoardIP"),
                         PortNumber = 22
                     };
 

@@ -1,4 +1,3 @@
-using AT.Properties;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -11,12 +10,9 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
-using CLP02CS;
 using ESG.Drivers.SscpClient;
 using ESG.Drivers.SscpParser;
 using Modbus_Poll_CS;
-using LaCie.ToolKit;
-using Automation.BDaq;
 using RIGOL;
 using System.Linq;
 using WinSCP;
@@ -866,6 +862,7 @@ namespace AutoTester3
             bool chyba = false;
             try
             {
+                client.Connect(new TcpConnectionParameters("192.168.1.10", 12346, false)); client.Login(plcAddr, "admin", "rw", "", 10);
                 client.SetPlcUtcRtc(plcAddr, (dt));
                 Writelog("Proběhlo zapsání času.");
 
@@ -961,7 +958,7 @@ namespace AutoTester3
             
             try
             {
-                TcpClient tClient = new TcpClient("192.168.1.10", 80);
+                TcpClient tClient = new TcpClient(findsetting.FindValueOf("BoardIP"), 80);
                 Writelog("host: 192.168.1.10:80");
 
             }
@@ -1799,7 +1796,7 @@ namespace AutoTester3
                     SessionOptions agent = new SessionOptions
                     {
                         Protocol = Protocol.Scp,
-                        HostName = "192.168.1.10",
+                        HostName = findsetting.FindValueOf("BoardIP"),
                         PortNumber = 22,
                         UserName = "root",
                         Password = heslo.Substring(0, 9),

@@ -461,7 +461,7 @@ namespace AutoTester3
             RIGOL_DP832A.CH1_Set_ON();
             // The board is given 8 s to start before the single power reading is taken.
             Thread.Sleep(8000);
-            RIGOL_DP832A.CH1_ReadPower(out power);
+            RIGOL_DP832A.CH1_ReadPower(ref power);
             // Shortens the reading for display only; for example 1.234 becomes "1.2". The
             // comparison below uses the full value.
             string bufpower = power.ToString().PadRight(4, '0').Substring(0, 3);
@@ -1815,7 +1815,7 @@ namespace AutoTester3
         /// </summary>
         private void ModbusTCPReadFunction(byte address, UInt16 register)
         {
-            MODBUSTCP.Connect("192.168.1.10", 502);
+            MODBUSTCP.Connect(findsetting.FindValueOf("BoardIP"), 502);
             MODBUSTCP.SendFc3(address, register, 1, ref values);
             MODBUSTCP.Close();
         }

@@ -144,7 +144,7 @@ namespace AutoTester3
 
         private void WaitResetModule(TreeNode node)
         {
-            string ipmod = "192.168.1.37";
+            string ipmod = findsetting.FindValueOf("iPLCIP");
             System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
             System.Net.NetworkInformation.PingReply pingreply = null;
             int startcounter = 0;
@@ -608,7 +608,7 @@ namespace AutoTester3
                 SERVER.SENDPROTOCOLANDLOG(DPSledserialnumber, "protocol", TbProtocol.Text,error);
                 SERVER.SENDPROTOCOLANDLOG(DPSledserialnumber, "log", TbLog.Text,error);
             }
-            moduleip = "192.168.1.37";
+            moduleip = findsetting.FindValueOf("iPLCIP");
             UploadFinalFiles(treeView1.Nodes[8]);// upload finálních souborů
 
             string message2 = "Zkontrolujte na displeji: MENU DEFINITION MISSING";

@@ -216,7 +216,7 @@ namespace AutoTester3
         }
         private void WaitResetModule(TreeNode node)
         {
-            string address = "192.168.1.37";
+            string address = this.findsetting.FindValueOf("iPLCIP");
             Ping ping = new Ping();
             int num = 0;
             PingReply reply = ping.Send(address, 1000);
@@ -865,7 +865,7 @@ namespace AutoTester3
                 this.SERVER.SENDPROTOCOLANDLOG(this.DPSledserialnumber, "protocol", this.TbProtocol.Text, this.error);
                 this.SERVER.SENDPROTOCOLANDLOG(this.DPSledserialnumber, "log", this.TbLog.Text, this.error);
             }
-            this.moduleip = "192.168.1.37";
+            this.moduleip = this.findsetting.FindValueOf("iPLCIP");
             this.UploadFinalFiles(this.treeView1.Nodes[8]);
             string text = "Zkontrolujte na displeji: MENU DEFINITION MISSING";
             string caption1 = "Final test";

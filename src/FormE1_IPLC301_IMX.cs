@@ -291,7 +291,7 @@ namespace AutoTester3
             {
                 Thread.Sleep(2000);
                 Writelog("Proběhlo nastavení IP adresy pomocí mac " + mac + " na adresu 192.168.1.37");
-                moduleip = "192.168.1.37";
+                moduleip = findsetting.FindValueOf("iPLCIP");
             }
         }
 
@@ -970,7 +970,7 @@ namespace AutoTester3
 
             SERVER.SENDPROTOCOLANDLOG(DPSledserialnumber, "protocol", TbProtocol.Text, error);
             SERVER.SENDPROTOCOLANDLOG(DPSledserialnumber, "log", TbLog.Text, error);
-            moduleip = "192.168.1.37";
+            moduleip = findsetting.FindValueOf("iPLCIP");
 
             this.UploadFinalFiles(treeView1.Nodes[7]);
 

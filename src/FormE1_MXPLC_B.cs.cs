@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using System.IO.Ports;
-using RIGOLDP800;
 using System.Threading;
 using System.Resources;
 using System.Net;
@@ -320,7 +319,7 @@ namespace AutoTester3
         
         private void WaitResetModule(TreeNode node)
         {
-            string ipaddress = "192.168.1.37";
+            string ipaddress = findsetting.FindValueOf("iPLCIP");
 
             Ping p = new Ping();
             PingReply r = null;
@@ -1047,7 +1046,7 @@ namespace AutoTester3
         }
         private void FinalTest(TreeNode node)
         {
-            moduleip = "192.168.1.37";
+            moduleip = findsetting.FindValueOf("iPLCIP");
             UploadFinalFiles(treeView1.Nodes[8]);
 
 

@@ -258,7 +258,7 @@ namespace AutoTester3
 			{
 				Thread.Sleep(2000);
 				Writelog("Proběhlo nastavení IP adresy pomocí mac " + mac + " na adresu 192.168.1.37");
-				moduleip = "192.168.1.37";
+				moduleip = findsetting.FindValueOf("iPLCIP");
 			}
 		}
 
@@ -919,7 +919,7 @@ namespace AutoTester3
 
 		private void FinalTest(TreeNode node)
 		{
-			moduleip = "192.168.1.37";
+			moduleip = findsetting.FindValueOf("iPLCIP");
 			UploadFinalFiles(treeView1.Nodes[7]);
 			if (FormStart.printOKlabel)
 			{

@@ -1100,7 +1100,7 @@ namespace AutoTester3 {
         }
         private bool ReadWEB(TreeNode node) {
             Thread.Sleep(25000);
-            var httpWebRequest = (HttpWebRequest)WebRequest.Create("http://192.168.1.10/a/index.html");
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create("http://" + findsetting.FindValueOf("BoardIP") + "/a/index.html");
             httpWebRequest.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
             httpWebRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             String function = "";

@@ -269,24 +269,12 @@ namespace AutoTester3
             #endregion
         }
         /// <summary>
-        /// Sends a plain-text message through a fixed SMTP server on port 25 without SSL. The
-        /// sender display name comes from FormStart.kazetaNAME and the recipient display name from
-        /// the form title. SendAsync returns at once, so Start goes on to close the Modbus links
-        /// without waiting for delivery.
+        /// Sends a plain-text message through the shared SendEmail. SendAsync returns at once, so
+        /// Start goes on to close the Modbus links without waiting for delivery.
         /// </summary>
         private void SendEmail(string subject, string body)
         {
-            MailAddress from = new MailAddress(FormStart.kazetaNAME + "@alrator.cz", FormStart.kazetaNAME);
-            MailAddress to = new MailAddress("at@alrator.cz", this.Text);
-            SmtpClient smtp = new SmtpClient();
-            smtp.Host = "linux.alrator.cz";
-            smtp.Port = 25;
-            smtp.EnableSsl = false;
-            smtp.Timeout = 10000;
-            MailMessage message = new MailMessage(from, to);
-            message.Subject = subject;
-            message.Body = body;
-            smtp.SendAsync(message, null);
+            new SendEmail().SEND(subject, body);
         }
         /// <summary>
         /// Opens the calibrator serial port and sends the standard identification query. The reply

@@ -106,7 +106,7 @@ namespace AutoTester3
                     Thread.Sleep(8000);
                     result1 = MessageBox.Show("Zkontrolujte nastavení data a času.", "Kontrola", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     FindmoduleMAC();
-                    moduleip = "192.168.1.37";
+                    moduleip = findsetting.FindValueOf("iPLCIP");
                     FTPGetFileList(filelist, "000FB0", "<FTP_PASSWORD>");
                     foreach (string filename in filelist)
                     {

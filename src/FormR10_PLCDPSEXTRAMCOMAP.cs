@@ -598,7 +598,7 @@ namespace AutoTester3
                 // ping.
                 Thread.Sleep(10000); //čekat aby byla IP adresa ready 
                 Ping pingSender = new Ping();
-                PingReply reply2 = pingSender.Send("192.168.1.10");
+                PingReply reply2 = pingSender.Send(findsetting.FindValueOf("BoardIP"));
                 if (reply2.Status == IPStatus.Success)
                 {
                     Writelog("Test ping 192.168.1.10 - OK");
@@ -637,7 +637,7 @@ namespace AutoTester3
             catch
             { 
                 Ping pingSender1 = new Ping();
-                PingReply reply = pingSender1.Send("192.168.1.10");
+                PingReply reply = pingSender1.Send(findsetting.FindValueOf("BoardIP"));
                 Writelog("Test ping 192.168.1.10");
                 if (reply.Status != IPStatus.Success)
                 {

@@ -98,8 +98,8 @@ namespace AutoTester3
         /// ip2 is pinged when pocetmac is "1" or "2" and is always the address handed to the MAC
         /// tool; ip1 is pinged for any other count.
         /// </summary>
-        private string ip2 = "192.168.1.10";
-        private string ip1 = "192.168.2.240";
+        private string ip2 = new FindSettings().FindValueOf("BoardIP");
+        private string ip1 = new FindSettings().FindValueOf("BoardIP2");
         public static String mac = "";
         public static SerialPort MasterPort = new SerialPort();
         public static int results = 1;

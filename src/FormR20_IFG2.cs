@@ -74,8 +74,8 @@ namespace AutoTester3
         /// ping address, and `SetMAC` uses it to decide between one and two MAC addresses.
         /// </summary>
         string pocetmac;
-        string ip2 = "192.168.1.10";
-        string ip1 = "192.168.2.240";
+        string ip2 = new FindSettings().FindValueOf("BoardIP");
+        string ip1 = new FindSettings().FindValueOf("BoardIP2");
 
 
 

@@ -7,7 +7,6 @@
  * failed, and it unchecks every tree node so Test skips the steps still to come. Each server reply
  * is split into lines in datafromserver, which every request overwrites.
  */
-using RIGOL_DP8xx;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

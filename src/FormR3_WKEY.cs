@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Modbus_Poll_CS;
 using scpioverlan;
-using RIGOLdp800;
 using sadev;
 
 namespace AutoTester3

@@ -6,19 +6,13 @@ using System.IO;
 using System.IO.Ports;
 using scpioverlan;
 using sadev;
-using gspdriver;
-using dualpowersource;
 
-using ESG.LabFW.Equipment.Siglent;
 using WinSCP;
 using System.Diagnostics;
 using System.Threading;
-using RIGOLDP800;
-using gwinstekgpd;
 using ESG.Drivers.SSCP;
 using System.Reflection;
 using System.Linq;
-using SDL_IPOMS;
 using System.Web.Script.Serialization;
 using Modbus_Poll_CS;
 

@@ -1,0 +1,220 @@
+/*
+ * Stands in for the test fixture's Modbus modules (units 1, 2, 3 on each serial bus: the master module,
+ * the further I/O modules and the board under test) and for the board's Modbus TCP server.
+ * A Modbus RTU slave on the far end of each serial link (COMx.dev) and a Modbus TCP slave on loopback;
+ * every port and unit keeps its own holding registers: writes are stored, reads answer the stored values.
+ * What the fixture measures or senses (board present, analogue readings) is set from the state file,
+ * read again whenever it changes: "<port> <unit> <register>=<value>" lines (see fixture.txt).
+ * Usage: mono Fixture.exe <state file> <TCP port> <COMx.dev>...
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Fixture
+{
+    static class Program
+    {
+        static readonly Dictionary<string, ushort[]> registers = new Dictionary<string, ushort[]>();
+
+        static void Main(string[] args)
+        {
+            for (int i = 2; i < args.Length; i++)
+            {
+                SerialPort sp = new SerialPort(args[i]) { ReadTimeout = 50 };
+                sp.Open();
+                string port = Path.GetFileName(args[i]).Replace(".dev", "");
+                new Thread(() => ServeSerial(sp, port)) { IsBackground = true }.Start();
+            }
+            TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[1]));
+            listener.Start();
+            new Thread(() => { while (true) { TcpClient c = listener.AcceptTcpClient(); new Thread(() => ServeTcp(c)) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
+            Console.WriteLine("ready");
+            string seen = "";
+            while (true)
+            {
+                FileInfo state = new FileInfo(args[0]);
+                string now = state.Exists ? state.LastWriteTimeUtc.Ticks + "/" + state.Length : "";
+                if (now != seen)
+                {
+                    seen = now;
+                    if (state.Exists)
+                        Load(state.FullName);
+                }
+                Thread.Sleep(200);
+            }
+        }
+
+        // Registers are numbered as the stations' code names them: 1-based on the serial ports
+        // (the register sent is one less), as sent on Modbus TCP.
+        static int Base(string port) => port == "TCP" ? 0 : 1;
+
+        static ushort[] Unit(string port, int unit)
+        {
+            string key = port + " " + unit;
+            if (!registers.TryGetValue(key, out ushort[] r))
+                registers[key] = r = new ushort[65536];
+            return r;
+        }
+
+        static void Load(string file)
+        {
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Split('#')[0].Trim();
+                if (line == "")
+                    continue;
+                try
+                {
+                    string[] part = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] rv = part[2].Split('=');
+                    int register = int.Parse(rv[0]) - Base(part[0]);
+                    ushort value = rv[1].StartsWith("0x") ? Convert.ToUInt16(rv[1].Substring(2), 16) : ushort.Parse(rv[1]);
+                    lock (registers)
+                        Unit(part[0], int.Parse(part[1]))[register] = value;
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("state file: bad line '" + raw + "'");
+                }
+            }
+            Console.WriteLine(DateTime.Now + " state file read");
+        }
+
+        // Answers one request PDU (function code first) for the given port and unit.
+        static byte[] Answer(string port, byte unit, byte[] frame, int pdu)
+        {
+            byte function = frame[pdu];
+            int start = frame[pdu + 1] << 8 | frame[pdu + 2];
+            int count = frame[pdu + 3] << 8 | frame[pdu + 4];
+            lock (registers)
+            {
+                ushort[] r = Unit(port, unit);
+                if (function == 3 || function == 16)
+                {
+                    if (count < 1 || count > 123 || function == 16 && frame[pdu + 5] != 2 * count)
+                        return new byte[] { (byte)(function | 0x80), 3 };
+                    if (start + count > r.Length)
+                        return new byte[] { (byte)(function | 0x80), 2 };
+                }
+                if (function == 3)
+                {
+                    byte[] reply = new byte[2 + 2 * count];
+                    reply[0] = 3;
+                    reply[1] = (byte)(2 * count);
+                    for (int i = 0; i < count; i++)
+                    {
+                        reply[2 + 2 * i] = (byte)(r[start + i] >> 8);
+                        reply[3 + 2 * i] = (byte)r[start + i];
+                    }
+                    return reply;
+                }
+                if (function == 16)
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        r[start + i] = (ushort)(frame[pdu + 6 + 2 * i] << 8 | frame[pdu + 7 + 2 * i]);
+                        Console.WriteLine(DateTime.Now + " " + port + " " + unit + " " + (start + i + Base(port)) + "=0x" + r[start + i].ToString("X4"));
+                    }
+                    return new byte[] { 16, frame[pdu + 1], frame[pdu + 2], frame[pdu + 3], frame[pdu + 4] };
+                }
+            }
+            return new byte[] { (byte)(function | 0x80), 1 };
+        }
+
+        // Modbus RTU: a frame ends with its length (function 3: 8 bytes, 16: 9 + byte count) or with
+        // silence; a frame with a bad CRC or for another unit gets no answer.
+        static void ServeSerial(SerialPort sp, string port)
+        {
+            List<byte> frame = new List<byte>();
+            byte[] buffer = new byte[300];
+            while (true)
+            {
+                int n;
+                try
+                {
+                    n = sp.Read(buffer, 0, buffer.Length);
+                }
+                catch (TimeoutException)
+                {
+                    frame.Clear();
+                    continue;
+                }
+                for (int i = 0; i < n; i++)
+                    frame.Add(buffer[i]);
+                int length = frame.Count >= 7 && frame[1] == 16 ? 9 + frame[6] : 8;
+                if (frame.Count < length)
+                    continue;
+                byte[] request = frame.GetRange(0, length).ToArray();
+                frame.RemoveRange(0, length);
+                if (Crc(request, length - 2) != (request[length - 2] | request[length - 1] << 8) || request[0] < 1 || request[0] > 3)
+                    continue;
+                byte[] pdu = Answer(port, request[0], request, 1);
+                byte[] reply = new byte[pdu.Length + 3];
+                reply[0] = request[0];
+                pdu.CopyTo(reply, 1);
+                ushort crc = Crc(reply, reply.Length - 2);
+                reply[reply.Length - 2] = (byte)crc;
+                reply[reply.Length - 1] = (byte)(crc >> 8);
+                sp.Write(reply, 0, reply.Length);
+            }
+        }
+
+        // Modbus TCP: MBAP header (transaction, protocol 0, length, unit), then the PDU.
+        static void ServeTcp(TcpClient client)
+        {
+            using (client)
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] request = new byte[260];
+                while (ReadExactly(stream, request, 0, 7) && ReadExactly(stream, request, 7, (request[4] << 8 | request[5]) - 1))
+                {
+                    byte[] pdu = Answer("TCP", request[6], request, 7);
+                    byte[] reply = new byte[7 + pdu.Length];
+                    Array.Copy(request, reply, 4);
+                    reply[4] = (byte)((pdu.Length + 1) >> 8);
+                    reply[5] = (byte)(pdu.Length + 1);
+                    reply[6] = request[6];
+                    pdu.CopyTo(reply, 7);
+                    stream.Write(reply, 0, reply.Length);
+                }
+            }
+        }
+
+        static bool ReadExactly(NetworkStream stream, byte[] buffer, int offset, int count)
+        {
+            try
+            {
+                while (count > 0)
+                {
+                    int n = stream.Read(buffer, offset, count);
+                    if (n == 0)
+                        return false;
+                    offset += n;
+                    count -= n;
+                }
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
+        static ushort Crc(byte[] data, int length)
+        {
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < length; i++)
+            {
+                crc ^= data[i];
+                for (int bit = 0; bit < 8; bit++)
+                    crc = (crc & 1) != 0 ? (ushort)(crc >> 1 ^ 0xA001) : (ushort)(crc >> 1);
+            }
+            return crc;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Starts the fixture stand-in (stubs/Fixture): serial links COM3, COM4, COM5 in $RUN (the stand-in on
+# their COMx.dev ends, units 1-3 on each) and the board's Modbus TCP on 127.0.0.1:502.
+# Its state file is $RUN/fixture.txt (copied from stubs/Fixture/fixture.txt when missing); log $RUN/fixture.log.
+set -euo pipefail
+F="$STUBS/Fixture"
+dotnet build "$F/Fixture.csproj" -nologo -v q
+cd "$RUN"
+[ -f ioctlshim.so ] || gcc -shared -fPIC -o ioctlshim.so "$STUBS/shim/ioctlshim.c" -ldl
+[ -f fixture.txt ] || cp "$F/fixture.txt" fixture.txt
+for p in COM3 COM4 COM5; do
+  rm -f "$p" "$p.dev"
+  socat pty,raw,echo=0,link="$RUN/$p" pty,raw,echo=0,link="$RUN/$p.dev" </dev/null >/dev/null 2>&1 &
+  echo $! >> standins.pids
+done
+for p in COM3 COM4 COM5; do until [ -e "$p.dev" ]; do sleep 0.1; done; done
+: > fixture.log
+LD_PRELOAD="$RUN/ioctlshim.so" mono "$F/bin/Debug/net48/Fixture.exe" fixture.txt 502 \
+  "$RUN/COM3.dev" "$RUN/COM4.dev" "$RUN/COM5.dev" </dev/null >> fixture.log 2>&1 &
+echo $! >> standins.pids
+until grep -qx ready fixture.log; do kill -0 $! || { cat fixture.log; exit 1; }; sleep 0.2; done

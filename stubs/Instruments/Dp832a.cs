@@ -1,0 +1,84 @@
+/*
+ * Stands in for the RIGOL DP832A three-channel power supply (SCPI, the same on LAN and on its serial link): it
+ * keeps each channel's set voltage, current limit and output state and measures from them and the load the
+ * board puts on each channel. The load is set in dp832a.txt in the working folder, read at each measurement:
+ * "CH1;240" = 240 ohm on channel 1; a channel without a line has nothing connected. A load that would draw more
+ * than the current limit puts the channel into constant current, with the voltage dropping to limit x load.
+ */
+using System.Text.RegularExpressions;
+
+namespace Instruments
+{
+    class Dp832a
+    {
+        private const string StateFile = "dp832a.txt";
+        private static readonly Regex Command = new Regex(@"^:?(?:SOUR(?:CE)?(\d):)?(\S+)\s*(.*)$");
+        private readonly double[] volt = new double[4], curr = { 0, 1, 1, 1 };
+        private readonly bool[] on = new bool[4];
+        private int selected = 1;
+
+        public string Handle(string line)
+        {
+            var m = Command.Match(line.ToUpperInvariant());
+            int ch = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : selected;
+            string[] args = m.Groups[3].Value.Split(',');
+            switch (m.Groups[2].Value)
+            {
+                case "*IDN?":
+                    return "RIGOL TECHNOLOGIES,DP832A,DP8A000000001,00.01.16";
+                case "INST": case "INST:SEL": case "INST:NSEL":
+                    selected = Channel(args[0]);
+                    return null;
+                case "VOLT":
+                    volt[ch] = Program.Num(args[0]);
+                    return null;
+                case "CURR":
+                    curr[ch] = Program.Num(args[0]);
+                    return null;
+                case "APPL":
+                    ch = Channel(args[0]);
+                    volt[ch] = Program.Num(args[1]);
+                    if (args.Length > 2)
+                        curr[ch] = Program.Num(args[2]);
+                    return null;
+                case "OUTP":
+                    on[args.Length > 1 ? Channel(args[0]) : selected] = args[args.Length - 1].Trim() == "ON";
+                    return null;
+                case "OUTP?":
+                    return on[Channel(args[0])] ? "ON" : "OFF";
+                case "MEAS:VOLT?":
+                    return Program.Text(Measure(Channel(args[0]), out _), "0.000");
+                case "MEAS:CURR?":
+                    Measure(Channel(args[0]), out double amps);
+                    return Program.Text(amps, "0.0000");
+                case "MEAS:POWE?":
+                    return Program.Text(Measure(Channel(args[0]), out double i) * i, "0.000");
+                case "SYST:LOC": case "SYST:REM": case "SYST:BEEP": case "SYST:BEEP:IMM":
+                    return null; // front panel back to local / remote, beep: nothing to measure
+            }
+            return Program.Unknown("DP832A", line);
+        }
+
+        // "CH2" (or "2") names a channel; nothing means the selected one
+        private int Channel(string arg)
+        {
+            arg = arg.Trim();
+            return arg == "" ? selected : int.Parse(arg.Replace("CH", ""));
+        }
+
+        // output voltage of a channel, and its current through the board's load
+        private double Measure(int ch, out double amps)
+        {
+            amps = 0;
+            if (!on[ch])
+                return 0;
+            string[] load = Program.State(StateFile, "CH" + ch);
+            double ohms = load == null ? double.PositiveInfinity : Program.Num(load[0]);
+            amps = volt[ch] / ohms;
+            if (amps <= curr[ch])
+                return volt[ch];
+            amps = curr[ch];
+            return curr[ch] * ohms;
+        }
+    }
+}

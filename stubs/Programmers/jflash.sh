@@ -1,0 +1,16 @@
+#!/bin/sh
+# Stand-in for SEGGER J-Flash's command line, which flashes through a J-Link with a .jflash project:
+# -openprj"<project>" -open"<file>",<address> -auto -exit. No hardware: it checks both files,
+# appends what it was asked to program to programmers.log in the working folder, and exits 0
+# (programmed) or 1 (file error).
+prj=; file=
+for a; do
+  case $a in
+    -openprj*) prj=${a#-openprj} ;;
+    -open*) f=${a#-open}; file=${f%,*} ;;
+  esac
+done
+if [ ! -f "$prj" ] || [ ! -f "$file" ]; then printf '%s\n' "ERROR: could not open $prj / $file"; exit 1; fi
+printf '%s J-Flash %s\n' "$(date '+%F %T')" "$*" >> programmers.log
+printf '%s\n' "Target programmed and verified successfully: $file"
+exit 0

@@ -1,0 +1,1 @@
+REM iPLC clean project

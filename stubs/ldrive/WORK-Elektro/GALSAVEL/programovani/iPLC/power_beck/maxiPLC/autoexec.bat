@@ -1,0 +1,2 @@
+REM iPLC test set: NVRAM, inputs, RTC and RS485 tests
+test_RTC 1

@@ -1,0 +1,22 @@
+#!/usr/bin/env bash
+# Starts AutoTester3 here: builds it, starts the stand-ins from stubs/ (each stubs/<part>/up.sh),
+# and runs the program under Mono with the serial-port shim, under Xvfb when there is no display.
+set -euo pipefail
+ROOT=$(cd "$(dirname "$0")/.." && pwd)
+export STUBS="$ROOT/stubs"
+dotnet build "$ROOT/AutoTester3.csproj" -nologo -v q
+# RUN: the program's working folder, the build output unless RUN names another (a copy of it is made there)
+export RUN="${RUN:-$ROOT/bin/Debug/net48}"
+mkdir -p "$RUN"
+[ "$RUN" -ef "$ROOT/bin/Debug/net48" ] || cp -a "$ROOT/bin/Debug/net48/." "$RUN/"
+cd "$RUN"
+gcc -shared -fPIC -o "$RUN/ioctlshim.so" "$STUBS/shim/ioctlshim.c" -ldl
+# the network drive L: of the stations' paths: each file and folder of stubs/ldrive under its Windows name
+(cd "$STUBS/ldrive" && find . -mindepth 1) | while read -r p; do
+  ln -sfn "$STUBS/ldrive/${p#./}" "L:\\$(printf '%s' "${p#./}" | tr '/' '\\')"
+done
+: > "$RUN/standins.pids"
+trap 'kill $(cat "$RUN/standins.pids") 2>/dev/null || true' EXIT
+for up in "$STUBS"/*/up.sh; do bash "$up"; done
+run() { LD_PRELOAD="$RUN/ioctlshim.so" mono "$RUN/AutoTester3.exe"; }
+if [ -n "${DISPLAY:-}" ]; then run; else export -f run; xvfb-run -a bash -c run; fi

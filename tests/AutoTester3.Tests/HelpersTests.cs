@@ -1,0 +1,81 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using AutoTester3;
+using Xunit;
+
+// SendEmail and FindPicture as the stations use them.
+[Collection("FormStart")]
+public class HelpersTests
+{
+    [Fact]
+    public void SendEmail_MessageReachesTheSmtpStandIn()
+    {
+        string mail = Path.Combine(Path.GetTempPath(), "at3mail" + Guid.NewGuid().ToString("N"));
+        int port = 2600 + new Random().Next(300);
+        var smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+            $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {mail}") { UseShellExecute = false });
+        try
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                try { new TcpClient("127.0.0.1", port).Close(); break; } catch (SocketException) { Thread.Sleep(100); }
+            }
+            DialogsTests.UseSettings("MailHost", "127.0.0.1", "MailPort", port.ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
+            FormStart.kazetaNAME = "Kazeta01";
+            new SendEmail().SEND("FormA4_CSC", "Deska 639013: ERROR");
+            string text = null;
+            for (int i = 0; i < 100 && text == null; i++)
+            {
+                Thread.Sleep(100);
+                string file = Directory.Exists(mail + "/new") ? Directory.GetFiles(mail + "/new").FirstOrDefault() : null;
+                if (file != null) text = File.ReadAllText(file);
+            }
+            Assert.Contains("Subject: FormA4_CSC", text);
+            Assert.Contains("Deska 639013: ERROR", text);
+            Assert.Contains("Kazeta01@alrator.example", text);
+        }
+        finally { smtp.Kill(); smtp.WaitForExit(); if (Directory.Exists(mail)) Directory.Delete(mail, true); }
+    }
+
+    class Station : Form
+    {
+        public readonly Panel Panel2 = new Panel();
+        public object opened;
+        public Station() { Name = "FormTestStation"; Controls.Add(Panel2); }
+        private void OpenPictures(object sender, EventArgs e) => opened = sender;
+    }
+
+    [Fact]
+    public void FindPicture_FillsThePanelAndAClickReachesOpenPictures()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "at3pic" + Guid.NewGuid().ToString("N"));
+        string dir = root + "\\8000\\PN8249\\automat";
+        Directory.CreateDirectory(dir);
+        using (var b = new Bitmap(4, 4)) b.Save(Path.Combine(dir, "01.jpg"));
+        File.WriteAllText(Path.Combine(dir, "popis.txt"), "");
+        DialogsTests.UseSettings("ProductFolder", root);
+        FormStart.moduleID = "8249";
+        try
+        {
+            using (var f = new Station())
+            {
+                f.Show();
+                new FindPicture().FIND("automat", f.Panel2, f.Name);
+                PictureBox[] boxes = f.Panel2.Controls.Find("pictures", false)[0].Controls.OfType<PictureBox>().ToArray();
+                Assert.Single(boxes);
+                Assert.EndsWith("01.jpg", boxes[0].ImageLocation);
+                Assert.NotNull(boxes[0].Image);
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(boxes[0], new object[] { EventArgs.Empty });
+                Assert.Same(boxes[0], f.opened);
+            }
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AutoTester3;
+using Xunit;
+
+// SendDataToServer against the production-server stand-in (fresh copy of its seed data), read as the stations read the replies.
+[Collection("FormStart")]
+public class ServerTests : IDisposable
+{
+    readonly Process server;
+    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
+    readonly SendDataToServer SERVER = new SendDataToServer();
+
+    public ServerTests()
+    {
+        int port = StandIns.FreePort();
+        server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
+        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{port}/");
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        Directory.Delete(data, true);
+    }
+
+    string[] Lines(string request) => SERVER.SEND(request, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+    string Dps(string type, string sn, string more = "") => Lines("galsavel_vyroba/dps_info.php?type=" + type + "&vyrobni_cislo_dps=" + sn + more)[0];
+
+    [Fact]
+    public void Board_IsProgrammedRegisteredAndGivenItsMac()
+    {
+        // The station's own FindFWs and Vhodnadeska read the product's fw list and check the scanned board against it.
+        FormStart.moduleID = "3120";
+        FormStart.qrcode = "200001";
+        using (var station = new FormC3_MIDI())
+        {
+            foreach (string step in new[] { "FindFWs", "Vhodnadeska" })
+                Assert.True((bool)typeof(FormC3_MIDI).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(station, new object[] { "3120" }));
+        }
+        string[] record = Lines("galsavel_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=200001")[1].Split(';');
+        Assert.Equal(8, record.Length);
+        Assert.Equal("0", record[4]);
+        Assert.Equal("", record[7]);
+
+        Assert.Equal("OK;200001", Dps("je_dps_volna_k_programovani", "200001", "&id_zamestnance=1022&id_osazene_desky=" + FormStart.FW[0, 5]));
+        Assert.Equal("OK;200001", Dps("nahran_fw_do_dps", "200001",
+            "&id_polozky_objednavky=5001&id_adresace=&id_fixtury=1&id_zamestnance=1022&id_firmwaru=" + FormStart.FW[0, 3] + "," + FormStart.FW[1, 3]));
+        string mac = SERVER.SEND("galsavel_vyroba/dps_info.php?type=pridelit_mac_adresu&vyrobni_cislo_dps=200001&id_vyrobku=3120", "");
+        UInt64.Parse(mac, NumberStyles.AllowHexSpecifier);
+        Assert.Equal(mac, Lines("galsavel_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=200001")[1].Split(';')[7].Split('~')[0]);
+    }
+
+    [Fact]
+    public void Programming_RefusesTestedAndUnknownBoards_UntilReleased()
+    {
+        Dps("nahran_fw_do_dps", "100001", "&id_polozky_objednavky=5002&id_adresace=&id_fixtury=1&id_zamestnance=1022&id_firmwaru=57,58,59");
+        string refused = Dps("je_dps_volna_k_programovani", "100001", "&id_zamestnance=1022&id_osazene_desky=701");
+        Assert.Contains("error;2", refused);
+        Assert.Contains("OK", Dps("uvolnit_k_programovani", "100001", "&id_zamestnance=1022"));
+        Assert.Equal("OK;100001", Dps("je_dps_volna_k_programovani", "100001", "&id_zamestnance=1022&id_osazene_desky=701"));
+        Assert.Contains("error;4", Dps("je_dps_volna_k_programovani", "100002", "&id_zamestnance=1022&id_osazene_desky=702"));
+
+        string[] unknown = Lines("midam_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=999999");
+        Assert.Contains("error", unknown[0]);
+        Assert.NotEqual(8, unknown[1].Split(';').Length);
+        Assert.Contains("error;1", Dps("je_dps_volna_k_programovani", "999999", "&id_zamestnance=1022&id_osazene_desky=701"));
+        Assert.DoesNotContain("OK", Dps("uvolnit_k_programovani", "999999", "&id_zamestnance=1022"));
+    }
+
+    [Fact]
+    public void ServiceCounter_CountsEveryBoardInTheFixture()
+    {
+        SERVER.SERVICECOUNTERADD("Kazeta01");
+        SERVER.SERVICECOUNTERADD("Kazeta01");
+        object counter = Activator.CreateInstance(typeof(SendDataToServer).Assembly.GetType("AutoTester3.ServiceIntervalCounter"));
+        int Count(string name) => (int)counter.GetType().GetMethod(name).Invoke(counter, new object[] { "Kazeta01" });
+        Assert.Equal(2, Count("GETACTUALCOUNT"));
+        Assert.True((bool)counter.GetType().GetMethod("NULL").Invoke(counter, new object[] { "Kazeta01" }));
+        Assert.Equal(0, Count("GETACTUALCOUNT"));
+        Assert.Equal(2, Count("GETTOTALCOUNT"));
+    }
+
+    [Fact]
+    public void ProtocolAndLabel_AreStoredUnderTheBoard()
+    {
+        SERVER.SENDPROTOCOLANDLOG("100003", "protocol", "FW;Nahrání procesoru: U1a;OK", true);
+        SERVER.Print("Otestovano na: Kazeta01", "PN: 8249 ADR: default", "DPS 8249 CPU", "Novák", "1.1.2025", "100003", "DPSSN: 100003", "TESTED", "1", "TSC-01");
+        Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(Directory.GetFiles(Path.Combine(data, "protokoly", "100003"), "*_protocol_chyba.txt").Single()));
+        Assert.Contains("TESTED", File.ReadAllText(Directory.GetFiles(Path.Combine(data, "stitky", "100003"), "*_TSC-01.txt").Single()));
+    }
+
+    [Fact]
+    public void Spectrogram_IsJudgedByTheServer_InTheStationsCulture()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ");
+        try
+        {
+            float[] quiet = Enumerable.Repeat(-80.5f, 400).ToArray(), loud = (float[])quiet.Clone();
+            loud[300] = -40f;
+            Assert.Contains("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", quiet), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
+            Assert.DoesNotContain("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", loud), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
+    }
+}

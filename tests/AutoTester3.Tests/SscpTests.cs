@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
+using AutoTester3;
+using ESG.Drivers.SSCP;
+using ESG.Drivers.SscpClient;
+using ESG.Drivers.SscpParser;
+using Xunit;
+
+// The PLC under test as the SSCP stations drive it: the stations' calls in their order, and their own
+// WaitForState helpers, which have no timeout (a state never reached would hang the station).
+public class SscpTests
+{
+    const byte plcAddr = 1;
+
+    // A fresh board at the stations' address, connected and logged in as the stations do.
+    static SharkTcpClient Connect()
+    {
+        PlcDevice.Devices["192.168.1.10:12346"] = new PlcDevice { Accounts = { ["admin"] = "rw" } };
+        var client = new SharkTcpClient(508, TimeSpan.FromSeconds(120), TimeSpan.FromSeconds(120));
+        client.Connect(new TcpConnectionParameters("192.168.1.10", 12346, false));
+        client.Login(plcAddr, "admin", "rw", "", 10);
+        return client;
+    }
+
+    // Calls the station's own WaitForState(client, plcAddr, states...) and fails instead of hanging.
+    static void WaitForState(Type station, SharkTcpClient client, params EvaluatorState[] states)
+    {
+        var form = FormatterServices.GetUninitializedObject(station);
+        GC.SuppressFinalize(form);
+        var wait = station.GetMethods().Single(m => m.Name == "WaitForState" && m.GetParameters().Length == 2 + states.Length);
+        var args = new object[] { client, plcAddr }.Concat(states.Cast<object>()).ToArray();
+        Assert.True(Task.Run(() => wait.Invoke(form, args)).Wait(5000), "WaitForState " + string.Join("/", states) + " hangs");
+    }
+
+    static void SendProject(SharkTcpClient client, byte[] image)
+    {
+        using (var stream = new MemoryStream(image))
+            Assert.True(client.SendData(plcAddr, stream, "/sys/sexm", (uint)stream.Length, DateTime.UtcNow));
+    }
+
+    [Fact]
+    public void LoadProject_LoginStopLoadAcceptStart_ReachesRunning()
+    {
+        var client = Connect();
+        Assert.Throws<UnauthorizedAccessException>(() => client.Login(plcAddr, "admin", "wrong", "", 10));
+        Assert.Throws<UnauthorizedAccessException>(() => client.StopPlcApplication(plcAddr));
+        client.Login(plcAddr, "admin", "rw", "", 10);
+
+        client.StopPlcApplication(plcAddr);
+        WaitForState(typeof(FormD1_PLCDPS), client, EvaluatorState.Stopped, EvaluatorState.Booting);
+        SendProject(client, new byte[] { 1, 2, 3 });
+        Assert.True(client.AcceptNewImage(plcAddr, false, true));
+        WaitForState(typeof(FormD1_PLCDPS), client, EvaluatorState.Stopped);
+        client.StartPlcApplication(plcAddr, RunMode.StartFromScratch, false, false);
+        WaitForState(typeof(FormD1_PLCDPS), client, EvaluatorState.Running);
+        client.CreateBootProject(plcAddr, 0);
+        Assert.Equal(new byte[] { 1, 2, 3 }, PlcDevice.Devices["192.168.1.10:12346"].BootImage);
+    }
+
+    // The stations name the same states differently; each must reach the one it waits for.
+    [Theory]
+    [InlineData(typeof(FormA13_DMINI), EvaluatorState.Halted, RunMode.Commissioning, EvaluatorState.Commissioning)]
+    [InlineData(typeof(FormE1_DMIDI), EvaluatorState.Config, RunMode.Commission, EvaluatorState.RunCommission)]
+    [InlineData(typeof(FormE3_HLxxx), EvaluatorState.Stopped, RunMode.Commissioning, EvaluatorState.RunInSimulation)]
+    [InlineData(typeof(FormD1_PLCDPSEXTRAM), EvaluatorState.PlcApplicationStopped, RunMode.Run, EvaluatorState.PlcApplicationRunning)]
+    [InlineData(typeof(FormE1_mark125), EvaluatorState.NotLoadedPausedFlowchartErrors, null, EvaluatorState.PlcRunning)]
+    public void StopAndStart_ReachTheStatesEachStationWaitsFor(Type station, EvaluatorState stopped, RunMode? mode, EvaluatorState running)
+    {
+        var client = Connect();
+        SendProject(client, new byte[] { 7 });
+        client.AcceptNewImage(plcAddr, false, true);
+        client.StopPlcApplication(plcAddr);
+        WaitForState(station, client, stopped);
+        if (mode == null)
+            client.StartPlcApplication(plcAddr);
+        else
+            client.StartPlcApplication(plcAddr, mode.Value, false, false);
+        WaitForState(station, client, running);
+    }
+
+    // The stop the stations make on a board with no project, and the unguarded starts: an error, never a hang.
+    [Fact]
+    public void NoImage_AcceptFailsAndStartThrows_FactoryResetErasesTheProject()
+    {
+        var client = Connect();
+        client.StopPlcApplication(plcAddr);
+        Assert.False(client.AcceptNewImage(plcAddr, false, true));
+        Assert.Throws<InvalidOperationException>(() => client.StartPlcApplication(plcAddr, RunMode.Normal, false, false));
+
+        SendProject(client, new byte[] { 1 });
+        client.AcceptNewImage(plcAddr, false, true);
+        client.StartPlcApplication(plcAddr, RunMode.Normal, false, false);
+        client.StopPlcApplication(plcAddr);
+        Assert.True(client.ResetToFactoryDefaults(plcAddr));
+        Assert.Throws<InvalidOperationException>(() => client.StartPlcApplication(plcAddr, RunMode.Normal, false, false));
+        Assert.False(client.AcceptNewImage(plcAddr, false, true));
+    }
+
+    [Fact]
+    public void SetMacAddress_DiscoveryOnEveryInterfaceFindsTheBoardWithIt()
+    {
+        var client = Connect();
+        string mac = "0A1B2C3D4E5F";
+        Assert.True(client.SetMacAddress(plcAddr, ulong.Parse(mac, NumberStyles.AllowHexSpecifier)));
+
+        var addresses = (List<IPAddress>)typeof(FormA13_DMINI).GetMethod("GetLocalAddresses", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        List<PlcBasicInfo> plcs = null;
+        foreach (var address in addresses)
+        {
+            var udpClient = new SharkUdpClient(1500, TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(1000));
+            udpClient.Connect(new UdpConnectionParameters("", 8010, address.ToString(), 0));
+            plcs = udpClient.GetDevices("admin", "rw", plcs, CancellationToken.None);
+            udpClient.Disconnect();
+        }
+        Assert.Contains(plcs, p => (p.EndPoint?.ToString() ?? "").Contains("192.168.1.10")
+                                   && p.SerialNumber.ToString("x").PadLeft(16, '0').Contains(mac.ToLower()));
+    }
+
+    // The stations set the clock and compare the read-back with the PC's UTC to the minute.
+    [Fact]
+    public void SetPlcUtcRtc_TheClockKeepsRunningFromTheTimeSet()
+    {
+        var client = Connect();
+        client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.AddHours(-3));
+        Thread.Sleep(1100);
+        Assert.InRange((DateTime.UtcNow.AddHours(-3) - client.GetPlcUtcRtc(plcAddr)).TotalSeconds, -0.5, 0.5);
+    }
+
+    // What sscpplc.txt gives the board: its password, and what its analogue inputs read (A13's calibration).
+    [Fact]
+    public void StateFile_SetsPasswordAndTheAnalogueInputsAsA13ReadsThem()
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllLines(path, new[] { "account;admin;PLC_PASSWORD", "ai;01;22;5003 # 5 V", "ai;02;9910" });
+        PlcDevice.Devices.Clear();
+        foreach (var device in PlcDevice.Load(path))
+            PlcDevice.Devices.Add(device.Key, device.Value);
+        File.Delete(path);
+
+        var client = new SharkTcpClient(508);
+        client.Connect(new TcpConnectionParameters("192.168.1.10", 12346));
+        Assert.Throws<UnauthorizedAccessException>(() => client.Login(plcAddr, "admin", "rw", "", 10));
+        client.Login(plcAddr, "admin", "PLC_PASSWORD", "", 10);
+        uint channel = ProtocolParser.GetStringFNV1Hash32("channel");
+        client.DriverCommand(plcAddr, channel, new byte[] { 1, 0x22, 0x22, 0x22, 0x22 }, out byte[] result, CancellationToken.None);
+        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x01 }, out result, CancellationToken.None);
+        Assert.Equal(5003, 256 * result[0] + result[1]);
+        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x02 }, out result, CancellationToken.None);
+        Assert.Equal(9910, 256 * result[0] + result[1]);
+        client.DriverCommand(plcAddr, channel, new byte[] { 1, 0x44, 0x44, 0x44, 0x44 }, out result, CancellationToken.None);
+        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x01 }, out result, CancellationToken.None);
+        Assert.Equal(0, 256 * result[0] + result[1]);
+    }
+}
