@@ -1447,13 +1447,13 @@ namespace AutoTester3
             if ((deviations < 20) && (MODBUS.readerror == false))
             {
                 Writelog("Test AI2 (800 Ohm)\tDev. pieces: " + deviations.ToString() + "\tDevi. range: " + deviationds + " Ohm" + "\t|OK|");
-                Writeprotocol("CAL", "Test AI1(800 Ohm)\tDev.pieces: " + deviations.ToString() + "\tDevi.range: " + deviationds + " Ohm", "OK");
+                Writeprotocol("CAL", "Test AI2(800 Ohm)\tDev.pieces: " + deviations.ToString() + "\tDevi.range: " + deviationds + " Ohm", "OK");
                 node.BackColor = Color.LightGreen;
             }
             else
             {
                 Writelog("Test AI2 (800 Ohm)\tDev. pieces: " + deviations.ToString() + "\tDevi. range: " + deviationds + " Ohm" + "\t|BAD|");
-                Writeprotocol("CAL", "Test AI1(800 Ohm)\tDev.pieces: " + deviations.ToString() + "\tDevi.range: " + deviationds + " Ohm", "BAD");
+                Writeprotocol("CAL", "Test AI2(800 Ohm)\tDev.pieces: " + deviations.ToString() + "\tDevi.range: " + deviationds + " Ohm", "BAD");
                 node.BackColor = Color.Red;
                 ShowError("Test AI2 (800 Ohm)\tDev. pieces: " + deviations.ToString() + "\tDevi. range: " + deviationds + " Ohm" + "\t|BAD|");
             }

@@ -69,6 +69,7 @@ namespace AutoTester3
 
                 BtInfo.Visible = false;
                 FWID = "";
+                FWNAME = "";
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 
                 foreach (TreeNode node in treeView1.Nodes)
@@ -2165,7 +2166,7 @@ namespace AutoTester3
         private void CreateLabel(string idvyrobku, TreeNode node)
         {
             //<-----ZAZNAMENÁNÍ PROGRAMOVÁNÍ NA SERVER------------------------------------------->
-            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + addressID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID),"").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + ADDRESSid + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID),"").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             if (datafromserver[0] == "OK;" + DPSmainserialnumber)
             {
                 Writeprotocol("STA", "The board was successfully programmed, tested and registered", "OK");
@@ -2175,7 +2176,7 @@ namespace AutoTester3
                 if (dialogResult == DialogResult.Yes)
                 {
                     string line1 = "Otestovano na: " + FormStart.kazetaNAME;
-                    string line2 = "PN: " + FormStart.moduleID + " ADR: " + DPSADDRESS;
+                    string line2 = "PN: " + FormStart.moduleID + " ADR: " + ADDRESSvalue;
                     string line3 = DPSname + "  SN: " + DPSmainserialnumber + " FW: " + FWNAME.Replace("L:\\WORK-Elektro\\ISO\\FW\\", "").Replace("VYROBA\\", "");
                     string line4 = FormStart.uzivatelJmeno;
                     string gs1 = DPSmainserialnumber;

@@ -607,6 +607,7 @@ namespace AutoTester3
                                     Writeprotocol("FW", "FW: " + FormStart.FW[fwIndex, 2].ToString(), "ERROR");
                                     node.BackColor = Color.Red;
                                     node.Checked = false;
+                                    ShowError("Nepodařilo se nahrát FW.");
                                 }
                             }
                             // The WEB branch uploads the whole folder over FTP; this form only

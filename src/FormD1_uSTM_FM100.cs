@@ -1094,7 +1094,8 @@ namespace AutoTester3
                 startInfo.UseShellExecute = false;
                 externalprocess.StartInfo = startInfo;
                 externalprocess.Start();
-                externalprocess.WaitForExit();
+                // Uptime ticks during the wait, as on Windows, where a wait on the UI thread pumps messages.
+                while (!externalprocess.WaitForExit(100)) Application.DoEvents();
 
                 externalprocessinfo = externalprocess.ExitCode.ToString();
                 Writelog("Exitcode: " + externalprocessinfo);

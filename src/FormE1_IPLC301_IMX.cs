@@ -123,6 +123,7 @@ namespace AutoTester3
         {
 
             treeView1.SelectedNode = null;
+            error = false;
 
             foreach (TreeNode node in treeView1.Nodes)
             {
@@ -150,7 +151,6 @@ namespace AutoTester3
                     ShowError("DPS " + DPSledserialnumber + " není vhodná pro tento výrobek!");
                 }
 
-                error = false;
 
                 string zprava = "Připojte periferie, síť a napájení";
                 string hlaska = "Připojte periferie, síť a napájení!";

@@ -135,6 +135,7 @@ namespace AutoTester3
         private bool Test()
         {
             treeView1.SelectedNode = null;
+            error = false;
             string message;
             string title;
             MessageBoxButtons buttons;
@@ -175,7 +176,6 @@ namespace AutoTester3
                     ShowError("DPS " + DPSledserialnumber + " není vhodná pro tento výrobek!");
                 }
 
-                error = false;
                 message = "Připojte periferie, síť a zdroj Rigol DP832A na výstup 1!";
                 title = "Připojte periferie, síť a napájení!";
                 buttons = MessageBoxButtons.OK;

@@ -460,8 +460,8 @@ namespace AutoTester3
                 instekGPT.SetParameters("0.1", "ACW", datafromserver[0], "10", "1", "50");
 
                 // The loop repeats only while the tester reports the interlock open and the
-                // operator picks Retry; Cancel leaves with no protocol entry and no error, and any
-                // other outcome ends it after one pass.
+                // operator picks Retry; Cancel fails the board untested, and any other outcome
+                // ends it after one pass.
                 while (true)
                 {
                     if (!instekGPT.StartTest(ref InstekGPTResult))
@@ -471,6 +471,7 @@ namespace AutoTester3
                         {
                             if (MessageBox.Show("Tester je otevřený!", "POZOR", MessageBoxButtons.RetryCancel) != DialogResult.Retry)
                             {
+                                ShowError(InstekGPTResult);
                                 break;
                             }
                         }

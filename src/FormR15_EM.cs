@@ -69,6 +69,12 @@ namespace AutoTester3
             {
                 treeView1.SelectedNode = null;
                 error = false;
+                // Every step unchecks its node, so each board starts with all steps checked again.
+                foreach (TreeNode node in treeView1.Nodes)
+                {
+                    node.Checked = true;
+                    node.BackColor = Color.LightGray;
+                }
                 FormStart.qrcode = null;
                 using (FormQRCode fqr = new FormQRCode("Vlož DPS a načti QR"))
                 {

@@ -4,6 +4,8 @@
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 export STUBS="$ROOT/stubs"
+# Windows' commands the stations run (cmd.exe ...) come from their stand-ins
+export PATH="$STUBS/WindowsTools:$PATH"
 dotnet build "$ROOT/AutoTester3.csproj" -nologo -v q
 # RUN: the program's working folder, the build output unless RUN names another (a copy of it is made there)
 export RUN="${RUN:-$ROOT/bin/Debug/net48}"
@@ -18,5 +20,5 @@ done
 : > "$RUN/standins.pids"
 trap 'kill $(cat "$RUN/standins.pids") 2>/dev/null || true' EXIT
 for up in "$STUBS"/*/up.sh; do bash "$up"; done
-run() { LD_PRELOAD="$RUN/ioctlshim.so" mono "$RUN/AutoTester3.exe"; }
-if [ -n "${DISPLAY:-}" ]; then run; else export -f run; xvfb-run -a bash -c run; fi
+X=""; [ -n "${DISPLAY:-}" ] || X="xvfb-run -a"
+LD_PRELOAD="$RUN/ioctlshim.so" $X mono "$RUN/AutoTester3.exe"

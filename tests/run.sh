@@ -4,5 +4,6 @@
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 SHIM="${TMPDIR:-/tmp}/at3-ioctlshim.so"
+export PATH="$ROOT/stubs/WindowsTools:$PATH"
 gcc -shared -fPIC -o "$SHIM" "$ROOT/stubs/shim/ioctlshim.c" -ldl
 LD_PRELOAD="$SHIM" xvfb-run -a dotnet test "$ROOT/tests/AutoTester3.Tests" "$@"

@@ -6,8 +6,8 @@ with snconfig.cgi, SSH with SCP into /var/SoftPLCProjects). FTP and SSH rest on 
 paramiko; the shell and the web pages answer from the state this stand-in keeps in its folder:
   board.txt   accounts ("ftp|telnet|ssh;user;password", password * = any), mac, sn, rtc (seconds the
               board's RTC runs ahead of this machine), and what the test programs see: nvram1, nvram2,
-              eth2, rs485 (ok or bad) and the inputs (DI5 0|1); edit it to press a button or break a part
-  ftp/        the drives A: and B:      www/   the web pages      root/   the Linux file system (SCP)
+              eth2, rs485 (ok or bad) and the input DI5 (0 or 1); edit it to press the button or break a part
+  ftp/        the drives A: and B: (SD card)      www/   the web pages      root/   the Linux file system (SCP)
 Usage: board.py FOLDER ADDRESS...   (it serves each address on ports 21, 22, 23 and 80)
 """
 import datetime, os, re, shlex, socket, socketserver, sys, threading, time
@@ -128,7 +128,7 @@ class Shell(socketserver.StreamRequestHandler):
         name, arg = word[0].lower(), word[1] if len(word) > 1 else ''
         t = self.now(self.clock)
         if name in ('date', 'time') and arg == 'setRTC':
-            store('rtc', self.clock)
+            store('rtc', int(self.clock))
             return 'RTC set\n'
         if name == 'date' and arg:
             d, m, y = (int(x) for x in arg.split('.'))
@@ -201,6 +201,12 @@ class Web(http.server.SimpleHTTPRequestHandler):
         self.send_header('Content-Length', str(len(body)))
         self.end_headers()
         self.wfile.write(body.encode())
+
+
+class WebServer(http.server.ThreadingHTTPServer):
+    def server_bind(self):                        # without HTTPServer's name lookup of the address
+        socketserver.TCPServer.server_bind(self)
+        self.server_name, self.server_port = self.server_address[:2]
 
 
 # ---- SSH: SCP into the board's file system under root/ ----
@@ -278,7 +284,10 @@ def ssh_serve(address, key):
 
 
 def main():
-    for sub in ('ftp/A:', 'ftp/B:', 'www', 'root/var/SoftPLCProjects'):
+    if not os.path.isdir(os.path.join(FOLDER, 'ftp')):     # a new board, with the test card in its SD slot (B:)
+        os.makedirs(os.path.join(FOLDER, 'ftp/B:'))
+        open(os.path.join(FOLDER, 'ftp/B:/test_SD_card.txt'), 'w').close()
+    for sub in ('ftp/A:', 'www', 'root/var/SoftPLCProjects'):
         os.makedirs(os.path.join(FOLDER, sub), exist_ok=True)
     keyfile = os.path.join(FOLDER, 'ssh_host_rsa_key')
     if not os.path.exists(keyfile):
@@ -289,12 +298,11 @@ def main():
     FTPHandler.banner = 'IPC@CHIP FTP server ready.'
     socketserver.ThreadingTCPServer.allow_reuse_address = True
     socketserver.ThreadingTCPServer.daemon_threads = True
-    http.server.ThreadingHTTPServer.allow_reuse_address = True
     ftp = None
     for address in dict.fromkeys(sys.argv[2:]):
         ftp = FTPServer((address, 21), FTPHandler)
         for srv in (socketserver.ThreadingTCPServer((address, 23), Shell),
-                    http.server.ThreadingHTTPServer((address, 80), Web)):
+                    WebServer((address, 80), Web)):
             threading.Thread(target=srv.serve_forever, daemon=True).start()
         ssh_serve(address, key)
     print('ready', flush=True)

@@ -4,7 +4,11 @@
  * A Modbus RTU slave on the far end of each serial link (COMx.dev) and a Modbus TCP slave on loopback;
  * every port and unit keeps its own holding registers: writes are stored, reads answer the stored values.
  * What the fixture measures or senses (board present, analogue readings) is set from the state file,
- * read again whenever it changes: "<port> <unit> <register>=<value>" lines (see fixture.txt).
+ * read again whenever it changes: "<port> <unit> <register>=<value>" lines, a line may hold only while registers
+ * have given bits ("... if <port> <unit> <register>&<mask>=<bits>", see fixture.txt); a board that polls the bus
+ * as a Modbus master is "<port> poll <unit> <register>" (with such conditions: while they hold).
+ * A board under test whose Modbus address the station sets is "<port> <unit> address=<register>": it answers at the
+ * address in that register's low byte (0: at its unit number), before a fixture module of that number.
  * Usage: mono Fixture.exe <state file> <TCP port> <COMx.dev>...
  */
 using System;
@@ -29,6 +33,7 @@ namespace Fixture
                 sp.Open();
                 string port = Path.GetFileName(args[i]).Replace(".dev", "");
                 new Thread(() => ServeSerial(sp, port)) { IsBackground = true }.Start();
+                new Thread(() => Poll(sp, port)) { IsBackground = true }.Start();
             }
             TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[1]));
             listener.Start();
@@ -61,8 +66,79 @@ namespace Fixture
             return r;
         }
 
+        // Lines "<port> <unit> <register>=<value> if <port> <unit> <register>&<mask>=<bits> ...": while every
+        // condition holds (the register's bits under the mask are the given bits), a read of the register answers
+        // the value, as what the board measures follows what the fixture or the station has switched.
+        static readonly List<string[]> rules = new List<string[]>();
+
+        static ushort Num(string text) => text.StartsWith("0x") ? Convert.ToUInt16(text.Substring(2), 16) : ushort.Parse(text);
+
+        static bool Holds(string[] rule, int from = 4)
+        {
+            for (int i = from; i + 2 < rule.Length; i += 3)
+            {
+                string[] c = rule[i + 2].Split('&', '=');
+                if ((Unit(rule[i], int.Parse(rule[i + 1]))[int.Parse(c[0]) - Base(rule[i])] & Num(c[1])) != Num(c[2]))
+                    return false;
+            }
+            return true;
+        }
+
+        // Lines "<port> poll <unit> <register>": the board under test is a Modbus master on that serial bus and asks
+        // the unit for one register (hex, as sent) about once a second, for the station to answer; with "if ..."
+        // conditions as above, only while they hold (the fixture has switched the board onto the bus).
+        static readonly List<string[]> polls = new List<string[]>();
+
+        // Boards whose Modbus address lies in a register ("<port> <unit>" -> register index): the unit that answers
+        // a request for an address on a port.
+        static readonly Dictionary<string, int> boards = new Dictionary<string, int>();
+
+        static int Addressed(string port, int address)
+        {
+            lock (registers)
+                foreach (var b in boards)
+                {
+                    string[] pu = b.Key.Split(' ');
+                    if (pu[0] != port)
+                        continue;
+                    int unit = int.Parse(pu[1]), own = Unit(port, unit)[b.Value] & 0xFF;
+                    if ((own == 0 ? unit : own) == address)
+                        return unit;
+                    if (unit == address)
+                        return -1;
+                }
+            return address;
+        }
+
+        static void Poll(SerialPort sp, string port)
+        {
+            while (true)
+            {
+                Thread.Sleep(1000);
+                List<byte[]> requests = new List<byte[]>();
+                lock (registers)
+                    foreach (string[] p in polls)
+                        if (p[0] == port && Holds(p, 5))
+                            requests.Add(new byte[] { byte.Parse(p[2]), 3, 0, Convert.ToByte(p[3], 16), 0, 1, 0, 0 });
+                foreach (byte[] request in requests)
+                {
+                    ushort crc = Crc(request, 6);
+                    request[6] = (byte)crc;
+                    request[7] = (byte)(crc >> 8);
+                    lock (sp)
+                        sp.Write(request, 0, request.Length);
+                }
+            }
+        }
+
         static void Load(string file)
         {
+            lock (registers)
+            {
+                rules.Clear();
+                polls.Clear();
+                boards.Clear();
+            }
             foreach (string raw in File.ReadAllLines(file))
             {
                 string line = raw.Split('#')[0].Trim();
@@ -71,7 +147,33 @@ namespace Fixture
                 try
                 {
                     string[] part = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (part[1] == "poll")
+                    {
+                        Convert.ToByte(part[3], 16);
+                        lock (registers)
+                        {
+                            Holds(part, 5);
+                            polls.Add(part);
+                        }
+                        continue;
+                    }
+                    if (part.Length > 3 && part[3] == "if")
+                    {
+                        lock (registers)
+                        {
+                            Holds(part);
+                            Num(part[2].Split('=')[1]);
+                            rules.Add(part);
+                        }
+                        continue;
+                    }
                     string[] rv = part[2].Split('=');
+                    if (rv[0] == "address")
+                    {
+                        lock (registers)
+                            boards[part[0] + " " + int.Parse(part[1])] = int.Parse(rv[1]) - Base(part[0]);
+                        continue;
+                    }
                     int register = int.Parse(rv[0]) - Base(part[0]);
                     ushort value = rv[1].StartsWith("0x") ? Convert.ToUInt16(rv[1].Substring(2), 16) : ushort.Parse(rv[1]);
                     lock (registers)
@@ -103,6 +205,9 @@ namespace Fixture
                 }
                 if (function == 3)
                 {
+                    foreach (string[] rule in rules)
+                        if (rule[0] == port && int.Parse(rule[1]) == unit && Holds(rule))
+                            r[int.Parse(rule[2].Split('=')[0]) - Base(port)] = Num(rule[2].Split('=')[1]);
                     byte[] reply = new byte[2 + 2 * count];
                     reply[0] = 3;
                     reply[1] = (byte)(2 * count);
@@ -151,16 +256,18 @@ namespace Fixture
                     continue;
                 byte[] request = frame.GetRange(0, length).ToArray();
                 frame.RemoveRange(0, length);
-                if (Crc(request, length - 2) != (request[length - 2] | request[length - 1] << 8) || request[0] < 1 || request[0] > 3)
+                int unit = Addressed(port, request[0]);
+                if (Crc(request, length - 2) != (request[length - 2] | request[length - 1] << 8) || unit < 1 || unit > 3)
                     continue;
-                byte[] pdu = Answer(port, request[0], request, 1);
+                byte[] pdu = Answer(port, (byte)unit, request, 1);
                 byte[] reply = new byte[pdu.Length + 3];
                 reply[0] = request[0];
                 pdu.CopyTo(reply, 1);
                 ushort crc = Crc(reply, reply.Length - 2);
                 reply[reply.Length - 2] = (byte)crc;
                 reply[reply.Length - 1] = (byte)(crc >> 8);
-                sp.Write(reply, 0, reply.Length);
+                lock (sp)
+                    sp.Write(reply, 0, reply.Length);
             }
         }
 

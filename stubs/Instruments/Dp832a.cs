@@ -2,7 +2,8 @@
  * Stands in for the RIGOL DP832A three-channel power supply (SCPI, the same on LAN and on its serial link): it
  * keeps each channel's set voltage, current limit and output state and measures from them and the load the
  * board puts on each channel. The load is set in dp832a.txt in the working folder, read at each measurement:
- * "CH1;240" = 240 ohm on channel 1; a channel without a line has nothing connected. A load that would draw more
+ * "CH1;240" = 240 ohm on channel 1, "CH1;0.65W" = a board drawing 0.65 W at any voltage; a channel without a line
+ * has nothing connected. A load that would draw more
  * than the current limit puts the channel into constant current, with the voltage dropping to limit x load.
  */
 using System.Text.RegularExpressions;
@@ -73,7 +74,9 @@ namespace Instruments
             if (!on[ch])
                 return 0;
             string[] load = Program.State(StateFile, "CH" + ch);
-            double ohms = load == null ? double.PositiveInfinity : Program.Num(load[0]);
+            double ohms = load == null ? double.PositiveInfinity : Program.Num(load[0].TrimEnd('W'));
+            if (load != null && load[0].EndsWith("W")) // a board that draws that power at any voltage (switching regulator)
+                ohms = volt[ch] > 0 ? volt[ch] * volt[ch] / ohms : double.PositiveInfinity;
             amps = volt[ch] / ohms;
             if (amps <= curr[ch])
                 return volt[ch];

@@ -1,8 +1,11 @@
 /*
  * Stands in for DIAMETRAL_ac250.DiametralAC250, the driver of the Diametral AC250 programmable AC source on a
  * serial port, which can't be had here: a plain source that keeps its connection, output and voltage and
- * answers from them; nothing goes out on the port.
+ * answers from them; nothing goes out on the port. What it feeds the board is shown in diametralac250.txt in the
+ * working folder ("output;on|off", "voltage;<V>"), where the board's stand-ins see their power.
  */
+using System.IO;
+
 namespace DIAMETRAL_ac250
 {
     public class DiametralAC250
@@ -28,12 +31,19 @@ namespace DIAMETRAL_ac250
             return safe;
         }
 
-        public void SetOut(bool on) => output = connected && on;
+        public void SetOut(bool on)
+        {
+            output = connected && on;
+            Show();
+        }
 
         public void SetVoltage(int volts)
         {
             if (connected)
                 voltage = volts;
+            Show();
         }
+
+        private void Show() => File.WriteAllText("diametralac250.txt", "output;" + (output ? "on" : "off") + "\nvoltage;" + voltage + "\n");
     }
 }

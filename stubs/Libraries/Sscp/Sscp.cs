@@ -228,6 +228,8 @@ namespace ESG.Drivers.SscpClient
 
         public void Logout(byte plcAddr)
         {
+            if (device == null)           // no session to end (FormE1_IEI001 logs out before its first connect)
+                return;
             Plc(plcAddr);
             loggedIn = false;
         }

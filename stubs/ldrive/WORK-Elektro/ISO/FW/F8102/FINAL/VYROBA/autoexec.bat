@@ -1,0 +1,1 @@
+REM iPLC final set: application runtime

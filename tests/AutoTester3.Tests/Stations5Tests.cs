@@ -1,0 +1,170 @@
+/*
+ * Group 5's stations (E3 HLxxx, F1 HIPOT, F2/F3 IO316A, R12 WSL, R13 WWIN, R15 EM, R18 BBS, R19 SC145): the steps
+ * that rest on the board's serial stand-ins (stubs/BoardSerial: the radio boards' UCA firmware, the U-Boot console),
+ * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
+ * tester), on the fixture's polling board and on the mended Cancel of the hipot test. The stand-ins run with their
+ * up.sh in a temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ */
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using AutoTester3;
+using scpioverlan;
+using Xunit;
+
+public sealed class Group5StandIns : IDisposable
+{
+    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g5-" + Guid.NewGuid().ToString("N"));
+    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
+    public readonly int ServerPort = StandIns.FreePort();
+    readonly Process server;
+
+    public Group5StandIns()
+    {
+        string root = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
+            root = Path.GetDirectoryName(root);
+        Directory.CreateDirectory(Run);
+        // A radio board on the test UART fed from CH1, and a processor board's console on COM11, also fed from CH1.
+        File.WriteAllText(Path.Combine(Run, "boardserial.txt"), string.Join("\n", "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
+            "uca.power;CH1", "uca.load;CH1=10000", "uca.load.lowpower;CH1=50000", "port;COM11;uboot", "uboot.COM11.power;CH1",
+            "uboot.COM11.flash;uboot", "uboot.COM11.network;up", "uboot.COM11.dhcp;192.168.1.57", "uboot.COM11.kernel;ok") + "\n");
+        foreach (string part in new[] { "Instruments/up.sh 5555 " + StandIns.FreePort(), "BoardSerial/up.sh" })
+        {
+            var up = new ProcessStartInfo("bash", Path.Combine(root, "stubs", part)) { UseShellExecute = false, WorkingDirectory = Run };
+            up.EnvironmentVariables["STUBS"] = Path.Combine(root, "stubs");
+            up.EnvironmentVariables["RUN"] = Run;
+            using (Process p = Process.Start(up))
+            {
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new Exception("stubs/" + part + " failed (is 127.0.0.1:5555 taken?)");
+            }
+        }
+        server = StandIns.Start("ProductionServer.exe", $"{ServerPort} \"{data}\"", ServerPort);
+    }
+
+    public void State(string file, string lines) => File.WriteAllText(Path.Combine(Run, file), lines + "\n");
+
+    public void Dispose()
+    {
+        server.Kill();
+        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
+            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
+        Directory.Delete(Run, true);
+        Directory.Delete(data, true);
+    }
+}
+
+[Collection("FormStart")]
+public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<FixtureStandIn>
+{
+    readonly Group5StandIns standins;
+    readonly FixtureStandIn fixture;
+
+    public Stations5Tests(Group5StandIns standins, FixtureStandIn fixture)
+    {
+        this.standins = standins;
+        this.fixture = fixture;
+        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{standins.ServerPort}/", "RigolDP832AIP", "127.0.0.1",
+            "STLinkport", Path.Combine(standins.Run, "COM10"), "ConsoleCOM", Path.Combine(standins.Run, "COM11"),
+            "InstekGPTPort", Path.Combine(standins.Run, "COM32"), "InstekGPTBaudrate", "9600");
+    }
+
+    static object Call(object target, string method, params object[] args) =>
+        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+
+    static object Field(object target, string name) =>
+        target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+    [Fact]
+    public void E3_HLxxx_AnswersTheDisplaysPollOnSlaveCOMAndTellsItsWiring()
+    {
+        using (var station = new FormE3_HLxxx())
+        {
+            foreach (var (register, code) in new[] { ("0A", 1), ("0B", 2) })
+            {
+                fixture.SetState("COM4 poll 1 " + register);
+                Assert.Equal(code, (int)Call(station, "testcom", 1, Path.Combine(fixture.Run, "COM4")));
+            }
+        }
+        fixture.SetState("");
+    }
+
+    [Fact]
+    public void F1_HIPOT_CancelAtAnOpenTesterFailsTheBoard()
+    {
+        standins.State("gpt9803.txt", "impedance;10\ninterlock;open");
+        FormStart.moduleID = "5110";
+        using (var station = new FormF1_HIPOT())
+        using (var operator_ = new System.Windows.Forms.Timer { Interval = 200 })
+        {
+            // The operator cancels "Tester je otevřený!" and closes the error label question.
+            operator_.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                {
+                    Button cancel = dialog.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
+                    if (cancel != null) cancel.PerformClick(); else dialog.Close();
+                }
+            };
+            operator_.Start();
+            Call(station, "OpenCommunicationInstekGPT");
+            Call(station, "TestHipot", new TreeNode());
+            Assert.True((bool)Field(station, "error"));
+        }
+        standins.State("gpt9803.txt", "impedance;10");
+    }
+
+    [Fact]
+    public void F3_IO316A_OneWireStepReadsTheBoardsAnswer()
+    {
+        using (var station = new FormF3_IO316A())
+        {
+            var node = new TreeNode();
+            Call(station, "TestOneWire", node);
+            ((SerialPort)Field(station, "STLinkport")).Close();
+            Assert.Equal(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
+    public void R12_WSL_LowPowerStepSeesTheRestartedBoardDrawLessAfterP1()
+    {
+        using (var station = new FormR12_WSL())
+        {
+            Call(station, "StartTestRigol");
+            var rigol = (LANSCPI)Field(station, "RIGOLDP832A");
+            rigol.writeLine(":OUTP CH1,ON"); // the board starts in normal mode
+            Thread.Sleep(500);
+            bool passed = (bool)Call(station, "LowPowerMode", new TreeNode());
+            rigol.writeLine(":OUTP CH1,OFF");
+            ((SerialPort)Field(station, "STLinkport")).Close();
+            Assert.True(passed, ((TextBox)Field(station, "TbLog")).Text);
+        }
+    }
+
+    [Fact]
+    public void R15_EM_EthernetStepStopsTheBootAndGetsAnAddress()
+    {
+        using (var station = new FormR15_EM())
+        {
+            var node = new TreeNode();
+            FormR15_EM.results = 1;
+            Call(station, "StartTestRigol");
+            var rigol = (LANSCPI)Field(station, "RIGOLDP832A");
+            rigol.writeLine(":INST CH1");
+            rigol.writeLine(":VOLT 24"); // as the power step leaves it
+            Call(station, "Spustkonzoli");
+            Call(station, "TestETH", node);
+            FormR15_EM.KonzolePort.Close();
+            Assert.Equal(Color.LightGreen, node.BackColor);
+        }
+    }
+}
