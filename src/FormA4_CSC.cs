@@ -39,7 +39,7 @@ namespace AutoTester3
         String DPSID;
         String uploadedFWfile;
         String addressID = "0";
-        Boolean printlabel;
+        Boolean printlabel = true;
         String[] datafromserver;
         String[] rozdelenaradka;
         string uploadedFW;

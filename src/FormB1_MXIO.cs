@@ -685,8 +685,8 @@ namespace AutoTester3
         }
         private void Calibration5000OhmAI9(TreeNode node)
         {
-            ModbusMaskWriteFunction(1, 8, 65535, 0x5555);
             ModbusMaskWriteFunction(1, 9, 65535, 0x5555);
+            ModbusMaskWriteFunction(1, 10, 65535, 0x5555);
 
             TbLog.AppendText(DateTime.Now.ToString() + ": MXIO AI9-AI16 range 0-5000 Ohm \r\n");
             ModbusMaskWriteFunction(2, 25, 0xFFF, 0x049);

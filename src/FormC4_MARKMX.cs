@@ -57,6 +57,7 @@ namespace AutoTester3
 			{
 				BtInfo.Visible = false;
 				FWID = "";
+				FWNAME = "";
 				SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 				foreach ( TreeNode n in this.treeView1.Nodes)
 				{

@@ -246,6 +246,7 @@ namespace AutoTester3
                 FormQRCode qrf = new FormQRCode("Načti DPS");
                 qrf.ShowDialog();
                 DPSmainserialnumber = FormStart.qrcode;
+                error = false;
                 // Rejects an empty or null code, the all-zero code, and any code shorter than 5
                 // characters. The null test comes before Length, so a null reply never reaches the
                 // length check. For example, "1234" has length 4 and goes to ShowError.
@@ -257,7 +258,6 @@ namespace AutoTester3
                 TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber + "\r\n");
 
                 treeView1.SelectedNode = null;
-                error = false;
                 FormWhatDoNext frm = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena", "Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 frm.ShowDialog();
                 // Choice 4 of the insert prompt clears FormStart.work and closes the form.

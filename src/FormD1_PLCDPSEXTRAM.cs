@@ -231,6 +231,9 @@ namespace AutoTester3
                 FormQRCode cislo = new FormQRCode("Načti DPS");
                 cislo.ShowDialog(); //vlozí barcode dps do promene DPSserialnumber
                 DPSmainserialnumber = FormStart.qrcode;
+                // Reset for this board. From here on, the first ShowError call decides the board's
+                // result.
+                error = false;
                 // The null test comes before Length, so a null serial does not throw
                 // NullReferenceException. The check only reports through ShowError, and the pass
                 // continues.
@@ -240,9 +243,6 @@ namespace AutoTester3
                 }
                 TbProtokol.AppendText(System.DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber + "\r\n");
                 treeView1.SelectedNode = null;
-                // Reset for this board. From here on, the first ShowError call decides the board's
-                // result.
-                error = false;
                 FormWhatDoNext vlozitdps = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena", "Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 vlozitdps.ShowDialog(); //zastavi zpracovaní dokud se nepotvrdi vloženi dps
 

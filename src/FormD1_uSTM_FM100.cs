@@ -326,6 +326,7 @@ namespace AutoTester3
                 frmqrcode.ShowDialog();
 
                 DPSmainserialnumber = FormStart.qrcode;
+                error = false; //nastavení chybové hlášky na false = žádné chyby
                 // A missing, all-zero or shorter-than-five code is reported but does not end the
                 // pass. ShowError unchecks every step, so the steps below are skipped while
                 // FinalniNastaveni and EndTest still run.
@@ -339,7 +340,6 @@ namespace AutoTester3
 
                 treeView1.SelectedNode = null;
 
-                error = false; //nastavení chybové hlášky na false = žádné chyby
 
                 // Node indices follow the order built in InitializeComponent: 0 test firmware, 1
                 // test project, 2 peripherals, 3 final firmware, 4 MAC, 5 serial number, 6 label.

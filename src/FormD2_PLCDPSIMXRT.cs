@@ -197,15 +197,15 @@ namespace AutoTester3
                 FormQRCode frm2 = new FormQRCode("Načti DPS");
                 frm2.ShowDialog();
                 DPSmainserialnumber = FormStart.qrcode;
+                // Resets the failure flag so this pass's ShowError and EndTest start from a clean
+                // state.
+                error = false;
                 // Rejects an empty or null scan, the all-zero serial and anything shorter than
                 // five characters. The null check comes before Length, so the || chain never
                 // dereferences null.
                 if ((DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") || (DPSmainserialnumber.Length < 5)) ShowError("Načtena DPS s číslem " + DPSmainserialnumber);
                 TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber + "\r\n");
                 treeView1.SelectedNode = null;
-                // Resets the failure flag so this pass's ShowError and EndTest start from a clean
-                // state.
-                error = false;
                 FormWhatDoNext frmWDN = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena", "Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 frmWDN.ShowDialog();
                 // Only answer 4 (close) does anything here; other answers fall through to the test

@@ -199,6 +199,7 @@ namespace AutoTester3
         private Boolean Test()
         {
             treeView1.SelectedNode = null;
+            error = false;
 
 
             foreach (TreeNode node in this.treeView1.Nodes)
@@ -247,7 +248,6 @@ namespace AutoTester3
             #endregion
 
 
-            error = false;
 
             string dotaz;
             string nadpis;

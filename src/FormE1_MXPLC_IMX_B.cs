@@ -132,6 +132,7 @@ namespace AutoTester3
 		private bool Test()
 		{
 			this.treeView1.SelectedNode = null;
+			error = false;
 			foreach (TreeNode treeNode in this.treeView1.Nodes)
 			{
 				treeNode.Checked = true;
@@ -159,7 +160,6 @@ namespace AutoTester3
 				{
 					ShowError("DPS " + DPSledserialnumber + " není vhodná pro tento výrobek!");
 				}
-				error = false;
 				MessageBox.Show("Připojte periferie, síť a napájení", "Připojte periferie, síť a napájení!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				if (treeView1.Nodes[0].Checked)
 				{

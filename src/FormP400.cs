@@ -57,6 +57,7 @@ namespace AutoTester3
         public FormP400()
         {
             InitializeComponent();
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 
         /// <summary>

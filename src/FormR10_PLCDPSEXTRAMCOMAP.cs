@@ -262,6 +262,7 @@ namespace AutoTester3
                 FormQRCode qrform = new FormQRCode("Načti DPS");
                 qrform.ShowDialog();
                 DPSmainserialnumber = FormStart.qrcode;
+                error = false;
                 // Rejects null or empty codes, all-zero codes and anything shorter than five
                 // characters, such as "1234".
                 if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000" || DPSmainserialnumber.Length < 5)
@@ -269,7 +270,6 @@ namespace AutoTester3
                     ShowError("Načtena DPS s číslem " + DPSmainserialnumber);
                 }
                 TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber + "\r\n");
-                error = false;
 
                 FormWhatDoNext clonform = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena", "Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 clonform.ShowDialog();

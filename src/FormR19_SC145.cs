@@ -216,7 +216,7 @@ namespace AutoTester3
 
                 DPSmainserialnumber = FormStart.qrcode;
 
-                Writeprotocol("AUT", "Set mainboard serial code: " + DPSmainserialnumber.PadLeft(6, '0'),
+                Writeprotocol("AUT", "Set mainboard serial code: " + (DPSmainserialnumber ?? "").PadLeft(6, '0'),
                 "OK");
                 if (string.IsNullOrEmpty(DPSmainserialnumber) || DPSmainserialnumber == "000000")
                 {

@@ -7,10 +7,11 @@ export STUBS="$ROOT/stubs"
 # Windows' commands the stations run (cmd.exe ...) come from their stand-ins
 export PATH="$STUBS/WindowsTools:$PATH"
 dotnet build "$ROOT/AutoTester3.csproj" -nologo -v q
-# RUN: the program's working folder, the build output unless RUN names another (a copy of it is made there)
-export RUN="${RUN:-$ROOT/bin/Debug/net48}"
+# RUN: the program's working folder (run/ unless RUN names another); the build output is copied there, and the
+# stand-ins' state files stay there from one start to the next
+export RUN="${RUN:-$ROOT/run}"
 mkdir -p "$RUN"
-[ "$RUN" -ef "$ROOT/bin/Debug/net48" ] || cp -a "$ROOT/bin/Debug/net48/." "$RUN/"
+cp -a "$ROOT/bin/Debug/net48/." "$RUN/"
 cd "$RUN"
 gcc -shared -fPIC -o "$RUN/ioctlshim.so" "$STUBS/shim/ioctlshim.c" -ldl
 # the network drive L: of the stations' paths: each file and folder of stubs/ldrive under its Windows name

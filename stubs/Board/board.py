@@ -6,7 +6,8 @@ with snconfig.cgi, SSH with SCP into /var/SoftPLCProjects). FTP and SSH rest on 
 paramiko; the shell and the web pages answer from the state this stand-in keeps in its folder:
   board.txt   accounts ("ftp|telnet|ssh;user;password", password * = any), mac, sn, rtc (seconds the
               board's RTC runs ahead of this machine), and what the test programs see: nvram1, nvram2,
-              eth2, rs485 (ok or bad) and the input DI5 (0 or 1); edit it to press the button or break a part
+              eth2, rs485 (ok or bad) and the input DI5 (0 or 1); edit it to press the button or break a part;
+              ftp.nlst;drive for the i.MX runtime boards, whose FTP name lists carry the drive ("A:/name")
   ftp/        the drives A: and B: (SD card)      www/   the web pages      root/   the Linux file system (SCP)
 Usage: board.py FOLDER ADDRESS...   (it serves each address on ports 21, 22, 23 and 80)
 """
@@ -72,6 +73,21 @@ class Drives(AbstractedFS):
     """The board's DOS paths: "A:name" is the file name on drive A:."""
     def ftpnorm(self, ftppath):
         return super().ftpnorm(re.sub(r'(^|/)([A-Za-z]:)(?=[^/])', r'\1\2/', ftppath))
+
+
+class Ftp(FTPHandler):
+    def ftp_NLST(self, path):
+        """A board with "ftp.nlst;drive" in its state (the i.MX runtime) names each file of a drive's list with its
+        drive ("A:/name"); the Beck boards give the bare names."""
+        drive = re.search(r'([A-Za-z]:)/?$', path)
+        if value('ftp.nlst') != 'drive' or not drive:
+            return super().ftp_NLST(path)
+        listdir = self.fs.listdir
+        self.fs.listdir = lambda p: [drive.group(1) + '/' + n for n in listdir(p)]
+        try:
+            return super().ftp_NLST(path)
+        finally:
+            del self.fs.listdir
 
 
 # ---- Telnet: the board's command shell ----
@@ -300,7 +316,7 @@ def main():
     socketserver.ThreadingTCPServer.daemon_threads = True
     ftp = None
     for address in dict.fromkeys(sys.argv[2:]):
-        ftp = FTPServer((address, 21), FTPHandler)
+        ftp = FTPServer((address, 21), Ftp)
         for srv in (socketserver.ThreadingTCPServer((address, 23), Shell),
                     WebServer((address, 80), Web)):
             threading.Thread(target=srv.serve_forever, daemon=True).start()

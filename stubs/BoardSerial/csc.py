@@ -10,13 +10,28 @@ Stands in for the CSC board's service console on its serial line, which the fixt
   b=1                 the buttons held pressed (v: bit 0x10 TL6, 0x08 TL2)
 State (boardserial.txt): csc.t0;<tenths>, csc.t1;<tenths>   what the sensors read before calibration;
 csc.o0, csc.o1 the offsets the board keeps (it stores them itself); csc.short;<e>, csc.connect;<e>;
-csc.buttons;<hex>   the buttons the fixture's plungers hold (the operator or the fixture sets it);
-csc.silent;1   the board does not answer (a dead board).
+csc.inputs;<port> <unit> <register>   the fixture register whose bits drive the plungers on the buttons (its
+writes come from fixture.log), csc.TL6;<bit>, csc.TL2;<bit>   the plunger bit of each button;
+csc.buttons;<hex>   buttons the operator holds; csc.silent;1   the board does not answer (a dead board).
 """
+import re
 import time
 
+from uca import Watch
 
-def answer(board, command):
+BUTTONS = {'TL6': 0x10, 'TL2': 0x08}
+
+
+def pressed(board, fixture):
+    held = int(board.get('csc.buttons', '0000'), 16)
+    drive = fixture.get(board.get('csc.inputs'), 0)
+    for name, bit in BUTTONS.items():
+        if drive & int(board.get('csc.' + name, '0'), 0):
+            held |= bit
+    return held
+
+
+def answer(board, command, fixture):
     key, _, value = command.partition('=')
     if key in ('o', 'p'):
         board.set('csc.o%d' % (key == 'p'), value[:4])
@@ -34,11 +49,12 @@ def answer(board, command):
         board.log('display test: all segments, 65 C')
         return '00', 0
     if key == 'b':
-        return '00', int(board.get('csc.buttons', '0000'), 16)
+        return '00', pressed(board, fixture)
     return 'ff', 0
 
 
 def serve(link, board):
+    fixturelog, fixture = Watch('fixture.log'), {}
     while True:
         line = link.readline(end=b'\n')
         if line is None:
@@ -46,7 +62,11 @@ def serve(link, board):
         command = line.decode('latin-1').strip()
         if not command or board.get('csc.silent') == '1':
             continue
-        error, value = answer(board, command)
+        for l in fixturelog.lines():
+            w = re.search(r'(\S+ \d+ \d+)=0x([0-9A-Fa-f]+)\s*$', l)
+            if w:
+                fixture[w.group(1)] = int(w.group(2), 16)
+        error, value = answer(board, command, fixture)
         # the answer leaves the board after the command has come in at 9600 Bd and been handled
         time.sleep(0.03)
         link.write('e=%s;v=%04X\r\n' % (error, value & 0xFFFF))

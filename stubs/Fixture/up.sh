@@ -8,14 +8,17 @@ dotnet build "$F/Fixture.csproj" -nologo -v q
 cd "$RUN"
 [ -f ioctlshim.so ] || gcc -shared -fPIC -o ioctlshim.so "$STUBS/shim/ioctlshim.c" -ldl
 [ -f fixture.txt ] || cp "$F/fixture.txt" fixture.txt
-for p in COM3 COM4 COM5; do
+# its ports, but for one that the board's serial stand-in serves instead ("port;COMx;..." in boardserial.txt, e.g.
+# the board console that FormE1_IMX_MXPLC_L has on MasterCOM)
+ports=$(for p in COM3 COM4 COM5; do grep -q "^port;$p;" boardserial.txt 2>/dev/null || echo "$p"; done)
+for p in $ports; do
   rm -f "$p" "$p.dev"
   socat pty,raw,echo=0,link="$RUN/$p" pty,raw,echo=0,link="$RUN/$p.dev" </dev/null >/dev/null 2>&1 &
   echo $! >> standins.pids
 done
-for p in COM3 COM4 COM5; do until [ -e "$p.dev" ]; do sleep 0.1; done; done
+for p in $ports; do until [ -e "$p.dev" ]; do sleep 0.1; done; done
 : > fixture.log
 LD_PRELOAD="$RUN/ioctlshim.so" mono "$F/bin/Debug/net48/Fixture.exe" fixture.txt 502 \
-  "$RUN/COM3.dev" "$RUN/COM4.dev" "$RUN/COM5.dev" </dev/null >> fixture.log 2>&1 &
+  $(for p in $ports; do echo "$RUN/$p.dev"; done) </dev/null >> fixture.log 2>&1 &
 echo $! >> standins.pids
 until grep -qx ready fixture.log; do kill -0 $! || { cat fixture.log; exit 1; }; sleep 0.2; done

@@ -8,6 +8,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -63,10 +64,11 @@ public sealed class Group5StandIns : IDisposable
 }
 
 [Collection("FormStart")]
-public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<FixtureStandIn>
+public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<FixtureStandIn>, IDisposable
 {
     readonly Group5StandIns standins;
     readonly FixtureStandIn fixture;
+    readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 
     public Stations5Tests(Group5StandIns standins, FixtureStandIn fixture)
     {
@@ -75,7 +77,13 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{standins.ServerPort}/", "RigolDP832AIP", "127.0.0.1",
             "STLinkport", Path.Combine(standins.Run, "COM10"), "ConsoleCOM", Path.Combine(standins.Run, "COM11"),
             "InstekGPTPort", Path.Combine(standins.Run, "COM32"), "InstekGPTBaudrate", "9600");
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ"); // as Program.Main runs the stations
     }
+
+    public void Dispose() => Thread.CurrentThread.CurrentCulture = culture;
+
+    // A failed step shows no error dialog when the board has already failed.
+    static void Failed(Form station) => station.GetType().GetField("error", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, true);
 
     static object Call(object target, string method, params object[] args) =>
         target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
@@ -128,6 +136,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         using (var station = new FormF3_IO316A())
         {
             var node = new TreeNode();
+            Failed(station);
             Call(station, "TestOneWire", node);
             ((SerialPort)Field(station, "STLinkport")).Close();
             Assert.Equal(Color.LightGreen, node.BackColor);
@@ -139,6 +148,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     {
         using (var station = new FormR12_WSL())
         {
+            Failed(station);
             Call(station, "StartTestRigol");
             var rigol = (LANSCPI)Field(station, "RIGOLDP832A");
             rigol.writeLine(":OUTP CH1,ON"); // the board starts in normal mode
@@ -156,6 +166,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         using (var station = new FormR15_EM())
         {
             var node = new TreeNode();
+            Failed(station);
             FormR15_EM.results = 1;
             Call(station, "StartTestRigol");
             var rigol = (LANSCPI)Field(station, "RIGOLDP832A");

@@ -7,9 +7,11 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AutoTester3;
 using Xunit;
@@ -18,6 +20,10 @@ using Xunit;
 public class Stations6Tests : IDisposable
 {
     readonly string run = Path.Combine(Path.GetTempPath(), "at3-g6-" + Guid.NewGuid().ToString("N"));
+    readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+
+    // the stations read decimal commas, as in the program (Program.Main)
+    public Stations6Tests() => Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ");
 
     void StartBoard(params string[] state)
     {
@@ -38,6 +44,7 @@ public class Stations6Tests : IDisposable
 
     public void Dispose()
     {
+        Thread.CurrentThread.CurrentCulture = culture;
         foreach (string pid in File.ReadAllLines(Path.Combine(run, "standins.pids")))
             try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
         Directory.Delete(run, true);
@@ -53,7 +60,7 @@ public class Stations6Tests : IDisposable
     {
         StartBoard("port;COM10;uca", "uca.echo;1", "uca.V;0,0,0,0,0");
         using (var station = new FormR3_WKEY())
-        using (var operator_ = new Timer { Interval = 300 })
+        using (var operator_ = new System.Windows.Forms.Timer { Interval = 300 })
         {
             Field(station, "error").SetValue(station, true); // keeps ShowError's dialog away
             int ticks = 0;
@@ -77,11 +84,12 @@ public class Stations6Tests : IDisposable
         StartBoard("port;COM10;ut090", "ut090.boot;CO2 FOUND", "ut090.temperature;23.50", "ut090.humidity;45.20", "ut090.co2;1200");
         using (var station = new FormR5_UT090())
         {
+            Field(station, "error").SetValue(station, true); // keeps ShowError's dialog away
             Call(station, "OpenCommunicationwithmodule");
             var port = (SerialPort)Field(station, "STLinkport").GetValue(station);
             // The fixture powers the board (its log of register writes), which greets as the FW step expects.
             File.AppendAllText(Path.Combine(run, "fixture.log"), "COM3 1 9=0x0001\n");
-            System.Threading.Thread.Sleep(1000);
+            Thread.Sleep(1000);
             Assert.Contains("CO2 FOUND", port.ReadExisting());
             var node = new TreeNode();
             Call(station, "TestSensor", node);

@@ -3,7 +3,8 @@
  * ESG.Drivers.SSCP) and for the PLC under test behind them, written from the stations' calls only.
  * Nothing opens a socket: SharkTcpClient and SharkUdpClient find the PLC by the address the station
  * passes, and every answer comes from the state PlcDevice keeps for it (accounts, run state, images,
- * files, MAC, clock, runtime, basic info, analogue inputs), shared by all client instances.
+ * files, MAC, clock, runtime, basic info, analogue inputs), shared by all client instances; the files sent
+ * to its web directory are served by the board stand-in's web server (board/www).
  * The devices are described by sscpplc.txt in the working folder (see stubs/Sscp/sscpplc.txt).
  */
 using System;
@@ -191,6 +192,8 @@ namespace ESG.Drivers.SscpClient
     /// <summary>A session with one PLC: connect, log in, then control and load it.</summary>
     public class SharkTcpClient
     {
+        /// <summary>The PLC's web server serves /d/web/ as the board stand-in's pages (board/www, stubs/Board/board.py).</summary>
+        private const string WebDirectory = "/d/web/", WebFolder = "board/www";
         private PlcDevice device;
         private bool loggedIn;
 
@@ -286,6 +289,12 @@ namespace ESG.Drivers.SscpClient
                     throw new EndOfStreamException("Stream shorter than " + length + " bytes");
             }
             d.Files[remotePath] = content;
+            if (remotePath.StartsWith(WebDirectory))
+            {
+                string page = Path.Combine(WebFolder, remotePath.Substring(WebDirectory.Length));
+                Directory.CreateDirectory(Path.GetDirectoryName(page));
+                File.WriteAllBytes(page, content);
+            }
             if (remotePath == "/sys/rt")
                 d.RuntimeVersion = ProtocolParser.Fnv1(content).ToString("x8");
             return true;
@@ -308,8 +317,16 @@ namespace ESG.Drivers.SscpClient
         public void ClearWebDirectory(byte plcAddr)
         {
             var d = Plc(plcAddr);
-            foreach (string path in d.Files.Keys.Where(p => p.StartsWith("/d/web/")).ToList())
+            foreach (string path in d.Files.Keys.Where(p => p.StartsWith(WebDirectory)).ToList())
                 d.Files.Remove(path);
+            if (Directory.Exists(WebFolder))
+                foreach (FileSystemInfo entry in new DirectoryInfo(WebFolder).GetFileSystemInfos())
+                {
+                    if (entry is DirectoryInfo folder)
+                        folder.Delete(true);
+                    else
+                        entry.Delete();
+                }
         }
 
         public DateTime GetPlcUtcRtc(byte plcAddr) => DateTime.SpecifyKind(DateTime.UtcNow + Plc(plcAddr).RtcOffset, DateTimeKind.Utc);

@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Operator's aid for the power steps (not a stand-in): on the bench the fixture's relay connects the board under
+# test to channel 1 of the DP832A, and the board's outputs add to its draw. This follows the fixture stand-in's log
+# of the registers the station writes and keeps the board's load on channel 1 in dp832a.txt. Run it in the working
+# folder while the station runs (stop it with Ctrl+C):
+#   boardload.sh "<port> <unit> <register> <mask> <ohms>" ["<port> <unit> <register> <mask> <ohms>"]...
+# The first rule is the relay: while none of its mask bits is set, channel 1 has no board (and the board's registers
+# are forgotten: the next board comes fresh); while set, the load is that of the last rule with a mask bit set.
+rules=("$@")
+declare -A reg
+tail -n0 -F fixture.log | while read -r -a line; do
+  (( ${#line[@]} >= 3 )) || continue
+  port=${line[-3]} unit=${line[-2]} written=${line[-1]}
+  [[ "$written" == *=0x* ]] || continue
+  reg["$port $unit ${written%%=*}"]=$(( ${written#*=} ))
+  load=""
+  for r in "${rules[@]}"; do
+    read -r p u g mask ohms <<< "$r"
+    if (( ${reg["$p $u $g"]:-0} & mask )); then
+      load=$ohms
+    elif [ "$r" = "${rules[0]}" ]; then
+      for k in "${!reg[@]}"; do [ "$k" = "$p $u $g" ] || unset "reg[$k]"; done
+      break
+    fi
+  done
+  { grep -v '^CH1;' dp832a.txt 2>/dev/null; [ -z "$load" ] || echo "CH1;$load"; } > dp832a.new && mv dp832a.new dp832a.txt
+done

@@ -1,0 +1,198 @@
+/*
+ * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
+ * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
+ * mended steps of RXIO and P400, and on TORLALOR's FENTEVO number tool, with the production server on a fresh copy of
+ * its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
+ * (tests/run.sh).
+ */
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using AutoTester3;
+using Xunit;
+
+[Collection("FormStart")]
+public class Stations2Tests : IDisposable
+{
+    static readonly string Stubs = Path.Combine(Repo(), "stubs");
+    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
+    readonly Process server;
+    readonly string[] made = { @"L:\WORK-Elektro\ISO\FW\F0802\VYROBA", @"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf",
+        @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
+        @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
+        @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe" };
+
+    static string Repo()
+    {
+        string repo = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(repo, "AutoTester3.csproj"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+        return repo;
+    }
+
+    public Stations2Tests()
+    {
+        new FormStart().Dispose();
+        int port = StandIns.FreePort();
+        server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
+        for (int i = 0; i < FormStart.SETTINGS.GetLength(1); i++)
+            if (FormStart.SETTINGS[0, i] == "ServerURL") FormStart.SETTINGS[1, i] = $"http://127.0.0.1:{port}/";
+        FormStart.UzivatelID = "7";
+        FormStart.manualstart = false;
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        Directory.Delete(data, true);
+        foreach (string f in made.Where(File.Exists)) File.Delete(f);
+        foreach (string d in made.Where(Directory.Exists)) Directory.Delete(d, true);
+    }
+
+    // FormStart's SAVEDATA as it loads it when the station starts.
+    static void Savedata(string station) => FormStart.SAVEDATA = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+        "savedata", station + ".txt")).Concat(new string[24].Select(s => "")).ToArray();
+
+    static object Call(Form station, string method, params object[] args) =>
+        station.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(station, args);
+
+    static void Put(Form station, string field, object value) =>
+        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, value);
+
+    static object Get(Form station, string field) =>
+        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
+
+    static string[] Log() => File.Exists("programmers.log") ? File.ReadAllLines("programmers.log") : new string[0];
+
+    // The operator: answers the message boxes with No (or OK) and, a second after it opens, scans the barcode.
+    static Timer Operator(string barcode = "")
+    {
+        var t = new Timer { Interval = 200 };
+        DateTime scan = DateTime.MaxValue;
+        t.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (f.GetType().Name == "MessageBoxForm")
+                    f.Controls.OfType<Button>().First(b => b.Text == "No" || b.Text == "OK").PerformClick();
+                if (f is FormBarCode && scan == DateTime.MaxValue)
+                    scan = DateTime.Now.AddSeconds(1);
+                if (f is FormBarCode && DateTime.Now > scan)
+                {
+                    scan = DateTime.MaxValue;
+                    f.Controls.Find("TbCode", true)[0].Text = barcode;
+                    ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
+                }
+            }
+        };
+        t.Start();
+        return t;
+    }
+
+    [Fact]
+    public void RXIO_registers_the_board_with_the_address_its_SetAddress_step_reserved()
+    {
+        FormStart.polozkaobjednavkyID = "2202";
+        using (var station = new FormC4_RXIO())
+        using (Operator())
+        {
+            Put(station, "DPSmainserialnumber", "240009");
+            var node = new TreeNode();
+            Call(station, "SetAddress", node);
+            Call(station, "CreateLabel", "2402", node);
+        }
+        string[] board = File.ReadAllLines(Path.Combine(data, "dps.txt")).First(l => l.StartsWith("240009;")).Split(';');
+        Assert.Equal(new[] { "otestovana", "2211", "21" }, new[] { board[2], board[5], board[6] });
+    }
+
+    [Fact]
+    public void MC102_NEC_upload_runs_the_script_its_savedata_names_with_the_newest_hex()
+    {
+        Savedata("FormD1001");
+        Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F0802\VYROBA");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v211.hex", ":00000001FF\n");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", ":00000001FF\n");
+        using (var station = new FormD1001())
+        {
+            Call(station, "UploadNEC");
+            Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
+        }
+        Assert.EndsWith(@"NEC MINICUBE2 uPD78F0547 L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", Log().Last());
+    }
+
+    [Fact]
+    public void P400_programs_the_Lattice_device_once_per_board_and_files_its_protocol()
+    {
+        Savedata("FormP400");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf", "<ispXCF/>\n");
+        int before = Log().Length;
+        using (var station = new FormP400())
+        using (Operator("400003"))
+        {
+            Call(station, "FormMain_Load", null, EventArgs.Empty);
+            Call(station, "ReadStart_Tick", null, EventArgs.Empty);
+        }
+        Assert.Single(Log().Skip(before), l => l.Contains("LATTICE -infile"));
+        Assert.Contains("Serial number:\t400003", File.ReadAllText(@"Protokoly\P400\400003.txt"));
+    }
+
+    [Fact]
+    public void MXPLC_SILAB_R_firmware_goes_through_the_programmer_its_savedata_names()
+    {
+        Savedata("FormMXPLC");
+        Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R/mxplc_r_v103.hex", ":00000001FF\n");
+        using (var station = new FormMXPLC())
+        {
+            Call(station, "UploadSILAB1");
+            Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[1].BackColor);
+        }
+        Assert.EndsWith(@"SILAB EC30000001 L:\WORK-Elektro\ISO\FW\F0901\SILAB_R/mxplc_r_v103.hex", Log().Last());
+    }
+
+    [Fact]
+    public void MXPLC_BECK_finds_the_boards_MAC_with_the_finder_its_savedata_names()
+    {
+        Savedata("FormMXPLC_BECK");
+        Directory.CreateDirectory("board");
+        string board = File.Exists("board/board.txt") ? File.ReadAllText("board/board.txt") : null;
+        File.WriteAllText("board/board.txt", "mac;003056A1B2C4\n");
+        try
+        {
+            using (var station = new FormMXPLC_BECK())
+            {
+                Call(station, "FindmoduleMAC");
+                Assert.Equal("003056A1B2C4", Get(station, "macaddress"));
+            }
+        }
+        finally
+        {
+            if (board != null) File.WriteAllText("board/board.txt", board); else File.Delete("board/board.txt");
+        }
+    }
+
+    [Fact]
+    public void TORLALOR_bootloader_gets_the_serial_and_FENTEVO_numbers_from_the_products_tool()
+    {
+        var up = new ProcessStartInfo("bash", Path.Combine(Stubs, "Programmers", "up.sh")) { UseShellExecute = false };
+        up.EnvironmentVariables["STUBS"] = Stubs;
+        up.EnvironmentVariables["RUN"] = Environment.CurrentDirectory;
+        Process.Start(up).WaitForExit();
+        File.Copy(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/VYROBKY/2000/PN2501/programming/vyroba/fentevo_num_write.exe"),
+            @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe", true);
+        File.WriteAllText(@"C:\Pracovni\AT\Tempfiles\cuman_boot.hex", ":0400000001020304F2\n:00000001FF\n");
+        FormStart.moduleID = "2501";
+        using (var station = new FormC5_TORLALOR())
+        {
+            Put(station, "DPSmainserialnumber", "250009");
+            Call(station, "CreateBootHEX", "U17a");
+            Assert.Equal("CA2501-000001", Get(station, "comapnumber"));
+        }
+        string numbers = string.Concat(Encoding.ASCII.GetBytes("250100001;CA2501-000001").Select(b => b.ToString("X2")));
+        Assert.Contains(numbers, File.ReadAllText(@"C:\Pracovni\AT\Tempfiles\cuman_boot.hex"));
+    }
+}
