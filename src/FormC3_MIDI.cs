@@ -348,6 +348,7 @@ namespace AutoTester3
                 // dialog in EndTest through returnvalue 1.
                 Start:
                 FWID = "";
+                FWNAME = "";
                 FormStart.work = "";
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
                 // Every step is enabled and grey again; each step colors its own node green, red

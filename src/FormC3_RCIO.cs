@@ -202,6 +202,7 @@ namespace AutoTester3
                 findpic.FIND("automat", splitContainer5.Panel2, this.Name);
             loop:
                 FWID = "";
+                FWNAME = "";
                 FormStart.work = "";
 
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);

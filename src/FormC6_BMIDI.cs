@@ -280,8 +280,9 @@ namespace AutoTester3
                 while (true)
                 {
                     // Per-board reset: firmware ids, the work marker and fresh protocol and log
-                    // boxes. FWNAME, ADDRESSID and printlabel are not reset here.
+                    // boxes. ADDRESSID and printlabel are not reset here.
                     FWID = "";
+                    FWNAME = "";
                     FormStart.work = "";
                     SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 

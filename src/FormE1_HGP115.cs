@@ -119,13 +119,13 @@ namespace AutoTester3
                 node.Checked = true;
                 node.BackColor = Color.Transparent;
             }
+            error = false;
 
             // Kontrola zda deska je vhodná pro daný výrobek
             if (!Vhodnadeska(FormStart.moduleID, DPSmainserialnumber))
             {
                 ShowError("DPS " + DPSmainserialnumber + " není vhodná pro tento výrobek!");
             }
-            error = false;
 
             /// <summary> 
             /// TEST POWER!!!!

@@ -93,6 +93,7 @@ namespace AutoTester3
         {
             treeView1.SelectedNode = null;
             foreach (TreeNode t in treeView1.Nodes) { t.Checked = true; t.BackColor = Color.Transparent; }
+            error = false;
 
             if (!Vhodnadeska(FormStart.moduleID, DPSmainserialnumber)) { ShowError("DPS " + DPSmainserialnumber + " není vhodná pro tento výrobek!"); }
             if (!Vhodnadeska(FormStart.moduleID, DPSplcserialnumber)) { ShowError("DPS " + DPSplcserialnumber + " není vhodná pro tento výrobek!"); }
@@ -102,7 +103,6 @@ namespace AutoTester3
                 if (DPSmainserialnumber == DPSplcserialnumber | DPSledserialnumber == DPSplcserialnumber | DPSledserialnumber == DPSmainserialnumber) { ShowError("Byly načteny stejné DPS !"); goto FinishTest; }
             }
             else { if (DPSmainserialnumber == DPSplcserialnumber) { ShowError("Byly načteny stejné DPS !"); goto FinishTest; } }
-            error = false;
             DialogResult Port1 = MessageBox.Show("Připojte periferie, síť a zdroj Rigol DP832A na výstup 1!", "Připojte periferie, síť a napájení!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
             if (treeView1.Nodes[0].Checked ) { MinPowerTest(treeView1.Nodes[0]);}

@@ -111,6 +111,7 @@ namespace AutoTester3
                 treeNode.Checked = true;
                 treeNode.BackColor = Color.Transparent;
             }
+            this.error = false;
             if (!this.Vhodnadeska(FormStart.moduleID, this.DPSmainserialnumber))
                 this.ShowError("DPS " + this.DPSmainserialnumber + " není vhodná pro tento výrobek!");
             if (!this.Vhodnadeska(FormStart.moduleID, this.DPSplcserialnumber))
@@ -130,7 +131,6 @@ namespace AutoTester3
             }
             else
             {
-                this.error = false;
                 string text = "Připojte periferie, síť a zdroj Rigol DP832A na výstup 1!";
                 string caption = "Připojte periferie, síť a napájení!";
                 MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

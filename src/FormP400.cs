@@ -538,6 +538,7 @@ namespace AutoTester3
         /// </summary>
         private void ReadStart_Tick(object sender, System.EventArgs e)
         {
+            ReadStart.Enabled = false;
             Start();
         }
 

@@ -18,6 +18,9 @@ gcc -shared -fPIC -o "$RUN/ioctlshim.so" "$STUBS/shim/ioctlshim.c" -ldl
 (cd "$STUBS/ldrive" && find . -mindepth 1) | while read -r p; do
   ln -sfn "$STUBS/ldrive/${p#./}" "L:\\$(printf '%s' "${p#./}" | tr '/' '\\')"
 done
+# the folders the stations copy through on drive C: (with the alias of the trailing backslash some paths end in)
+mkdir -p 'C:\Pracovni\AT\Tempfiles' 'C:\Pracovni\AT\Tempfiles\WEB'
+ln -sfn 'C:\Pracovni\AT\Tempfiles\WEB' 'C:\Pracovni\AT\Tempfiles\WEB\'
 : > "$RUN/standins.pids"
 trap 'kill $(cat "$RUN/standins.pids") 2>/dev/null || true' EXIT
 for up in "$STUBS"/*/up.sh; do bash "$up"; done

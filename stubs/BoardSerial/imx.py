@@ -1,10 +1,11 @@
 """
 Stands in for the serial console of an i.MX processor board that runs the SoftPLC on Linux (FormE1_IMX_5xx on
-ConsoleCOM, FormE1_IMX_MXPLC_L on MasterCOM): its U-Boot is uboot.py's (keys uboot.<COMx>.*: power, flash, network,
-dhcp, qspi; uboot.tftp) plus erasing the flash behind U-Boot, "dhcp <server>:<file>" that loads the root file
-system from the PC's TFTP folder, "ubi part/create/write" that writes it and "save" of the environment; then Linux,
-whose root login opens the SoftPLC set-up menu (password, soft_plc.config with the projects found in
-/var/SoftPLCProjects, the LCD menu, the Modbus test server) and a shell (date, hwclock, reboot, ifconfig, rm, mkdir).
+ConsoleCOM, FormE1_IMX_MXPLC_L on MasterCOM; FormR16_IMX_UBOOT puts U-Boot on it first): its U-Boot is uboot.py's
+(keys uboot.<COMx>.*: power, flash, network, dhcp, qspi, fuse; uboot.tftp) plus erasing the flash behind U-Boot,
+"dhcp <server>:<file>" that loads the root file system from the PC's TFTP folder, "ubi part/create/write" that
+writes it and "save" of the environment; then Linux, whose root login opens the SoftPLC set-up menu (password,
+soft_plc.config with the projects found in /var/SoftPLCProjects, the LCD menu, the Modbus test server) and a shell
+(date, hwclock, reboot, ifconfig, rm, mkdir).
 State (boardserial.txt), per port:
   imx.<COMx>.rootfs     the root file system written into UBI (empty: none, the kernel finds no root)
   imx.<COMx>.env.<name> the saved U-Boot environment (ethaddr: the MAC Linux gets, bootdelay, fdtfile)
@@ -281,12 +282,18 @@ class Console(uboot.Console):
 
 
 def serve(link, board):
-    """As uboot.serve: the console follows the supply channel that feeds the board."""
+    """As uboot.serve: the console follows the supply that feeds the board and the images uuu sends it."""
     console = Console(link, board)
     supply = Supply(console.key('power', 'CH1'), board.get('uboot.supply', '127.0.0.1:5555'))
+    programmer = uboot.Watch('programmers.log')
     powered = False
     while True:
         data = link.read(0.02)
+        for l in programmer.lines():
+            if ' UUU ' in l:
+                console.usb = l.split(' UUU ', 1)[1]
+                if powered and console.state == 'rom':
+                    console.usb_boot()
         now = supply.on()
         if now != powered:
             powered = now

@@ -72,18 +72,17 @@ public class Stations2Tests : IDisposable
     static Timer Operator(string barcode = "")
     {
         var t = new Timer { Interval = 200 };
-        DateTime scan = DateTime.MaxValue;
+        var scan = new System.Collections.Generic.Dictionary<Form, DateTime>();
         t.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
                 if (f.GetType().Name == "MessageBoxForm")
                     f.Controls.OfType<Button>().First(b => b.Text == "No" || b.Text == "OK").PerformClick();
-                if (f is FormBarCode && scan == DateTime.MaxValue)
-                    scan = DateTime.Now.AddSeconds(1);
-                if (f is FormBarCode && DateTime.Now > scan)
+                if (f is FormBarCode && !scan.ContainsKey(f))
+                    scan[f] = DateTime.Now.AddSeconds(1);
+                if (f is FormBarCode && DateTime.Now > scan[f])
                 {
-                    scan = DateTime.MaxValue;
                     f.Controls.Find("TbCode", true)[0].Text = barcode;
                     ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
                 }

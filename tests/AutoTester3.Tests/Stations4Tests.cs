@@ -1,15 +1,20 @@
 /*
  * Group 4's stations (E1 DMIDI, HGP115, IEI001, IFG001, ING001, iPLC201, iPLC301): the steps that rest on the
- * board's test program polling the par_com links (stubs/BoardSerial/parcom.py) and on the IXXAT CAN adapter
- * with the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder).
+ * board's test program polling the par_com links (stubs/BoardSerial/parcom.py), on the IXXAT CAN adapter with
+ * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
+ * on the mended verdict for a board that does not belong to the product.
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using AutoTester3;
+using scpioverlan;
 using Xunit;
 
 [Collection("FormStart")]
@@ -55,6 +60,8 @@ public class Stations4Tests : IDisposable
     static object Call(Form station, string method, params object[] args) =>
         station.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(station, args);
 
+    static FieldInfo Field(Form station, string name) => station.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+
     [Fact]
     public void E1_DMIDI_answers_the_boards_poll_and_tells_which_of_its_ports_sent_it()
     {
@@ -81,5 +88,46 @@ public class Stations4Tests : IDisposable
             }
         }
         finally { File.Delete("can.txt"); }
+    }
+
+    [Fact]
+    public void E1_HGP115_board_of_another_product_is_reported_as_an_error()
+    {
+        string data = StandIns.CopyOf("stubs/ProductionServer/data");
+        int port = StandIns.FreePort();
+        Process server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
+        var supply = new TcpListener(IPAddress.Loopback, 0);
+        supply.Start();
+        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{port}/", "Kazeta", "1");
+        FormStart.moduleID = "4115";
+        // The operator does not print the error label, takes the board out and keeps the test on screen.
+        var operator_ = new Timer { Interval = 200 };
+        operator_.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is FormE1_HGP115) && f.Visible).ToArray())
+                if (f is FormWhatDoNext)
+                    ((Button)f.Controls.Find(f.Controls.Find("Bt3", true)[0].Visible ? "Bt3" : "Bt1", true)[0]).PerformClick();
+                else
+                    f.Close();
+        };
+        try
+        {
+            using (var station = new FormE1_HGP115())
+            {
+                ((LANSCPI)Field(station, "RIGOLDP832A").GetValue(station)).Connect("127.0.0.1", ((IPEndPoint)supply.LocalEndpoint).Port);
+                Field(station, "DPSmainserialnumber").SetValue(station, "403001");
+                operator_.Start();
+                Assert.False((bool)Call(station, "Test"));
+                Assert.True((bool)Field(station, "error").GetValue(station));
+            }
+            Assert.Contains(Directory.GetFiles(Path.Combine(data, "protokoly", "403001")), f => f.EndsWith("_protocol_chyba.txt"));
+        }
+        finally
+        {
+            operator_.Dispose();
+            supply.Stop();
+            server.Kill();
+            Directory.Delete(data, true);
+        }
     }
 }
