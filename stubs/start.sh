@@ -15,8 +15,11 @@ cp -a "$ROOT/bin/Debug/net48/." "$RUN/"
 cd "$RUN"
 gcc -shared -fPIC -o "$RUN/ioctlshim.so" "$STUBS/shim/ioctlshim.c" -ldl
 # the network drive L: of the stations' paths: each file and folder of stubs/ldrive under its Windows name
+# (a folder also under its name with a trailing backslash, as some stations write it)
 (cd "$STUBS/ldrive" && find . -mindepth 1) | while read -r p; do
-  ln -sfn "$STUBS/ldrive/${p#./}" "L:\\$(printf '%s' "${p#./}" | tr '/' '\\')"
+  name="L:\\$(printf '%s' "${p#./}" | tr '/' '\\')"
+  ln -sfn "$STUBS/ldrive/${p#./}" "$name"
+  [ ! -d "$STUBS/ldrive/${p#./}" ] || ln -sfn "$STUBS/ldrive/${p#./}" "$name\\"
 done
 # the folders the stations copy through on drive C: (with the alias of the trailing backslash some paths end in)
 mkdir -p 'C:\Pracovni\AT\Tempfiles' 'C:\Pracovni\AT\Tempfiles\WEB'
@@ -25,4 +28,5 @@ ln -sfn 'C:\Pracovni\AT\Tempfiles\WEB' 'C:\Pracovni\AT\Tempfiles\WEB\'
 trap 'kill $(cat "$RUN/standins.pids") 2>/dev/null || true' EXIT
 for up in "$STUBS"/*/up.sh; do bash "$up"; done
 X=""; [ -n "${DISPLAY:-}" ] || X="xvfb-run -a"
-LD_PRELOAD="$RUN/ioctlshim.so" $X mono "$RUN/AutoTester3.exe"
+# MONO_XSYNC: X requests go out at once (a station clears the clipboard and then waits for a tool to fill it)
+LD_PRELOAD="$RUN/ioctlshim.so" MONO_XSYNC=1 $X mono "$RUN/AutoTester3.exe"
