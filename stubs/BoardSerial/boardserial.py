@@ -17,11 +17,18 @@ lock = threading.Lock()
 class Board:
     """The board's state, kept in the state file so that the operator (or a test) can change it."""
     def __init__(self, path):
-        self.path = path
+        self.path, self.seen, self.rows = path, None, []
 
     def lines(self):
-        with lock, open(self.path) as f:
-            return [l.rstrip('\r\n').split(';') for l in f if l.strip() and not l.startswith('#')]
+        """The file's rows, read again when its time, size or inode has changed, or it changed within the last
+        second (a second change as quick may keep its time and size)."""
+        with lock:
+            s = os.stat(self.path)
+            if self.seen != (s.st_mtime_ns, s.st_size, s.st_ino) or time.time() < s.st_mtime + 1:
+                with open(self.path) as f:
+                    self.rows = [l.rstrip('\r\n').split(';') for l in f if l.strip() and not l.startswith('#')]
+                self.seen = (s.st_mtime_ns, s.st_size, s.st_ino)
+            return self.rows
 
     def get(self, key, default=''):
         return next((l[1] for l in self.lines() if l[0] == key and len(l) > 1), default)
@@ -33,7 +40,12 @@ class Board:
             open(self.path, 'w').write('\n'.join(rows) + '\n')
 
     def log(self, text):
-        print(time.strftime('%H:%M:%S'), text, flush=True)
+        sys.stdout.write('%s %s\n' % (time.strftime('%H:%M:%S'), text))  # one write: threads log side by side
+        sys.stdout.flush()
+
+
+class Closed(Exception):
+    """The far end of a link is gone (its socat has ended): the handler serving it stops."""
 
 
 class Link:
@@ -50,8 +62,18 @@ class Link:
             data, self.buffer = self.buffer, b''
             return data
         if select.select([self.fd], [], [], timeout)[0]:
-            return os.read(self.fd, 4096)
+            return self.take()
         return b''
+
+    def take(self):
+        """What the link holds now: it is readable, so nothing at all means its far end is gone."""
+        try:
+            data = os.read(self.fd, 4096)
+        except OSError:
+            data = b''
+        if not data:
+            raise Closed(self.name)
+        return data
 
     def readline(self, timeout=None, end=b'\n'):
         """One line without its end, or None when nothing complete came within timeout."""
@@ -62,12 +84,23 @@ class Link:
                 return None
             if not select.select([self.fd], [], [], rest)[0]:
                 return None
-            self.buffer += os.read(self.fd, 4096)
+            self.buffer += self.take()
         line, self.buffer = self.buffer.split(end, 1)
         return line.rstrip(b'\r')
 
     def write(self, data):
-        os.write(self.fd, data.encode('latin-1') if isinstance(data, str) else data)
+        try:
+            os.write(self.fd, data.encode('latin-1') if isinstance(data, str) else data)
+        except OSError:
+            raise Closed(self.name)
+
+
+def run(handler, link, board):
+    """Serves one link until its far end goes away."""
+    try:
+        handler.serve(link, board)
+    except Closed:
+        board.log('%s closed' % link.name)
 
 
 def main():
@@ -75,7 +108,7 @@ def main():
     for row in board.lines():
         if row[0] == 'port' and len(row) > 2:
             handler = importlib.import_module(row[2])
-            threading.Thread(target=handler.serve, args=(Link(row[1]), board), daemon=True).start()
+            threading.Thread(target=run, args=(handler, Link(row[1]), board), daemon=True).start()
             board.log('%s served by %s' % (row[1], row[2]))
     print('ready', flush=True)
     threading.Event().wait()

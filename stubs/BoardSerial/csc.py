@@ -14,10 +14,9 @@ csc.inputs;<port> <unit> <register>   the fixture register whose bits drive the 
 writes come from fixture.log), csc.TL6;<bit>, csc.TL2;<bit>   the plunger bit of each button;
 csc.buttons;<hex>   buttons the operator holds; csc.silent;1   the board does not answer (a dead board).
 """
-import re
 import time
 
-from uca import Watch
+from uca import Watch, fixture_writes
 
 BUTTONS = {'TL6': 0x10, 'TL2': 0x08}
 
@@ -62,10 +61,7 @@ def serve(link, board):
         command = line.decode('latin-1').strip()
         if not command or board.get('csc.silent') == '1':
             continue
-        for l in fixturelog.lines():
-            w = re.search(r'(\S+ \d+ \d+)=0x([0-9A-Fa-f]+)\s*$', l)
-            if w:
-                fixture[w.group(1)] = int(w.group(2), 16)
+        fixture_writes(fixturelog, fixture)
         error, value = answer(board, command, fixture)
         # the answer leaves the board after the command has come in at 9600 Bd and been handled
         time.sleep(0.03)

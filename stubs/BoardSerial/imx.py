@@ -19,7 +19,6 @@ State (boardserial.txt), per port:
 import datetime, os, shutil, time
 
 import uboot
-from supply import Supply
 
 MENU = ('\r\n  SoftPLC set-up\r\n  1) Change root password\r\n  2) Configure SoftPLC RT\r\n'
         '  3) Start Modbus server (port test)\r\n  4) Stop Modbus server\r\n  q) Exit to shell\r\nSelect: ')
@@ -52,6 +51,10 @@ class Console(uboot.Console):
         """The boot ROM and SPL take a moment before U-Boot speaks; then it runs with the saved environment."""
         self.state, self.events = 'booting', []
         self.later(1.5, self.uboot)
+
+    def power_off(self):
+        super().power_off()
+        self.events = []
 
     def uboot(self):
         super().power_on()
@@ -282,26 +285,5 @@ class Console(uboot.Console):
 
 
 def serve(link, board):
-    """As uboot.serve: the console follows the supply that feeds the board and the images uuu sends it."""
-    console = Console(link, board)
-    supply = Supply(console.key('power', 'CH1'), board.get('uboot.supply', '127.0.0.1:5555'))
-    programmer = uboot.Watch('programmers.log')
-    powered = False
-    while True:
-        data = link.read(0.02)
-        for l in programmer.lines():
-            if ' UUU ' in l:
-                console.usb = l.split(' UUU ', 1)[1]
-                if powered and console.state == 'rom':
-                    console.usb_boot()
-        now = supply.on()
-        if now != powered:
-            powered = now
-            board.log('%s: power %s' % (link.name, 'on' if now else 'off'))
-            if now:
-                console.power_on()
-            else:
-                console.state, console.events = 'off', []
-        if data and powered:
-            console.receive(data)
-        console.tick()
+    """As uboot.serve, with this console."""
+    uboot.serve(link, board, Console)

@@ -46,6 +46,9 @@ class Console:
         else:
             self.state = 'rom'  # serial download mode, silent on the UART
 
+    def power_off(self):
+        self.state = 'off'
+
     def usb_boot(self):
         self.board.log('%s: starts %s from USB' % (self.name, self.usb))
         self.usb = None
@@ -150,13 +153,15 @@ class Console:
         return "Unknown command '%s' - try 'help'\r\n" % words[0]
 
 
-def serve(link, board):
-    console = Console(link, board)
+def serve(link, board, kind=Console):
+    """The console (kind: this one or one built on it) follows the supply that feeds the board and the images uuu
+    sends it; the link is read in tenths of a second, for the console's timers."""
+    console = kind(link, board)
     supply = Supply(console.key('power', 'CH1'), board.get('uboot.supply', '127.0.0.1:5555'))
     programmer = Watch('programmers.log')
     powered = False
     while True:
-        data = link.read(0.02)
+        data = link.read(0.1)
         for l in programmer.lines():
             if ' UUU ' in l:
                 console.usb = l.split(' UUU ', 1)[1]
@@ -169,7 +174,7 @@ def serve(link, board):
             if now:
                 console.power_on()
             else:
-                console.state = 'off'
+                console.power_off()
         if data and powered:
             console.receive(data)
         console.tick()

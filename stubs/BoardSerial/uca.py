@@ -95,9 +95,10 @@ class Watch:
         self.path, self.pos = path, os.path.getsize(path) if os.path.exists(path) else 0
 
     def lines(self):
-        if not os.path.exists(self.path):
+        size = os.path.getsize(self.path) if os.path.exists(self.path) else self.pos
+        if size == self.pos:
             return []
-        if os.path.getsize(self.path) < self.pos:
+        if size < self.pos:
             self.pos = 0
         with open(self.path, errors='replace') as f:
             f.seek(self.pos)
@@ -105,6 +106,15 @@ class Watch:
         end = text.rfind('\n') + 1
         self.pos += len(text[:end].encode('utf-8', 'replace'))
         return text[:end].splitlines()
+
+
+def fixture_writes(log, fixture):
+    """Takes the fixture's register writes that its log shows (a Watch of fixture.log) into fixture
+    ("<port> <unit> <register>": value)."""
+    for l in log.lines():
+        w = re.search(r'(\S+ \d+ \d+)=0x([0-9A-Fa-f]+)\s*$', l)
+        if w:
+            fixture[w.group(1)] = int(w.group(2), 16)
 
 
 def command(board, line, fixture):
@@ -194,10 +204,7 @@ def serve(link, board):
             if 'ST-LINK' in l:
                 board.set('uca.firmware', 'bootloader' if ' -ME ' in l + ' ' else 'application')
                 boot(board, link)
-        for l in fixturelog.lines():
-            w = re.search(r'(\S+ \d+ \d+)=0x([0-9A-Fa-f]+)\s*$', l)
-            if w:
-                fixture[w.group(1)] = int(w.group(2), 16)
+        fixture_writes(fixturelog, fixture)
         now = ''.join(str(b) for b in inputs(board, fixture, 'V'))
         if now != keys and get(board, 'uca.V'):
             if keys:

@@ -29,7 +29,7 @@ namespace Fixture
         {
             for (int i = 2; i < args.Length; i++)
             {
-                SerialPort sp = new SerialPort(args[i]) { ReadTimeout = 50 };
+                SerialPort sp = new SerialPort(args[i]);
                 sp.Open();
                 string port = Path.GetFileName(args[i]).Replace(".dev", "");
                 new Thread(() => ServeSerial(sp, port)) { IsBackground = true }.Start();
@@ -112,7 +112,7 @@ namespace Fixture
 
         static void Poll(SerialPort sp, string port)
         {
-            while (true)
+            while (sp.IsOpen)
             {
                 Thread.Sleep(1000);
                 List<byte[]> requests = new List<byte[]>();
@@ -121,14 +121,19 @@ namespace Fixture
                         if (p[0] == port && Holds(p, 5))
                             requests.Add(new byte[] { byte.Parse(p[2]), 3, 0, Convert.ToByte(p[3], 16), 0, 1, 0, 0 });
                 foreach (byte[] request in requests)
-                {
-                    ushort crc = Crc(request, 6);
-                    request[6] = (byte)crc;
-                    request[7] = (byte)(crc >> 8);
-                    lock (sp)
-                        sp.Write(request, 0, request.Length);
-                }
+                    Send(sp, request);
             }
+        }
+
+        // Sends a Modbus RTU frame, its last two bytes filled with its CRC.
+        static void Send(SerialPort sp, byte[] frame)
+        {
+            ushort crc = Crc(frame, frame.Length - 2);
+            frame[frame.Length - 2] = (byte)crc;
+            frame[frame.Length - 1] = (byte)(crc >> 8);
+            lock (sp)
+                if (sp.IsOpen)
+                    sp.Write(frame, 0, frame.Length);
         }
 
         static void Load(string file)
@@ -175,7 +180,7 @@ namespace Fixture
                         continue;
                     }
                     int register = int.Parse(rv[0]) - Base(part[0]);
-                    ushort value = rv[1].StartsWith("0x") ? Convert.ToUInt16(rv[1].Substring(2), 16) : ushort.Parse(rv[1]);
+                    ushort value = Num(rv[1]);
                     lock (registers)
                         Unit(part[0], int.Parse(part[1]))[register] = value;
                 }
@@ -232,7 +237,8 @@ namespace Fixture
         }
 
         // Modbus RTU: a frame ends with its length (function 3: 8 bytes, 16: 9 + byte count) or with
-        // silence; a frame with a bad CRC or for another unit gets no answer.
+        // silence (50 ms; with no frame begun the read waits for the next); a frame with a bad CRC or for another
+        // unit gets no answer. The serving ends when the link's far end (its socat) is gone.
         static void ServeSerial(SerialPort sp, string port)
         {
             List<byte> frame = new List<byte>();
@@ -240,6 +246,7 @@ namespace Fixture
             while (true)
             {
                 int n;
+                sp.ReadTimeout = frame.Count > 0 ? 50 : SerialPort.InfiniteTimeout;
                 try
                 {
                     n = sp.Read(buffer, 0, buffer.Length);
@@ -248,6 +255,12 @@ namespace Fixture
                 {
                     frame.Clear();
                     continue;
+                }
+                if (n == 0)
+                {
+                    lock (sp)
+                        sp.Close();
+                    return;
                 }
                 for (int i = 0; i < n; i++)
                     frame.Add(buffer[i]);
@@ -263,11 +276,7 @@ namespace Fixture
                 byte[] reply = new byte[pdu.Length + 3];
                 reply[0] = request[0];
                 pdu.CopyTo(reply, 1);
-                ushort crc = Crc(reply, reply.Length - 2);
-                reply[reply.Length - 2] = (byte)crc;
-                reply[reply.Length - 1] = (byte)(crc >> 8);
-                lock (sp)
-                    sp.Write(reply, 0, reply.Length);
+                Send(sp, reply);
             }
         }
 

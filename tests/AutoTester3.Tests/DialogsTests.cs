@@ -1,24 +1,8 @@
-using System;
 using System.Drawing;
-using System.IO;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
 // The station dialogs: the answers the stations read from FormStart after them.
-[Collection("FormStart")]
 public class DialogsTests
 {
-    internal static void UseSettings(params string[] nameValue)
-    {
-        FormStart.SETTINGS = new string[2, nameValue.Length / 2];
-        for (int i = 0; i < nameValue.Length / 2; i++)
-        {
-            FormStart.SETTINGS[0, i] = nameValue[2 * i];
-            FormStart.SETTINGS[1, i] = nameValue[2 * i + 1];
-        }
-    }
-
     static T Find<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
 
     // Shows f modally and runs act once it is on screen, as the operator would; fails if the dialog stays open.

@@ -1,17 +1,9 @@
-using System;
 using System.Diagnostics;
 using System.Drawing;
-using System.IO;
-using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
 // SendEmail and FindPicture as the stations use them.
-[Collection("FormStart")]
 public class HelpersTests
 {
     [Fact]
@@ -27,7 +19,7 @@ public class HelpersTests
             {
                 try { new TcpClient("127.0.0.1", port).Close(); break; } catch (SocketException) { Thread.Sleep(100); }
             }
-            DialogsTests.UseSettings("MailHost", "127.0.0.1", "MailPort", port.ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
+            UseSettings("MailHost", "127.0.0.1", "MailPort", port.ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
             FormStart.kazetaNAME = "Kazeta01";
             new SendEmail().SEND("FormA4_CSC", "Deska 639013: ERROR");
             string text = null;
@@ -60,7 +52,7 @@ public class HelpersTests
         Directory.CreateDirectory(dir);
         using (var b = new Bitmap(4, 4)) b.Save(Path.Combine(dir, "01.jpg"));
         File.WriteAllText(Path.Combine(dir, "popis.txt"), "");
-        DialogsTests.UseSettings("ProductFolder", root);
+        UseSettings("ProductFolder", root);
         FormStart.moduleID = "8249";
         try
         {
@@ -72,7 +64,7 @@ public class HelpersTests
                 Assert.Single(boxes);
                 Assert.EndsWith("01.jpg", boxes[0].ImageLocation);
                 Assert.NotNull(boxes[0].Image);
-                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(boxes[0], new object[] { EventArgs.Empty });
+                Call(boxes[0], "OnClick", EventArgs.Empty);
                 Assert.Same(boxes[0], f.opened);
             }
         }

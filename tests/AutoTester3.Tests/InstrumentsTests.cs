@@ -3,17 +3,11 @@
  * hipot tester as src/Instek_GPT/InstekGPT.cs drives it, against the instrument stand-ins (stubs/Instruments,
  * started with its up.sh in a temporary working folder). Needs the serial shim preloaded (tests/run.sh).
  */
-using System;
 using System.Diagnostics;
 using System.Drawing;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
 public sealed class InstrumentsStandIn : IDisposable
 {
@@ -22,20 +16,8 @@ public sealed class InstrumentsStandIn : IDisposable
 
     public InstrumentsStandIn()
     {
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
-            root = Path.GetDirectoryName(root);
         Directory.CreateDirectory(Run);
-        var up = new ProcessStartInfo("bash", $"{Path.Combine(root, "stubs/Instruments/up.sh")} {RigolPort} {StandIns.FreePort()}")
-            { UseShellExecute = false, WorkingDirectory = Run };
-        up.EnvironmentVariables["STUBS"] = Path.Combine(root, "stubs");
-        up.EnvironmentVariables["RUN"] = Run;
-        using (Process p = Process.Start(up))
-        {
-            p.WaitForExit();
-            if (p.ExitCode != 0)
-                throw new Exception("stubs/Instruments/up.sh failed");
-        }
+        Up(Run, "Instruments", $"{RigolPort} {FreePort()}");
     }
 
     static int PortBelow32768()
@@ -53,17 +35,9 @@ public sealed class InstrumentsStandIn : IDisposable
         }
     }
 
-    public void State(string file, string lines) => File.WriteAllText(Path.Combine(Run, file), lines + "\n");
-
-    public void Dispose()
-    {
-        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
-            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
-        Directory.Delete(Run, true);
-    }
+    public void Dispose() => Down(Run);
 }
 
-[Collection("FormStart")]
 public class InstrumentsTests : IClassFixture<InstrumentsStandIn>
 {
     readonly InstrumentsStandIn instruments;
@@ -71,32 +45,26 @@ public class InstrumentsTests : IClassFixture<InstrumentsStandIn>
     public InstrumentsTests(InstrumentsStandIn instruments)
     {
         this.instruments = instruments;
-        DialogsTests.UseSettings("MasterCOM", Path.Combine(instruments.Run, "none"), "MasterBaudrate", "19200",
+        UseSettings("MasterCOM", Path.Combine(instruments.Run, "none"), "MasterBaudrate", "19200",
             "RigolDP832AIP", "127.0.0.1", "RigolDP832APort", instruments.RigolPort.ToString());
-        instruments.State("dp832a.txt", "CH1;240"); // the board draws 0.1 A at 24 V
+        State(instruments.Run, "dp832a.txt", "CH1;240"); // the board draws 0.1 A at 24 V
     }
-
-    static object Call(object target, string method, params object[] args) =>
-        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
-
-    static object Field(object form, string name) =>
-        form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
     [Fact]
     public void PowerStepMeasuresTheSwitchedOnSupplyAndJudgesItsLimits()
     {
         using (var form = new FormA13_DMINI())
         {
-            form.GetType().GetField("error", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true); // no error-label dialog
+            Put(form, "error", true); // no error-label dialog
             var node = new TreeNode();
             Call(form, "StartTestRigol");
             Call(form, "MinPowerTest", node);
-            Assert.Equal(2.4, (double)Field(form, "minpower"), 3);
+            Assert.Equal(2.4, (double)Get(form, "minpower"), 3);
             Assert.Equal(Color.LightGreen, node.BackColor);
 
-            ((RIGOL.RIGOL_DP8xx)Field(form, "RIGOL_DB832A")).CH1_Set_OFF();
+            ((RIGOL.RIGOL_DP8xx)Get(form, "RIGOL_DB832A")).CH1_Set_OFF();
             Call(form, "MinPowerTest", node);
-            Assert.Equal(0, (double)Field(form, "minpower"));
+            Assert.Equal(0, (double)Get(form, "minpower"));
             Assert.Equal(Color.Red, node.BackColor);
         }
     }
@@ -126,7 +94,7 @@ public class InstrumentsTests : IClassFixture<InstrumentsStandIn>
         Type gpt = typeof(FormStart).Assembly.GetType("Instek_GPT.InstekGPT");
         foreach (var (impedance, pass, status) in new[] { ("10", true, "PASS "), ("0.1", false, "HIGH ") })
         {
-            instruments.State("gpt9803.txt", "impedance;" + impedance); // Mohm: 1.5 kV gives 0.15 mA, or 15 mA over the 10 mA limit
+            State(instruments.Run, "gpt9803.txt", "impedance;" + impedance); // Mohm: 1.5 kV gives 0.15 mA, or 15 mA over the 10 mA limit
             object tester = Activator.CreateInstance(gpt, Path.Combine(instruments.Run, "COM32"), 9600);
             Assert.True((bool)Call(tester, "Connect"));
             Call(tester, "SetParameters", "0.1", "ACW", "1.5", "10", "1", "50");

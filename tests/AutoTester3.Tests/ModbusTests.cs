@@ -4,16 +4,10 @@
  * connect) and against a device whose replies are broken.
  * Needs the serial shim preloaded (tests/run.sh).
  */
-using System;
 using System.Diagnostics;
-using System.IO;
 using System.IO.Ports;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
-using AutoTester3;
 using Modbus_Poll_CS;
-using Xunit;
 
 public sealed class FixtureStandIn : IDisposable
 {
@@ -21,22 +15,16 @@ public sealed class FixtureStandIn : IDisposable
 
     public FixtureStandIn()
     {
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
-            root = Path.GetDirectoryName(root);
         Directory.CreateDirectory(Run);
         File.WriteAllText(Path.Combine(Run, "fixture.txt"), "");
-        ProcessStartInfo up = new ProcessStartInfo("bash", Path.Combine(root, "stubs/Fixture/up.sh")) { UseShellExecute = false, WorkingDirectory = Run };
-        up.EnvironmentVariables["STUBS"] = Path.Combine(root, "stubs");
-        up.EnvironmentVariables["RUN"] = Run;
-        using (Process p = Process.Start(up))
+        try
         {
-            p.WaitForExit();
-            if (p.ExitCode != 0)
-            {
-                Dispose();
-                throw new Exception("stubs/Fixture/up.sh failed (is 127.0.0.1:502 taken?)");
-            }
+            Up(Run, "Fixture"); // fails if 127.0.0.1:502 is taken
+        }
+        catch (Exception)
+        {
+            Dispose();
+            throw;
         }
     }
 
@@ -49,19 +37,13 @@ public sealed class FixtureStandIn : IDisposable
 
     public void SetState(string lines)
     {
-        File.WriteAllText(Path.Combine(Run, "fixture.txt"), lines + "\n");
+        State(Run, "fixture.txt", lines);
         Thread.Sleep(600);
     }
 
-    public void Dispose()
-    {
-        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
-            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
-        Directory.Delete(Run, true);
-    }
+    public void Dispose() => Down(Run);
 }
 
-[Collection("FormStart")]
 public class ModbusTests : IClassFixture<FixtureStandIn>
 {
     private readonly FixtureStandIn fixture;
@@ -71,27 +53,21 @@ public class ModbusTests : IClassFixture<FixtureStandIn>
         this.fixture = fixture;
     }
 
-    private static object Call(object form, string method, params object[] args) =>
-        form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
-
-    private static object Field(object form, string name) =>
-        form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-
     [Fact]
     public void StationHelpersReadBoardPresenceAndWriteTheFixture()
     {
         fixture.SetState("COM3 2 19=30");
         FormA4_CSC form = new FormA4_CSC();
-        modbus link = (modbus)Field(form, "MODBUS");
+        modbus link = (modbus)Get(form, "MODBUS");
         Assert.True(link.Open(Path.Combine(fixture.Run, "COM3"), 19200, 8, Parity.None, StopBits.One), link.modbusStatus);
         try
         {
             Call(form, "ModbusReadFunction", (byte)2, (ushort)19);
-            Assert.Equal(30, ((ushort[])Field(form, "values"))[0]);
+            Assert.Equal(30, ((ushort[])Get(form, "values"))[0]);
             Call(form, "ModbusMaskWriteFunction", (byte)2, (ushort)10, (ushort)0xFFFF, (ushort)0x1234);
             Assert.False(link.writeerror, link.modbusStatus);
             Call(form, "ModbusReadFunction", (byte)2, (ushort)10);
-            Assert.Equal(0x1234, ((ushort[])Field(form, "values"))[0]);
+            Assert.Equal(0x1234, ((ushort[])Get(form, "values"))[0]);
             Assert.Contains("COM3 2 10=0x1234", File.ReadAllText(Path.Combine(fixture.Run, "fixture.log")));
         }
         finally
@@ -105,11 +81,11 @@ public class ModbusTests : IClassFixture<FixtureStandIn>
     public void TcpStationReadsTheBoardRegister()
     {
         fixture.SetState("TCP 1 0=485");
-        DialogsTests.UseSettings("BoardIP", "127.0.0.1");
+        UseSettings("BoardIP", "127.0.0.1");
         using (FormE1_IEI001 form = new FormE1_IEI001())
         {
             Call(form, "ModbusTCPReadFunction", (byte)1, (ushort)0);
-            Assert.Equal(485, ((ushort[])Field(form, "values"))[0]);
+            Assert.Equal(485, ((ushort[])Get(form, "values"))[0]);
         }
     }
 

@@ -4,50 +4,27 @@
  * FTP and the finder tool (Beck family), Telnet, the web port and SCP (i.MX).
  * Needs Debian's python3-pyftpdlib, python3-paramiko and xclip, and Xvfb for the clipboard (tests/run.sh).
  */
-using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
 public sealed class BoardStandIn : IDisposable
 {
     public const string Beck = "127.192.168.177", Imx = "127.0.0.77";
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-board-" + Process.GetCurrentProcess().Id), Stubs;
+    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-board-" + Process.GetCurrentProcess().Id);
 
     public BoardStandIn()
     {
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
-            root = Path.GetDirectoryName(root.TrimEnd('/'));
-        Stubs = Path.Combine(root, "stubs");
         Directory.CreateDirectory(Run);
-        File.WriteAllText(Path.Combine(Run, "settings.txt"), "iPLCIP;" + Beck + "\nBoardIP;" + Imx + "\n");
-        var up = new ProcessStartInfo("bash", Path.Combine(Stubs, "Board/up.sh")) { UseShellExecute = false, WorkingDirectory = Run };
-        up.EnvironmentVariables["STUBS"] = Stubs;
-        up.EnvironmentVariables["RUN"] = Run;
-        using (Process p = Process.Start(up))
-        {
-            p.WaitForExit();
-            if (p.ExitCode != 0)
-                throw new Exception("stubs/Board/up.sh failed");
-        }
+        State(Run, "settings.txt", "iPLCIP;" + Beck, "BoardIP;" + Imx);
+        Up(Run, "Board");
     }
 
     public string Board(string path) => Path.Combine(Run, "board", path);
 
-    public void Dispose()
-    {
-        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
-            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
-    }
+    public void Dispose() => Down(Run);
 }
 
-[Collection("FormStart")]
 public class NetworkTests : IClassFixture<BoardStandIn>
 {
     private readonly BoardStandIn board;
@@ -57,21 +34,10 @@ public class NetworkTests : IClassFixture<BoardStandIn>
         this.board = board;
     }
 
-    private static object Call(object form, string method, params object[] args) =>
-        form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
-
-    private static object Field(object form, string name, object value = null)
-    {
-        FieldInfo f = form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        if (value != null)
-            f.SetValue(form, value);
-        return f.GetValue(form);
-    }
-
     [Fact]
     public void BeckStationFindsTheBoardAndUploadsATestFileOverFtp()
     {
-        DialogsTests.UseSettings("FindBECKIP", Path.Combine(board.Stubs, "Board/findbeckip.sh"));
+        UseSettings("FindBECKIP", Path.Combine(Stubs, "Board/findbeckip.sh"));
         string saved = FormStart.SAVEDATA[3];
         FormStart.SAVEDATA[3] = board.Run;                // the finder's working folder
         string file = Path.Combine(board.Run, "test_iplc.txt");
@@ -79,8 +45,8 @@ public class NetworkTests : IClassFixture<BoardStandIn>
         using (var form = new FormE1_IPLC201())
         {
             Call(form, "FindmoduleIP", new TreeNode());
-            Assert.Equal(BoardStandIn.Beck, Field(form, "moduleip"));
-            Assert.False((bool)Field(form, "error"));
+            Assert.Equal(BoardStandIn.Beck, Get(form, "moduleip"));
+            Assert.False((bool)Get(form, "error"));
             Call(form, "FTPUploadfile", file, "ftp", "ftp");
             Assert.Equal("A:test", File.ReadAllText(board.Board("ftp/A:/test_iplc.txt")));
         }
@@ -103,10 +69,10 @@ public class NetworkTests : IClassFixture<BoardStandIn>
     {
         using (var form = new FormE1_IMX_5xx())
         {
-            DialogsTests.UseSettings("BoardIP", BoardStandIn.Imx);
+            UseSettings("BoardIP", BoardStandIn.Imx);
             Assert.Equal(1, Call(form, "Testweb", new TreeNode()));
-            DialogsTests.UseSettings("BoardIP", "127.0.0.79");
-            Field(form, "error", true);                  // no error dialog: ShowError only shows the first error
+            UseSettings("BoardIP", "127.0.0.79");
+            Put(form, "error", true);                    // no error dialog: ShowError only shows the first error
             Assert.Equal(0, Call(form, "Testweb", new TreeNode()));
         }
     }
@@ -129,14 +95,12 @@ public class NetworkTests : IClassFixture<BoardStandIn>
             reply.OutputStream.Write(body, 0, body.Length);
             reply.Close();
         }, null);
-        DialogsTests.UseSettings("ServerURL", "http://127.0.0.1:" + port + "/", "BoardIP", BoardStandIn.Imx);
+        UseSettings("ServerURL", "http://127.0.0.1:" + port + "/", "BoardIP", BoardStandIn.Imx);
+        // A failed copy asks the operator (retry / end): end it after 30 s.
         using (var form = new FormE1_IMX_5xx())
-        using (var giveUp = new System.Windows.Forms.Timer { Interval = 30000 })
+        using (Operator(() => { FormStart.returnvalue = 3; foreach (Form f in Application.OpenForms) if (f is FormWhatDoNext) f.Close(); }, 30000))
         {
-            // A failed copy asks the operator (retry / end): end it after 30 s.
-            giveUp.Tick += (s, e) => { FormStart.returnvalue = 3; foreach (Form f in Application.OpenForms) if (f is FormWhatDoNext) f.Close(); };
-            giveUp.Start();
-            Field(form, "heslo", "Abc123xyz\n");
+            Put(form, "heslo", "Abc123xyz\n");
             Assert.True((bool)Call(form, "uploadSCP", new TreeNode()));
         }
         server.Stop();

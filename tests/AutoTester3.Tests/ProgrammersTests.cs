@@ -2,15 +2,7 @@
  * The chip programmers: a station's upload method runs the programmer's stand-in with the firmware
  * of the board designator from FormStart.FW, and reads the tool's answer by its convention.
  */
-using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
-[Collection("FormStart")]
 public class ProgrammersTests : IDisposable
 {
     readonly string folder = Path.Combine(Path.GetTempPath(), "ProgrammersTests_" + Guid.NewGuid().ToString("N"));
@@ -50,7 +42,7 @@ public class ProgrammersTests : IDisposable
 
     static string Log(Form station)
     {
-        return ((TextBox)station.GetType().GetField("TbLog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station)).Text;
+        return ((TextBox)Get(station, "TbLog")).Text;
     }
 
     [Fact]
@@ -91,7 +83,7 @@ public class ProgrammersTests : IDisposable
         Rows("IC1;78K0 uPD78F0503.prm;ID_3;60");
         using (FormA4_CSC station = new FormA4_CSC())
         {
-            station.GetType().GetField("error", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, true);
+            Put(station, "error", true);
             Assert.Equal(1, station.UploadNEC("IC1"));
             Assert.Contains("Modul naprogramován", Log(station));
             Assert.EndsWith("nec_p1.hex", File.ReadAllLines("programmers.log").Last());

@@ -1,33 +1,14 @@
-using System;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Threading;
-using AutoTester3;
-using Xunit;
 
 // SendDataToServer against the production-server stand-in (fresh copy of its seed data), read as the stations read the replies.
-[Collection("FormStart")]
 public class ServerTests : IDisposable
 {
-    readonly Process server;
-    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
+    readonly ServerStandIn server = new ServerStandIn();
     readonly SendDataToServer SERVER = new SendDataToServer();
 
-    public ServerTests()
-    {
-        int port = StandIns.FreePort();
-        server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
-        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{port}/");
-    }
+    public ServerTests() => UseSettings("ServerURL", server.Url);
 
-    public void Dispose()
-    {
-        server.Kill();
-        Directory.Delete(data, true);
-    }
+    public void Dispose() => server.Dispose();
 
     string[] Lines(string request) => SERVER.SEND(request, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
     string Dps(string type, string sn, string more = "") => Lines("galsavel_vyroba/dps_info.php?type=" + type + "&vyrobni_cislo_dps=" + sn + more)[0];
@@ -41,7 +22,7 @@ public class ServerTests : IDisposable
         using (var station = new FormC3_MIDI())
         {
             foreach (string step in new[] { "FindFWs", "Vhodnadeska" })
-                Assert.True((bool)typeof(FormC3_MIDI).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(station, new object[] { "3120" }));
+                Assert.True((bool)Call(station, step, "3120"));
         }
         string[] record = Lines("galsavel_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=200001")[1].Split(';');
         Assert.Equal(8, record.Length);
@@ -79,9 +60,9 @@ public class ServerTests : IDisposable
         SERVER.SERVICECOUNTERADD("Kazeta01");
         SERVER.SERVICECOUNTERADD("Kazeta01");
         object counter = Activator.CreateInstance(typeof(SendDataToServer).Assembly.GetType("AutoTester3.ServiceIntervalCounter"));
-        int Count(string name) => (int)counter.GetType().GetMethod(name).Invoke(counter, new object[] { "Kazeta01" });
+        int Count(string name) => (int)Call(counter, name, "Kazeta01");
         Assert.Equal(2, Count("GETACTUALCOUNT"));
-        Assert.True((bool)counter.GetType().GetMethod("NULL").Invoke(counter, new object[] { "Kazeta01" }));
+        Assert.True((bool)Call(counter, "NULL", "Kazeta01"));
         Assert.Equal(0, Count("GETACTUALCOUNT"));
         Assert.Equal(2, Count("GETTOTALCOUNT"));
     }
@@ -91,22 +72,19 @@ public class ServerTests : IDisposable
     {
         SERVER.SENDPROTOCOLANDLOG("100003", "protocol", "FW;Nahrání procesoru: U1a;OK", true);
         SERVER.Print("Otestovano na: Kazeta01", "PN: 8249 ADR: default", "DPS 8249 CPU", "Novák", "1.1.2025", "100003", "DPSSN: 100003", "TESTED", "1", "TSC-01");
-        Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(Directory.GetFiles(Path.Combine(data, "protokoly", "100003"), "*_protocol_chyba.txt").Single()));
-        Assert.Contains("TESTED", File.ReadAllText(Directory.GetFiles(Path.Combine(data, "stitky", "100003"), "*_TSC-01.txt").Single()));
+        Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "100003"), "*_protocol_chyba.txt").Single()));
+        Assert.Contains("TESTED", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "100003"), "*_TSC-01.txt").Single()));
     }
 
     [Fact]
     public void Spectrogram_IsJudgedByTheServer_InTheStationsCulture()
     {
-        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ");
-        try
+        using (new StationCulture())
         {
             float[] quiet = Enumerable.Repeat(-80.5f, 400).ToArray(), loud = (float[])quiet.Clone();
             loud[300] = -40f;
             Assert.Contains("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", quiet), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
             Assert.DoesNotContain("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", loud), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
         }
-        finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 }

@@ -1,18 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
-using AutoTester3;
 using ESG.Drivers.SSCP;
 using ESG.Drivers.SscpClient;
 using ESG.Drivers.SscpParser;
-using Xunit;
 
 // The PLC under test as the SSCP stations drive it: the stations' calls in their order, and their own
 // WaitForState helpers, which have no timeout (a state never reached would hang the station).

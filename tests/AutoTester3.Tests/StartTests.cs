@@ -2,12 +2,6 @@
  * The start job: FormStart comes up with the settings from settings.txt, lists the stations in the
  * build, and Start opens the chosen one with the operator's entries in place.
  */
-using System.Linq;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class StartTests
 {
@@ -24,19 +18,18 @@ public class StartTests
             start.Controls["TbModuleID"].Text = "8249";
             list.SelectedItem = "FormR15_EM";
             string opened = null;
-            var closer = new Timer { Interval = 300 };
-            closer.Tick += (s, e) =>
+            using (Operator(() =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != start).ToArray())
                 {
                     opened = opened ?? (f is FormR15_EM ? f.Name : null);
                     f.Close();
                 }
-            };
-            closer.Start();
-            start.Show();
-            ((Button)start.Controls["BtStart"]).PerformClick();
-            closer.Stop();
+            }, 300))
+            {
+                start.Show();
+                ((Button)start.Controls["BtStart"]).PerformClick();
+            }
             Assert.Equal("FormR15_EM", opened);
             Assert.Equal("8249", FormStart.moduleID);
         }

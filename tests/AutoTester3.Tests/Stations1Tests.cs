@@ -5,77 +5,43 @@
  * of the MXIO 5000 ohm calibration. The stand-ins run with their up.sh in temporary working folders; needs the
  * serial shim preloaded (tests/run.sh).
  */
-using System;
-using System.Diagnostics;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
 public sealed class Group1StandIns : IDisposable
 {
     public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g1-" + Guid.NewGuid().ToString("N"));
-    public readonly string Data = StandIns.CopyOf("stubs/ProductionServer/data");
-    public readonly int ServerPort = StandIns.FreePort();
-    readonly Process server;
+    public readonly ServerStandIn Server;
 
     public Group1StandIns()
     {
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
-            root = Path.GetDirectoryName(root);
         Directory.CreateDirectory(Run);
         // A CSC board whose sensor 0 reads 0.8 degrees low before calibration.
-        File.WriteAllText(Path.Combine(Run, "boardserial.txt"), "port;COM2;csc\ncsc.t0;642\n");
-        var up = new ProcessStartInfo("bash", Path.Combine(root, "stubs", "BoardSerial", "up.sh")) { UseShellExecute = false, WorkingDirectory = Run };
-        up.EnvironmentVariables["STUBS"] = Path.Combine(root, "stubs");
-        up.EnvironmentVariables["RUN"] = Run;
-        using (Process p = Process.Start(up))
-        {
-            p.WaitForExit();
-            if (p.ExitCode != 0)
-                throw new Exception("stubs/BoardSerial/up.sh failed");
-        }
-        server = StandIns.Start("ProductionServer.exe", $"{ServerPort} \"{Data}\"", ServerPort);
+        State(Run, "boardserial.txt", "port;COM2;csc", "csc.t0;642");
+        Up(Run, "BoardSerial");
+        Server = new ServerStandIn();
     }
 
     public void Dispose()
     {
-        server.Kill();
-        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
-            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
-        Directory.Delete(Run, true);
-        Directory.Delete(Data, true);
+        Server.Dispose();
+        Down(Run);
     }
 }
 
-[Collection("FormStart")]
 public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<FixtureStandIn>, IDisposable
 {
     readonly Group1StandIns standins;
     readonly FixtureStandIn fixture;
-    readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+    readonly StationCulture culture = new StationCulture();
 
     public Stations1Tests(Group1StandIns standins, FixtureStandIn fixture)
     {
         this.standins = standins;
         this.fixture = fixture;
-        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{standins.ServerPort}/", "Kazeta", "1",
+        UseSettings("ServerURL", standins.Server.Url, "Kazeta", "1",
             "MasterCOM", Path.Combine(fixture.Run, "COM3"), "MasterBaudrate", "19200", "SlaveCOM", Path.Combine(fixture.Run, "COM4"));
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ"); // as Program.Main runs the stations
     }
 
-    public void Dispose() => Thread.CurrentThread.CurrentCulture = culture;
-
-    static object Call(object target, string method, params object[] args) =>
-        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
-
-    static void Put(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+    public void Dispose() => culture.Dispose();
 
     [Fact]
     public void DMINI_RS485_test_answers_the_boards_poll_once_the_fixture_switches_its_converter_on()
@@ -96,21 +62,15 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         FormStart.moduleID = "1106";
         FormStart.polozkaobjednavkyID = "19001";
         using (var station = new FormA4_CSC())
-        using (var operator_ = new System.Windows.Forms.Timer { Interval = 200 })
+        using (Operator(ThirdButton)) // "Vytisknout"
         {
-            operator_.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.OfType<FormWhatDoNext>().ToList())
-                    ((Button)f.Controls.Find("Bt3", true)[0]).PerformClick(); // "Vytisknout"
-            };
-            operator_.Start();
             Put(station, "DPSmainserialnumber", "190051");
             Put(station, "uploadedFW", "195,");
             Put(station, "uploadedFWfile", @"L:\WORK-Elektro\ISO\FW\F1106\V104\VYROBA\ID_195/csc_v104.hex");
             Call(station, "Evidence", "1106");
         }
-        Assert.Contains("190051;11061;otestovana", File.ReadAllText(Path.Combine(standins.Data, "dps.txt")));
-        string label = Directory.GetFiles(Path.Combine(standins.Data, "stitky", "190051")).Single();
+        Assert.Contains("190051;11061;otestovana", File.ReadAllText(Path.Combine(standins.Server.Data, "dps.txt")));
+        string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190051")).Single();
         Assert.Contains("TESTED", File.ReadAllText(label));
     }
 

@@ -5,50 +5,29 @@
  * its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
-using System;
-using System.Diagnostics;
 using System.Drawing;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
-[Collection("FormStart")]
 public class Stations2Tests : IDisposable
 {
-    static readonly string Stubs = Path.Combine(Repo(), "stubs");
-    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
-    readonly Process server;
+    readonly ServerStandIn server;
     readonly string[] made = { @"L:\WORK-Elektro\ISO\FW\F0802\VYROBA", @"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf",
         @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
         @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
         @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe" };
 
-    static string Repo()
-    {
-        string repo = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(repo, "AutoTester3.csproj"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-        return repo;
-    }
-
     public Stations2Tests()
     {
         new FormStart().Dispose();
-        int port = StandIns.FreePort();
-        server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
-        for (int i = 0; i < FormStart.SETTINGS.GetLength(1); i++)
-            if (FormStart.SETTINGS[0, i] == "ServerURL") FormStart.SETTINGS[1, i] = $"http://127.0.0.1:{port}/";
+        server = new ServerStandIn();
+        ChangeSetting("ServerURL", server.Url);
         FormStart.UzivatelID = "7";
         FormStart.manualstart = false;
     }
 
     public void Dispose()
     {
-        server.Kill();
-        Directory.Delete(data, true);
+        server.Dispose();
         foreach (string f in made.Where(File.Exists)) File.Delete(f);
         foreach (string d in made.Where(Directory.Exists)) Directory.Delete(d, true);
     }
@@ -57,23 +36,13 @@ public class Stations2Tests : IDisposable
     static void Savedata(string station) => FormStart.SAVEDATA = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
         "savedata", station + ".txt")).Concat(new string[24].Select(s => "")).ToArray();
 
-    static object Call(Form station, string method, params object[] args) =>
-        station.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(station, args);
-
-    static void Put(Form station, string field, object value) =>
-        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, value);
-
-    static object Get(Form station, string field) =>
-        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
-
     static string[] Log() => File.Exists("programmers.log") ? File.ReadAllLines("programmers.log") : new string[0];
 
     // The operator: answers the message boxes with No (or OK) and, a second after it opens, scans the barcode.
     static Timer Operator(string barcode = "")
     {
-        var t = new Timer { Interval = 200 };
         var scan = new System.Collections.Generic.Dictionary<Form, DateTime>();
-        t.Tick += (s, e) =>
+        return StandIns.Operator(() =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
@@ -87,9 +56,7 @@ public class Stations2Tests : IDisposable
                     ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
                 }
             }
-        };
-        t.Start();
-        return t;
+        });
     }
 
     [Fact]
@@ -104,7 +71,7 @@ public class Stations2Tests : IDisposable
             Call(station, "SetAddress", node);
             Call(station, "CreateLabel", "2402", node);
         }
-        string[] board = File.ReadAllLines(Path.Combine(data, "dps.txt")).First(l => l.StartsWith("240009;")).Split(';');
+        string[] board = File.ReadAllLines(Path.Combine(server.Data, "dps.txt")).First(l => l.StartsWith("240009;")).Split(';');
         Assert.Equal(new[] { "otestovana", "2211", "21" }, new[] { board[2], board[5], board[6] });
     }
 
@@ -177,10 +144,7 @@ public class Stations2Tests : IDisposable
     [Fact]
     public void TORLALOR_bootloader_gets_the_serial_and_FENTEVO_numbers_from_the_products_tool()
     {
-        var up = new ProcessStartInfo("bash", Path.Combine(Stubs, "Programmers", "up.sh")) { UseShellExecute = false };
-        up.EnvironmentVariables["STUBS"] = Stubs;
-        up.EnvironmentVariables["RUN"] = Environment.CurrentDirectory;
-        Process.Start(up).WaitForExit();
+        Up(Environment.CurrentDirectory, "Programmers");
         File.Copy(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/VYROBKY/2000/PN2501/programming/vyroba/fentevo_num_write.exe"),
             @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe", true);
         File.WriteAllText(@"C:\Pracovni\AT\Tempfiles\cuman_boot.hex", ":0400000001020304F2\n:00000001FF\n");

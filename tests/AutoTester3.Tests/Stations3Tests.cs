@@ -3,50 +3,28 @@
  * interpreter and its commands (stubs/WindowsTools, put on the PATH here as start.sh and run.sh do), on the
  * programmers' stand-ins and on the FW rows of the production server's data (a fresh copy for every test).
  */
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
-using AutoTester3;
-using Xunit;
 
-[Collection("FormStart")]
 public class Stations3Tests : IDisposable
 {
-    static readonly string Stubs = Path.Combine(Repo(), "stubs");
-    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
     readonly string run = Path.Combine(Path.GetTempPath(), "at3g3" + Guid.NewGuid().ToString("N"));
     readonly string path = Environment.GetEnvironmentVariable("PATH");
     readonly string boardstate = File.Exists("board/board.txt") ? File.ReadAllText("board/board.txt") : null;
     readonly bool boardfolder = Directory.Exists("board");
-    readonly Process server;
+    readonly ServerStandIn server;
     readonly string[] made;
-
-    static string Repo()
-    {
-        string repo = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(repo, "AutoTester3.csproj"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-        return repo;
-    }
 
     public Stations3Tests()
     {
         new FormStart().Dispose();
-        int port = StandIns.FreePort();
-        server = StandIns.Start("ProductionServer.exe", $"{port} \"{data}\"", port);
-        Set("ServerURL", $"http://127.0.0.1:{port}/");
+        server = new ServerStandIn();
+        ChangeSetting("ServerURL", server.Url);
         FormStart.UzivatelID = "7";
         // The commands' folders in the working folder (WindowsTools/up.sh); the board the tools talk to keeps its
         // state in $RUN/board.
-        var up = new ProcessStartInfo("bash", Path.Combine(Stubs, "WindowsTools", "up.sh")) { UseShellExecute = false };
-        up.EnvironmentVariables["RUN"] = Environment.CurrentDirectory;
-        up.EnvironmentVariables["STUBS"] = Stubs;
-        Process.Start(up).WaitForExit();
+        Up(Environment.CurrentDirectory, "WindowsTools");
         Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + ":" + path);
         Environment.SetEnvironmentVariable("RUN", run);
         made = new[] { @"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300", @"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\" }
@@ -55,10 +33,10 @@ public class Stations3Tests : IDisposable
 
     public void Dispose()
     {
-        server.Kill();
+        server.Dispose();
         Environment.SetEnvironmentVariable("PATH", path);
         Environment.SetEnvironmentVariable("RUN", null);
-        foreach (string d in made.Concat(new[] { data, run }).Where(Directory.Exists))
+        foreach (string d in made.Concat(new[] { run }).Where(Directory.Exists))
             Directory.Delete(d, true);
         if (boardstate != null)
             File.WriteAllText("board/board.txt", boardstate);
@@ -68,35 +46,7 @@ public class Stations3Tests : IDisposable
             File.Delete("board/board.txt");
     }
 
-    static void Set(string name, string value)
-    {
-        for (int i = 0; i < FormStart.SETTINGS.GetLength(1); i++)
-            if (FormStart.SETTINGS[0, i] == name) FormStart.SETTINGS[1, i] = value;
-    }
-
-    static object Call(Form station, string method, params object[] args) =>
-        station.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(station, args);
-
-    static void Put(Form station, string field, object value) =>
-        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, value);
-
-    static object Get(Form station, string field) =>
-        station.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
-
     static string Text(Form station, string box) => ((TextBox)Get(station, box)).Text;
-
-    // The operator's answer to the stations' question windows while a step runs: the third button (no label).
-    static Timer Operator()
-    {
-        var t = new Timer { Interval = 200 };
-        t.Tick += (s, e) =>
-        {
-            foreach (Form f in Application.OpenForms.OfType<FormWhatDoNext>().ToList())
-                ((Button)f.Controls.Find("Bt3", true)[0]).PerformClick();
-        };
-        t.Start();
-        return t;
-    }
 
     string Board(string key) => File.ReadAllLines(Path.Combine(run, "board", "board.txt")).Select(l => l.Split(';')).First(l => l[0] == key)[1];
 
@@ -109,7 +59,7 @@ public class Stations3Tests : IDisposable
         Directory.CreateDirectory("board");
         File.WriteAllText("board/board.txt", "swd;dead\n");
         using (var station = new FormD1_HT10X())
-        using (Operator())
+        using (Operator(ThirdButton))
         {
             Put(station, "DPSmainserialnumber", "311001");
             var node = new TreeNode { Checked = true };
@@ -129,7 +79,7 @@ public class Stations3Tests : IDisposable
         Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\");
         File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\/rt_plcdps_v100.bin", "RT");
         using (var station = new FormD1_PLCDPSEXTRAM())
-        using (Operator())
+        using (Operator(ThirdButton))
         {
             Assert.True((bool)Call(station, "NahratTestRT", new TreeNode()));
             Assert.Contains("Exitcode: 0", Text(station, "TbLog"));
@@ -145,13 +95,13 @@ public class Stations3Tests : IDisposable
         File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + ((IPEndPoint)board.LocalEndpoint).Port + "\n");
         FormStart.moduleID = "3150";
         using (var station = new FormD2_IFG2())
-        using (Operator())
+        using (Operator(ThirdButton))
         {
             Put(station, "DPSplcserialnumber", "315001");
             Assert.True((bool)Call(station, "SetMAC", new TreeNode()));
         }
         board.Stop();
-        string mac = File.ReadAllLines(Path.Combine(data, "dps.txt")).First(l => l.StartsWith("315001;")).Split(';')[8];
+        string mac = File.ReadAllLines(Path.Combine(server.Data, "dps.txt")).First(l => l.StartsWith("315001;")).Split(';')[8];
         Assert.Equal(mac, Board("mac"));
         Assert.Equal((Convert.ToInt64(mac, 16) + 1).ToString("X12"), Board("mac2"));
     }
@@ -165,7 +115,7 @@ public class Stations3Tests : IDisposable
         board.Stop();
         FormStart.moduleID = "3200";
         using (var station = new FormR20_IFG2())
-        using (Operator())
+        using (Operator(ThirdButton))
         {
             Put(station, "DPSplcserialnumber", "320001");
             Put(station, "pocetmac", "2");
@@ -181,7 +131,7 @@ public class Stations3Tests : IDisposable
     {
         FormStart.moduleID = "3170";
         using (var station = new FormD2_TORLALOR())
-        using (Operator())
+        using (Operator(ThirdButton))
         {
             Put(station, "DPSmainserialnumber", "317001");
             var node = new TreeNode();

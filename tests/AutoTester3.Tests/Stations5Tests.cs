@@ -5,91 +5,54 @@
  * tester), on the fixture's polling board and on the mended Cancel of the hipot test. The stand-ins run with their
  * up.sh in a temporary working folder; needs the serial shim preloaded (tests/run.sh).
  */
-using System;
-using System.Diagnostics;
 using System.Drawing;
-using System.Globalization;
-using System.IO;
 using System.IO.Ports;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
-using AutoTester3;
 using scpioverlan;
-using Xunit;
 
 public sealed class Group5StandIns : IDisposable
 {
     public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g5-" + Guid.NewGuid().ToString("N"));
-    readonly string data = StandIns.CopyOf("stubs/ProductionServer/data");
-    public readonly int ServerPort = StandIns.FreePort();
-    readonly Process server;
+    public readonly ServerStandIn Server;
 
     public Group5StandIns()
     {
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "AutoTester3.csproj")))
-            root = Path.GetDirectoryName(root);
         Directory.CreateDirectory(Run);
         // A radio board on the test UART fed from CH1, and a processor board's console on COM11, also fed from CH1.
-        File.WriteAllText(Path.Combine(Run, "boardserial.txt"), string.Join("\n", "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
+        State(Run, "boardserial.txt", "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
             "uca.power;CH1", "uca.load;CH1=10000", "uca.load.lowpower;CH1=50000", "port;COM11;uboot", "uboot.COM11.power;CH1",
-            "uboot.COM11.flash;uboot", "uboot.COM11.network;up", "uboot.COM11.dhcp;192.168.1.57", "uboot.COM11.kernel;ok") + "\n");
-        foreach (string part in new[] { "Instruments/up.sh 5555 " + StandIns.FreePort(), "BoardSerial/up.sh" })
-        {
-            var up = new ProcessStartInfo("bash", Path.Combine(root, "stubs", part)) { UseShellExecute = false, WorkingDirectory = Run };
-            up.EnvironmentVariables["STUBS"] = Path.Combine(root, "stubs");
-            up.EnvironmentVariables["RUN"] = Run;
-            using (Process p = Process.Start(up))
-            {
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new Exception("stubs/" + part + " failed (is 127.0.0.1:5555 taken?)");
-            }
-        }
-        server = StandIns.Start("ProductionServer.exe", $"{ServerPort} \"{data}\"", ServerPort);
+            "uboot.COM11.flash;uboot", "uboot.COM11.network;up", "uboot.COM11.dhcp;192.168.1.57", "uboot.COM11.kernel;ok");
+        Up(Run, "Instruments", "5555 " + FreePort()); // fails if 127.0.0.1:5555 is taken
+        Up(Run, "BoardSerial");
+        Server = new ServerStandIn();
     }
-
-    public void State(string file, string lines) => File.WriteAllText(Path.Combine(Run, file), lines + "\n");
 
     public void Dispose()
     {
-        server.Kill();
-        foreach (string pid in File.ReadAllLines(Path.Combine(Run, "standins.pids")))
-            try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (Exception) { }
-        Directory.Delete(Run, true);
-        Directory.Delete(data, true);
+        Server.Dispose();
+        Down(Run);
     }
 }
 
-[Collection("FormStart")]
 public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<FixtureStandIn>, IDisposable
 {
     readonly Group5StandIns standins;
     readonly FixtureStandIn fixture;
-    readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+    readonly StationCulture culture = new StationCulture();
 
     public Stations5Tests(Group5StandIns standins, FixtureStandIn fixture)
     {
         this.standins = standins;
         this.fixture = fixture;
-        DialogsTests.UseSettings("ServerURL", $"http://127.0.0.1:{standins.ServerPort}/", "RigolDP832AIP", "127.0.0.1",
+        UseSettings("ServerURL", standins.Server.Url, "RigolDP832AIP", "127.0.0.1",
             "STLinkport", Path.Combine(standins.Run, "COM10"), "ConsoleCOM", Path.Combine(standins.Run, "COM11"),
             "InstekGPTPort", Path.Combine(standins.Run, "COM32"), "InstekGPTBaudrate", "9600");
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ"); // as Program.Main runs the stations
     }
 
-    public void Dispose() => Thread.CurrentThread.CurrentCulture = culture;
+    public void Dispose() => culture.Dispose();
 
     // A failed step shows no error dialog when the board has already failed.
-    static void Failed(Form station) => station.GetType().GetField("error", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(station, true);
-
-    static object Call(object target, string method, params object[] args) =>
-        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
-
-    static object Field(object target, string name) =>
-        target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+    static void Failed(Form station) => Put(station, "error", true);
 
     [Fact]
     public void E3_HLxxx_AnswersTheDisplaysPollOnSlaveCOMAndTellsItsWiring()
@@ -108,26 +71,24 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     [Fact]
     public void F1_HIPOT_CancelAtAnOpenTesterFailsTheBoard()
     {
-        standins.State("gpt9803.txt", "impedance;10\ninterlock;open");
+        State(standins.Run, "gpt9803.txt", "impedance;10\ninterlock;open");
         FormStart.moduleID = "5110";
+        // The operator cancels "Tester je otevřený!" and closes the error label question.
         using (var station = new FormF1_HIPOT())
-        using (var operator_ = new System.Windows.Forms.Timer { Interval = 200 })
+        using (Operator(() =>
         {
-            // The operator cancels "Tester je otevřený!" and closes the error label question.
-            operator_.Tick += (s, e) =>
+            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
             {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
-                {
-                    Button cancel = dialog.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
-                    if (cancel != null) cancel.PerformClick(); else dialog.Close();
-                }
-            };
-            operator_.Start();
+                Button cancel = dialog.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
+                if (cancel != null) cancel.PerformClick(); else dialog.Close();
+            }
+        }))
+        {
             Call(station, "OpenCommunicationInstekGPT");
             Call(station, "TestHipot", new TreeNode());
-            Assert.True((bool)Field(station, "error"));
+            Assert.True((bool)Get(station, "error"));
         }
-        standins.State("gpt9803.txt", "impedance;10");
+        State(standins.Run, "gpt9803.txt", "impedance;10");
     }
 
     [Fact]
@@ -138,7 +99,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             var node = new TreeNode();
             Failed(station);
             Call(station, "TestOneWire", node);
-            ((SerialPort)Field(station, "STLinkport")).Close();
+            ((SerialPort)Get(station, "STLinkport")).Close();
             Assert.Equal(Color.LightGreen, node.BackColor);
         }
     }
@@ -150,13 +111,13 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         {
             Failed(station);
             Call(station, "StartTestRigol");
-            var rigol = (LANSCPI)Field(station, "RIGOLDP832A");
+            var rigol = (LANSCPI)Get(station, "RIGOLDP832A");
             rigol.writeLine(":OUTP CH1,ON"); // the board starts in normal mode
             Thread.Sleep(500);
             bool passed = (bool)Call(station, "LowPowerMode", new TreeNode());
             rigol.writeLine(":OUTP CH1,OFF");
-            ((SerialPort)Field(station, "STLinkport")).Close();
-            Assert.True(passed, ((TextBox)Field(station, "TbLog")).Text);
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.True(passed, ((TextBox)Get(station, "TbLog")).Text);
         }
     }
 
@@ -169,7 +130,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Failed(station);
             FormR15_EM.results = 1;
             Call(station, "StartTestRigol");
-            var rigol = (LANSCPI)Field(station, "RIGOLDP832A");
+            var rigol = (LANSCPI)Get(station, "RIGOLDP832A");
             rigol.writeLine(":INST CH1");
             rigol.writeLine(":VOLT 24"); // as the power step leaves it
             Call(station, "Spustkonzoli");
