@@ -1,8 +1,9 @@
 /*
  * Sets up a Beck IPC@CHIP module over the network with the CHIPTOOL utility named by the
  * CHIPTOOLsoftware setting: it finds the module by its MAC address and gives it the service IP
- * address, writes its MAC addresses, or updates its RTOS. The stations read the tool's log:
- * "Success" after the MAC addresses, "completed" after the update.
+ * address (the iPLCIP setting, where the stations then reach it), writes its MAC addresses, or
+ * updates its RTOS. The stations read the tool's log: "Success" after the MAC addresses,
+ * "completed" after the update.
  */
 namespace AutoTester3
 {
@@ -10,7 +11,7 @@ namespace AutoTester3
     {
         public bool SetIP(string mac)
         {
-            return Run("CHIPTOOLsoftware", "setip " + mac + " 192.168.1.37") == 0;
+            return Run("CHIPTOOLsoftware", "setip " + mac + " " + new FindSettings().FindValueOf("iPLCIP")) == 0;
         }
 
         /// <summary>
