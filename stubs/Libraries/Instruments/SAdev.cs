@@ -28,7 +28,11 @@ namespace sadev
         public string DevInfo() => "SA44A (stand-in, state " + Path.GetFullPath(StateFile) + ")";
 
         // overview of the channel's surroundings, where the stations look for the board's carrier
-        public bool SAConfig() => Band(Channel().fc - 10e6, Channel().fc + 10e6, 10e3);
+        public bool SAConfig()
+        {
+            double fc = Channel(Air()).fc;
+            return Band(fc - 10e6, fc + 10e6, 10e3);
+        }
 
         public void SAConfig1chBW() => ChannelBand(1);
         public void SAConfig2chBW() => ChannelBand(2);
@@ -42,24 +46,25 @@ namespace sadev
         {
             if (!connected || span <= 0 || rbw <= 0)
                 return false;
-            spectrogram = Trace(center - span / 2, center + span / 2, rbw);
+            spectrogram = Trace(Air(), center - span / 2, center + span / 2, rbw);
             return true;
         }
 
-        public void saGetMax(ref float freq, ref float ampl) => Max(start, stop, ref freq, ref ampl);
+        public void saGetMax(ref float freq, ref float ampl) => Max(Air(), start, stop, ref freq, ref ampl);
 
-        public void saGetMaxEmissionHB(ref float freq, ref float level) => Max(start, stop, ref freq, ref level);
-        public void saGetMaxEmissionLB(ref float freq, ref float level) => Max(start, stop, ref freq, ref level);
+        public void saGetMaxEmissionHB(ref float freq, ref float level) => Max(Air(), start, stop, ref freq, ref level);
+        public void saGetMaxEmissionLB(ref float freq, ref float level) => Max(Air(), start, stop, ref freq, ref level);
 
         public void saGetMax1ChBW(ref float loFreq, ref float loLevel, ref float cFreq, ref float cLevel, ref float hiFreq, ref float hiLevel)
-            => ChannelMax(ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
+            => ChannelMax(Air(), ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
         public void saGetMax2ChBW(ref float loFreq, ref float loLevel, ref float cFreq, ref float cLevel, ref float hiFreq, ref float hiLevel)
-            => ChannelMax(ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
+            => ChannelMax(Air(), ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
 
         public void saGetMax5ChBW(ref float loFreq, ref float loLevel, ref float cFreq, ref float cLevel, ref float hiFreq, ref float hiLevel, ref float[] spectrogram)
         {
-            ChannelMax(ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
-            spectrogram = Trace(start, stop, rbw);
+            string[] air = Air();
+            ChannelMax(air, ref loFreq, ref loLevel, ref cFreq, ref cLevel, ref hiFreq, ref hiLevel);
+            spectrogram = Trace(air, start, stop, rbw);
         }
 
         private bool Band(double from, double to, double resolution)
@@ -71,22 +76,22 @@ namespace sadev
         // the channel in the middle and, on either side, the n-th neighbouring channel
         private void ChannelBand(int n)
         {
-            var (fc, bw) = Channel();
+            var (fc, bw) = Channel(Air());
             Band(fc - (n + 0.5) * bw, fc + (n + 0.5) * bw, bw / 100);
         }
 
-        private void ChannelMax(ref float loFreq, ref float loLevel, ref float cFreq, ref float cLevel, ref float hiFreq, ref float hiLevel)
+        private void ChannelMax(string[] air, ref float loFreq, ref float loLevel, ref float cFreq, ref float cLevel, ref float hiFreq, ref float hiLevel)
         {
-            var (fc, bw) = Channel();
-            Max(start, start + bw, ref loFreq, ref loLevel);
-            Max(fc - bw / 2, fc + bw / 2, ref cFreq, ref cLevel);
-            Max(stop - bw, stop, ref hiFreq, ref hiLevel);
+            var (fc, bw) = Channel(air);
+            Max(air, start, start + bw, ref loFreq, ref loLevel);
+            Max(air, fc - bw / 2, fc + bw / 2, ref cFreq, ref cLevel);
+            Max(air, stop - bw, stop, ref hiFreq, ref hiLevel);
         }
 
         // the strongest reading in [from, to]: a signal's nearest point in the band, or the noise floor
-        private void Max(double from, double to, ref float freq, ref float level)
+        private void Max(string[] air, double from, double to, ref float freq, ref float level)
         {
-            double noise = Noise(out var carriers);
+            double noise = Noise(air, out var carriers);
             double bestF = (from + to) / 2, best = noise;
             foreach (var c in carriers)
             {
@@ -98,9 +103,9 @@ namespace sadev
             level = (float)best;
         }
 
-        private float[] Trace(double from, double to, double resolution)
+        private static float[] Trace(string[] air, double from, double to, double resolution)
         {
-            double noise = Noise(out var carriers);
+            double noise = Noise(air, out var carriers);
             int n = (int)Math.Round((to - from) / resolution) + 1;
             var trace = new float[n];
             for (int i = 0; i < n; i++)
@@ -120,23 +125,24 @@ namespace sadev
             return carrier[1] - 60 * beyond / width;
         }
 
-        private (double fc, double bw) Channel()
+        private static (double fc, double bw) Channel(string[] air)
         {
-            var ch = State("channel").FirstOrDefault(c => c.Length > 1);
+            var ch = State(air, "channel").FirstOrDefault(c => c.Length > 1);
             return ch == null ? (867.95e6, 25e3) : (ch[0], ch[1]);
         }
 
-        private double Noise(out List<double[]> carriers)
+        private static double Noise(string[] air, out List<double[]> carriers)
         {
-            carriers = State("carrier").Where(c => c.Length >= 2).Select(c => new[] { c[0], c[1], c.Length > 2 ? c[2] : 0 }).ToList();
-            return State("noise").FirstOrDefault()?[0] ?? -100;
+            carriers = State(air, "carrier").Where(c => c.Length >= 2).Select(c => new[] { c[0], c[1], c.Length > 2 ? c[2] : 0 }).ToList();
+            return State(air, "noise").FirstOrDefault()?[0] ?? -100;
         }
 
-        private static IEnumerable<double[]> State(string key)
+        // what the board is sending: the lines of sadev.txt, read once per measurement
+        private static string[] Air() => File.Exists(StateFile) ? File.ReadAllLines(StateFile) : new string[0];
+
+        private static IEnumerable<double[]> State(string[] air, string key)
         {
-            if (!File.Exists(StateFile))
-                yield break;
-            foreach (var line in File.ReadAllLines(StateFile))
+            foreach (var line in air)
             {
                 var parts = line.Split(';');
                 if (parts.Length > 1 && parts[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase))

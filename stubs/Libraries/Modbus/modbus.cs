@@ -176,7 +176,7 @@ namespace Modbus_Poll_CS
                 modbusStatus = "Unexpected reply: unit " + reply[0] + " function " + reply[1];
                 return null;
             }
-            if (replyLength == 5 && (reply[1] & 0x80) != 0)
+            if ((reply[1] & 0x80) != 0)
             {
                 modbusStatus = "Modbus exception " + reply[2] + " from unit " + request[0];
                 return null;

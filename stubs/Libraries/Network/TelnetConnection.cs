@@ -26,13 +26,14 @@ namespace MinimalisticTelnet
         /// prompt after the password (or what came within timeoutMs).</summary>
         public string Login(string user, string password, int timeoutMs)
         {
-            string text = ReadUntil(s => s.TrimEnd().EndsWith(":"), timeoutMs);
-            if (!text.TrimEnd().EndsWith(":"))
+            Func<string, bool> prompt = s => s.TrimEnd().EndsWith(":");
+            string text = ReadUntil(prompt, timeoutMs);
+            if (!prompt(text))
                 return text;
             WriteLine(user);
-            string reply = ReadUntil(s => s.TrimEnd().EndsWith(":"), timeoutMs);
+            string reply = ReadUntil(prompt, timeoutMs);
             text += reply;
-            if (!reply.TrimEnd().EndsWith(":"))
+            if (!prompt(reply))
                 return text;
             WriteLine(password);
             return text + ReadUntil(s => s.TrimEnd().EndsWith(">") || s.TrimEnd().EndsWith("#") || s.TrimEnd().EndsWith("$"), timeoutMs);

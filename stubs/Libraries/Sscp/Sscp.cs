@@ -66,6 +66,9 @@ namespace ESG.Drivers.SSCP
             return devices.ToDictionary(p => p.Host + ":" + p.Port);
         }
 
+        /// <summary>Whether the PLC has that account with that password.</summary>
+        public bool Accepts(string user, string password) => Accounts.TryGetValue(user, out string known) && known == password;
+
         /// <summary>The "channel" driver: Range (1), CalibrateOffset (2), CalibrateSpan (3), UseRangesFromWeb (4),
         /// ReadAI (5) answering the value set for the mask (and the range of its lowest channel), big-endian.</summary>
         public byte[] ChannelCommand(byte[] request)
@@ -221,8 +224,7 @@ namespace ESG.Drivers.SscpClient
         public void Login(byte plcAddr, string user, string password, string option = "", byte option2 = 10)
         {
             loggedIn = false;
-            string known;
-            if (!Plc(plcAddr, false).Accounts.TryGetValue(user, out known) || known != password)
+            if (!Plc(plcAddr, false).Accepts(user, password))
                 throw new UnauthorizedAccessException("Login refused for user " + user);
             loggedIn = true;
         }
@@ -343,8 +345,7 @@ namespace ESG.Drivers.SscpClient
         public int SetBasicInfo(byte plcAddr, long mac, string user, string password, byte[] data)
         {
             var d = Plc(plcAddr);
-            string known;
-            if (!d.Accounts.TryGetValue(user, out known) || known != password)
+            if (!d.Accepts(user, password))
                 return 1;
             d.Mac = (ulong)mac;
             d.BasicInfo = data;
