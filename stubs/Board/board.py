@@ -40,6 +40,11 @@ def store(name, val):
         open(STATE, 'w').write('\n'.join(lines) + '\n')
 
 
+def verdict(name):
+    """What a board's self-test of the part reports: OK unless the state breaks it."""
+    return 'OK' if value(name, 'ok') == 'ok' else 'ERROR'
+
+
 def account(service, user, password):
     return any(l[0] == service and l[1:3] in ([user, password], [user, '*']) for l in state() if len(l) > 2)
 
@@ -166,17 +171,17 @@ class Shell(socketserver.StreamRequestHandler):
             return 'Killing DOS1\n' if running else 'No task DOS1\n'
         m = re.fullmatch(r'nv(\d)\.bat', name)
         if m:
-            return 'NVRAM%s test %s\n' % (m.group(1), 'OK' if value('nvram' + m.group(1), 'ok') == 'ok' else 'ERROR')
+            return 'NVRAM%s test %s\n' % (m.group(1), verdict('nvram' + m.group(1)))
         if name in ('do_on.bat', 'do_off.bat'):
             store('DO', 1 if name == 'do_on.bat' else 0)
             return 'DO %s\n' % ('ON' if name == 'do_on.bat' else 'OFF')
         if name == 'test_ping':
-            return 'ping ETH2 %s\n' % ('OK' if value('eth2', 'ok') == 'ok' else 'ERROR')
+            return 'ping ETH2 %s\n' % verdict('eth2')
         if name == 'di.bat':
             self.start(lambda: 'DI5 %s\n' % value('DI5', '0'), True)
             return ''
         if name == 'rs485.bat':
-            self.start(lambda: 'RS485 %s\n' % ('OK' if value('rs485', 'ok') == 'ok' else 'ERROR'), False, 8)
+            self.start(lambda: 'RS485 %s\n' % verdict('rs485'), False, 8)
             return 'RS485 test: waiting for the master\n'
         return "Command '%s' not found\n" % word[0]
 

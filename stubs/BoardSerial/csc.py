@@ -55,10 +55,7 @@ def answer(board, command, fixture):
 def serve(link, board):
     fixturelog, fixture = Watch('fixture.log'), {}
     while True:
-        line = link.readline(end=b'\n')
-        if line is None:
-            continue
-        command = line.decode('latin-1').strip()
+        command = link.readline().decode('latin-1').strip()
         if not command or board.get('csc.silent') == '1':
             continue
         fixture_writes(fixturelog, fixture)

@@ -108,13 +108,18 @@ class Watch:
         return text[:end].splitlines()
 
 
-def fixture_writes(log, fixture):
-    """Takes the fixture's register writes that its log shows (a Watch of fixture.log) into fixture
-    ("<port> <unit> <register>": value)."""
+def writes(log):
+    """The fixture's register writes that its log shows (a Watch of fixture.log), in order:
+    ("<port> <unit> <register>", value)."""
     for l in log.lines():
         w = re.search(r'(\S+ \d+ \d+)=0x([0-9A-Fa-f]+)\s*$', l)
         if w:
-            fixture[w.group(1)] = int(w.group(2), 16)
+            yield w.group(1), int(w.group(2), 16)
+
+
+def fixture_writes(log, fixture):
+    """Takes the fixture's register writes into fixture ("<port> <unit> <register>": value)."""
+    fixture.update(writes(log))
 
 
 def command(board, line, fixture):

@@ -13,7 +13,7 @@ What it keeps and measures is in boardserial.txt (keys ut090.*), so the operator
   ut090.temperature, ut090.humidity, ut090.co2   what it measures
 """
 import re
-from uca import Watch, rewrite
+from uca import Watch, rewrite, writes
 
 FIXTURE = 'COM3 1 '
 
@@ -84,9 +84,8 @@ def serve(link, board):
             answer = command(board, text, state)
             board.log('COM ut090: %r -> %r' % (text, answer))
             link.write(text + '\r\n' + answer + '\r\n')
-        for l in fixturelog.lines():
-            w = re.search(FIXTURE + r'9=0x([0-9A-Fa-f]+)\s*$', l)
-            if w and (int(w.group(1), 16) & 1) != state['power']:
+        for register, written in writes(fixturelog):
+            if register == FIXTURE + '9' and (written & 1) != state['power']:
                 state.update(power=not state['power'], service=False, forced={})
                 supply(board, state['power'])
                 outputs(board, state['forced'])
