@@ -14,12 +14,15 @@ def path():
     return os.path.join(folder, 'board', 'board.txt')
 
 
+def rows(file):
+    return open(file).read().splitlines() if os.path.exists(file) else []
+
+
 def load():
-    rows = open(path()).read().splitlines() if os.path.exists(path()) else []
-    return {r.split(';')[0]: r.split(';')[1] for r in rows if ';' in r and not r.startswith('#')}
+    return {r.split(';')[0]: r.split(';')[1] for r in rows(path()) if ';' in r and not r.startswith('#')}
 
 
 def store(key, value):
-    rows = open(path()).read().splitlines() if os.path.exists(path()) else []
-    rows = [r for r in rows if r.split(';')[0] != key] + ['%s;%s' % (key, value)]
-    open(path(), 'w').write('\n'.join(rows) + '\n')
+    file = path()
+    lines = [r for r in rows(file) if r.split(';')[0] != key] + ['%s;%s' % (key, value)]
+    open(file, 'w').write('\n'.join(lines) + '\n')

@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Drawing;
-using System.Net.Sockets;
 using System.Threading;
 
 // SendEmail and FindPicture as the stations use them.
@@ -9,16 +7,11 @@ public class HelpersTests
     [Fact]
     public void SendEmail_MessageReachesTheSmtpStandIn()
     {
-        string mail = Path.Combine(Path.GetTempPath(), "at3mail" + Guid.NewGuid().ToString("N"));
-        int port = 2600 + new Random().Next(300);
-        var smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-            $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {mail}") { UseShellExecute = false });
+        string run = RunFolder(), mail = Path.Combine(run, "mail");
+        int port = FreePort();
         try
         {
-            for (int i = 0; i < 50; i++)
-            {
-                try { new TcpClient("127.0.0.1", port).Close(); break; } catch (SocketException) { Thread.Sleep(100); }
-            }
+            Up(run, "Mail", port.ToString());
             UseSettings("MailHost", "127.0.0.1", "MailPort", port.ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
             FormStart.kazetaNAME = "Kazeta01";
             new SendEmail().SEND("FormA4_CSC", "Deska 639013: ERROR");
@@ -33,7 +26,7 @@ public class HelpersTests
             Assert.Contains("Deska 639013: ERROR", text);
             Assert.Contains("Kazeta01@alrator.example", text);
         }
-        finally { smtp.Kill(); smtp.WaitForExit(); if (Directory.Exists(mail)) Directory.Delete(mail, true); }
+        finally { Down(run); }
     }
 
     class Station : Form

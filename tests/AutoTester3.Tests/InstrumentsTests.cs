@@ -11,14 +11,10 @@ using System.Threading;
 
 public sealed class InstrumentsStandIn : IDisposable
 {
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-instruments-" + Process.GetCurrentProcess().Id);
+    public readonly string Run = RunFolder();
     public readonly int RigolPort = PortBelow32768(); // the stations read it with Convert.ToInt16
 
-    public InstrumentsStandIn()
-    {
-        Directory.CreateDirectory(Run);
-        Up(Run, "Instruments", $"{RigolPort} {FreePort()}");
-    }
+    public InstrumentsStandIn() => Up(Run, "Instruments", $"{RigolPort} {FreePort()}");
 
     static int PortBelow32768()
     {

@@ -11,11 +11,10 @@ using Modbus_Poll_CS;
 
 public sealed class FixtureStandIn : IDisposable
 {
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-modbus-" + Process.GetCurrentProcess().Id);
+    public readonly string Run = RunFolder();
 
     public FixtureStandIn()
     {
-        Directory.CreateDirectory(Run);
         File.WriteAllText(Path.Combine(Run, "fixture.txt"), "");
         try
         {

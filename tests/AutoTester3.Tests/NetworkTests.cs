@@ -4,18 +4,16 @@
  * FTP and the finder tool (Beck family), Telnet, the web port and SCP (i.MX).
  * Needs Debian's python3-pyftpdlib, python3-paramiko and xclip, and Xvfb for the clipboard (tests/run.sh).
  */
-using System.Diagnostics;
 using System.Net;
 using System.Text;
 
 public sealed class BoardStandIn : IDisposable
 {
     public const string Beck = "127.192.168.177", Imx = "127.0.0.77";
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-board-" + Process.GetCurrentProcess().Id);
+    public readonly string Run = RunFolder();
 
     public BoardStandIn()
     {
-        Directory.CreateDirectory(Run);
         State(Run, "settings.txt", "iPLCIP;" + Beck, "BoardIP;" + Imx);
         Up(Run, "Board");
     }
@@ -85,7 +83,7 @@ public class NetworkTests : IClassFixture<BoardStandIn>
         File.WriteAllText(Path.Combine(project, "main.plc"), "plc");
         File.WriteAllText(Path.Combine(project, "web", "index.html"), "web");
         var server = new HttpListener();                // the production server's answer: the project folder
-        int port = StandIns.FreePort();
+        int port = FreePort();
         server.Prefixes.Add("http://127.0.0.1:" + port + "/");
         server.Start();
         server.BeginGetContext(r =>

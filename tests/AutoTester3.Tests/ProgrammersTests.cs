@@ -40,11 +40,6 @@ public class ProgrammersTests : IDisposable
         }
     }
 
-    static string Log(Form station)
-    {
-        return ((TextBox)Get(station, "TbLog")).Text;
-    }
-
     [Fact]
     public void FoundFW_takes_the_designators_row_and_its_newest_firmware()
     {
@@ -72,9 +67,9 @@ public class ProgrammersTests : IDisposable
         using (FormR5_UT090 station = new FormR5_UT090())
         {
             Assert.Equal(1, (int)station.GetType().GetMethod(method).Invoke(station, new object[] { "U3" }));
-            Assert.Contains("Processor ST upload OK.", Log(station));
+            Assert.Contains("Processor ST upload OK.", Text(station, "TbLog"));
         }
-        Assert.EndsWith(@"C:\Pracovni\AT\Tempfiles\fw_0102.hex 0x08000000 -OB IWDG_SW=0 -OB RDP=1", File.ReadAllLines("programmers.log").Last());
+        Assert.EndsWith(@"C:\Pracovni\AT\Tempfiles\fw_0102.hex 0x08000000 -OB IWDG_SW=0 -OB RDP=1", ProgrammersLog().Last());
     }
 
     [Fact]
@@ -85,11 +80,11 @@ public class ProgrammersTests : IDisposable
         {
             Put(station, "error", true);
             Assert.Equal(1, station.UploadNEC("IC1"));
-            Assert.Contains("Modul naprogramován", Log(station));
-            Assert.EndsWith("nec_p1.hex", File.ReadAllLines("programmers.log").Last());
+            Assert.Contains("Modul naprogramován", Text(station, "TbLog"));
+            Assert.EndsWith("nec_p1.hex", ProgrammersLog().Last());
             File.Delete(Path.Combine(folder, "ID_3", "nec_p1.hex"));
             Assert.Equal(0, station.UploadNEC("IC1"));
-            Assert.Contains("Nebyl nalezen programovací software", Log(station));
+            Assert.Contains("Nebyl nalezen programovací software", Text(station, "TbLog"));
         }
     }
 
@@ -100,8 +95,8 @@ public class ProgrammersTests : IDisposable
         using (FormA4_CSC station = new FormA4_CSC())
         {
             Assert.Equal(1, station.UploadRenesasE1("U1a"));
-            Assert.Contains("Autoprocedure(E.P) PASS", Log(station));
+            Assert.Contains("Autoprocedure(E.P) PASS", Text(station, "TbLog"));
         }
-        Assert.EndsWith("main_p1.hex", File.ReadAllLines("programmers.log").Last());
+        Assert.EndsWith("main_p1.hex", ProgrammersLog().Last());
     }
 }

@@ -1,8 +1,10 @@
 /*
  * What the tests share: their usings; one test collection, run one test after another (they share FormStart's static
  * members); the stand-ins they start and stop (stubs/<Part>/up.sh in a temporary working folder, as start.sh runs
- * them in the program's, and the production-server stand-in on a free port); the settings the stations read; the
- * reflection that reaches a station's own methods and fields; the operator who answers the stations' windows.
+ * them in the program's, the production-server stand-in on a free port, and a silent port on loopback); what the
+ * stand-ins leave in the tests' working folder (the board's state file, the programmers' log); the settings the
+ * stations read; the reflection that reaches a station's own methods and fields; the operator who answers the
+ * stations' windows.
  */
 global using System;
 global using System.IO;
@@ -56,10 +58,18 @@ static class StandIns
         throw new TimeoutException(exe + " does not listen on " + port);
     }
 
+    // A fresh temp folder: the working folder of the stand-ins a test starts with Up (Down removes it).
+    public static string RunFolder()
+    {
+        string run = Path.Combine(Path.GetTempPath(), "at3" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(run);
+        return run;
+    }
+
     // A copy of <repository>/<folder> in a fresh temp folder.
     public static string CopyOf(string folder)
     {
-        string from = Path.Combine(Repo, folder), to = Path.Combine(Path.GetTempPath(), "at3" + Guid.NewGuid().ToString("N"));
+        string from = Path.Combine(Repo, folder), to = RunFolder();
         foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
         {
             Directory.CreateDirectory(Path.GetDirectoryName(to + f.Substring(from.Length)));
@@ -97,6 +107,9 @@ static class StandIns
     public static void State(string run, string file, params string[] lines) =>
         File.WriteAllText(Path.Combine(run, file), string.Join("\n", lines) + "\n");
 
+    // What the programmers' stand-ins were asked to do: programmers.log in the working folder, a line each.
+    public static string[] ProgrammersLog() => File.Exists("programmers.log") ? File.ReadAllLines("programmers.log") : new string[0];
+
     // The settings the stations read: these and no others.
     public static void UseSettings(params string[] nameValue)
     {
@@ -124,6 +137,9 @@ static class StandIns
     public static void Put(object target, string field, object value) => Field(target, field).SetValue(target, value);
 
     static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+
+    // The text of a station's text box (its log, its protocol).
+    public static string Text(object station, string box) => ((TextBox)Get(station, box)).Text;
 
     // The operator: answers what is on screen every interval ms while a step runs, until disposed.
     public static Timer Operator(Action answer, int interval = 200)
@@ -153,10 +169,51 @@ public sealed class ServerStandIn : IDisposable
 
     public string Url => $"http://127.0.0.1:{Port}/";
 
+    // The board's record in the server's data (dps.txt), its fields.
+    public string[] Dps(string board) => File.ReadAllLines(Path.Combine(Data, "dps.txt")).First(l => l.StartsWith(board + ";")).Split(';');
+
     public void Dispose()
     {
         server.Kill();
         Directory.Delete(Data, true);
+    }
+}
+
+// A port on loopback that takes connections and answers nothing (a supply whose answers the step does not wait for,
+// a board's service port), until disposed.
+public sealed class SilentPort : IDisposable
+{
+    readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+
+    public SilentPort() => listener.Start();
+
+    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+    public void Dispose() => listener.Stop();
+}
+
+// The board's state that the tools' stand-ins read (board/board.txt in the working folder) set to lines, until
+// disposed: then it is as it was before (the file, or no file; no folder if there was none).
+public sealed class BoardState : IDisposable
+{
+    const string state = "board/board.txt";
+    readonly bool folder = Directory.Exists("board");
+    readonly string before = File.Exists(state) ? File.ReadAllText(state) : null;
+
+    public BoardState(string lines)
+    {
+        Directory.CreateDirectory("board");
+        File.WriteAllText(state, lines);
+    }
+
+    public void Dispose()
+    {
+        if (before != null)
+            File.WriteAllText(state, before);
+        else if (!folder)
+            Directory.Delete("board", true);
+        else
+            File.Delete(state);
     }
 }
 

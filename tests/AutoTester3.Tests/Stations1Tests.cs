@@ -8,12 +8,11 @@
 
 public sealed class Group1StandIns : IDisposable
 {
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g1-" + Guid.NewGuid().ToString("N"));
+    public readonly string Run = RunFolder();
     public readonly ServerStandIn Server;
 
     public Group1StandIns()
     {
-        Directory.CreateDirectory(Run);
         // A CSC board whose sensor 0 reads 0.8 degrees low before calibration.
         State(Run, "boardserial.txt", "port;COM2;csc", "csc.t0;642");
         Up(Run, "BoardSerial");

@@ -36,8 +36,6 @@ public class Stations2Tests : IDisposable
     static void Savedata(string station) => FormStart.SAVEDATA = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
         "savedata", station + ".txt")).Concat(new string[24].Select(s => "")).ToArray();
 
-    static string[] Log() => File.Exists("programmers.log") ? File.ReadAllLines("programmers.log") : new string[0];
-
     // The operator: answers the message boxes with No (or OK) and, a second after it opens, scans the barcode.
     static Timer Operator(string barcode = "")
     {
@@ -71,7 +69,7 @@ public class Stations2Tests : IDisposable
             Call(station, "SetAddress", node);
             Call(station, "CreateLabel", "2402", node);
         }
-        string[] board = File.ReadAllLines(Path.Combine(server.Data, "dps.txt")).First(l => l.StartsWith("240009;")).Split(';');
+        string[] board = server.Dps("240009");
         Assert.Equal(new[] { "otestovana", "2211", "21" }, new[] { board[2], board[5], board[6] });
     }
 
@@ -87,7 +85,7 @@ public class Stations2Tests : IDisposable
             Call(station, "UploadNEC");
             Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
         }
-        Assert.EndsWith(@"NEC MINICUBE2 uPD78F0547 L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", Log().Last());
+        Assert.EndsWith(@"NEC MINICUBE2 uPD78F0547 L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", ProgrammersLog().Last());
     }
 
     [Fact]
@@ -95,14 +93,14 @@ public class Stations2Tests : IDisposable
     {
         Savedata("FormP400");
         File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf", "<ispXCF/>\n");
-        int before = Log().Length;
+        int before = ProgrammersLog().Length;
         using (var station = new FormP400())
         using (Operator("400003"))
         {
             Call(station, "FormMain_Load", null, EventArgs.Empty);
             Call(station, "ReadStart_Tick", null, EventArgs.Empty);
         }
-        Assert.Single(Log().Skip(before), l => l.Contains("LATTICE -infile"));
+        Assert.Single(ProgrammersLog().Skip(before), l => l.Contains("LATTICE -infile"));
         Assert.Contains("Serial number:\t400003", File.ReadAllText(@"Protokoly\P400\400003.txt"));
     }
 
@@ -117,27 +115,18 @@ public class Stations2Tests : IDisposable
             Call(station, "UploadSILAB1");
             Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[1].BackColor);
         }
-        Assert.EndsWith(@"SILAB EC30000001 L:\WORK-Elektro\ISO\FW\F0901\SILAB_R/mxplc_r_v103.hex", Log().Last());
+        Assert.EndsWith(@"SILAB EC30000001 L:\WORK-Elektro\ISO\FW\F0901\SILAB_R/mxplc_r_v103.hex", ProgrammersLog().Last());
     }
 
     [Fact]
     public void MXPLC_BECK_finds_the_boards_MAC_with_the_finder_its_savedata_names()
     {
         Savedata("FormMXPLC_BECK");
-        Directory.CreateDirectory("board");
-        string board = File.Exists("board/board.txt") ? File.ReadAllText("board/board.txt") : null;
-        File.WriteAllText("board/board.txt", "mac;003056A1B2C4\n");
-        try
+        using (new BoardState("mac;003056A1B2C4\n"))
+        using (var station = new FormMXPLC_BECK())
         {
-            using (var station = new FormMXPLC_BECK())
-            {
-                Call(station, "FindmoduleMAC");
-                Assert.Equal("003056A1B2C4", Get(station, "macaddress"));
-            }
-        }
-        finally
-        {
-            if (board != null) File.WriteAllText("board/board.txt", board); else File.Delete("board/board.txt");
+            Call(station, "FindmoduleMAC");
+            Assert.Equal("003056A1B2C4", Get(station, "macaddress"));
         }
     }
 

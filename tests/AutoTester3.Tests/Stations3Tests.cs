@@ -3,16 +3,12 @@
  * interpreter and its commands (stubs/WindowsTools, put on the PATH here as start.sh and run.sh do), on the
  * programmers' stand-ins and on the FW rows of the production server's data (a fresh copy for every test).
  */
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 public class Stations3Tests : IDisposable
 {
-    readonly string run = Path.Combine(Path.GetTempPath(), "at3g3" + Guid.NewGuid().ToString("N"));
+    readonly string run = RunFolder();
     readonly string path = Environment.GetEnvironmentVariable("PATH");
-    readonly string boardstate = File.Exists("board/board.txt") ? File.ReadAllText("board/board.txt") : null;
-    readonly bool boardfolder = Directory.Exists("board");
     readonly ServerStandIn server;
     readonly string[] made;
 
@@ -38,15 +34,7 @@ public class Stations3Tests : IDisposable
         Environment.SetEnvironmentVariable("RUN", null);
         foreach (string d in made.Concat(new[] { run }).Where(Directory.Exists))
             Directory.Delete(d, true);
-        if (boardstate != null)
-            File.WriteAllText("board/board.txt", boardstate);
-        else if (!boardfolder && Directory.Exists("board"))
-            Directory.Delete("board", true);
-        else if (File.Exists("board/board.txt"))
-            File.Delete("board/board.txt");
     }
-
-    static string Text(Form station, string box) => ((TextBox)Get(station, box)).Text;
 
     string Board(string key) => File.ReadAllLines(Path.Combine(run, "board", "board.txt")).Select(l => l.Split(';')).First(l => l[0] == key)[1];
 
@@ -56,8 +44,7 @@ public class Stations3Tests : IDisposable
         FormStart.moduleID = "3110";
         Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300");
         File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300/ht10x_v100.bin", "HT10X");
-        Directory.CreateDirectory("board");
-        File.WriteAllText("board/board.txt", "swd;dead\n");
+        using (new BoardState("swd;dead\n"))
         using (var station = new FormD1_HT10X())
         using (Operator(ThirdButton))
         {
@@ -84,24 +71,24 @@ public class Stations3Tests : IDisposable
             Assert.True((bool)Call(station, "NahratTestRT", new TreeNode()));
             Assert.Contains("Exitcode: 0", Text(station, "TbLog"));
         }
-        Assert.Contains("-ME -P L:WORK-ElektroISOFWF3210V100VYROBAID_301RT_BOOTLDR/rt_plcdps_v100.bin", File.ReadAllLines("programmers.log").Last());
+        Assert.Contains("-ME -P L:WORK-ElektroISOFWF3210V100VYROBAID_301RT_BOOTLDR/rt_plcdps_v100.bin", ProgrammersLog().Last());
     }
 
     [Fact]
     public void IFG2_MACs_are_written_by_CloudBowTool_through_cmd()
     {
-        var board = new TcpListener(IPAddress.Loopback, 0);
-        board.Start();
-        File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + ((IPEndPoint)board.LocalEndpoint).Port + "\n");
-        FormStart.moduleID = "3150";
-        using (var station = new FormD2_IFG2())
-        using (Operator(ThirdButton))
+        using (var board = new SilentPort())
         {
-            Put(station, "DPSplcserialnumber", "315001");
-            Assert.True((bool)Call(station, "SetMAC", new TreeNode()));
+            File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + board.Port + "\n");
+            FormStart.moduleID = "3150";
+            using (var station = new FormD2_IFG2())
+            using (Operator(ThirdButton))
+            {
+                Put(station, "DPSplcserialnumber", "315001");
+                Assert.True((bool)Call(station, "SetMAC", new TreeNode()));
+            }
         }
-        board.Stop();
-        string mac = File.ReadAllLines(Path.Combine(server.Data, "dps.txt")).First(l => l.StartsWith("315001;")).Split(';')[8];
+        string mac = server.Dps("315001")[8];
         Assert.Equal(mac, Board("mac"));
         Assert.Equal((Convert.ToInt64(mac, 16) + 1).ToString("X12"), Board("mac2"));
     }
@@ -109,10 +96,7 @@ public class Stations3Tests : IDisposable
     [Fact]
     public void R20_IFG2_board_that_does_not_answer_fails_Set_MAC_after_one_retry()
     {
-        var board = new TcpListener(IPAddress.Loopback, 0);
-        board.Start();
-        File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + ((IPEndPoint)board.LocalEndpoint).Port + "\n");
-        board.Stop();
+        File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + FreePort() + "\n"); // no board listens
         FormStart.moduleID = "3200";
         using (var station = new FormR20_IFG2())
         using (Operator(ThirdButton))

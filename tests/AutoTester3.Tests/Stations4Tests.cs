@@ -5,17 +5,14 @@
  * on the mended verdict for a board that does not belong to the product.
  * Needs the serial shim preloaded (tests/run.sh).
  */
-using System.Net;
-using System.Net.Sockets;
 using scpioverlan;
 
 public class Stations4Tests : IDisposable
 {
-    readonly string run = Path.Combine(Path.GetTempPath(), "at3g4" + Guid.NewGuid().ToString("N"));
+    readonly string run = RunFolder();
 
     public Stations4Tests()
     {
-        Directory.CreateDirectory(run);
         UseSettings("BoardIP", "127.0.0.1", "BoardIP2", "127.0.0.1");
     }
 
@@ -53,35 +50,27 @@ public class Stations4Tests : IDisposable
     public void E1_HGP115_board_of_another_product_is_reported_as_an_error()
     {
         using (var server = new ServerStandIn())
+        using (var supply = new SilentPort())
         {
-            var supply = new TcpListener(IPAddress.Loopback, 0);
-            supply.Start();
             UseSettings("ServerURL", server.Url, "Kazeta", "1");
             FormStart.moduleID = "4115";
-            try
+            // The operator does not print the error label, takes the board out and keeps the test on screen.
+            using (var station = new FormE1_HGP115())
+            using (Operator(() =>
             {
-                // The operator does not print the error label, takes the board out and keeps the test on screen.
-                using (var station = new FormE1_HGP115())
-                using (Operator(() =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is FormE1_HGP115) && f.Visible).ToArray())
-                        if (f is FormWhatDoNext)
-                            ((Button)f.Controls.Find(f.Controls.Find("Bt3", true)[0].Visible ? "Bt3" : "Bt1", true)[0]).PerformClick();
-                        else
-                            f.Close();
-                }))
-                {
-                    ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", ((IPEndPoint)supply.LocalEndpoint).Port);
-                    Put(station, "DPSmainserialnumber", "403001");
-                    Assert.False((bool)Call(station, "Test"));
-                    Assert.True((bool)Get(station, "error"));
-                }
-                Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "403001")), f => f.EndsWith("_protocol_chyba.txt"));
-            }
-            finally
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is FormE1_HGP115) && f.Visible).ToArray())
+                    if (f is FormWhatDoNext)
+                        ((Button)f.Controls.Find(f.Controls.Find("Bt3", true)[0].Visible ? "Bt3" : "Bt1", true)[0]).PerformClick();
+                    else
+                        f.Close();
+            }))
             {
-                supply.Stop();
+                ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                Put(station, "DPSmainserialnumber", "403001");
+                Assert.False((bool)Call(station, "Test"));
+                Assert.True((bool)Get(station, "error"));
             }
+            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "403001")), f => f.EndsWith("_protocol_chyba.txt"));
         }
     }
 }

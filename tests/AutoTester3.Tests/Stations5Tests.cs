@@ -12,12 +12,11 @@ using scpioverlan;
 
 public sealed class Group5StandIns : IDisposable
 {
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g5-" + Guid.NewGuid().ToString("N"));
+    public readonly string Run = RunFolder();
     public readonly ServerStandIn Server;
 
     public Group5StandIns()
     {
-        Directory.CreateDirectory(Run);
         // A radio board on the test UART fed from CH1, and a processor board's console on COM11, also fed from CH1.
         State(Run, "boardserial.txt", "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
             "uca.power;CH1", "uca.load;CH1=10000", "uca.load.lowpower;CH1=50000", "port;COM11;uboot", "uboot.COM11.power;CH1",
@@ -117,7 +116,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             bool passed = (bool)Call(station, "LowPowerMode", new TreeNode());
             rigol.writeLine(":OUTP CH1,OFF");
             ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.True(passed, ((TextBox)Get(station, "TbLog")).Text);
+            Assert.True(passed, Text(station, "TbLog"));
         }
     }
 

@@ -10,12 +10,11 @@ using System.Threading;
 
 public class Stations6Tests : IDisposable
 {
-    readonly string run = Path.Combine(Path.GetTempPath(), "at3-g6-" + Guid.NewGuid().ToString("N"));
+    readonly string run = RunFolder();
     readonly StationCulture culture = new StationCulture();
 
     void StartBoard(params string[] state)
     {
-        Directory.CreateDirectory(run);
         State(run, "boardserial.txt", state);
         File.WriteAllText(Path.Combine(run, "fixture.log"), "");
         Up(run, "BoardSerial");
@@ -69,7 +68,7 @@ public class Stations6Tests : IDisposable
             Call(station, "TestSensor", node);
             port.Close();
             Assert.Equal(Color.LightGreen, node.BackColor);
-            Assert.Contains("CO2 sensoru: 1200", ((TextBox)Get(station, "TbLog")).Text);
+            Assert.Contains("CO2 sensoru: 1200", Text(station, "TbLog"));
         }
     }
 }

@@ -9,11 +9,10 @@ using System.Reflection;
 
 public sealed class Group7StandIns : IDisposable
 {
-    public readonly string Run = Path.Combine(Path.GetTempPath(), "at3-g7-" + Guid.NewGuid().ToString("N"));
+    public readonly string Run = RunFolder();
 
     public Group7StandIns()
     {
-        Directory.CreateDirectory(Run);
         File.WriteAllText(Path.Combine(Run, "fixture.txt"), "");
         State(Run, "boardserial.txt", "port;COM10;uca", "uca.echo;1", "uca.dali;OK",
             "uca.silent;", "uca.inputs;COM3 2 10", "uca.V;8,4,8,4,0,0,0", "uca.outputs;COM3 2 17", "uca.temperature;23.50",
@@ -103,7 +102,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         using (var station = Station<FormW1_WIN401>())
         {
             Call(station, "TestInputs", new TreeNode());
-            string log = ((TextBox)Get(station, "TbLog")).Text;
+            string log = Text(station, "TbLog");
             Assert.Contains("Vstup 1 a 3 OK", log);
             Assert.Contains("vstup 2 a 4 OK", log);
         }

@@ -7,14 +7,10 @@
  */
 using System.Collections.Generic;
 using System.Drawing;
-using System.Net;
-using System.Net.Sockets;
 
 public class Stations8Tests : IDisposable
 {
-    readonly string run = Path.Combine(Path.GetTempPath(), "at3g8" + Guid.NewGuid().ToString("N"));
-
-    public Stations8Tests() => Directory.CreateDirectory(run);
+    readonly string run = RunFolder();
 
     public void Dispose() => Down(run);
 
@@ -24,33 +20,25 @@ public class Stations8Tests : IDisposable
     public void E1_MXPLC_B_reports_a_main_board_without_firmware_as_bad()
     {
         using (var server = new ServerStandIn())
+        using (var supply = new SilentPort())   // takes the station's supply commands
         {
-            var supply = new TcpListener(IPAddress.Loopback, 0);   // takes the station's supply commands
-            supply.Start();
-            try
+            UseSettings("ServerURL", server.Url);
+            FormStart.moduleID = "8101";
+            using (var station = new FormE1_MXPLC_B())
+            using (Operator(() =>
             {
-                UseSettings("ServerURL", server.Url);
-                FormStart.moduleID = "8101";
-                using (var station = new FormE1_MXPLC_B())
-                using (Operator(() =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
-                        Buttons(f).FirstOrDefault(b => new[] { "Netisknout", "OK", "Cancel" }.Contains(b.Text))?.PerformClick();
-                }))
-                {
-                    ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", ((IPEndPoint)supply.LocalEndpoint).Port);
-                    Put(station, "DPSmainserialnumber", "800009");
-                    Put(station, "DPSplcserialnumber", "800011");
-                    Put(station, "DPSledserialnumber", "800021");
-                    Call(station, "Test");
-                    Assert.True((bool)Get(station, "error"));
-                }
-                Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "800009")), f => f.EndsWith("_protocol_chyba.txt"));
-            }
-            finally
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                    Buttons(f).FirstOrDefault(b => new[] { "Netisknout", "OK", "Cancel" }.Contains(b.Text))?.PerformClick();
+            }))
             {
-                supply.Stop();
+                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                Put(station, "DPSmainserialnumber", "800009");
+                Put(station, "DPSplcserialnumber", "800011");
+                Put(station, "DPSledserialnumber", "800021");
+                Call(station, "Test");
+                Assert.True((bool)Get(station, "error"));
             }
+            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "800009")), f => f.EndsWith("_protocol_chyba.txt"));
         }
     }
 
