@@ -138,55 +138,48 @@ namespace Fixture
 
         static void Load(string file)
         {
+            string[] lines = File.ReadAllLines(file);
             lock (registers)
             {
                 rules.Clear();
                 polls.Clear();
                 boards.Clear();
-            }
-            foreach (string raw in File.ReadAllLines(file))
-            {
-                string line = raw.Split('#')[0].Trim();
-                if (line == "")
-                    continue;
-                try
+                foreach (string raw in lines)
                 {
-                    string[] part = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (part[1] == "poll")
+                    string line = raw.Split('#')[0].Trim();
+                    if (line == "")
+                        continue;
+                    try
                     {
-                        Convert.ToByte(part[3], 16);
-                        lock (registers)
+                        string[] part = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (part[1] == "poll")
                         {
+                            Convert.ToByte(part[3], 16);
                             Holds(part, 5);
                             polls.Add(part);
+                            continue;
                         }
-                        continue;
-                    }
-                    if (part.Length > 3 && part[3] == "if")
-                    {
-                        lock (registers)
+                        if (part.Length > 3 && part[3] == "if")
                         {
                             Holds(part);
                             Num(part[2].Split('=')[1]);
                             rules.Add(part);
+                            continue;
                         }
-                        continue;
-                    }
-                    string[] rv = part[2].Split('=');
-                    if (rv[0] == "address")
-                    {
-                        lock (registers)
+                        string[] rv = part[2].Split('=');
+                        if (rv[0] == "address")
+                        {
                             boards[part[0] + " " + int.Parse(part[1])] = int.Parse(rv[1]) - Base(part[0]);
-                        continue;
-                    }
-                    int register = int.Parse(rv[0]) - Base(part[0]);
-                    ushort value = Num(rv[1]);
-                    lock (registers)
+                            continue;
+                        }
+                        int register = int.Parse(rv[0]) - Base(part[0]);
+                        ushort value = Num(rv[1]);
                         Unit(part[0], int.Parse(part[1]))[register] = value;
-                }
-                catch (Exception)
-                {
-                    Console.WriteLine("state file: bad line '" + raw + "'");
+                    }
+                    catch (Exception)
+                    {
+                        Console.WriteLine("state file: bad line '" + raw + "'");
+                    }
                 }
             }
             Console.WriteLine(DateTime.Now + " state file read");

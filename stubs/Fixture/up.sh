@@ -4,7 +4,10 @@
 # Its state file is $RUN/fixture.txt (copied from stubs/Fixture/fixture.txt when missing); log $RUN/fixture.log.
 set -euo pipefail
 F="$STUBS/Fixture"
-dotnet build "$F/Fixture.csproj" -nologo -v q
+EXE="$F/bin/Debug/net48/Fixture.exe"
+if [ ! -f "$EXE" ] || [ -n "$(find "$F" -maxdepth 1 -newer "$EXE" -name '*.cs')" ]; then
+  dotnet build "$F/Fixture.csproj" -nologo -v q
+fi
 cd "$RUN"
 [ -f ioctlshim.so ] || gcc -shared -fPIC -o ioctlshim.so "$STUBS/shim/ioctlshim.c" -ldl
 [ -f fixture.txt ] || cp "$F/fixture.txt" fixture.txt
@@ -18,7 +21,7 @@ for p in $ports; do
 done
 for p in $ports; do until [ -e "$p.dev" ]; do sleep 0.1; done; done
 : > fixture.log
-LD_PRELOAD="$RUN/ioctlshim.so" mono "$F/bin/Debug/net48/Fixture.exe" fixture.txt 502 \
+LD_PRELOAD="$RUN/ioctlshim.so" mono "$EXE" fixture.txt 502 \
   $(for p in $ports; do echo "$RUN/$p.dev"; done) </dev/null >> fixture.log 2>&1 &
 echo $! >> standins.pids
 until grep -qx ready fixture.log; do kill -0 $! || { cat fixture.log; exit 1; }; sleep 0.2; done
