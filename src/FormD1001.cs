@@ -250,12 +250,26 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Sends the log through the shared SendEmail. SendAsync returns at once, so Start goes on
-        /// while the message is sent.
+        /// Sends the log over SMTP at MailHost:MailPort without TLS, with a 10 s timeout. SendAsync returns
+        /// at once, so Start goes on while the message is sent.
         /// </summary>
         private void SendEmail(string subject, string body)
         {
-            new SendEmail().SEND(subject, body);
+            MailAddress from = new MailAddress(FormStart.kazetaNAME + "@alrator.example", FormStart.kazetaNAME);
+            // The recipient's display name is the form's Text caption.
+            MailAddress to = new MailAddress("tester@alrator.example", Text);
+
+            SmtpClient sc = new SmtpClient();
+            sc.Host = new FindSettings().FindValueOf("MailHost");
+            sc.Port = Convert.ToInt32(new FindSettings().FindValueOf("MailPort"));
+            sc.EnableSsl = false;
+            sc.Timeout = 10000;
+
+            MailMessage m = new MailMessage(from, to);
+            m.Subject = subject;
+            m.Body = body;
+
+            sc.SendAsync(m, null);
         }
 
         /// <summary>

@@ -269,12 +269,24 @@ namespace AutoTester3
             #endregion
         }
         /// <summary>
-        /// Sends a plain-text message through the shared SendEmail. SendAsync returns at once, so
-        /// Start goes on to close the Modbus links without waiting for delivery.
+        /// Sends a plain-text message through the SMTP server at MailHost:MailPort without SSL. The
+        /// sender display name comes from FormStart.kazetaNAME and the recipient display name from
+        /// the form title. SendAsync returns at once, so Start goes on to close the Modbus links
+        /// without waiting for delivery.
         /// </summary>
         private void SendEmail(string subject, string body)
         {
-            new SendEmail().SEND(subject, body);
+            MailAddress from = new MailAddress(FormStart.kazetaNAME + "@alrator.cz", FormStart.kazetaNAME);
+            MailAddress to = new MailAddress("at@alrator.cz", this.Text);
+            SmtpClient smtp = new SmtpClient();
+            smtp.Host = new FindSettings().FindValueOf("MailHost");
+            smtp.Port = Convert.ToInt32(new FindSettings().FindValueOf("MailPort"));
+            smtp.EnableSsl = false;
+            smtp.Timeout = 10000;
+            MailMessage message = new MailMessage(from, to);
+            message.Subject = subject;
+            message.Body = body;
+            smtp.SendAsync(message, null);
         }
         /// <summary>
         /// Opens the calibrator serial port and sends the standard identification query. The reply

@@ -5,8 +5,10 @@ once a second and takes the station's answer (01 03 02 00 nn CRC). The register 
 board's ports sends it (0A = its COM1, 0B = COM2, ...), so the station sees how the cables are plugged.
 State (boardserial.txt):  parcom;<COMx>;<register hex>   what the board asks on that link; "-" or no
 line: the board's port is silent (a dead driver or an unplugged cable).
+While the station has its port closed, what the board sends is lost, as on the bench: nothing of it waits in the
+link for the station's next open.
 """
-import time
+import os, termios, time
 
 
 def crc16(data):
@@ -22,10 +24,34 @@ def register(link, board):
     return next((l[2] for l in board.lines() if l[0] == 'parcom' and len(l) > 2 and l[1] == link.name), '-')
 
 
+def station_open(link):
+    """Whether a process holds the station's end of the link, other than the link's socat (which holds both ends)."""
+    ends = os.path.realpath(link.name), os.path.realpath(link.name + '.dev')
+    for pid in filter(str.isdigit, os.listdir('/proc')):
+        try:
+            held = {os.readlink('/proc/%s/fd/%s' % (pid, fd)) for fd in os.listdir('/proc/%s/fd' % pid)}
+        except OSError:
+            continue
+        if ends[0] in held and ends[1] not in held:
+            return True
+    return False
+
+
+def drop_unread(link):
+    """Drops what the closed port's end of the link holds."""
+    fd = os.open(link.name, os.O_RDWR | os.O_NOCTTY | os.O_NONBLOCK)
+    termios.tcflush(fd, termios.TCIFLUSH)
+    os.close(fd)
+
+
 def serve(link, board):
     last = None
     while True:
         reg = register(link, board)
+        if not station_open(link):
+            drop_unread(link)
+            time.sleep(0.2)
+            continue
         if reg == '-':
             time.sleep(1)
             continue

@@ -2,7 +2,8 @@
 What feeds the board under test, for the serial stand-ins that follow its power (uboot.py, uca.py): channels of
 the RIGOL DP832A ("CH1", "CH2" ...), asked over SCPI at 127.0.0.1:5555 (on while one gives more than 1 V), and
 the Diametral AC source ("ac250"), whose stand-in shows its output in diametralac250.txt in the working folder.
-They are asked four times a second at the most (the stations switch the supply for seconds).
+They are asked four times a second at the most; a DP832A channel switched off and on again between two asks (a
+station's quick power cycle) is told by how often the stand-in counts it switched on, and the board is then off once.
 """
 import os, socket, time
 
@@ -10,22 +11,27 @@ import os, socket, time
 class Supply:
     def __init__(self, sources, address='127.0.0.1:5555'):
         self.sources, self.address, self.file, self.asked, self.fed = sources.split(), address, None, 0.0, False
+        self.switched = None
 
     def on(self):
-        """True while any of the sources feeds the board."""
+        """True while any of the sources feeds the board; False once after a switch-on that came between two asks."""
         if time.monotonic() >= self.asked + 0.25:
-            self.fed = any(self.ac250() if s.lower() == 'ac250' else self.dp832a(s) for s in self.sources)
-            self.asked = time.monotonic()
+            fed = any(self.ac250() if s.lower() == 'ac250' else self.dp832a(s) for s in self.sources)
+            switched = [self.dp832a(s, ':OUTP:SWIT?') for s in self.sources if s.lower() != 'ac250']
+            self.fed = fed and (switched == self.switched or not self.fed)
+            self.switched, self.asked = switched, time.monotonic()
         return self.fed
 
-    def dp832a(self, channel):
+    def dp832a(self, channel, query=':MEAS:VOLT?'):
+        """Whether the channel gives more than 1 V; for another query, its answer."""
         try:
             if self.file is None:
                 host, port = self.address.rsplit(':', 1)
                 self.file = socket.create_connection((host, int(port)), timeout=2).makefile('rw')
-            self.file.write(':MEAS:VOLT? %s\n' % channel)
+            self.file.write('%s %s\n' % (query, channel))
             self.file.flush()
-            return float(self.file.readline()) > 1.0
+            answer = self.file.readline()
+            return float(answer) > 1.0 if query == ':MEAS:VOLT?' else answer.strip()
         except (OSError, ValueError):
             self.file = None
             return False

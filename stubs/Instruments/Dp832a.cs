@@ -5,6 +5,8 @@
  * "CH1;240" = 240 ohm on channel 1, "CH1;0.65W" = a board drawing 0.65 W at any voltage; a channel without a line
  * has nothing connected. A load that would draw more
  * than the current limit puts the channel into constant current, with the voltage dropping to limit x load.
+ * For the board's stand-ins alone (the instrument has no such query), "OUTP:SWIT? CH1" tells how often the channel
+ * was switched on: they ask the supply a few times a second and would miss a dropout shorter than that.
  */
 using System.Text.RegularExpressions;
 
@@ -16,6 +18,7 @@ namespace Instruments
         private static readonly Regex Command = new Regex(@"^:?(?:SOUR(?:CE)?(\d):)?(\S+)\s*(.*)$");
         private readonly double[] volt = new double[4], curr = { 0, 1, 1, 1 };
         private readonly bool[] on = new bool[4];
+        private readonly int[] switchedOn = new int[4];
         private int selected = 1;
 
         public string Handle(string line)
@@ -43,8 +46,14 @@ namespace Instruments
                         curr[ch] = Program.Num(args[2]);
                     return null;
                 case "OUTP":
-                    on[args.Length > 1 ? Channel(args[0]) : selected] = args[args.Length - 1].Trim() == "ON";
+                    ch = args.Length > 1 ? Channel(args[0]) : selected;
+                    bool now = args[args.Length - 1].Trim() == "ON";
+                    if (now && !on[ch])
+                        switchedOn[ch]++;
+                    on[ch] = now;
                     return null;
+                case "OUTP:SWIT?":
+                    return switchedOn[Channel(args[0])].ToString();
                 case "OUTP?":
                     return on[Channel(args[0])] ? "ON" : "OFF";
                 case "MEAS:VOLT?":

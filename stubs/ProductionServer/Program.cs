@@ -309,7 +309,7 @@ namespace ProductionServer
                 if (d["vc_finalniho"] != "") return "DPS " + d["vc"] + " je již použita ve výrobku " + d["vc_finalniho"];
                 used.Add(d);
             }
-            var s = Serial(serials, q["id_vyrobku"], used.Select(d => d["vc"]).FirstOrDefault() ?? "", q["id_zamestnance"], parts);
+            var s = Serial(serials, q["id_vyrobku"], used.Select(d => d["vc"]).FirstOrDefault() ?? "", q["id_zamestnance"], parts.Replace(';', ',')); // one field of the ;-separated table
             if (s == null) return "Výrobek " + q["id_vyrobku"] + " není v databázi";
             foreach (var d in used) d["vc_finalniho"] = s["vc"];
             boards.Save();

@@ -4,29 +4,56 @@ using System.Threading;
 // SendEmail and FindPicture as the stations use them.
 public class HelpersTests
 {
-    [Fact]
-    public void SendEmail_MessageReachesTheSmtpStandIn()
+    // The mail stand-in on a free port, the settings pointing at it; the mails it got, as text.
+    static string[] Mails(Action send, int count)
     {
         string run = RunFolder(), mail = Path.Combine(run, "mail");
         int port = FreePort();
         try
         {
             Up(run, "Mail", port.ToString());
-            UseSettings("MailHost", "127.0.0.1", "MailPort", port.ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
+            new FormStart().Dispose(); // settings.txt: the mail host, domain and recipient
+            ChangeSetting("MailPort", port.ToString());
             FormStart.kazetaNAME = "Kazeta01";
-            new SendEmail().SEND("FormA4_CSC", "Deska 639013: ERROR");
-            string text = null;
-            for (int i = 0; i < 100 && text == null; i++)
+            send();
+            string[] files = new string[0];
+            for (int i = 0; i < 100 && files.Length < count; i++)
             {
                 Thread.Sleep(100);
-                string file = Directory.Exists(mail + "/new") ? Directory.GetFiles(mail + "/new").FirstOrDefault() : null;
-                if (file != null) text = File.ReadAllText(file);
+                if (Directory.Exists(mail + "/new")) files = Directory.GetFiles(mail + "/new");
             }
-            Assert.Contains("Subject: FormA4_CSC", text);
-            Assert.Contains("Deska 639013: ERROR", text);
-            Assert.Contains("Kazeta01@alrator.example", text);
+            return files.Select(File.ReadAllText).ToArray();
         }
         finally { Down(run); }
+    }
+
+    [Fact]
+    public void SendEmail_MessageReachesTheSmtpStandIn()
+    {
+        string text = Mails(() => new SendEmail().SEND("FormA4_CSC", "Deska 639013: ERROR"), 1).Single();
+        Assert.Contains("Subject: FormA4_CSC", text);
+        Assert.Contains("Deska 639013: ERROR", text);
+        Assert.Contains("Kazeta01@alrator.example", text);
+    }
+
+    // The two older stations keep mailers of their own: the recipient is named by the station's caption.
+    [Fact]
+    public void D1001_and_MXPLC_mail_a_bad_board_through_the_host_of_the_settings_under_their_caption()
+    {
+        string[] mails = Mails(() =>
+        {
+            foreach (string name in new[] { "FormD1001", "FormMXPLC" })
+            {
+                FormStart.SAVEDATA = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "savedata", name + ".txt"))
+                    .Concat(new string[24].Select(s => "")).ToArray();
+                using (var station = (Form)Activator.CreateInstance(Type.GetType("AutoTester3." + name + ", AutoTester3")))
+                    Call(station, "SendEmail", name, "Deska 800001: ERROR");
+            }
+        }, 2);
+        Func<string, string, string, bool> to = (subject, caption, address) => mails.Any(m => m.Contains("Subject: " + subject)
+            && m.Split('\n').Any(l => l.StartsWith("To:") && l.Contains(caption) && l.Contains("<" + address + ">")));
+        Assert.True(to("FormD1001", "D1001", "tester@alrator.example"));
+        Assert.True(to("FormMXPLC", "MXPLC", "at@alrator.cz"));
     }
 
     class Station : Form
