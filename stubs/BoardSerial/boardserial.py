@@ -6,6 +6,7 @@ far end COMx.dev. Which behaviour serves a port, and everything the board keeps 
 its inputs read, ...), is in the state file boardserial.txt in the working folder:
   port;COMx;<handler>   the module <handler>.py beside this file serves COMx (its serve(link, board))
   <key>;<value>         state the handlers read and write (board.get / board.set); edit it while it runs
+Of two lines for one key (or port) the last wins, as in fixture.txt: appending a line is enough.
 Usage: boardserial.py STATEFILE   (from the program's working folder)
 """
 import importlib, os, select, sys, termios, threading, time, tty
@@ -31,7 +32,7 @@ class Board:
             return self.rows
 
     def get(self, key, default=''):
-        return next((l[1] for l in self.lines() if l[0] == key and len(l) > 1), default)
+        return next((l[1] for l in reversed(self.lines()) if l[0] == key and len(l) > 1), default)  # the last line wins
 
     def set(self, key, value):
         with lock:
@@ -105,11 +106,10 @@ def run(handler, link, board):
 
 def main():
     board = Board(os.path.abspath(sys.argv[1]))
-    for row in board.lines():
-        if row[0] == 'port' and len(row) > 2:
-            handler = importlib.import_module(row[2])
-            threading.Thread(target=run, args=(handler, Link(row[1]), board), daemon=True).start()
-            board.log('%s served by %s' % (row[1], row[2]))
+    ports = {row[1]: row[2] for row in board.lines() if row[0] == 'port' and len(row) > 2}  # the last line wins
+    for name, module in ports.items():
+        threading.Thread(target=run, args=(importlib.import_module(module), Link(name), board), daemon=True).start()
+        board.log('%s served by %s' % (name, module))
     print('ready', flush=True)
     threading.Event().wait()
 

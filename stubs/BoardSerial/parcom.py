@@ -21,7 +21,7 @@ def crc16(data):
 
 
 def register(link, board):
-    return next((l[2] for l in board.lines() if l[0] == 'parcom' and len(l) > 2 and l[1] == link.name), '-')
+    return next((l[2] for l in reversed(board.lines()) if l[0] == 'parcom' and len(l) > 2 and l[1] == link.name), '-')
 
 
 def station_open(link):

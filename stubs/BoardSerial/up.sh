@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$RUN"
 [ -f boardserial.txt ] || cp "$STUBS/BoardSerial/boardserial.txt" boardserial.txt
-for p in $(sed -n 's/^port;\([^;]*\);.*/\1/p' boardserial.txt); do
+for p in $(sed -n 's/^port;\([^;]*\);.*/\1/p' boardserial.txt | sort -u); do
   rm -f "$p" "$p.dev"
   socat pty,raw,echo=0,link="$RUN/$p" pty,raw,echo=0,link="$RUN/$p.dev" </dev/null >/dev/null 2>&1 &
   echo $! >> standins.pids

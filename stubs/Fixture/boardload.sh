@@ -8,6 +8,7 @@
 # are forgotten: the next board comes fresh); while set, the load is that of the last rule with a mask bit set.
 rules=("$@")
 declare -A reg
+trap 'pkill -P $$; exit' INT TERM  # stopping the aid stops its pipeline too
 tail -n0 -F fixture.log | while read -r -a line; do
   (( ${#line[@]} >= 3 )) || continue
   port=${line[-3]} unit=${line[-2]} written=${line[-1]}
@@ -24,4 +25,5 @@ tail -n0 -F fixture.log | while read -r -a line; do
     fi
   done
   { grep -v '^CH1;' dp832a.txt 2>/dev/null; [ -z "$load" ] || echo "CH1;$load"; } > dp832a.new && mv dp832a.new dp832a.txt
-done
+done &
+wait

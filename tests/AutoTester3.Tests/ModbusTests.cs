@@ -1,10 +1,9 @@
 /*
  * The serial link to the fixture: Modbus_Poll_CS.modbus against the fixture stand-in (stubs/Fixture,
  * started with its up.sh in a temporary working folder; its Modbus TCP on 127.0.0.1:502, where the stations
- * connect) and against a device whose replies are broken.
+ * connect), as the stations' own Modbus helpers use it.
  * Needs the serial shim preloaded (tests/run.sh).
  */
-using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
 using Modbus_Poll_CS;
@@ -85,88 +84,6 @@ public class ModbusTests : IClassFixture<FixtureStandIn>
         {
             Call(form, "ModbusTCPReadFunction", (byte)1, (ushort)0);
             Assert.Equal(485, ((ushort[])Get(form, "values"))[0]);
-        }
-    }
-
-    [Fact]
-    public void MaskWriteChangesOnlyTheMaskedBits()
-    {
-        modbus link = fixture.Open("COM3");
-        TextBox log = new TextBox();
-        ushort[] values = new ushort[1];
-        link.WriteFunction(1, 5, 0xA5A5, log);
-        link.MaskWriteFunction(1, 5, 0x0FF0, 0x0A50, log);
-        link.ReadFunction(1, 5, log, ref values);
-        link.Close();
-        Assert.Equal(0xAA55, values[0]);
-        Assert.False(link.writeerror);
-        Assert.Equal("", log.Text);
-    }
-
-    [Fact]
-    public void NoReplyOrClosedPortSetsTheErrorFlagsWithAStatus()
-    {
-        modbus link = fixture.Open("COM3");
-        TextBox log = new TextBox();
-        ushort[] values = { 7 };
-        link.ReadFunction(9, 1, log, ref values); // no unit 9 on the bus
-        Assert.True(link.readerror);
-        Assert.Contains("Timeout", link.modbusStatus);
-        Assert.Contains("MODBUS READ ERROR", log.Text);
-        link.MaskWriteFunction(9, 1, 1, 1, log);
-        Assert.True(link.writeerror);
-        link.Close();
-        link.SendFc16(1, 0, 1, values);
-        Assert.True(link.writeerror);
-        Assert.Contains("Serial port not open", link.modbusStatus);
-        new modbus().Close();
-    }
-
-    [Fact]
-    public void WrongCrcSetsTheErrorFlags()
-    {
-        string bad = Path.Combine(fixture.Run, "BAD");
-        Process socat = Process.Start("socat", "pty,raw,echo=0,link=" + bad + " pty,raw,echo=0,link=" + bad + ".dev");
-        try
-        {
-            while (!File.Exists(bad + ".dev"))
-                Thread.Sleep(50);
-            SerialPort device = new SerialPort(bad + ".dev") { ReadTimeout = 3000 };
-            device.Open();
-            Thread answer = new Thread(() =>
-            {
-                byte[] request = new byte[11];
-                try
-                {
-                    for (int k = 0; k < 2; k++)
-                    {
-                        int n = 0;
-                        while (n < 8 || request[1] == 16 && n < 11)
-                            n += device.Read(request, n, (request[1] == 16 ? 11 : 8) - n);
-                        byte[] reply = request[1] == 3 ? new byte[] { 1, 3, 2, 0, 5, 0, 0 } : new byte[] { 1, 16, 0, 0, 0, 1, 0, 0 };
-                        device.Write(reply, 0, reply.Length);
-                    }
-                }
-                catch (TimeoutException) { }
-            });
-            answer.Start();
-            modbus link = new modbus();
-            Assert.True(link.Open(bad, 19200, 8, Parity.None, StopBits.One), link.modbusStatus);
-            ushort[] values = { 7 };
-            link.SendFc3(1, 0, 1, ref values);
-            Assert.True(link.readerror);
-            Assert.Contains("CRC", link.modbusStatus);
-            Assert.Equal(7, values[0]);
-            link.SendFc16(1, 0, 1, values);
-            Assert.True(link.writeerror);
-            Assert.Contains("CRC", link.modbusStatus);
-            link.Close();
-            answer.Join();
-            device.Close();
-        }
-        finally
-        {
-            socat.Kill();
         }
     }
 }

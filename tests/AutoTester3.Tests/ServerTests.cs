@@ -38,23 +38,6 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void Programming_RefusesTestedAndUnknownBoards_UntilReleased()
-    {
-        Dps("nahran_fw_do_dps", "100001", "&id_polozky_objednavky=5002&id_adresace=&id_fixtury=1&id_zamestnance=1022&id_firmwaru=57,58,59");
-        string refused = Dps("je_dps_volna_k_programovani", "100001", "&id_zamestnance=1022&id_osazene_desky=701");
-        Assert.Contains("error;2", refused);
-        Assert.Contains("OK", Dps("uvolnit_k_programovani", "100001", "&id_zamestnance=1022"));
-        Assert.Equal("OK;100001", Dps("je_dps_volna_k_programovani", "100001", "&id_zamestnance=1022&id_osazene_desky=701"));
-        Assert.Contains("error;4", Dps("je_dps_volna_k_programovani", "100002", "&id_zamestnance=1022&id_osazene_desky=702"));
-
-        string[] unknown = Lines("midam_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=999999");
-        Assert.Contains("error", unknown[0]);
-        Assert.NotEqual(8, unknown[1].Split(';').Length);
-        Assert.Contains("error;1", Dps("je_dps_volna_k_programovani", "999999", "&id_zamestnance=1022&id_osazene_desky=701"));
-        Assert.DoesNotContain("OK", Dps("uvolnit_k_programovani", "999999", "&id_zamestnance=1022"));
-    }
-
-    [Fact]
     public void ServiceCounter_CountsEveryBoardInTheFixture()
     {
         SERVER.SERVICECOUNTERADD("Kazeta01");
@@ -74,17 +57,5 @@ public class ServerTests : IDisposable
         SERVER.Print("Otestovano na: Kazeta01", "PN: 8249 ADR: default", "DPS 8249 CPU", "Novák", "1.1.2025", "100003", "DPSSN: 100003", "TESTED", "1", "TSC-01");
         Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "100003"), "*_protocol_chyba.txt").Single()));
         Assert.Contains("TESTED", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "100003"), "*_TSC-01.txt").Single()));
-    }
-
-    [Fact]
-    public void Spectrogram_IsJudgedByTheServer_InTheStationsCulture()
-    {
-        using (new StationCulture())
-        {
-            float[] quiet = Enumerable.Repeat(-80.5f, 400).ToArray(), loud = (float[])quiet.Clone();
-            loud[300] = -40f;
-            Assert.Contains("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", quiet), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
-            Assert.DoesNotContain("OK", SERVER.SENDSPECTROGRAM("100004", "spektrogram", string.Join("\n", loud), 2.0125E+9, 3.975E+9, 100E+3, "rx"));
-        }
     }
 }

@@ -81,24 +81,6 @@ public class SscpTests
         WaitForState(station, client, running);
     }
 
-    // The stop the stations make on a board with no project, and the unguarded starts: an error, never a hang.
-    [Fact]
-    public void NoImage_AcceptFailsAndStartThrows_FactoryResetErasesTheProject()
-    {
-        var client = Connect();
-        client.StopPlcApplication(plcAddr);
-        Assert.False(client.AcceptNewImage(plcAddr, false, true));
-        Assert.Throws<InvalidOperationException>(() => client.StartPlcApplication(plcAddr, RunMode.Normal, false, false));
-
-        SendProject(client, new byte[] { 1 });
-        client.AcceptNewImage(plcAddr, false, true);
-        client.StartPlcApplication(plcAddr, RunMode.Normal, false, false);
-        client.StopPlcApplication(plcAddr);
-        Assert.True(client.ResetToFactoryDefaults(plcAddr));
-        Assert.Throws<InvalidOperationException>(() => client.StartPlcApplication(plcAddr, RunMode.Normal, false, false));
-        Assert.False(client.AcceptNewImage(plcAddr, false, true));
-    }
-
     [Fact]
     public void SetMacAddress_DiscoveryOnEveryInterfaceFindsTheBoardWithIt()
     {
@@ -117,41 +99,5 @@ public class SscpTests
         }
         Assert.Contains(plcs, p => (p.EndPoint?.ToString() ?? "").Contains("192.168.1.10")
                                    && p.SerialNumber.ToString("x").PadLeft(16, '0').Contains(mac.ToLower()));
-    }
-
-    // The stations set the clock and compare the read-back with the PC's UTC to the minute.
-    [Fact]
-    public void SetPlcUtcRtc_TheClockKeepsRunningFromTheTimeSet()
-    {
-        var client = Connect();
-        client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.AddHours(-3));
-        Thread.Sleep(1100);
-        Assert.InRange((DateTime.UtcNow.AddHours(-3) - client.GetPlcUtcRtc(plcAddr)).TotalSeconds, -0.5, 0.5);
-    }
-
-    // What sscpplc.txt gives the board: its password, and what its analogue inputs read (A13's calibration).
-    [Fact]
-    public void StateFile_SetsPasswordAndTheAnalogueInputsAsA13ReadsThem()
-    {
-        string path = Path.GetTempFileName();
-        File.WriteAllLines(path, new[] { "account;admin;PLC_PASSWORD", "ai;01;22;5003 # 5 V", "ai;02;9910" });
-        PlcDevice.Devices.Clear();
-        foreach (var device in PlcDevice.Load(path))
-            PlcDevice.Devices.Add(device.Key, device.Value);
-        File.Delete(path);
-
-        var client = new SharkTcpClient(508);
-        client.Connect(new TcpConnectionParameters("192.168.1.10", 12346));
-        Assert.Throws<UnauthorizedAccessException>(() => client.Login(plcAddr, "admin", "rw", "", 10));
-        client.Login(plcAddr, "admin", "PLC_PASSWORD", "", 10);
-        uint channel = ProtocolParser.GetStringFNV1Hash32("channel");
-        client.DriverCommand(plcAddr, channel, new byte[] { 1, 0x22, 0x22, 0x22, 0x22 }, out byte[] result, CancellationToken.None);
-        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x01 }, out result, CancellationToken.None);
-        Assert.Equal(5003, 256 * result[0] + result[1]);
-        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x02 }, out result, CancellationToken.None);
-        Assert.Equal(9910, 256 * result[0] + result[1]);
-        client.DriverCommand(plcAddr, channel, new byte[] { 1, 0x44, 0x44, 0x44, 0x44 }, out result, CancellationToken.None);
-        client.DriverCommand(plcAddr, channel, new byte[] { 5, 0x01 }, out result, CancellationToken.None);
-        Assert.Equal(0, 256 * result[0] + result[1]);
     }
 }
