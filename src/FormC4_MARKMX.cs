@@ -2469,7 +2469,7 @@ namespace AutoTester3
 								Writelog("Je dps volná k programování ? "+datafromserver[0]+"OK");
 								if (datafromserver[0].Contains("error;1"))  //nemuze se programovat, protoze je zmrzla - je nutne vratit nejprve zpatky
 								{
-									MessageBox.Show(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!","POZOR",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+									ShowError(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 									return;
 								}
 								if (datafromserver[0].Contains("error;2"))   //nemuze se programovat, protoze je zmrzla - je nutne vratit nejprve zpatky

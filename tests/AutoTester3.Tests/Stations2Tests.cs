@@ -14,7 +14,8 @@ public class Stations2Tests : IDisposable
     readonly string[] made = { @"L:\WORK-Elektro\ISO\FW\F0802\VYROBA", @"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf",
         @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
         @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
-        @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe" };
+        @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe",
+        @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex" };
 
     public Stations2Tests()
     {
@@ -55,6 +56,58 @@ public class Stations2Tests : IDisposable
                 }
             }
         });
+    }
+
+    // The station's steps as Start leaves them for Test: these nodes checked, the others not.
+    static void Steps(Form station, params int[] on)
+    {
+        foreach (TreeNode n in ((TreeView)Get(station, "treeView1")).Nodes) n.Checked = on.Contains(n.Index);
+    }
+
+    // What the server filed for the board: its protocols' names.
+    string[] Protocols(string board) => Directory.GetFiles(Path.Combine(server.Data, "protokoly", board)).Select(Path.GetFileName).ToArray();
+
+    [Fact]
+    public void MARKMX_ends_a_board_the_server_does_not_know_failed_before_its_address()
+    {
+        FormStart.moduleID = "2401";
+        FormStart.qrcode = "999999";
+        using (var station = new FormC4_MARKMX())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "999999");
+            Call(station, "FindFWs", "2401");
+            Steps(station, 1, 16, 17, 18);
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Contains(Protocols("999999"), f => f.EndsWith("_protocol_chyba.txt"));
+        Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
+    }
+
+    [Fact]
+    public void MARKMX_programs_the_SILAB_inputs_of_a_good_board_and_registers_it_with_that_firmware()
+    {
+        FormStart.moduleID = "2401";
+        FormStart.qrcode = "241001";
+        FormStart.polozkaobjednavkyID = "2401";
+        Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211/ic31_2401_v100.hex", ":00000001FF\n");
+        using (var station = new FormC4_MARKMX())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "241001");
+            Call(station, "FindFWs", "2401");
+            Steps(station, 1, 16, 17, 18);
+            Call(station, "Test");
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.EndsWith(@"SILAB DownloadUSB -R C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex EC30000001 0 0", ProgrammersLog().Last());
+        string[] board = server.Dps("241001");
+        Assert.Equal(new[] { "otestovana", "211" }, new[] { board[2], board[10] });
+        Assert.Contains(Protocols("241001"), f => f.EndsWith("_protocol.txt"));
     }
 
     [Fact]
