@@ -288,6 +288,7 @@ namespace AutoTester3
             // This 1000 ms timeout bounds every later ReadLine on the same port object, including
             // the power queries in MinPowerTest and MaxPowertest.
             FormStart.CalibratorPort.ReadTimeout = 1000;
+            if (FormStart.CalibratorPort.IsOpen) { FormStart.CalibratorPort.Close(); }
             FormStart.CalibratorPort.PortName = FormStart.SAVEDATA[1];
             if (!FormStart.CalibratorPort.IsOpen) { FormStart.CalibratorPort.Open(); }
             else { FormStart.CalibratorPort.Close(); FormStart.CalibratorPort.Open(); }

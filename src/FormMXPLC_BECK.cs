@@ -325,6 +325,10 @@ namespace AutoTester3
 
         private void StartTest()
         {
+            if (FormStart.CalibratorPort.IsOpen)
+            {
+                FormStart.CalibratorPort.Close();
+            }
             FormStart.CalibratorPort.PortName = FormStart.SAVEDATA[5];
             if (!FormStart.CalibratorPort.IsOpen)
             {

@@ -172,6 +172,36 @@ public class Stations2Tests : IDisposable
     }
 
     [Fact]
+    public void MXPLC_and_MXPLC_BECK_reach_the_supply_again_on_the_next_board_of_the_session()
+    {
+        string run = RunFolder();
+        try
+        {
+            Up(run, "Instruments", $"{FreePort()} {FreePort()}");
+            Savedata("FormMXPLC");
+            FormStart.SAVEDATA[1] = Path.Combine(run, "COM6");
+            using (var station = new FormMXPLC())
+            {
+                Call(station, "StartTest");
+                Call(station, "StartTest");
+                Assert.Equal(2, Text(station, "TbLog").Split('\n').Count(l => l.Contains("Power source RIGOL DP832A connected!")));
+            }
+            Savedata("FormMXPLC_BECK");
+            FormStart.SAVEDATA[5] = Path.Combine(run, "COM6");
+            using (var station = new FormMXPLC_BECK())
+            {
+                Call(station, "StartTest");
+                Assert.Contains("Power source RIGOL DP832A connected!", Text(station, "TbLog"));
+            }
+        }
+        finally
+        {
+            FormStart.CalibratorPort.Close();
+            Down(run);
+        }
+    }
+
+    [Fact]
     public void MXPLC_BECK_finds_the_boards_MAC_with_the_finder_its_savedata_names()
     {
         Savedata("FormMXPLC_BECK");
