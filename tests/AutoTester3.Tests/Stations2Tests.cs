@@ -1,8 +1,9 @@
 /*
  * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
- * mended steps of RXIO and P400, and on TORLALOR's FENTEVO number tool, with the production server on a fresh copy of
- * its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
+ * mended steps of RXIO, P400, MARKMX (a board the server does not know) and MXPLC/MXPLC_BECK (the supply's port on
+ * the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
+ * production server on a fresh copy of its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
 using System.Drawing;
@@ -15,7 +16,10 @@ public class Stations2Tests : IDisposable
         @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
         @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
         @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe",
-        @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex" };
+        @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex",
+        @"L:\WORK-Elektro\ISO\FW\F3120\V210\VYROBA\ID_61", @"C:\Pracovni\AT\Tempfiles\main_3120_v210.hex",
+        @"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj", @"L:\WORK-Elektro\ISO\FW\F2601\TEST\VYROBA",
+        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj" };
 
     public Stations2Tests()
     {
@@ -58,6 +62,15 @@ public class Stations2Tests : IDisposable
         });
     }
 
+    // A firmware folder of the L: drive (under ISO\FW) in the working folder under its Windows name.
+    static void Firmware(string folder)
+    {
+        string to = @"L:\WORK-Elektro\ISO\FW\" + folder;
+        Directory.CreateDirectory(to);
+        foreach (string f in Directory.GetFiles(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW", folder.Replace('\\', '/'))))
+            File.Copy(f, to + "/" + Path.GetFileName(f), true);
+    }
+
     // The station's steps as Start leaves them for Test: these nodes checked, the others not.
     static void Steps(Form station, params int[] on)
     {
@@ -92,8 +105,7 @@ public class Stations2Tests : IDisposable
         FormStart.moduleID = "2401";
         FormStart.qrcode = "241001";
         FormStart.polozkaobjednavkyID = "2401";
-        Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211");
-        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211/ic31_2401_v100.hex", ":00000001FF\n");
+        Firmware(@"F2401\V100\VYROBA\ID_211");
         using (var station = new FormC4_MARKMX())
         using (Operator())
         using (StandIns.Operator(ThirdButton))
@@ -108,6 +120,53 @@ public class Stations2Tests : IDisposable
         string[] board = server.Dps("241001");
         Assert.Equal(new[] { "otestovana", "211" }, new[] { board[2], board[10] });
         Assert.Contains(Protocols("241001"), f => f.EndsWith("_protocol.txt"));
+    }
+
+    [Fact]
+    public void RCIO_programs_its_main_processor_through_the_E1_on_its_port_and_registers_and_labels_the_board()
+    {
+        FormStart.moduleID = "3120";
+        FormStart.polozkaobjednavkyID = "3120";
+        Firmware(@"F3120\V210\VYROBA\ID_61");
+        using (var station = new FormC3_RCIO())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "200001");
+            TreeNode node = ((TreeView)Get(station, "treeView1")).Nodes[1];
+            Call(station, "UploadFWMain", node);
+            Call(station, "Evidence", "3120");
+            Assert.Equal(Color.LightGreen, node.BackColor);
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.EndsWith(@"RFP C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj /silent /file C:\Pracovni\AT\Tempfiles\main_3120_v210.hex", ProgrammersLog().Last());
+        Assert.Contains("Interface=COM40", File.ReadAllText(@"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj"));
+        string[] board = server.Dps("200001");
+        Assert.Equal(new[] { "otestovana", "61" }, new[] { board[2], board[10] });
+        string label = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "200001")).Single());
+        Assert.Contains("TESTED", label);
+        Assert.Contains(@"F3120\V210\ID_61", label);
+    }
+
+    [Fact]
+    public void BMIDI_UART_variant_programs_the_test_firmware_without_recording_it()
+    {
+        FormStart.moduleID = "2611";
+        Firmware(@"F2601\TEST\VYROBA");
+        using (var station = new FormC6_BMIDI())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "261001");
+            Put(station, "FWID", "");
+            Call(station, "Findperiferie");
+            TreeNode node = ((TreeView)Get(station, "treeView1")).Nodes[1];
+            Call(station, "UploadFWMainTest", node);
+            Assert.Equal(Color.LightGreen, node.BackColor);
+            Assert.Equal("", Get(station, "FWID"));
+        }
+        Assert.EndsWith(@"RFP C:\Pracovni\AT\Tempfiles\test_2601.rpj /silent /file C:\Pracovni\AT\Tempfiles\test_2601.hex", ProgrammersLog().Last());
+        Assert.Equal(new[] { "programovani", "" }, new[] { server.Dps("261001")[2], server.Dps("261001")[10] });
     }
 
     [Fact]
