@@ -1,8 +1,9 @@
 /*
  * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
- * mended steps of RXIO and P400, and on TORLALOR's FENTEVO number tool, with the production server on a fresh copy of
- * its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
+ * mended steps of RXIO, P400, MARKMX (a board the server does not know) and MXPLC/MXPLC_BECK (the supply's port on
+ * the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
+ * production server on a fresh copy of its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
 using System.Drawing;
@@ -14,7 +15,11 @@ public class Stations2Tests : IDisposable
     readonly string[] made = { @"L:\WORK-Elektro\ISO\FW\F0802\VYROBA", @"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf",
         @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
         @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
-        @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe" };
+        @"C:\Pracovni\AT\Tempfiles\fentevo_num_write.exe",
+        @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex",
+        @"L:\WORK-Elektro\ISO\FW\F3120\V210\VYROBA\ID_61", @"C:\Pracovni\AT\Tempfiles\main_3120_v210.hex",
+        @"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj", @"L:\WORK-Elektro\ISO\FW\F2601\TEST\VYROBA",
+        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj" };
 
     public Stations2Tests()
     {
@@ -55,6 +60,113 @@ public class Stations2Tests : IDisposable
                 }
             }
         });
+    }
+
+    // A firmware folder of the L: drive (under ISO\FW) in the working folder under its Windows name.
+    static void Firmware(string folder)
+    {
+        string to = @"L:\WORK-Elektro\ISO\FW\" + folder;
+        Directory.CreateDirectory(to);
+        foreach (string f in Directory.GetFiles(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW", folder.Replace('\\', '/'))))
+            File.Copy(f, to + "/" + Path.GetFileName(f), true);
+    }
+
+    // The station's steps as Start leaves them for Test: these nodes checked, the others not.
+    static void Steps(Form station, params int[] on)
+    {
+        foreach (TreeNode n in ((TreeView)Get(station, "treeView1")).Nodes) n.Checked = on.Contains(n.Index);
+    }
+
+    // What the server filed for the board: its protocols' names.
+    string[] Protocols(string board) => Directory.GetFiles(Path.Combine(server.Data, "protokoly", board)).Select(Path.GetFileName).ToArray();
+
+    [Fact]
+    public void MARKMX_ends_a_board_the_server_does_not_know_failed_before_its_address()
+    {
+        FormStart.moduleID = "2401";
+        FormStart.qrcode = "999999";
+        using (var station = new FormC4_MARKMX())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "999999");
+            Call(station, "FindFWs", "2401");
+            Steps(station, 1, 16, 17, 18);
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Contains(Protocols("999999"), f => f.EndsWith("_protocol_chyba.txt"));
+        Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
+    }
+
+    [Fact]
+    public void MARKMX_programs_the_SILAB_inputs_of_a_good_board_and_registers_it_with_that_firmware()
+    {
+        FormStart.moduleID = "2401";
+        FormStart.qrcode = "241001";
+        FormStart.polozkaobjednavkyID = "2401";
+        Firmware(@"F2401\V100\VYROBA\ID_211");
+        using (var station = new FormC4_MARKMX())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "241001");
+            Call(station, "FindFWs", "2401");
+            Steps(station, 1, 16, 17, 18);
+            Call(station, "Test");
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.EndsWith(@"SILAB DownloadUSB -R C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex EC30000001 0 0", ProgrammersLog().Last());
+        string[] board = server.Dps("241001");
+        Assert.Equal(new[] { "otestovana", "211" }, new[] { board[2], board[10] });
+        Assert.Contains(Protocols("241001"), f => f.EndsWith("_protocol.txt"));
+    }
+
+    [Fact]
+    public void RCIO_programs_its_main_processor_through_the_E1_on_its_port_and_registers_and_labels_the_board()
+    {
+        FormStart.moduleID = "3120";
+        FormStart.polozkaobjednavkyID = "3120";
+        Firmware(@"F3120\V210\VYROBA\ID_61");
+        using (var station = new FormC3_RCIO())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "200001");
+            TreeNode node = ((TreeView)Get(station, "treeView1")).Nodes[1];
+            Call(station, "UploadFWMain", node);
+            Call(station, "Evidence", "3120");
+            Assert.Equal(Color.LightGreen, node.BackColor);
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.EndsWith(@"RFP C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj /silent /file C:\Pracovni\AT\Tempfiles\main_3120_v210.hex", ProgrammersLog().Last());
+        Assert.Contains("Interface=COM40", File.ReadAllText(@"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj"));
+        string[] board = server.Dps("200001");
+        Assert.Equal(new[] { "otestovana", "61" }, new[] { board[2], board[10] });
+        string label = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "200001")).Single());
+        Assert.Contains("TESTED", label);
+        Assert.Contains(@"F3120\V210\ID_61", label);
+    }
+
+    [Fact]
+    public void BMIDI_UART_variant_programs_the_test_firmware_without_recording_it()
+    {
+        FormStart.moduleID = "2611";
+        Firmware(@"F2601\TEST\VYROBA");
+        using (var station = new FormC6_BMIDI())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "261001");
+            Put(station, "FWID", "");
+            Call(station, "Findperiferie");
+            TreeNode node = ((TreeView)Get(station, "treeView1")).Nodes[1];
+            Call(station, "UploadFWMainTest", node);
+            Assert.Equal(Color.LightGreen, node.BackColor);
+            Assert.Equal("", Get(station, "FWID"));
+        }
+        Assert.EndsWith(@"RFP C:\Pracovni\AT\Tempfiles\test_2601.rpj /silent /file C:\Pracovni\AT\Tempfiles\test_2601.hex", ProgrammersLog().Last());
+        Assert.Equal(new[] { "programovani", "" }, new[] { server.Dps("261001")[2], server.Dps("261001")[10] });
     }
 
     [Fact]
@@ -116,6 +228,36 @@ public class Stations2Tests : IDisposable
             Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[1].BackColor);
         }
         Assert.EndsWith(@"SILAB EC30000001 L:\WORK-Elektro\ISO\FW\F0901\SILAB_R/mxplc_r_v103.hex", ProgrammersLog().Last());
+    }
+
+    [Fact]
+    public void MXPLC_and_MXPLC_BECK_reach_the_supply_again_on_the_next_board_of_the_session()
+    {
+        string run = RunFolder();
+        try
+        {
+            Up(run, "Instruments", $"{FreePort()} {FreePort()}");
+            Savedata("FormMXPLC");
+            FormStart.SAVEDATA[1] = Path.Combine(run, "COM6");
+            using (var station = new FormMXPLC())
+            {
+                Call(station, "StartTest");
+                Call(station, "StartTest");
+                Assert.Equal(2, Text(station, "TbLog").Split('\n').Count(l => l.Contains("Power source RIGOL DP832A connected!")));
+            }
+            Savedata("FormMXPLC_BECK");
+            FormStart.SAVEDATA[5] = Path.Combine(run, "COM6");
+            using (var station = new FormMXPLC_BECK())
+            {
+                Call(station, "StartTest");
+                Assert.Contains("Power source RIGOL DP832A connected!", Text(station, "TbLog"));
+            }
+        }
+        finally
+        {
+            FormStart.CalibratorPort.Close();
+            Down(run);
+        }
     }
 
     [Fact]
