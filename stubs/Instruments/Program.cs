@@ -98,7 +98,7 @@ namespace Instruments
             if (!File.Exists(file))
                 return null;
             return File.ReadAllLines(file).Select(l => l.Split(';'))
-                .FirstOrDefault(p => p.Length > 1 && p[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
+                .LastOrDefault(p => p.Length > 1 && p[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase)) // the last line wins
                 ?.Skip(1).Select(v => v.Trim()).ToArray();
         }
 

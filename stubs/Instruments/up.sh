@@ -11,7 +11,7 @@ if [ ! -f "$EXE" ] || [ -n "$(find "$STUBS/Instruments" -maxdepth 1 -newer "$EXE
 fi
 cd "$RUN"
 # the instruments' state files (what the board under test draws, leaks, sends), unless the operator has set them
-[ -f dp832a.txt ] || echo "CH1;240" > dp832a.txt
+[ -f dp832a.txt ] || cp "$STUBS/Instruments/dp832a.txt" dp832a.txt
 [ -f 34410a.txt ] || echo "CURR:DC;0.005" > 34410a.txt
 [ -f gpt9803.txt ] || echo "impedance;10" > gpt9803.txt
 [ -f sadev.txt ] || printf 'noise;-100\nchannel;867950000;25000\ncarrier;867950000;-10;10000\n' > sadev.txt
