@@ -134,6 +134,7 @@ namespace AutoTester3
                 
                 FormWhatDoNext form4 = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray,"");
                 form4.Show();
+                ModbusReadFunction(MODBUSMASTER, 2, 22);
                 while ( values[0]>100)
                 {
                     ModbusReadFunction(MODBUSMASTER, 2, 22);

@@ -121,6 +121,7 @@ namespace AutoTester3 //replacenamespace
                     ModbusMaskWriteFunction(MODBUSMASTER, 2, 5, 0x000F, 0x0003); //=L REset Fixture
                     FormWhatDoNext f = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                     f.Show();
+                    ModbusReadFunction(MODBUSMASTER, 2, 20);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 20);

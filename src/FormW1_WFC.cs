@@ -145,6 +145,7 @@ namespace AutoTester3
 
                     FormWhatDoNext otherdevices = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", System.Drawing.Color.LightGray, System.Drawing.Color.LightGray, System.Drawing.Color.LightGray, System.Drawing.Color.LightGray, System.Drawing.Color.LightGray, "");
                     otherdevices.Show();
+                    ModbusReadFunction(MODBUSMASTER, 2, 18);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 18);

@@ -141,6 +141,7 @@ namespace AutoTester3
                     ModbusMaskWriteFunction(MODBUSMASTER, 2, 5, 15, 3);
                     FormWhatDoNext insertForm = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                     insertForm.Show();
+                    ModbusReadFunction(MODBUSMASTER, 2, 19);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 19);

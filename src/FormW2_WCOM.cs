@@ -241,9 +241,8 @@ namespace AutoTester3
                     FormWhatDoNext f3 = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray);
                     f3.Show();
                     // Polls register 18 of Modbus unit 2 every half second until it reads 100 or
-                    // less, with DoEvents keeping the screen alive. On entry values[0] still holds
-                    // what the masked write to register 5 left there, so the first test uses that
-                    // value rather than a fresh read.
+                    // less, with DoEvents keeping the screen alive.
+                    ModbusReadFunction(MODBUSMASTER, 2, 18);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 18);//cekeni az se presune 

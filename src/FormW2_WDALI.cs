@@ -155,6 +155,7 @@ namespace AutoTester3
                 dp.Show();
 
                 //waiting for closing box
+                ModbusReadFunction(MODBUSMASTER, 2, 19);
                 while (values[0] > 100)
                 {
                     ModbusReadFunction(MODBUSMASTER, 2, 19);

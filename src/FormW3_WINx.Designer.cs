@@ -145,6 +145,7 @@ Znova:
                 FormWhatDoNext NekterovolbaF = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 NekterovolbaF.Show();
 
+                ModbusReadFunction(MODBUSMASTER, 2, 18);
                 while (values[0] > 100)
                 {
                     ModbusReadFunction(MODBUSMASTER,2,18);     // wait for input to switch

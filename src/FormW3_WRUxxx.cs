@@ -107,6 +107,7 @@ namespace AutoTester3
                     FormWhatDoNext whatdonext = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                     whatdonext.Show();
 
+                    ModbusReadFunction(MODBUSMASTER, 2, 19);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 19);
