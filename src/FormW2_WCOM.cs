@@ -990,7 +990,7 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Opens the source port named in the settings and sends mode, range, a 1 A current limit,
+        /// Opens the source port named in the settings unless it is open, and sends mode, range, a 1 A current limit,
         /// zero offset and the 100 V level, then waits one second. Any exception ends the sequence
         /// at the point where it occurred, logs one line and lets the board run continue.
         /// </summary>
@@ -998,8 +998,7 @@ namespace AutoTester3
         {
             try
             {
-                GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort");
-                GWINSTEKPort.Open();
+                if (!GWINSTEKPort.IsOpen) { GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort"); GWINSTEKPort.Open(); }
                 SendCommandGWInstek("MODE ACDC-INT");
                 Writelog("Power source mode: MODE ACDC-INT");
                 SendCommandGWInstek("VOLT:RANG 200");

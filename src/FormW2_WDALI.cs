@@ -733,8 +733,7 @@ namespace AutoTester3
         {
             try
             {
-                GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort");
-                GWINSTEKPort.Open();
+                if (!GWINSTEKPort.IsOpen) { GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort"); GWINSTEKPort.Open(); }
                 SendCommandGWInstek("MODE ACDC-INT"); // mode AC
                 Writelog("Power source mode: MODE ACDC-INT");
                 SendCommandGWInstek("VOLT:RANG 200"); // range 200V

@@ -709,8 +709,7 @@ namespace AutoTester3
         {
             try
             {
-                GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort");
-                GWINSTEKPort.Open();
+                if (!GWINSTEKPort.IsOpen) { GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort"); GWINSTEKPort.Open(); }
 
                 SendCommandGWInstek("MODE ACDC-INT");
                 Writelog("Power source mode: MODE ACDC-INT");
