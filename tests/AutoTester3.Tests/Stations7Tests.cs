@@ -19,7 +19,11 @@ public sealed class Group7StandIns : IDisposable
             "uca.A;A T_int [C]: ---   T: {temperature:>5} RH%: {humidity:>5} CO2: {co2:>4}");
         Up(Run, "Fixture"); // fails if 127.0.0.1:502 is taken
         Up(Run, "BoardSerial");
+        Up(Run, "Instruments", FreePort() + " " + FreePort()); // the GW Instek AC source on COM30
     }
+
+    // Sets what the fixture senses, as the operator edits fixture.txt.
+    public void Fixture(params string[] lines) => State(Run, "fixture.txt", lines);
 
     // Changes one key of the board's state, as the operator edits boardserial.txt.
     public void Board(string key, string value)
@@ -40,7 +44,8 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     {
         this.standins = standins;
         UseSettings("STLinkport", Path.Combine(standins.Run, "COM10"), "MasterCOM", Path.Combine(standins.Run, "COM3"),
-            "MasterBaudrate", "19200");
+            "MasterBaudrate", "19200", "GWInstekPort", Path.Combine(standins.Run, "COM30"), "ServerURL", "http://127.0.0.1:9/",
+            "ProductFolder", standins.Run);
     }
 
     readonly System.Collections.Generic.List<Form> stations = new System.Collections.Generic.List<Form>();
@@ -123,6 +128,119 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             var node = new TreeNode();
             Call(station, "TestTemperature", node);
             Assert.Equal(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
+    public void W2_WDALI_SupplyOfTheNextBoardIsSetOnThePortStillOpen()
+    {
+        var supply = FormW2_WDALI.GWINSTEKPort;
+        try
+        {
+            using (var station = Station<FormW2_WDALI>())
+            {
+                Call(station, "StartTestGWinstek");
+                supply.Write("VOLT 0\r\n"); // the level is turned down between the boards
+                Call(station, "StartTestGWinstek");
+                Assert.DoesNotContain("GW Instek power source error!", Text(station, "TbLog"));
+                supply.ReadTimeout = 2000;
+                supply.Write("VOLT?\r\n");
+                Assert.Equal("100", supply.ReadLine().Trim());
+            }
+        }
+        finally { supply.Close(); }
+    }
+
+    [Fact]
+    public void W2_WCOM_WaitsOnTheInsertPromptUntilTheBoardIsIn()
+    {
+        standins.Fixture("COM3 2 18=1000");
+        FormStart.moduleID = "7105";
+        bool boardIn = false, testedWithoutBoard = false, ended = false;
+        int waited = 0;
+        var station = Station<FormW2_WCOM>();
+        try
+        {
+            // The operator scans the board with no step ticked, waits a while on the prompt, puts the board in, and
+            // closes the window at the end.
+            using (Operator(() =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                    if (f is FormQRCode)
+                    {
+                        foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = false;
+                        ((TextBox)Get(f, "TbCode")).Text = "710503";
+                        ((Button)Get(f, "BtOK")).PerformClick();
+                    }
+                    else if (f is FormWhatDoNext && ((Label)Get(f, "LbMessage")).Text == "Vložte DPS do fixtury.")
+                    {
+                        if (++waited == 5) { standins.Fixture("COM3 2 18=10"); boardIn = true; }
+                    }
+                    else if (f is FormWhatDoNext)
+                    {
+                        testedWithoutBoard |= !boardIn;
+                        ended = true;
+                        ((Button)Get(f, "Bt3")).PerformClick();
+                    }
+                    else
+                        f.Close();
+            }))
+                Call(station, "Start");
+            Assert.True(ended);
+            Assert.False(testedWithoutBoard);
+        }
+        finally
+        {
+            station.Dispose();
+            FormW2_WCOM.GWINSTEKPort.Close();
+            standins.Fixture();
+        }
+    }
+
+    [Fact]
+    public void W12_UI31x_PirStepEnablesThePirAndSeesTheOperatorsWave()
+    {
+        standins.Fixture("COM3 1 206=0");
+        using (var station = new FormW12_UI31x())
+        {
+            var bus = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
+            bus.Open(Path.Combine(standins.Run, "COM3"), 19200, 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            try
+            {
+                var wave = System.Threading.Tasks.Task.Delay(1500).ContinueWith(_ => standins.Fixture("COM3 1 206=1"));
+                var node = new TreeNode();
+                Call(station, "TestPIR", node);
+                Assert.Equal(Color.LightGreen, node.BackColor);
+                var values = new ushort[1];
+                bus.ReadFunction(1, 222, new TextBox(), ref values);
+                Assert.Equal(1, values[0]);
+            }
+            finally
+            {
+                bus.Close();
+                standins.Fixture();
+            }
+        }
+    }
+
+    [Fact]
+    public void W3_WINx_KeyStepPressesEachKeyThroughTheFixture()
+    {
+        standins.Board("uca.V", "32,4,8,1,0,0,0");
+        using (var server = new ServerStandIn())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            FormStart.moduleID = "7108";
+            try
+            {
+                using (var station = Station<FormW3_WINx>())
+                {
+                    var node = new TreeNode();
+                    Call(station, "TestKeys", node);
+                    Assert.Equal(Color.LightGreen, node.BackColor);
+                }
+            }
+            finally { standins.Board("uca.V", "8,4,8,4,0,0,0"); }
         }
     }
 }
