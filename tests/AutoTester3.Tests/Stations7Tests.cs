@@ -233,7 +233,9 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             FormStart.moduleID = "7108";
             try
             {
+                // The operator answers a key that does not answer with "Nefunguje."
                 using (var station = Station<FormW3_WINx>())
+                using (Operator(() => Application.OpenForms.OfType<FormWhatDoNext>().ToList().ForEach(f => ((Button)Get(f, "Bt4")).PerformClick())))
                 {
                     var node = new TreeNode();
                     Call(station, "TestKeys", node);
