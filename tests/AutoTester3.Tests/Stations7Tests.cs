@@ -70,6 +70,9 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         return station;
     }
 
+    // The operator closes the questions a failed step asks.
+    static void CloseQuestions() => Application.OpenForms.OfType<FormWhatDoNext>().ToList().ForEach(f => f.Close());
+
     static object Uca(Form station, string function) => Enum.Parse(station.GetType().GetNestedType("UCA_FC", BindingFlags.NonPublic), function);
 
     [Fact]
@@ -83,12 +86,15 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     public void W1_WFC_CalibrationWriteTakesTheEchoAloneOfItsFirmware()
     {
         standins.Board("uca.silent", "C");
+        standins.Board("uca.calibration", "0");
         try
         {
             using (var station = Station<FormW1_WFC>())
             {
                 Put(station, "calibrationfinal", 31);
-                Assert.True((bool)Call(station, "TestWriteRFcalibration", new TreeNode()));
+                using (Operator(CloseQuestions))
+                    Assert.True((bool)Call(station, "TestWriteRFcalibration", new TreeNode()));
+                Assert.Contains("uca.calibration;31", File.ReadAllLines(Path.Combine(standins.Run, "boardserial.txt")));
             }
         }
         finally { standins.Board("uca.silent", ""); }
@@ -98,6 +104,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     public void W1_WDALI01_DaliStepReadsTheBusTheBoardFinds()
     {
         using (var station = Station<FormW1_WDALI01>())
+        using (Operator(CloseQuestions))
             Assert.True((bool)Call(station, "TestDALI", new TreeNode()));
     }
 
