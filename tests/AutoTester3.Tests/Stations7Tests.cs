@@ -1,8 +1,10 @@
 /*
  * Group 7's stations (the W-series radio boards W1_*, W2_*, W3_* and W12_UI31x): the steps that rest on the radio
  * board's UCA firmware stand-in (stubs/BoardSerial/uca.py) and on what it shares with the fixture: the fixture's
- * writes driving the board's inputs, the board's outputs sensed by the fixture. The fixture and the board's serial
- * stand-in run with their up.sh in one temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * writes driving the board's inputs, the board's outputs sensed by the fixture; the W2 stations' GW Instek AC source;
+ * a station's session waiting for the board in the fixture. The fixture, the board's serial stand-in and the
+ * instruments run with their up.sh in one temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * The production server is a refusing port unless a test starts its own.
  */
 using System.Drawing;
 using System.Reflection;
@@ -212,9 +214,10 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         {
             var bus = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
             bus.Open(Path.Combine(standins.Run, "COM3"), 19200, 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            // The operator waves at the PIR once the step waits for it.
+            var wave = System.Threading.Tasks.Task.Delay(1500).ContinueWith(_ => standins.Fixture("COM3 1 206=1"));
             try
             {
-                var wave = System.Threading.Tasks.Task.Delay(1500).ContinueWith(_ => standins.Fixture("COM3 1 206=1"));
                 var node = new TreeNode();
                 Call(station, "TestPIR", node);
                 Assert.Equal(Color.LightGreen, node.BackColor);
@@ -225,6 +228,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             finally
             {
                 bus.Close();
+                wave.Wait();
                 standins.Fixture();
             }
         }
