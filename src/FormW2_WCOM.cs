@@ -990,8 +990,8 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Opens the source port named in the settings unless it is open, and sends mode, range, a 1 A current limit,
-        /// zero offset and the 100 V level, then waits one second. Any exception ends the sequence
+        /// Opens the source port named in the settings unless it is open, and sends mode, range, a
+        /// 1 A current limit, zero offset and the 100 V level, then waits one second. Any exception ends the sequence
         /// at the point where it occurred, logs one line and lets the board run continue.
         /// </summary>
         private void StartTestGWinstek()
