@@ -241,9 +241,8 @@ namespace AutoTester3
                     FormWhatDoNext f3 = new FormWhatDoNext("Vložte DPS do fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray);
                     f3.Show();
                     // Polls register 18 of Modbus unit 2 every half second until it reads 100 or
-                    // less, with DoEvents keeping the screen alive. On entry values[0] still holds
-                    // what the masked write to register 5 left there, so the first test uses that
-                    // value rather than a fresh read.
+                    // less, with DoEvents keeping the screen alive.
+                    ModbusReadFunction(MODBUSMASTER, 2, 18);
                     while (values[0] > 100)
                     {
                         ModbusReadFunction(MODBUSMASTER, 2, 18);//cekeni az se presune 
@@ -991,16 +990,15 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Opens the source port named in the settings and sends mode, range, a 1 A current limit,
-        /// zero offset and the 100 V level, then waits one second. Any exception ends the sequence
+        /// Opens the source port named in the settings unless it is open, and sends mode, range, a
+        /// 1 A current limit, zero offset and the 100 V level, then waits one second. Any exception ends the sequence
         /// at the point where it occurred, logs one line and lets the board run continue.
         /// </summary>
         private void StartTestGWinstek()
         {
             try
             {
-                GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort");
-                GWINSTEKPort.Open();
+                if (!GWINSTEKPort.IsOpen) { GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort"); GWINSTEKPort.Open(); }
                 SendCommandGWInstek("MODE ACDC-INT");
                 Writelog("Power source mode: MODE ACDC-INT");
                 SendCommandGWInstek("VOLT:RANG 200");

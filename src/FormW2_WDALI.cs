@@ -155,6 +155,7 @@ namespace AutoTester3
                 dp.Show();
 
                 //waiting for closing box
+                ModbusReadFunction(MODBUSMASTER, 2, 19);
                 while (values[0] > 100)
                 {
                     ModbusReadFunction(MODBUSMASTER, 2, 19);
@@ -732,8 +733,7 @@ namespace AutoTester3
         {
             try
             {
-                GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort");
-                GWINSTEKPort.Open();
+                if (!GWINSTEKPort.IsOpen) { GWINSTEKPort.PortName = findsetting.FindValueOf("GWInstekPort"); GWINSTEKPort.Open(); }
                 SendCommandGWInstek("MODE ACDC-INT"); // mode AC
                 Writelog("Power source mode: MODE ACDC-INT");
                 SendCommandGWInstek("VOLT:RANG 200"); // range 200V

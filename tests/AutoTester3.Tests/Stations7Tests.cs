@@ -1,8 +1,10 @@
 /*
  * Group 7's stations (the W-series radio boards W1_*, W2_*, W3_* and W12_UI31x): the steps that rest on the radio
  * board's UCA firmware stand-in (stubs/BoardSerial/uca.py) and on what it shares with the fixture: the fixture's
- * writes driving the board's inputs, the board's outputs sensed by the fixture. The fixture and the board's serial
- * stand-in run with their up.sh in one temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * writes driving the board's inputs, the board's outputs sensed by the fixture; the W2 stations' GW Instek AC source;
+ * a station's session waiting for the board in the fixture. The fixture, the board's serial stand-in and the
+ * instruments run with their up.sh in one temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * The production server is a refusing port unless a test starts its own.
  */
 using System.Drawing;
 using System.Reflection;
@@ -19,7 +21,11 @@ public sealed class Group7StandIns : IDisposable
             "uca.A;A T_int [C]: ---   T: {temperature:>5} RH%: {humidity:>5} CO2: {co2:>4}");
         Up(Run, "Fixture"); // fails if 127.0.0.1:502 is taken
         Up(Run, "BoardSerial");
+        Up(Run, "Instruments", FreePort() + " " + FreePort()); // the GW Instek AC source on COM30
     }
+
+    // Sets what the fixture senses, as the operator edits fixture.txt.
+    public void Fixture(params string[] lines) => State(Run, "fixture.txt", lines);
 
     // Changes one key of the board's state, as the operator edits boardserial.txt.
     public void Board(string key, string value)
@@ -40,7 +46,8 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     {
         this.standins = standins;
         UseSettings("STLinkport", Path.Combine(standins.Run, "COM10"), "MasterCOM", Path.Combine(standins.Run, "COM3"),
-            "MasterBaudrate", "19200");
+            "MasterBaudrate", "19200", "GWInstekPort", Path.Combine(standins.Run, "COM30"), "ServerURL", "http://127.0.0.1:9/",
+            "ProductFolder", standins.Run);
     }
 
     readonly System.Collections.Generic.List<Form> stations = new System.Collections.Generic.List<Form>();
@@ -65,6 +72,9 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         return station;
     }
 
+    // The operator closes the questions a failed step asks.
+    static void CloseQuestions() => Application.OpenForms.OfType<FormWhatDoNext>().ToList().ForEach(f => f.Close());
+
     static object Uca(Form station, string function) => Enum.Parse(station.GetType().GetNestedType("UCA_FC", BindingFlags.NonPublic), function);
 
     [Fact]
@@ -78,12 +88,15 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     public void W1_WFC_CalibrationWriteTakesTheEchoAloneOfItsFirmware()
     {
         standins.Board("uca.silent", "C");
+        standins.Board("uca.calibration", "0");
         try
         {
             using (var station = Station<FormW1_WFC>())
             {
                 Put(station, "calibrationfinal", 31);
-                Assert.True((bool)Call(station, "TestWriteRFcalibration", new TreeNode()));
+                using (Operator(CloseQuestions))
+                    Assert.True((bool)Call(station, "TestWriteRFcalibration", new TreeNode()));
+                Assert.Contains("uca.calibration;31", File.ReadAllLines(Path.Combine(standins.Run, "boardserial.txt")));
             }
         }
         finally { standins.Board("uca.silent", ""); }
@@ -93,6 +106,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     public void W1_WDALI01_DaliStepReadsTheBusTheBoardFinds()
     {
         using (var station = Station<FormW1_WDALI01>())
+        using (Operator(CloseQuestions))
             Assert.True((bool)Call(station, "TestDALI", new TreeNode()));
     }
 
@@ -123,6 +137,123 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             var node = new TreeNode();
             Call(station, "TestTemperature", node);
             Assert.Equal(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
+    public void W2_WDALI_SupplyOfTheNextBoardIsSetOnThePortStillOpen()
+    {
+        var supply = FormW2_WDALI.GWINSTEKPort;
+        try
+        {
+            using (var station = Station<FormW2_WDALI>())
+            {
+                Call(station, "StartTestGWinstek");
+                supply.Write("VOLT 0\r\n"); // the level is turned down between the boards
+                Call(station, "StartTestGWinstek");
+                Assert.DoesNotContain("GW Instek power source error!", Text(station, "TbLog"));
+                supply.ReadTimeout = 2000;
+                supply.Write("VOLT?\r\n");
+                Assert.Equal("100", supply.ReadLine().Trim());
+            }
+        }
+        finally { supply.Close(); }
+    }
+
+    [Fact]
+    public void W2_WCOM_WaitsOnTheInsertPromptUntilTheBoardIsIn()
+    {
+        standins.Fixture("COM3 2 18=1000");
+        FormStart.moduleID = "7105";
+        bool boardIn = false, testedWithoutBoard = false, ended = false;
+        int waited = 0;
+        var station = Station<FormW2_WCOM>();
+        try
+        {
+            // The operator scans the board with no step ticked, waits a while on the prompt, puts the board in, and
+            // closes the window at the end.
+            using (Operator(() =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                    if (f is FormQRCode)
+                    {
+                        foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = false;
+                        ((TextBox)Get(f, "TbCode")).Text = "710503";
+                        ((Button)Get(f, "BtOK")).PerformClick();
+                    }
+                    else if (f is FormWhatDoNext && ((Label)Get(f, "LbMessage")).Text == "Vložte DPS do fixtury.")
+                    {
+                        if (++waited == 5) { standins.Fixture("COM3 2 18=10"); boardIn = true; }
+                    }
+                    else if (f is FormWhatDoNext)
+                    {
+                        testedWithoutBoard |= !boardIn;
+                        ended = true;
+                        ((Button)Get(f, "Bt3")).PerformClick();
+                    }
+                    else
+                        f.Close();
+            }))
+                Call(station, "Start");
+            Assert.True(ended);
+            Assert.False(testedWithoutBoard);
+        }
+        finally
+        {
+            station.Dispose();
+            FormW2_WCOM.GWINSTEKPort.Close();
+            standins.Fixture();
+        }
+    }
+
+    [Fact]
+    public void W12_UI31x_PirStepEnablesThePirAndSeesTheOperatorsWave()
+    {
+        standins.Fixture("COM3 1 206=0");
+        using (var station = new FormW12_UI31x())
+        {
+            var bus = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
+            bus.Open(Path.Combine(standins.Run, "COM3"), 19200, 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            // The operator waves at the PIR once the step waits for it.
+            var wave = System.Threading.Tasks.Task.Delay(1500).ContinueWith(_ => standins.Fixture("COM3 1 206=1"));
+            try
+            {
+                var node = new TreeNode();
+                Call(station, "TestPIR", node);
+                Assert.Equal(Color.LightGreen, node.BackColor);
+                var values = new ushort[1];
+                bus.ReadFunction(1, 222, new TextBox(), ref values);
+                Assert.Equal(1, values[0]);
+            }
+            finally
+            {
+                bus.Close();
+                wave.Wait();
+                standins.Fixture();
+            }
+        }
+    }
+
+    [Fact]
+    public void W3_WINx_KeyStepPressesEachKeyThroughTheFixture()
+    {
+        standins.Board("uca.V", "32,4,8,1,0,0,0");
+        using (var server = new ServerStandIn())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            FormStart.moduleID = "7108";
+            try
+            {
+                // The operator answers a key that does not answer with "Nefunguje."
+                using (var station = Station<FormW3_WINx>())
+                using (Operator(() => Application.OpenForms.OfType<FormWhatDoNext>().ToList().ForEach(f => ((Button)Get(f, "Bt4")).PerformClick())))
+                {
+                    var node = new TreeNode();
+                    Call(station, "TestKeys", node);
+                    Assert.Equal(Color.LightGreen, node.BackColor);
+                }
+            }
+            finally { standins.Board("uca.V", "8,4,8,4,0,0,0"); }
         }
     }
 }
