@@ -636,7 +636,7 @@ namespace AutoTester3
 
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;2"))
