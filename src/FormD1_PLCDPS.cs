@@ -825,13 +825,13 @@ namespace AutoTester3
                 //test jestli je deska nastavena na pouziti
                 datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 // Contains is a substring test checked in this order, so a reply such as
-                // "error;15" is taken by the "error;1" branch. Codes 1, 4, 5 and 6 stop with a
-                // message but do not call ShowError; codes 2 and 3 offer a server unlock; any
-                // other "error;" reply goes to ShowError.
+                // "error;15" is taken by the "error;1" branch. Codes 1, 4, 5 and 6 stop through
+                // ShowError; codes 2 and 3 offer a server unlock; any other "error;" reply goes to
+                // ShowError.
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 if (datafromserver[0].Contains("error;2"))  //unlock
@@ -842,15 +842,16 @@ namespace AutoTester3
                         string[] unlock = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                         TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + unlock[0] + "\r\n");
                         // Flashing goes ahead only when the unlock reply contains OK; a No answer
-                        // or any other reply returns false.
+                        // or any other reply returns false through ShowError.
                         if (unlock[0].Contains("OK") != true)
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + unlock[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + unlock[0]);
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
@@ -868,28 +869,29 @@ namespace AutoTester3
                         }
                         else
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + unlock[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + unlock[0]);
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
                 else if (datafromserver[0].Contains("error;4"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;5"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;6"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;"))

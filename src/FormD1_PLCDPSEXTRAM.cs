@@ -337,8 +337,8 @@ namespace AutoTester3
         {
             // Flashes the test firmware: powers the board, finds the firmware, asks the server
             // whether this serial may be programmed, runs the programmer and powers off. It
-            // returns true only when the programmer exits with code 0. The error;1 and error;4 to
-            // 6 refusals return false through a message box without setting error.
+            // returns true only when the programmer exits with code 0. Every refusal of the
+            // server returns false through ShowError.
             Writelog("Připojení napájení.");
             ModbusMaskWriteFunction(1, 9, 0xff, 0x0012);//zapne napájení na 10V a vstup aux1
             // FindFWs fills DPSID and slozkaFinalRT, which the availability request and the
@@ -349,17 +349,17 @@ namespace AutoTester3
                 // ahead.
                 datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
-                // Codes 1, 4, 5 and 6 abort after a message. Codes 2 and 3 offer to release the
+                // Codes 1, 4, 5 and 6 abort through ShowError. Codes 2 and 3 offer to release the
                 // board with a second request. Any other error; text goes to ShowError.
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else
                 {
                     // Flashing continues only if the operator agrees and the release reply
-                    // contains OK. Otherwise the step ends with false.
+                    // contains OK. Otherwise the step ends with false through ShowError.
                     if (datafromserver[0].Contains("error;2"))
                     {
                         DialogResult dialogResult = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
@@ -369,12 +369,13 @@ namespace AutoTester3
                             TbProtokol.AppendText(System.DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + data[0] + "\r\n");
                             if ((data[0].Contains("OK")!= true) | (data[0] == null))
                             {
-                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + data[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + data[0]);
                                 return false;
                             }                           
                         }
                         else
                         {
+                            ShowError(datafromserver[0].Replace("error;", ""));
                             return false;
                         }
                     }
@@ -390,27 +391,28 @@ namespace AutoTester3
                                 if ((data[0].Contains("OK")!= true))
                                 {
                                     
-                                        MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + data[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                        ShowError("Desku nebylo možné uvolnit k programování!\r\n" + data[0]);
                                         return false;
                                 }
                             }
                             else
                             {
+                                ShowError(datafromserver[0].Replace("error;", ""));
                                 return false;
                             }
                         }
                         else if (datafromserver[0].Contains("error;4")) {
-                            MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                             return false;
                         }
                         else {
                             if (datafromserver[0].Contains("error;5")) {
-                                MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                 return false;
                             }
                             else {
                                 if (datafromserver[0].Contains("error;6")) {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return false;
                                 }
                                 else {

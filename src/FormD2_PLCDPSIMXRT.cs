@@ -626,12 +626,13 @@ namespace AutoTester3
                 // line is written to the protocol as the status column.
                 this.datafromserver = this.SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps="+FormStart.qrcode+"&id_zamestnance="+FormStart.UzivatelID+"&id_osazene_desky="+DPSID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
-                // Codes are tested from most to least specific: 1, 4, 5 and 6 abort with a
-                // message, 2 and 3 offer to release the board, and any other "error;" reply goes
-                // through ShowError. A reply without "error;" goes straight to flashing.
+                // Codes are tested from most to least specific: 1, 4, 5 and 6 abort through
+                // ShowError, 2 and 3 offer to release the board (a No or a failed release goes to
+                // ShowError too), and any other "error;" reply goes through ShowError. A reply
+                // without "error;" goes straight to flashing.
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;2"))
@@ -648,12 +649,13 @@ namespace AutoTester3
                         }
                         else
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + data_response[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + data_response[0]);
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
@@ -669,28 +671,29 @@ namespace AutoTester3
                         }
                         else
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + data_response[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + data_response[0]);
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
                 else if (datafromserver[0].Contains("error;4"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;5"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;6"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;"))

@@ -448,12 +448,11 @@ namespace AutoTester3
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                 // Only the first reply line is checked, with Contains, in the order 1 to 6 and
                 // then any error. The first match wins, so a reply holding "error;12" takes the
-                // error;1 branch. Codes 1, 4, 5 and 6 return false without calling ShowError, so
-                // error stays false and the later checked steps still run.
+                // error;1 branch. Every refusal, a No to releasing the board included, returns
+                // false through ShowError, so the later steps are skipped.
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!",
-                        "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;2"))
@@ -468,12 +467,15 @@ namespace AutoTester3
                         // the step with false.
                         if (!(odpoved[0].Contains("OK") & odpoved[0] != null))
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!" + "\r\n" + odpoved[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!" + "\r\n" + odpoved[0]);
                             return false;
                         }
                     }
                     else
+                    {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
+                    }
                 }
                 else if (datafromserver[0].Contains("error;3"))
                 {
@@ -485,29 +487,29 @@ namespace AutoTester3
                         TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserver[0].Replace("error;", "") + "\r\n");
                         if (!(odpoved[0].Contains("OK")))
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!" + "\r\n" + odpoved[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!" + "\r\n" + odpoved[0]);
                             return false;
                         }
                     }
                     else
+                    {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
+                    }
                 }
                 else if (datafromserver[0].Contains("error;4"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!",
-                        "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;5"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!",
-                        "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;6"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!",
-                        "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;"))
