@@ -128,16 +128,21 @@ namespace AutoTester3
             this.Text = FormStart.moduleNAME;
             //Obrazek výrobku
             findpic.FIND("automat", this.splitContainer5.Panel2, Name);
+            foreach (TreeNode node in treeView1.Nodes)
+            {
+                node.Checked = true;
+                node.BackColor = Color.LightGray;
+            }
             FormStart.qrcode = null;
             FormQRCode frmBarcode = new FormQRCode("Načti DPS");
             frmBarcode.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode; 
+            error = false;
             if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000" || DPSmainserialnumber.Length< 5)
             {
                 ShowError("Načtena DPS s číslem " + DPSmainserialnumber);
             }
             treeView1.SelectedNode = null;
-            error = false;
 
             FormWhatDoNext mcictverec = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena","Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
             mcictverec.ShowDialog();
@@ -182,11 +187,6 @@ namespace AutoTester3
             ///**************************************/
             ///*        ZAŠKRTNUTÍ PROVÁDĚNÝCH TESTŮ*/
             ///**************************************/
-            foreach (TreeNode node in treeView1.Nodes)
-            {
-                node.Checked = true;
-                node.BackColor = Color.LightGray;
-            }
             treeView1.SelectedNode = null;
             treeView1.Refresh();
             //upload RT
