@@ -449,8 +449,6 @@ namespace AutoTester3
                 //Uložení logu
                 SERVER.SENDPROTOCOLANDLOG(DPSmainserialnumber, "log", TbLog.Text, error);
 
-                MODBUS.Close();
-
                 if (!error)
                 {
                     //sipka
@@ -472,6 +470,8 @@ namespace AutoTester3
                     BtInfo.Visible = true;
                     email.SEND(this.Name, TbLog.Text);
                 }
+
+                MODBUS.Close();
 
                 TbLog.AppendText(System.DateTime.Now.ToString() + ": Remove board... " + "\r\n");
             }
