@@ -1,19 +1,25 @@
 /*
  * Group 3's stations (D1/D2 PLC DPS, i.MX RT and gateway boards): the steps that rest on Windows' command
  * interpreter and its commands (stubs/WindowsTools, put on the PATH here as start.sh and run.sh do), on the
- * programmers' stand-ins and on the FW rows of the production server's data (a fresh copy for every test).
+ * programmers' stand-ins, on the FW rows of the production server's data (a fresh copy for every test) and on the
+ * fixture stand-in (stubs/Fixture, needs the serial shim preloaded: tests/run.sh); and a station's loop for one
+ * board the operator scans, where the server refuses it or its serial is unknown or too short.
  */
+using System.IO.Ports;
 using System.Text;
+using Timer = System.Windows.Forms.Timer;
 
-public class Stations3Tests : IDisposable
+public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
 {
+    readonly FixtureStandIn fixture;
     readonly string run = RunFolder();
     readonly string path = Environment.GetEnvironmentVariable("PATH");
     readonly ServerStandIn server;
     readonly string[] made;
 
-    public Stations3Tests()
+    public Stations3Tests(FixtureStandIn fixture)
     {
+        this.fixture = fixture;
         new FormStart().Dispose();
         server = new ServerStandIn();
         ChangeSetting("ServerURL", server.Url);
@@ -23,9 +29,43 @@ public class Stations3Tests : IDisposable
         Up(Environment.CurrentDirectory, "WindowsTools");
         Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + ":" + path);
         Environment.SetEnvironmentVariable("RUN", run);
-        made = new[] { @"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300", @"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\" }
-            .Where(d => !Directory.Exists(d)).ToArray();
+        made = new[] { @"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300", @"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\",
+            Imxrt, Imxrt + "\\RT_BOOTLDR\\", @"C:\Pracovni\AT\Tempfiles\rt_imxrt_v100.bin", @"C:\Pracovni\AT\Tempfiles\imxrt1021.jflash" }
+            .Where(d => !Directory.Exists(d) && !File.Exists(d)).ToArray();
     }
+
+    // The i.MX RT boards' FW folder (products 3150, 3160, 3170): the folder the stations list for their RT_BOOTLDR
+    // file, and the folder with its RT_BOOTLDR subfolder where J-Flash's image and project lie.
+    const string Imxrt = @"L:\WORK-Elektro\ISO\FW\F3150\V100\VYROBA\ID_304";
+
+    static void ImxrtFirmware()
+    {
+        Directory.CreateDirectory(Imxrt + "\\RT_BOOTLDR\\");
+        File.WriteAllText(Imxrt + "\\RT_BOOTLDR\\/rt_imxrt_v100.bin", "RT");
+        Directory.CreateDirectory(Imxrt + "/RT_BOOTLDR");
+        File.WriteAllText(Imxrt + "/RT_BOOTLDR/rt_imxrt_v100.bin", "RT");
+        File.WriteAllText(Imxrt + "/RT_BOOTLDR/imxrt1021.jflash", "[JFLASH]");
+    }
+
+    // The operator at a station's loop: scans serial, puts the board in, answers a message box with answer (or OK),
+    // prints no error label and, asked how to go on, keeps the station open ("Nezavírat").
+    static Timer Bench(string serial, string answer = "No") => Operator(() =>
+    {
+        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+            if (f is FormQRCode)
+            {
+                f.Controls.Find("TbCode", true)[0].Text = serial;
+                ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
+            }
+            else if (f is FormWhatDoNext)
+                ((Button)f.Controls.Find(f.Controls.Find("Bt4", true)[0].Text == "Nezavírat" ? "Bt4" : "Bt3", true)[0]).PerformClick();
+            else if (f.GetType().Name == "MessageBoxForm")
+                f.Controls.OfType<Button>().First(b => b.Text == answer || b.Text == "OK").PerformClick();
+    });
+
+    // The protocols the server filed for the board: their file names (<time>_protocol.txt, _protocol_chyba.txt for
+    // an error).
+    string[] Protocols(string board) => Directory.GetFiles(Path.Combine(server.Data, "protokoly", board), "*_protocol*.txt");
 
     public void Dispose()
     {
@@ -34,6 +74,8 @@ public class Stations3Tests : IDisposable
         Environment.SetEnvironmentVariable("RUN", null);
         foreach (string d in made.Concat(new[] { run }).Where(Directory.Exists))
             Directory.Delete(d, true);
+        foreach (string f in made.Where(File.Exists))
+            File.Delete(f);
     }
 
     string Board(string key) => File.ReadAllLines(Path.Combine(run, "board", "board.txt")).Select(l => l.Split(';')).First(l => l[0] == key)[1];
@@ -130,5 +172,123 @@ public class Stations3Tests : IDisposable
         Assert.Equal(hex.Substring(6, 8), Board("efuse32"));
         Assert.Equal("00" + hex.Substring(0, 6), Board("efuse33"));
         Assert.Equal("00000040", Board("efuse0"));
+    }
+
+    [Fact]
+    public void PLCDPSIMXRT_board_of_another_product_is_refused_ends_failed_and_is_not_registered()
+    {
+        FormStart.moduleID = "3160";
+        ImxrtFirmware();
+        int flashed = ProgrammersLog().Length;
+        using (var station = new FormD2_PLCDPSIMXRT())
+        using (Bench("321003")) // a board of product 3210
+        {
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+            Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+            Assert.False(station.IsDisposed);
+        }
+        Assert.Equal("volna", server.Dps("321003")[2]);
+        Assert.EndsWith("_protocol_chyba.txt", Protocols("321003").Single());
+        Assert.Equal(flashed, ProgrammersLog().Length);
+    }
+
+    [Fact]
+    public void PLCDPSIMXRT_test_RT_is_flashed_by_J_Flash_with_its_project_at_the_FlexSPI_address()
+    {
+        FormStart.moduleID = "3160";
+        FormStart.qrcode = "316001";
+        ImxrtFirmware();
+        var node = new TreeNode { Checked = true };
+        using (var station = new FormD2_PLCDPSIMXRT())
+        using (Operator(ThirdButton))
+        {
+            Assert.True((bool)Call(station, "NahratTestRT", node));
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+        Assert.Equal("programovani", server.Dps("316001")[2]);
+        Assert.EndsWith(@"J-Flash -openprjC:\Pracovni\AT\Tempfiles\imxrt1021.jflash -openC:\Pracovni\AT\Tempfiles\rt_imxrt_v100.bin,0x60000000 -auto -exit",
+            ProgrammersLog().Last());
+    }
+
+    [Fact]
+    public void IFG2_unknown_serial_ends_failed_without_reaching_Set_MAC()
+    {
+        FormStart.moduleID = "3150";
+        FormStart.qrcode = "999999";
+        ImxrtFirmware();
+        using (var station = new FormD2_IFG2())
+        using (Bench("999999"))
+        {
+            Put(station, "DPSplcserialnumber", "999999");
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+            Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+            Assert.False(station.IsDisposed);
+            Assert.Contains("není v databázi", Text(station, "TbProtokol"));
+        }
+        Assert.EndsWith("_protocol_chyba.txt", Protocols("999999").Single());
+        Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
+    }
+
+    [Fact]
+    public void TORLALOR_serial_too_short_ends_failed_before_any_step()
+    {
+        FormStart.moduleID = "3170";
+        ImxrtFirmware();
+        using (var station = new FormD2_TORLALOR())
+        using (Bench("1234"))
+        {
+            Call(station, "Start");
+            Assert.True((bool)Get(station, "error"));
+            Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+            Assert.False(station.IsDisposed);
+            Assert.DoesNotContain("Je dps volná", Text(station, "TbProtokol"));
+        }
+        Assert.EndsWith("_protocol_chyba.txt", Protocols("1234").Single());
+    }
+
+    [Fact]
+    public void uSTM_FM100_passed_board_gives_the_fixture_its_OK_signal_and_files_its_protocol()
+    {
+        using (var station = new FormD1_uSTM_FM100())
+        {
+            var link = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
+            Assert.True(link.Open(Path.Combine(fixture.Run, "COM3"), 19200, 8, Parity.None, StopBits.One), link.modbusStatus);
+            try
+            {
+                Put(station, "DPSmainserialnumber", "314001");
+                Call(station, "EndTest");
+                Assert.Equal("OK", ((Button)Get(station, "BtInfo")).Text);
+                Assert.DoesNotContain("MODBUS WRITE ERROR", Text(station, "TbLog"));
+            }
+            finally { link.Close(); }
+        }
+        Assert.EndsWith("_protocol.txt", Protocols("314001").Single());
+        Assert.Contains("COM3 1 11=0x0F00", File.ReadAllText(Path.Combine(fixture.Run, "fixture.log")));
+    }
+
+    [Fact]
+    public void R10_PLCDPSEXTRAMCOMAP_label_step_registers_the_board_with_its_firmware_and_prints_its_TESTED_label()
+    {
+        FormStart.moduleID = "3180";
+        FormStart.polozkaobjednavkyID = "3180";
+        using (var station = new FormR10_PLCDPSEXTRAMCOMAP())
+        using (Bench("", "Yes")) // "Vytisknout štítek?"
+        {
+            Put(station, "DPSmainserialnumber", "318001");
+            Put(station, "FWID", "307");
+            Put(station, "uploadedFW", @"L:\WORK-Elektro\ISO\FW\F3210\V100\VYROBA\ID_301\RT_BOOTLDR\rt_plcdps_v100.bin");
+            var node = new TreeNode { Checked = true };
+            Call(station, "CreateLabel", "3180", node);
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+        }
+        string[] board = server.Dps("318001");
+        Assert.Equal("otestovana", board[2]);
+        Assert.Equal("307", board[10]);
+        string label = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "318001")).Single());
+        Assert.Contains("TESTED", label);
+        Assert.Contains(@"FW: F3210\V100\ID_301\RT_BOOTLDR\rt_plcdps_v100.bin", label);
     }
 }
