@@ -126,13 +126,17 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             using (var station = new FormD2_IFG2())
             using (Operator(ThirdButton))
             {
-                Put(station, "DPSplcserialnumber", "315001");
-                Assert.True((bool)Call(station, "SetMAC", new TreeNode()));
+                // two boards one after the other: each gets a pair of its own, both of which the server files
+                foreach (string sn in new[] { "315001", "315002" })
+                {
+                    Put(station, "DPSplcserialnumber", sn);
+                    Assert.True((bool)Call(station, "SetMAC", new TreeNode()));
+                    string mac = Board("mac");
+                    Assert.Equal(new[] { mac, (Convert.ToInt64(mac, 16) + 1).ToString("X12") }, server.Dps(sn)[8].Split('~'));
+                    Assert.Equal(server.Dps(sn)[8].Split('~')[1], Board("mac2"));
+                }
             }
         }
-        string mac = server.Dps("315001")[8];
-        Assert.Equal(mac, Board("mac"));
-        Assert.Equal((Convert.ToInt64(mac, 16) + 1).ToString("X12"), Board("mac2"));
     }
 
     [Fact]
