@@ -152,6 +152,7 @@ namespace AutoTester3
             {
                 BtInfo.Visible = false;
                 FWID = "";
+                FWNAME = "";
                 // Runs at the top of every round, before any log or protocol line is written for
                 // the new board.
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);

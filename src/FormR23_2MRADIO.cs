@@ -149,6 +149,7 @@ namespace AutoTester3
             {
                 BtInfo.Visible = false;
                 FWID = "";
+                FWNAME = "";
                 // Clears the log and protocol boxes for the new board, so the text uploaded by
                 // EndTest covers one board only.
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);

@@ -68,6 +68,7 @@ namespace AutoTester3
 			{
 				BtInfo.Visible = false;
 				FWID = "";
+				FWNAME = "";
 				SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 				foreach (TreeNode node in treeView1.Nodes)
 				{

@@ -66,6 +66,7 @@ namespace AutoTester3
         //RESET TEST
             BtInfo.Visible = false;
             FWID = "";
+            FWNAME = "";
             //############### PREDBEZNE NASTAVENI ZARIZENI ######################
             SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
             //treeview smazat nova
