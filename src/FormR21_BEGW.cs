@@ -2516,9 +2516,9 @@ namespace AutoTester3
             treeNode6,
             treeNode7,
             treeNode8,
+            treeNode11,
             treeNode9,
-            treeNode10,
-            treeNode11});
+            treeNode10});
             this.treeView1.Scrollable = false;
             this.treeView1.Size = new System.Drawing.Size(367, 287);
             this.treeView1.TabIndex = 0;
