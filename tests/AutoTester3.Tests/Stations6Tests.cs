@@ -195,6 +195,7 @@ public class Stations6Tests : IDisposable
         using (var station = new FormR22_HLxxx())
         {
             Put(station, "DPSmainserialnumber", "600011");
+            Put(station, "error", true); // keeps ShowError's dialog away
             var node = new TreeNode();
             Call(station, "setMAC", node);
             Call(station, "UploadFWMain", node);
