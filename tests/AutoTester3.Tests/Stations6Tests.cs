@@ -242,6 +242,10 @@ public class Stations6Tests : IDisposable
         string[] board = server.Dps("600031");
         Assert.Equal(new[] { "otestovana", "610,611" }, new[] { board[2], board[10] });
         Assert.Contains("Komponenty: PN61402~123456;PN61401~600031;", Label(board[7]));
+        // the product's record keeps its customer number in its own field
+        string[] product = File.ReadAllLines(Path.Combine(server.Data, "vyrobni_cisla.txt")).Select(l => l.Split(';')).Single(r => r[0] == board[7]);
+        Assert.Equal(7, product.Length);
+        Assert.StartsWith("CA6140-", product[6]);
     }
 
     [Fact]
