@@ -5,6 +5,9 @@
  * of the MXIO 5000 ohm calibration. The stand-ins run with their up.sh in temporary working folders; needs the
  * serial shim preloaded (tests/run.sh).
  */
+using System.IO.Ports;
+using System.Threading;
+using Modbus_Poll_CS;
 
 public sealed class Group1StandIns : IDisposable
 {
@@ -107,5 +110,160 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         }
         link.Close();
         fixture.SetState("");
+    }
+
+    // The fixture's writes logged since lines of its log were taken (fixture.log: "<time> COM3 <unit> <register>=0x....").
+    string[] FixtureLog(int skip = 0) => File.ReadAllLines(Path.Combine(fixture.Run, "fixture.log")).Skip(skip).ToArray();
+
+    // The lines of a station's good-board block in stubs/Fixture/fixture.txt ("#<station> <line>").
+    static string[] GoodBoard(string station) => File.ReadAllLines(Path.Combine(Stubs, "Fixture", "fixture.txt"))
+        .Where(l => l.StartsWith("#" + station + " ")).Select(l => l.Substring(station.Length + 2)).ToArray();
+
+    // The station's own Modbus link opened on the fixture, as its Start opens it (the step's caller closes it).
+    static modbus Link(object station)
+    {
+        var link = (modbus)Get(station, "MODBUS");
+        Assert.True(link.Open(new FindSettings().FindValueOf("MasterCOM"), 19200, 8, Parity.None, StopBits.One), link.modbusStatus);
+        return link;
+    }
+
+    [Fact]
+    public void FCR013_address_step_writes_the_reserved_address_into_the_board_and_Evidence_registers_it()
+    {
+        FormStart.moduleID = "1101";
+        FormStart.polozkaobjednavkyID = "19001";
+        int before = FixtureLog().Length;
+        using (var station = new FormA10_FCR013())
+        using (Operator(ThirdButton)) // "Vytisknout"
+        {
+            var link = Link(station);
+            Put(station, "DPSmainserialnumber", "190001");
+            var node = new TreeNode { Checked = true };
+            Call(station, "SetAddress", node);
+            Call(station, "Evidence", "1101");
+            link.Close();
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.Contains(FixtureLog(before), l => l.EndsWith(" COM3 1 4=0x0001"));
+        string[] board = standins.Server.Dps("190001");
+        Assert.Equal(new[] { "otestovana", "1901", "1" }, new[] { board[2], board[5], board[6] });
+        string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190001")).Single();
+        Assert.Contains("ADR: 1", File.ReadAllText(label));
+    }
+
+    [Fact]
+    public void FCR015_register_list_writes_the_order_items_parameters_into_the_board()
+    {
+        FormStart.polozkaobjednavkyID = "19002"; // registers 30;5, 31;120, 32;1 (one above in the board)
+        int before = FixtureLog().Length;
+        using (var station = new FormA10_FCR015())
+        {
+            var link = Link(station);
+            var node = new TreeNode { Checked = true };
+            Call(station, "UploadParametrizace", node);
+            link.Close();
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            Assert.Contains("Nahrán parametrizační soubor.", Text(station, "TbProtokol"));
+        }
+        string[] writes = FixtureLog(before).Select(l => l.Substring(l.IndexOf(" COM3 ") + 1)).ToArray();
+        Assert.Equal(new[] { "COM3 1 31=0x0005", "COM3 1 32=0x0078", "COM3 1 33=0x0001" }, writes.Take(3));
+        Assert.Equal("COM3 1 33=0x0001", writes.Last());
+    }
+
+    [Fact]
+    public void FCR011_UC_step_judges_the_boards_temperature_through_the_stations_own_Modbus_wrappers()
+    {
+        fixture.SetState(string.Join("\n", GoodBoard("FormA6_FCR011"))); // the board reads 23.50 degrees
+        using (var station = new FormA6_FCR011())
+        {
+            var link = Link(station);
+            var node = new TreeNode { Checked = true };
+            Call(station, "TestUC", node);
+            link.Close();
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            Assert.False((bool)Get(station, "error"));
+            Assert.Contains("UC - temperature: 23,50", Text(station, "TbProtokol"));
+        }
+        fixture.SetState("");
+    }
+
+    [Fact]
+    public void MC102_no_current_test_FW_goes_to_the_NEC_programmer_with_the_fixed_device_file()
+    {
+        const string testFW = @"L:\WORK-Elektro\ISO\FW\F1102\TEST\VYROBA\test_mc102.hex"; // the product's parameter 69
+        UseSettings("NECsoftware", "Programmers/nec.sh", "MasterCOM", Path.Combine(fixture.Run, "COM3"), "MasterBaudrate", "19200");
+        File.Copy(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW/F1102/TEST/VYROBA/test_mc102.hex"), testFW, true);
+        try
+        {
+            using (var station = new FormA2_MC102_no_current())
+            {
+                Assert.Equal(1, station.UploadTestNEC("78F0503.prm", testFW));
+                ((modbus)Get(station, "MODBUS")).Close();
+                Assert.Equal(System.Drawing.Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
+                Assert.False((bool)Get(station, "error"));
+            }
+            Assert.EndsWith("NEC 78F0503.prm " + testFW, ProgrammersLog().Last());
+        }
+        finally
+        {
+            File.Delete(testFW);
+        }
+    }
+
+    [Fact]
+    public void LUF20_button_1_lights_LED_1_and_pulls_relay_1()
+    {
+        fixture.SetState(string.Join("\n", GoodBoard("FormA9_LUF20")) + "\nCOM3 1 100=1");
+        int before = FixtureLog().Length;
+        using (var station = new FormA9_LUF20())
+        {
+            var link = Link(station);
+            Put(station, "pushbuttontime", 300);
+            var node = new TreeNode { Checked = true };
+            Call(station, "TestIO1", node);
+            link.Close();
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            Assert.False((bool)Get(station, "error"));
+            foreach (string check in new[] { "BUTTON 1", "RELAY 1", "LED 1" })
+                Assert.Contains("Test " + check, Text(station, "TbProtokol"));
+        }
+        string[] plunger = FixtureLog(before).Where(l => l.Contains(" COM3 1 10=")).ToArray();
+        Assert.Equal(new[] { "0x0001", "0x0000" }, plunger.Select(l => l.Substring(l.Length - 6)));
+        fixture.SetState("");
+    }
+
+    [Fact]
+    public void R20_DMINI_writes_the_servers_two_MACs_into_the_board_with_CloudBowTool()
+    {
+        string run = RunFolder(), cwd = Environment.CurrentDirectory;
+        UseSettings("ServerURL", standins.Server.Url, "CloudBowTool", "CloudBowTool.exe", "CloudBowTool settings", "CloudBowTool.ini",
+            "BoardIP", "127.0.0.1", "BoardIP2", "127.0.0.1");
+        Up(cwd, "WindowsTools");
+        Environment.SetEnvironmentVariable("RUN", run); // the board's state the tool writes: run/board/board.txt
+        FormStart.moduleID = "3190"; // parameter 77: two MACs
+        try
+        {
+            using (var board = new SilentPort())
+            {
+                File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + board.Port + "\n");
+                using (var station = new FormR20_DMINI())
+                {
+                    Put(station, "DPSplcserialnumber", "319001");
+                    Put(station, "pocetmac", "2");
+                    var node = new TreeNode { Checked = true };
+                    Assert.True((bool)Call(station, "SetMAC", node));
+                    Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+                }
+            }
+            string[] macs = standins.Server.Dps("319001")[8].Split('~');
+            var state = File.ReadAllLines(Path.Combine(run, "board", "board.txt")).Select(l => l.Split(';')).ToDictionary(l => l[0], l => l[1]);
+            Assert.Equal(macs, new[] { state["mac"], state["mac2"] });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("RUN", null);
+            Directory.Delete(run, true);
+        }
     }
 }
