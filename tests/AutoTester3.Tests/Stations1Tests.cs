@@ -39,7 +39,7 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     {
         this.standins = standins;
         this.fixture = fixture;
-        UseSettings("ServerURL", standins.Server.Url, "Kazeta", "1",
+        UseSettings("ServerURL", standins.Server.Url, "Kazeta", "1", "ProductFolder", @"L:\WORK-Elektro\ISO\VYROBKY",
             "MasterCOM", Path.Combine(fixture.Run, "COM3"), "MasterBaudrate", "19200", "SlaveCOM", Path.Combine(fixture.Run, "COM4"));
     }
 
@@ -158,6 +158,7 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         FormStart.polozkaobjednavkyID = "19002"; // registers 30;5, 31;120, 32;1 (one above in the board)
         int before = FixtureLog().Length;
         using (var station = new FormA10_FCR015())
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
         {
             var link = Link(station);
             var node = new TreeNode { Checked = true };
@@ -176,6 +177,7 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     {
         fixture.SetState(string.Join("\n", GoodBoard("FormA6_FCR011"))); // the board reads 23.50 degrees
         using (var station = new FormA6_FCR011())
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
         {
             var link = Link(station);
             var node = new TreeNode { Checked = true };
@@ -197,9 +199,11 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         try
         {
             using (var station = new FormA2_MC102_no_current())
+            using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
             {
-                Assert.Equal(1, station.UploadTestNEC("78F0503.prm", testFW));
+                int programmed = station.UploadTestNEC("78F0503.prm", testFW);
                 ((modbus)Get(station, "MODBUS")).Close();
+                Assert.Equal(1, programmed);
                 Assert.Equal(System.Drawing.Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
                 Assert.False((bool)Get(station, "error"));
             }
@@ -214,9 +218,11 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     [Fact]
     public void LUF20_button_1_lights_LED_1_and_pulls_relay_1()
     {
+        FormStart.moduleID = "1108";
         fixture.SetState(string.Join("\n", GoodBoard("FormA9_LUF20")) + "\nCOM3 1 100=1");
         int before = FixtureLog().Length;
         using (var station = new FormA9_LUF20())
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
         {
             var link = Link(station);
             Put(station, "pushbuttontime", 300);
@@ -248,6 +254,7 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
             {
                 File.WriteAllText("C:/Pracovni/AT/Scriptfiles/CloudBowTool/CloudBowTool.ini", "port=" + board.Port + "\n");
                 using (var station = new FormR20_DMINI())
+                using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
                 {
                     Put(station, "DPSplcserialnumber", "319001");
                     Put(station, "pocetmac", "2");
