@@ -3,11 +3,10 @@
  * fixture's converter, on the CSC board's service console (stubs/BoardSerial/csc.py on COM2, the fixed name the CSC
  * stations open in their working folder), on the success label the CSC station offers and on the mended AI9-16 range
  * of the MXIO 5000 ohm calibration; and one step of each other station of the group (FCR013 address, FCR015 register
- * list, FCR011 UC, MC102 test FW, LUF20 button 1, R20 DMINI MACs). The stand-ins run with their up.sh in temporary working folders; needs the
- * serial shim preloaded (tests/run.sh).
+ * list, FCR011 UC, MC102 test FW, LUF20 button 1, R20 DMINI MACs). The stand-ins run with their up.sh in temporary
+ * working folders; needs the serial shim preloaded (tests/run.sh).
  */
 using System.IO.Ports;
-using System.Threading;
 using Modbus_Poll_CS;
 
 public sealed class Group1StandIns : IDisposable
