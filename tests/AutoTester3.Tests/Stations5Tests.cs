@@ -131,7 +131,10 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Call(station, "StartTestRigol");
             var rigol = (LANSCPI)Get(station, "RIGOLDP832A");
             rigol.writeLine(":INST CH1");
-            rigol.writeLine(":VOLT 24"); // as the power step leaves it
+            rigol.writeLine(":VOLT 24");
+            rigol.writeLine(":OUTP CH1,ON"); // as the power step leaves it: the board has booted
+            Thread.Sleep(1000);
+            rigol.writeLine(":OUTP CH1,OFF"); // Start's power-off, a few ms before the step switches it on again
             Call(station, "Spustkonzoli");
             Call(station, "TestETH", node);
             FormR15_EM.KonzolePort.Close();
