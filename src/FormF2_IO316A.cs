@@ -535,7 +535,7 @@ namespace AutoTester3
                 "&id_adresace=" + addressID +
                 "&id_fixtury=" + findsetting.FindValueOf("Kazeta") +
                 "&id_zamestnance=" + FormStart.UzivatelID +
-                "&id_firmwaru=" + FWID.Remove(FWID.Length - 1, 1), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             // Only a reply of exactly "OK;" followed by this board's serial counts as a successful
             // registration; any other first line is shown to the operator and logged as ERROR.
             if (datafromserver[0] == "OK;" + DPSmainserialnumber)

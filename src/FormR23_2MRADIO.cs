@@ -444,14 +444,14 @@ namespace AutoTester3
         {
 
             // FWID carries a trailing comma from UploadChip, which Remove drops. For example,
-            // "12,34," becomes "12,34". An empty FWID would make Remove throw.
+            // "12,34," becomes "12,34"; an empty FWID is sent empty.
             datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps" +
                     "&vyrobni_cislo_dps=" + DPSmainserialnumber +
                      "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID +
                      "&id_adresace=" + addressID +
                      "&id_fixtury=" + findsetting.FindValueOf("Kazeta") +
                      "&id_zamestnance=" + FormStart.UzivatelID +
-                     "&id_firmwaru=" + FWID.Remove(FWID.Length - 1, 1), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                     "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
 
             // Exact string comparison: extra text on the first line, or a different serial in the

@@ -298,7 +298,7 @@ namespace AutoTester3
 
         private void CreateLabel(string idvyrobku, TreeNode node)
         {
-            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + this.DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + this.addressID + "&id_fixtury=" + this.findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + this.FWID.Remove(this.FWID.Length - 1, 1), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + this.DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + this.addressID + "&id_fixtury=" + this.findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + (this.FWID.Length > 0 ? this.FWID.Remove(this.FWID.Length - 1, 1) : this.FWID), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             if (datafromserver[0] == "OK;" + this.DPSmainserialnumber)
             {
                 Writeprotocol("STA", "The board was successfully programmed, tested and registered", "OK");

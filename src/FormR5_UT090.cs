@@ -555,7 +555,7 @@ namespace AutoTester3
                 Thread.Sleep(100);
                 ModbusMaskWriteFunction(MODBUSMASTER, 1, 10, 0xFFFF, 0x0000);
                 //VLOZIT SEND FW SERIALNUMBER AND FW
-                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + addressID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + FWID.Remove(FWID.Length - 1, 1), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + addressID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (datafromserver[0].ToString() == "OK;" + DPSmainserialnumber)
                 {
                     Writeprotocol("STA", "The board was successfully programmed, tested and registered", "OK");

@@ -595,7 +595,7 @@ namespace AutoTester3
                 + "id_adresace=" + ADDRESSid + "&"
                 + "id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&"
                 + "id_zamestnance=" + FormStart.UzivatelID + "&"
-                + "id_firmwaru=" + FWID.Remove(FWID.Length - 1, 1), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                + "id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             // Exact match required, for example OK;000123 for serial 000123. Any other reply is
             // shown to the operator and written to the protocol, but it does not set the error

@@ -435,7 +435,7 @@ namespace AutoTester3
                 + "&id_adresace=" + addressID
                 + "&id_fixtury=" + findsetting.FindValueOf("Kazeta")
                 + "&id_zamestnance=" + FormStart.UzivatelID
-                + "&id_firmwaru=" + FWID.Remove(FWID.Length - 1, 1), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                + "&id_firmwaru=" + (FWID.Length > 0 ? FWID.Remove(FWID.Length - 1, 1) : FWID), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             if (datafromserver[0] == "OK;" + DPSmainserialnumber)
             {
                 Writeprotocol("STA", "The board was successfully programmed, tested and registered", "OK");
