@@ -2,8 +2,10 @@
  * Group 5's stations (E3 HLxxx, F1 HIPOT, F2/F3 IO316A, R12 WSL, R13 WWIN, R15 EM, R18 BBS, R19 SC145): the steps
  * that rest on the board's serial stand-ins (stubs/BoardSerial: the radio boards' UCA firmware, the U-Boot console),
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
- * tester), on the fixture's polling board and on the mended Cancel of the hipot test. The stand-ins run with their
- * up.sh in a temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
+ * to it), on the CHIPTOOL stand-in (programmers.log) and on the mended Cancel of the hipot test and registration of
+ * a board with nothing uploaded. The stand-ins run with their up.sh in a temporary working folder; needs the serial
+ * shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -15,16 +17,26 @@ public sealed class Group5StandIns : IDisposable
     public readonly string Run = RunFolder();
     public readonly ServerStandIn Server;
 
+    // A radio board on the test UART fed from CH1, and a processor board's console on COM11, also fed from CH1.
+    static readonly string[] board = { "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
+        "uca.power;CH1", "uca.load;CH1=10000", "uca.load.lowpower;CH1=50000", "port;COM11;uboot", "uboot.COM11.power;CH1",
+        "uboot.COM11.flash;uboot", "uboot.COM11.network;up", "uboot.COM11.dhcp;192.168.1.57", "uboot.COM11.kernel;ok" };
+
     public Group5StandIns()
     {
-        // A radio board on the test UART fed from CH1, and a processor board's console on COM11, also fed from CH1.
-        State(Run, "boardserial.txt", "port;COM10;uca", "uca.echo;1", "uca.onewire;OK",
-            "uca.power;CH1", "uca.load;CH1=10000", "uca.load.lowpower;CH1=50000", "port;COM11;uboot", "uboot.COM11.power;CH1",
-            "uboot.COM11.flash;uboot", "uboot.COM11.network;up", "uboot.COM11.dhcp;192.168.1.57", "uboot.COM11.kernel;ok");
+        Board();
         Up(Run, "Instruments", "5555 " + FreePort()); // fails if 127.0.0.1:5555 is taken
         Up(Run, "BoardSerial");
         Server = new ServerStandIn();
     }
+
+    // The boards' state (boardserial.txt): the default lines with those of the same keys given in place of them.
+    public void Board(params string[] lines) => State(Run, "boardserial.txt",
+        board.Where(l => !lines.Any(k => k.Split(';')[0] == l.Split(';')[0])).Concat(lines).ToArray());
+
+    // One key of the boards' state as the stand-in keeps it now.
+    public string BoardKey(string key) => File.ReadAllLines(Path.Combine(Run, "boardserial.txt"))
+        .Where(l => l.StartsWith(key + ";")).Select(l => l.Substring(key.Length + 1)).LastOrDefault();
 
     public void Dispose()
     {
@@ -45,13 +57,26 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         this.fixture = fixture;
         UseSettings("ServerURL", standins.Server.Url, "RigolDP832AIP", "127.0.0.1",
             "STLinkport", Path.Combine(standins.Run, "COM10"), "ConsoleCOM", Path.Combine(standins.Run, "COM11"),
-            "InstekGPTPort", Path.Combine(standins.Run, "COM32"), "InstekGPTBaudrate", "9600");
+            "InstekGPTPort", Path.Combine(standins.Run, "COM32"), "InstekGPTBaudrate", "9600",
+            "CHIPTOOLsoftware", "Programmers/chiptool.sh");
     }
 
     public void Dispose() => culture.Dispose();
 
     // A failed step shows no error dialog when the board has already failed.
     static void Failed(Form station) => Put(station, "error", true);
+
+    // The operator: OK (or No) to every message box, closes every question of the stations (FormWhatDoNext).
+    static System.Windows.Forms.Timer Dismiss() => Operator(() =>
+    {
+        foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+        {
+            if (f.GetType().Name == "MessageBoxForm")
+                f.Controls.OfType<Button>().First(b => b.Text == "OK" || b.Text == "No").PerformClick();
+            if (f is FormWhatDoNext)
+                f.Close();
+        }
+    });
 
     [Fact]
     public void E3_HLxxx_AnswersTheDisplaysPollOnSlaveCOMAndTellsItsWiring()
@@ -136,6 +161,123 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Call(station, "TestETH", node);
             FormR15_EM.KonzolePort.Close();
             Assert.Equal(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
+    public void F3_IO316A_BoardWithNothingUploadedIsRefusedAtRegistrationWithoutACrash()
+    {
+        // A serial the server doesn't know: UploadChip stops at "error;1" and nothing is uploaded (FWID as Start
+        // leaves it), yet the registration step is reached.
+        using (var server = new ServerStandIn())
+        using (var station = new FormF3_IO316A())
+        using (Dismiss())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            Put(station, "FWID", "");
+            Put(station, "DPSmainserialnumber", "999999");
+            var node = new TreeNode { Checked = true };
+            Call(station, "CreateLabel", "5150", node);
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            string protocol = Text(station, "TbProtokol");
+            Assert.Contains("FW assigment", protocol);
+            Assert.Contains("error;1;DPS 999999", protocol);
+            Assert.False(node.Checked); // the step ended; the station goes on to EndTest
+            Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
+        }
+    }
+
+    [Fact]
+    public void F2_IO316A_RFAddressStepWritesTheServersAddressToTheBoardAndPairsIt()
+    {
+        FormStart.moduleID = "5150";
+        using (var server = new ServerStandIn())
+        using (var station = new FormF2_IO316A())
+        using (Dismiss())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            Failed(station);
+            Put(station, "DPSmainserialnumber", "515001");
+            bool passed = (bool)Call(station, "SETRFAddress", new TreeNode());
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.True(passed, Text(station, "TbLog"));
+            string[] board = server.Dps("515001");
+            Assert.Equal("0x1000", board[9]);
+            Assert.Contains("RF0x1000", board[8]);
+        }
+        Assert.Equal("4096", standins.BoardKey("uca.address"));
+        standins.Board();
+    }
+
+    [Fact]
+    public void R13_WWIN_MagnetTestSeesTheSensorOffAndOn()
+    {
+        standins.Board("uca.V;0,0,0");
+        FormStart.returnvalue = 0;
+        using (var station = new FormR13_WWIN())
+        {
+            Failed(station);
+            int ticks = 0;
+            // The operator holds the magnet to the sensor once asked; after 10 s he gives up with "Nefunguje".
+            using (Operator(() =>
+            {
+                if (++ticks == 1) File.AppendAllText(Path.Combine(standins.Run, "boardserial.txt"), "uca.keys;1\n");
+                if (ticks == 33) FormStart.returnvalue = 1;
+            }, 300))
+            {
+                var node = new TreeNode();
+                Call(station, "Testmagnet", node);
+                ((SerialPort)Get(station, "STLinkport")).Close();
+                Assert.Equal(Color.LightGreen, node.BackColor);
+                Assert.Contains("magnet sensor test", Text(station, "TbProtokol"));
+            }
+        }
+        Assert.Contains("-> 'V 000'", File.ReadAllText(Path.Combine(standins.Run, "boardserial.log")));
+        standins.Board();
+    }
+
+    [Fact]
+    public void R18_BBS_LowPowerStepMeasuresTheBoardOnCH2()
+    {
+        standins.Board("uca.power;CH2", "uca.load;CH2=300", "uca.load.lowpower;CH2=1500");
+        using (var station = new FormR18_BBS())
+        {
+            Failed(station);
+            Call(station, "StartTestRigol");
+            var rigol = (LANSCPI)Get(station, "RIGOLDP832A");
+            rigol.writeLine(":OUTP CH2,ON"); // the board starts in normal mode
+            Thread.Sleep(500);
+            bool passed = (bool)Call(station, "LowPowerMode", new TreeNode());
+            rigol.writeLine(":OUTP CH2,OFF");
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.True(passed, Text(station, "TbLog"));
+            Assert.Contains("Low power mode: 0,002 W", Text(station, "TbProtokol"));
+        }
+        Assert.Equal("lowpower", standins.BoardKey("uca.mode"));
+        standins.Board();
+    }
+
+    [Fact]
+    public void R19_SC145_RTOSStepUpdatesTheModuleWithTheProductsImage()
+    {
+        const string rtos = @"L:\WORK-Elektro\ISO\FW\F5190\V203\VYROBA\ID_591\sc145_rtos_v203.hex";
+        File.Copy(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW/F5190/V203/VYROBA/ID_591/sc145_rtos_v203.hex"), rtos, true);
+        FormStart.moduleID = "5190";
+        FormR19_SC145.mac1 = "02:AB:00:00:00:10";
+        try
+        {
+            using (var station = new FormR19_SC145())
+            {
+                var node = new TreeNode { Checked = true };
+                Call(station, "UploadRTOS", node);
+                Assert.Equal(Color.LightGreen, node.BackColor);
+                Assert.Contains("Update RTOS", Text(station, "TbProtokol"));
+            }
+            Assert.EndsWith("CHIPTOOL program 02AB00000010 " + rtos, ProgrammersLog().Last());
+        }
+        finally
+        {
+            File.Delete(rtos);
         }
     }
 }
