@@ -61,7 +61,11 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             "CHIPTOOLsoftware", "Programmers/chiptool.sh");
     }
 
-    public void Dispose() => culture.Dispose();
+    public void Dispose()
+    {
+        culture.Dispose();
+        standins.Board(); // the default boards for the next test
+    }
 
     // A failed step shows no error dialog when the board has already failed.
     static void Failed(Form station) => Put(station, "error", true);
@@ -206,7 +210,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Assert.Contains("RF0x1000", board[8]);
         }
         Assert.Equal("4096", standins.BoardKey("uca.address"));
-        standins.Board();
     }
 
     [Fact]
@@ -233,7 +236,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             }
         }
         Assert.Contains("-> 'V 000'", File.ReadAllText(Path.Combine(standins.Run, "boardserial.log")));
-        standins.Board();
     }
 
     [Fact]
@@ -254,7 +256,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Assert.Contains("Low power mode: 0,002 W", Text(station, "TbProtokol"));
         }
         Assert.Equal("lowpower", standins.BoardKey("uca.mode"));
-        standins.Board();
     }
 
     [Fact]
