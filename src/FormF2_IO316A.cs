@@ -725,12 +725,12 @@ namespace AutoTester3
                                 // directly.
                                 Writelog ("Je dps volná k programování ? " + datafromserver[0] + "OK");
 
-                                // Codes 1, 4 and 5 only show a message and return. Codes 2 and 3
+                                // Codes 1, 4 and 5 go to ShowError and return. Codes 2 and 3
                                 // let the operator release the board on the server and continue to
                                 // programming. Any other "error;" code goes to ShowError below.
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 } // neni osazena!
 
@@ -746,9 +746,9 @@ namespace AutoTester3
                                         {
                                             goto programuj;
                                         }
-                                        else { MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odblokovani[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1); return; }
+                                        else { ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odblokovani[0]); return; }
                                     }
-                                    else { return; }
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 } // dps je v servery zablokovana proto potrebuji uvolnit k programovani a jedu dal
 
                                 if (datafromserver[0].Contains("error;3"))
@@ -764,20 +764,20 @@ namespace AutoTester3
                                         {
                                             goto programuj;
                                         }
-                                        else { MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odblokovani[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1); return; }
+                                        else { ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odblokovani[0]); return; }
                                     }
-                                    else { return; }
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 } 
                                 
                                 if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 } // v databazi je FW pro desku s tímto v.c. který neodpovídá požadovanému
 
                                 if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 } // neni v databazi zapsany FW pro danjou desku
 

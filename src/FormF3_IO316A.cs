@@ -592,12 +592,12 @@ namespace AutoTester3
                             {
                                 datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
-                                // error;1, error;4 and error;5 stop the upload with a message.
+                                // error;1, error;4 and error;5 stop the upload through ShowError.
                                 // error;2 and error;3 offer to release the board on the server and
                                 // continue only if that reply contains "OK". Any other "error;"
                                 // reply goes to ShowError and leaves the processor loop for this
                                 // row.
-                                if (datafromserver[0].Contains("error;1")) { MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1); return; }
+                                if (datafromserver[0].Contains("error;1")) { ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!"); return; }
                                 else if (datafromserver[0].Contains("error;2"))
                                 {
                                     DialogResult dialogResult = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
@@ -605,9 +605,9 @@ namespace AutoTester3
                                     {
                                         string[] releaseresponse = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
-                                        if (!releaseresponse[0].Contains("OK")) { MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + releaseresponse[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1); return; }
+                                        if (!releaseresponse[0].Contains("OK")) { ShowError("Desku nebylo možné uvolnit k programování!\r\n" + releaseresponse[0]); return; }
                                     }
-                                    else { return; }
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;3"))
                                 {
@@ -616,12 +616,12 @@ namespace AutoTester3
                                     {
                                         string[] releaseresponse = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
-                                        if (!releaseresponse[0].Contains("OK")) { MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + releaseresponse[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1); return; }
+                                        if (!releaseresponse[0].Contains("OK")) { ShowError("Desku nebylo možné uvolnit k programování!\r\n" + releaseresponse[0]); return; }
                                     }
-                                    else { return; }
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
-                                else if (datafromserver[0].Contains("error;4")) { MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1); return; }
-                                else if (datafromserver[0].Contains("error;5")) { MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1); return; }
+                                else if (datafromserver[0].Contains("error;4")) { ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!"); return; }
+                                else if (datafromserver[0].Contains("error;5")) { ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!"); return; }
                                 else if (datafromserver[0].Contains("error;")) { ShowError(datafromserver[0].Replace("error;", "")); break; }
 
                                 // Type.GetMethod(string) finds public methods only, so a handler

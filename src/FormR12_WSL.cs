@@ -439,7 +439,7 @@ namespace AutoTester3
             Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    System.Windows.Forms.MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 if (datafromserver[0].Contains("error;2"))
@@ -452,11 +452,11 @@ namespace AutoTester3
                             Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (uvolneni[0].Contains("OK") == false || uvolneni[0] == null)
                                         {
-                                            System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                             return;
                                         }
                                     }
-                                    else return;
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;3"))
                                 {
@@ -468,21 +468,21 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (uvolneni[0].Contains("OK") == false)
                                         {
-                                            System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                             return;
                                         }
                                     }
-                                    else return;
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    System.Windows.Forms.MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    System.Windows.Forms.MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 

@@ -507,7 +507,7 @@ namespace AutoTester3
                                     Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                     if (datafromserver[0].Contains("error;1"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     else if (datafromserver[0].Contains("error;2"))
@@ -526,12 +526,13 @@ namespace AutoTester3
                                             }
                                             else
                                             {
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odpoved[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odpoved[0]);
                                                 return;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             return;
                                         }
 
@@ -552,24 +553,25 @@ namespace AutoTester3
                                             }
                                             else
                                             {
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odpoved[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odpoved[0]);
                                                 return;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             return;
                                         }
 
                                     }
                                     else if (datafromserver[0].Contains("error;4"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     else if (datafromserver[0].Contains("error;5"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     else if (datafromserver[0].Contains("error;"))

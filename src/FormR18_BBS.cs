@@ -395,7 +395,7 @@ float frekvencefinal = 0;
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;2"))
@@ -409,10 +409,10 @@ float frekvencefinal = 0;
                                         if (dataodserveru[0].Contains("OK") & dataodserveru[0] != null) { goto PROGRAM; }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + dataodserveru[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + dataodserveru[0]);
                                             return;
                                         }
-                                    } else return;
+                                    } else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;3"))
                                 {
@@ -425,19 +425,19 @@ float frekvencefinal = 0;
                                         if (dataodserveru[0].Contains("OK")) { goto PROGRAM; }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + dataodserveru[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + dataodserveru[0]);
                                             return;
                                         }
-                                    } else return;
+                                    } else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

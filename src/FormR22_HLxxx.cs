@@ -633,14 +633,14 @@ namespace AutoTester3
                                              " & id_osazene_desky = " + FormStart.FW[r, 5]);
                                     Writelog(datafromserver[0]);
                                     Writeprotocol("FW","Je dps volná k programování?", datafromserver[0]);
-                                    // Checked in this order. 'error;1' stops with a database
+                                    // Checked in this order. 'error;1' goes to ShowError with a database
                                     // message. 'error;2' and 'error;3' ask whether to release the
                                     // board and continue only if the release reply contains 'OK'.
                                     // 'error;4', 'error;5', 'error;6' and any other 'error;' go to
                                     // ShowError. A reply without 'error;' goes on to programming.
                                     if (datafromserver[0].Contains("error;1"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;","") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                        ShowError(datafromserver[0].Replace("error;","") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         break;
                                     }
                                     else if (datafromserver[0].Contains("error;2"))
@@ -653,12 +653,13 @@ namespace AutoTester3
                                             if (datafromserver[0].Contains("OK") == false || datafromserver[0] == null)
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0], "ERROR");
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
                                     }
@@ -672,12 +673,13 @@ namespace AutoTester3
                                             if (datafromserver[0].Contains("OK") == false)
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0], "ERROR");
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
                                     }

@@ -635,12 +635,12 @@ namespace AutoTester3
                                     "&vyrobni_cislo_dps=" +FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
-                                // error;1, error;4 and error;5 abort with a database message.
+                                // error;1, error;4 and error;5 abort through ShowError.
                                 // error;2 and error;3 ask to release the board first. Any other
                                 // "error;" reply goes to ShowError and leaves the type loop.
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                    ShowError(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 // The release request reuses the scanned code and operator id.
@@ -656,12 +656,12 @@ namespace AutoTester3
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (!(uvolneni[0].Contains("OK") & uvolneni[0] != null))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n"+ uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n"+ uvolneni[0]);
                                             return;
                                         }
                                     }
                                     else
-                                    return;
+                                    { ShowError(datafromserver[0].Replace("error;", "")); return; }
 
                                 }
                                 else if (datafromserver[0].Contains("error;3"))
@@ -674,21 +674,21 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (!uvolneni[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                             return;
                                         }
                                     }
                                     else
-                                        return;
+                                        { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                    ShowError(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                                    ShowError(datafromserver[0].Replace("error;", "").ToString() + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

@@ -438,7 +438,7 @@ namespace AutoTester3
 
                                 if (datafromserver[0].Contains("error;1"))// chyba přiřazení dps
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 if (datafromserver[0].Contains("error;2"))// desky jsou rozprogramovány
@@ -452,13 +452,14 @@ namespace AutoTester3
                                         if (temp[0].Contains("OK")) { }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + temp[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + temp[0]);
                                             return;
                                         }
 
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                    
@@ -476,25 +477,26 @@ namespace AutoTester3
                                         if (temp[0].Contains("OK")) { }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + temp[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + temp[0]);
                                             return;
                                         }
 
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
 
                                 }
                                 else if (datafromserver[0].Contains("error;4"))// chyba zapsani programování nelze se připojit
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))// chyba dps není v databázi
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))// ostatní chyby

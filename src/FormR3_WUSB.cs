@@ -792,10 +792,9 @@ namespace AutoTester3
 								Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
 								if (datafromserver[0].Contains("error;1"))
 								{
-									MessageBox.Show(
+									ShowError(
 										datafromserver[0].Replace("error;", "") +
-										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR",
-										MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 
 									return;
 								}
@@ -815,12 +814,11 @@ namespace AutoTester3
 										Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
 										if (!uvolnit[0].Contains("OK") || uvolnit[0] == null)
 										{
-											MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolnit[0], "ERROR",
-												MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+											ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolnit[0]);
 											return;
 										}
 									}
-									else return;
+									else { ShowError(datafromserver[0].Replace("error;", "")); return; }
 								}
 								else if (datafromserver[0].Contains("error;3"))
 								{
@@ -838,27 +836,24 @@ namespace AutoTester3
 										Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
 										if (!uvolnit[0].Contains("OK"))
 										{
-											MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolnit[0], "ERROR",
-												MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+											ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolnit[0]);
 											return;
 										}
 									}
-									else return;
+									else { ShowError(datafromserver[0].Replace("error;", "")); return; }
 								}
 								else if (datafromserver[0].Contains("error;4"))
 								{
-									MessageBox.Show(
+									ShowError(
 										datafromserver[0].Replace("error;", "") +
-										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR",
-										MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 									return;
 								}
 								else if (datafromserver[0].Contains("error;5"))
 								{
-									MessageBox.Show(
+									ShowError(
 										datafromserver[0].Replace("error;", "") +
-										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR",
-										MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+										"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 									return;
 								}
 								else if (datafromserver[0].Contains("error;"))

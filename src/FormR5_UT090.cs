@@ -697,7 +697,7 @@ namespace AutoTester3
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;2"))
@@ -711,12 +711,13 @@ namespace AutoTester3
                                         { }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datfromserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datfromserver[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
@@ -731,23 +732,24 @@ namespace AutoTester3
                                         { }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datfromserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datfromserver[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

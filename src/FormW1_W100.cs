@@ -535,7 +535,7 @@ namespace AutoTester3
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");   
                                     if (datafromserver[0].Contains("error;1"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;","") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;","") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         
                                         return;
                                     }
@@ -554,12 +554,13 @@ namespace AutoTester3
                                             }
                                             else
                                             {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n"+ uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n"+ uvolneni[0]);
                                             return;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             return;
                                         }
 
@@ -578,23 +579,24 @@ namespace AutoTester3
                                                 }
                                                 else
                                                 {
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                                 return;
                                                 }
                                             }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             return;
                                         }
                                     }
                                     else if (datafromserver[0].Contains("error;4"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     else if (datafromserver[0].Contains("error;5"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     else if (datafromserver[0].Contains("error;"))

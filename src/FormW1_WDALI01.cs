@@ -521,7 +521,7 @@ namespace AutoTester3 //replacenamespace
                                 //odpoved error pokud v tabulce e_FW_k_programovani chybejí zaznamy pro desku a FW.
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 //odpoved error pokud v tabulce e_FW_k_programovani uz deska byla prihlasena
@@ -534,12 +534,13 @@ namespace AutoTester3 //replacenamespace
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (!odpoveduvolneni[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odpoveduvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odpoveduvolneni[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
@@ -554,24 +555,25 @@ namespace AutoTester3 //replacenamespace
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", "") , "ERROR");
                                         if (!odpoveduvolneni[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + odpoveduvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + odpoveduvolneni[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
                                 //odpoved error empty field type
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

@@ -545,9 +545,7 @@ namespace AutoTester3
 
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    System.Windows.Forms.MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR",
-                                                  System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand,
-                                                  System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 
@@ -562,14 +560,13 @@ namespace AutoTester3
 
                                         if (released[0].Contains("OK") == false)
                                         {
-                                            System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + released[0], "ERROR",
-                                                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand,
-                                                 System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + released[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
 
@@ -585,28 +582,27 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (released[0].Contains("OK") == false)
                                         {
-                                            System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + released[0], "ERROR",
-                                                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand,
-                                                 System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + released[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
                                 else
                                 if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 
                                 else
                                 if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 

@@ -786,14 +786,14 @@ namespace AutoTester3
                                   + "id_zamestnance=" + FormStart.UzivatelID + "&"
                                   + "id_osazene_desky=" + DPSID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
-                                // Replies error;1, error;4 and error;5 stop this upload with a
-                                // message. error;2 and error;3 offer to release the board and
+                                // Replies error;1, error;4 and error;5 stop this upload through
+                                // ShowError. error;2 and error;3 offer to release the board and
                                 // carry on only if the release reply contains OK. Any other error;
                                 // reply goes through ShowError, and the break abandons this
                                 // processor type and moves on to the next firmware row.
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 if (datafromserver[0].Contains("error;2"))
@@ -807,11 +807,11 @@ namespace AutoTester3
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (!datafromserver2[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
                                             return;
                                         }
                                     }
-                                    else return;
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
 
                                 }
                                 else if (datafromserver[0].Contains("error;3"))
@@ -827,21 +827,21 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (!datafromserver2[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
                                             return;
                                         }
                                     }
-                                    else return;
+                                    else { ShowError(datafromserver[0].Replace("error;", "")); return; }
 
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

@@ -594,8 +594,8 @@ namespace AutoTester3
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n" +
-                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n" +
+                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 
@@ -614,13 +614,14 @@ namespace AutoTester3
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (rgb[0].Contains("OK") == false)
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + rgb[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + rgb[0]);
                                             return;
                                         }
                                         uvolneno = true;
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
@@ -639,28 +640,29 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (zxc[0].Contains("OK") == false)
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + zxc[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + zxc[0]);
                                             return;
                                         }
                                         uvolneno = true;
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
 
                                 if (!uvolneno && datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n" +
-                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n" +
+                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 
                                 if (!uvolneno && datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n" +
-                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n" +
+                                        " Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
 

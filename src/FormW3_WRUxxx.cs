@@ -528,7 +528,7 @@ namespace AutoTester3
                                 {
                                     if (datafromserver[0].Contains("error;1") == true)
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
 
@@ -543,12 +543,12 @@ namespace AutoTester3
                                             Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                             if (Stringdata[0].Contains("OK") == false || Stringdata[0] == null)
                                             {
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + Stringdata[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + Stringdata[0]);
                                                 return;
                                             }
                                             else { goto gotooK; }
                                         }
-                                        else { return; }
+                                        else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                     }
 
                                     if (datafromserver[0].Contains("error;3") == true)
@@ -562,22 +562,22 @@ namespace AutoTester3
                                             Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                             if (Stringdata[0].Contains("OK") == false || Stringdata[0] == null)
                                             {
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + Stringdata[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + Stringdata[0]);
                                                 return;
                                             }
                                             else { goto gotooK; }
                                         }
-                                        else { return; }
+                                        else { ShowError(datafromserver[0].Replace("error;", "")); return; }
                                     }
 
                                     if (datafromserver[0].Contains("error;4") == true)
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     if (datafromserver[0].Contains("error;5") == true)
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         return;
                                     }
                                     ShowError(datafromserver[0].Replace("error;", ""));

@@ -61,13 +61,13 @@ public class Stations6Tests : IDisposable
 
     // The operator's answers: types the code answer(prompt) gives where a station asks for one; on a question presses
     // the button captioned answer(question) (closes it when there is none); on a message box presses Yes (print the
-    // label) or OK.
-    static Timer Answers(Func<string, string> answer) => Operator(() =>
+    // label), or yesOrNo, or OK.
+    static Timer Answers(Func<string, string> answer, string yesOrNo = "Yes") => Operator(() =>
     {
         foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
         {
             if (f.GetType().Name == "MessageBoxForm")
-                f.Controls.OfType<Button>().First(b => b.Text == "Yes" || b.Text == "OK").PerformClick();
+                f.Controls.OfType<Button>().First(b => b.Text == yesOrNo || b.Text == "OK").PerformClick();
             if (f is FormQRCode)
             {
                 f.Controls.Find("TbCode", true)[0].Text = answer(f.Controls.Find("LbPrompt", true)[0].Text);
@@ -158,6 +158,33 @@ public class Stations6Tests : IDisposable
         }
         Assert.Equal(new[] { "otestovana", "615" }, new[] { server.Dps("600052")[2], server.Dps("600052")[10] });
         Assert.Contains("DPS 6160 WUSB  SN: 600052 FW: F8249\\V100\\ID_57,\r\n", Label("600052"));
+    }
+
+    // The operator re-scans a board already tested and answers No to releasing it: its firmware step ends the board
+    // failed (an error protocol, no registration, no label), and the station stays open.
+    [Fact]
+    public void R3_WUSB_TestedBoardNotReleasedEndsFailedWithoutLabel()
+    {
+        StartBoard("port;COM10;uca", "uca.echo;1");
+        Serve("6160", "F8249/V100/VYROBA/ID_57");
+        string dps = Path.Combine(server.Data, "dps.txt");
+        File.WriteAllLines(dps, File.ReadAllLines(dps).Select(l => l.StartsWith("600053;") ? l.Replace(";volna;;", ";otestovana;2025-01-02 10:00:00;") : l));
+        using (var station = new FormR3_WUSB())
+        {
+            var tree = (TreeView)Get(station, "treeView1");
+            using (Answers(prompt =>
+            {
+                if (prompt == "Vložte DPS do fixtury.")
+                    foreach (TreeNode node in tree.Nodes) node.Checked = node.Index == 0 || node.Index == 8;
+                return prompt == "Načti DPS" ? "600053" : prompt == "Vložte DPS do fixtury." ? "DPS vložena" : "Nezavírat";
+            }, "No"))
+                Call(station, "Start");
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+            Assert.False(station.IsDisposed);
+        }
+        Assert.Single(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "600053"), "*_protocol_chyba.txt"));
+        Assert.False(Directory.Exists(Path.Combine(server.Data, "stitky", "600053")));
     }
 
     [Fact]
