@@ -1596,10 +1596,10 @@ namespace AutoTester3
                     chyba += "RS485 COM2 - netestován\r\n";
                     break;
                 case 1:
-                    chyba += "RS485 COM2 - OK\r\n";
+                    chyba += "kabel RS485 COM2 je špatně zapojen\r\n";
                     break;
                 case 2:
-                    chyba += "kabel RS485 COM2 je špatně zapojen\r\n";
+                    chyba += "RS485 COM2 - OK\r\n";
                     break;
                 case 3:
                     chyba += "kabel RS485 COM2 je špatně zapojen\r\n";

@@ -28,6 +28,25 @@ public class Stations4Tests : IDisposable
     }
 
     [Fact]
+    public void E1_DMIDI_crossed_RS485_COM2_cable_fails_with_the_cable_text()
+    {
+        // The board's COM1 polls on the PC's par_com4, where its COM2 belongs.
+        State(run, "boardserial.txt", "port;COM24;parcom", "parcom;COM24;0A");
+        Up(run, "BoardSerial");
+        UseSettings("BoardIP", "127.0.0.1", "BoardIP2", "127.0.0.1", "par_com4", Path.Combine(run, "COM24"));
+        var node = new TreeNode { Checked = true };
+        using (var station = new FormE1_DMIDI())
+        using (Operator(ThirdButton)) // "Netisknout"
+        {
+            Assert.False((bool)Call(station, "testKomunikace2", node));
+            Assert.Contains("kabel RS485 COM2 je špatně zapojen", Text(station, "TbLog"));
+            Assert.DoesNotContain("RS485 COM2 - OK", Text(station, "TbLog"));
+        }
+        Assert.Equal(System.Drawing.Color.Red, node.BackColor);
+        Assert.Contains("COM24: register 0A answered 0103020001", File.ReadAllText(Path.Combine(run, "boardserial.log")));
+    }
+
+    [Fact]
     public void E1_IEI001_reads_the_CANopen_nodes_that_answer_through_the_adapter()
     {
         // Mono loads the adapter's library beside AutoTester3.exe (a shadow copy); the nodes are read from the
