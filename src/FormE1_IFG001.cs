@@ -399,12 +399,10 @@ namespace AutoTester3
                 TestTCP485(treeView1.Nodes[4]);
                 Application.DoEvents();
             }
-            // This step pauses two seconds and marks its node passed without a bus exchange.
             if (treeView1.Nodes[5].Checked)
             {
-                Thread.Sleep(2000);
-                treeView1.Nodes[5].BackColor = Color.LightGreen;
-                treeView1.Nodes[5].Checked = false;
+                if (TestCAN(treeView1.Nodes[5])) { treeView1.Nodes[5].BackColor = Color.LightGreen; treeView1.Nodes[5].Checked = false; }
+                else { treeView1.Nodes[5].BackColor = Color.Red; treeView1.Nodes[5].Checked = false; }
                 Application.DoEvents();
             }
             // The address is written first, the power cycle restarts the board, and Kontrolamac

@@ -18,6 +18,9 @@ public class Stations4Tests : IDisposable
 
     public void Dispose() => Down(run);
 
+    static System.Collections.Generic.IEnumerable<Button> Buttons(Control c) =>
+        c.Controls.OfType<Button>().Concat(c.Controls.Cast<Control>().SelectMany(Buttons));
+
     [Fact]
     public void E1_DMIDI_answers_the_boards_poll_and_tells_which_of_its_ports_sent_it()
     {
@@ -63,6 +66,51 @@ public class Stations4Tests : IDisposable
             }
         }
         finally { File.Delete("can.txt"); }
+    }
+
+    [Fact]
+    public void E1_IFG001_board_whose_CAN_node_35_is_silent_fails_Test_CAN()
+    {
+        Up(Path.GetDirectoryName(typeof(FormE1_IFG001).Assembly.Location), "Can");
+        State(run, "can.txt", "adapter;USB-to-CAN V2 compact", "bitrate;250000", "node;34;1000;0;00000191", "node;36;1000;0;00000191");
+        Directory.CreateDirectory(Path.Combine(run, @"C:\Pracovni\AT\Tempfiles"));
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the adapter reads can.txt, EndTest empties its temp folder here
+        try
+        {
+            using (var server = new ServerStandIn())
+            using (var supply = new SilentPort())
+            {
+                UseSettings("ServerURL", server.Url, "Kazeta", "1", "BoardIP", "127.0.0.1",
+                    "MailHost", "127.0.0.1", "MailPort", FreePort().ToString(), "MailDomain", "example.com", "MailTo", "t@example.com");
+                FormStart.moduleID = "4130";
+                FormStart.kazetaNAME = "K1";
+                using (var station = new FormE1_IFG001())
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        Buttons(f).FirstOrDefault(b => b.Text == "Netisknout" || b.Text == "Nezavírat")?.PerformClick();
+                }))
+                {
+                    ((RIGOL.RIGOL_DP8xx)Get(station, "RIGOL_DP832A")).Connect("127.0.0.1", supply.Port, e => { });
+                    Put(station, "DPSmainserialnumber", "404001");
+                    Put(station, "DPSplcserialnumber", "404102");
+                    var tree = (TreeView)Get(station, "treeView1");
+                    foreach (TreeNode n in tree.Nodes) n.Checked = n.Text == "Test CAN";
+                    Call(station, "FindConverter");
+                    Call(station, "Test");
+                    Assert.True((bool)Get(station, "error"));
+                    Assert.Equal(System.Drawing.Color.Red, tree.Nodes[5].BackColor);
+                }
+                string protocol = Directory.GetFiles(Path.Combine(server.Data, "protokoly", "404001")).Single(f => f.EndsWith("_protocol_chyba.txt"));
+                Assert.Contains("Test CAN 2 ERROR", File.ReadAllText(protocol));
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            FormStart.kazetaNAME = "";
+        }
     }
 
     [Fact]
