@@ -791,10 +791,12 @@ namespace AutoTester3
         private void UploadFinalFiles(TreeNode node)
         {
             string uploadfolder = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\_clean_project_mini_PLC";
+            bool errorbefore = error;
             FTPGetFileList(filelist, "FTP_USER", "FTP_PASSWORD");
             foreach (string file in filelist) { FTPDeleteFile(file, "FTP_USER", "FTP_PASSWORD"); }
             string[] files = Directory.GetFiles(uploadfolder);
             foreach (string file in files) { FTPUploadfile(file, "FTP_USER", "FTP_PASSWORD"); }
+            error = errorbefore | error;
             Writeprotocol("FILES", "Upload final files from " + uploadfolder, "OK");
 
             RestartModule();

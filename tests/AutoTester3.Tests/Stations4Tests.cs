@@ -114,6 +114,47 @@ public class Stations4Tests : IDisposable
     }
 
     [Fact]
+    public void E1_IPLC201_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload()
+    {
+        Directory.CreateDirectory(Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC"));
+        File.WriteAllText(Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC", "autoexec.bat"), "");
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the final project's folder on L:
+        try
+        {
+            using (var server = new ServerStandIn())
+            using (var supply = new SilentPort())
+            {
+                // No FTP server at the board's address: the final files' upload fails at once.
+                UseSettings("ServerURL", server.Url, "iPLCIP", "127.0.0.1:" + FreePort());
+                FormStart.moduleID = "4150";
+                FormStart.printOKlabel = true;
+                using (var station = new FormE1_IPLC201())
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        Buttons(f).FirstOrDefault(b => b.Text == "Netisknout" || b.Text == (f.Text == "Final test" ? "Yes" : "No"))?.PerformClick();
+                }))
+                {
+                    ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                    Put(station, "DPSmainserialnumber", "406001");
+                    Put(station, "DPSplcserialnumber", "406101");
+                    Put(station, "macaddress", "02AB31400001"); // board 314001's
+                    Put(station, "filelist", new string[0]);
+                    // The MAC step as Test runs it, after the MAC finder; its verdict is error.
+                    Call(station, "EvidenceMAC");
+                    Call(station, "FinalTest", ((TreeView)Get(station, "treeView1")).Nodes[8]);
+                    Assert.True((bool)Get(station, "error"));
+                }
+                Assert.Equal("", server.Dps("406101")[8]);
+                Assert.Contains("02AB31400001", server.Dps("314001")[8]);
+                Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "406101")), f => f.EndsWith("_protocol_chyba.txt"));
+            }
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Fact]
     public void E1_HGP115_board_of_another_product_is_reported_as_an_error()
     {
         using (var server = new ServerStandIn())
