@@ -155,6 +155,25 @@ public class Stations4Tests : IDisposable
     }
 
     [Fact]
+    public void E1_IPLC301_tests_the_boards_COM2_too_and_answers_its_poll()
+    {
+        // iPLC201 tests only the board's COM4; iPLC301 tests its COM1 to COM4, here COM2 on par_com2.
+        State(run, "boardserial.txt", "port;COM22;parcom", "parcom;COM22;0A");
+        Up(run, "BoardSerial");
+        UseSettings("par_com2", Path.Combine(run, "COM22"));
+        var node = new TreeNode { Checked = true };
+        using (var supply = new SilentPort())
+        using (var station = new FormE1_IPLC301())
+        {
+            ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            Assert.True((bool)Call(station, "testKomunikace", 2, Path.Combine(run, "COM22"), node));
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+        Assert.Contains("COM22: register 0A answered 0103020001", File.ReadAllText(Path.Combine(run, "boardserial.log")));
+    }
+
+    [Fact]
     public void E1_HGP115_board_of_another_product_is_reported_as_an_error()
     {
         using (var server = new ServerStandIn())
