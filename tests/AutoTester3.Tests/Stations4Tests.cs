@@ -174,6 +174,27 @@ public class Stations4Tests : IDisposable
     }
 
     [Fact]
+    public void E1_ING001_Test_CAN_reads_the_boards_node_36_alone()
+    {
+        // A board whose CAN nodes 34 and 35 are silent (IEI001 and IFG001 read them) and whose node 36 answers.
+        Up(Path.GetDirectoryName(typeof(FormE1_ING001).Assembly.Location), "Can");
+        File.WriteAllText("can.txt", "adapter;USB-to-CAN V2 compact\nbitrate;250000\nnode;36;1000;0;00000191\n");
+        try
+        {
+            using (var station = new FormE1_ING001())
+            using (Operator(ThirdButton)) // "Netisknout", should it fail
+            {
+                Call(station, "FindConverter");
+                Assert.True((bool)Call(station, "TestCAN", new TreeNode()));
+                Assert.False((bool)Get(station, "error"));
+                Assert.Contains("received", Text(station, "TbLog"));
+                Assert.Contains("Test CAN 3 OK.", Text(station, "TbLog"));
+            }
+        }
+        finally { File.Delete("can.txt"); }
+    }
+
+    [Fact]
     public void E1_HGP115_board_of_another_product_is_reported_as_an_error()
     {
         using (var server = new ServerStandIn())
