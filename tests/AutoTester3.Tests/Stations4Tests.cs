@@ -18,6 +18,14 @@ public class Stations4Tests : IDisposable
 
     public void Dispose() => Down(run);
 
+    // Whether the board's serial stand-in logs text within three seconds (it logs an answer once it has read it).
+    bool BoardLogged(string text)
+    {
+        for (int i = 0; i < 30 && !File.ReadAllText(Path.Combine(run, "boardserial.log")).Contains(text); i++)
+            System.Threading.Thread.Sleep(100);
+        return File.ReadAllText(Path.Combine(run, "boardserial.log")).Contains(text);
+    }
+
     static System.Collections.Generic.IEnumerable<Button> Buttons(Control c) =>
         c.Controls.OfType<Button>().Concat(c.Controls.Cast<Control>().SelectMany(Buttons));
 
@@ -46,7 +54,7 @@ public class Stations4Tests : IDisposable
             Assert.DoesNotContain("RS485 COM2 - OK", Text(station, "TbLog"));
         }
         Assert.Equal(System.Drawing.Color.Red, node.BackColor);
-        Assert.Contains("COM24: register 0A answered 0103020001", File.ReadAllText(Path.Combine(run, "boardserial.log")));
+        Assert.True(BoardLogged("COM24: register 0A answered 0103020001"));
     }
 
     [Fact]
@@ -170,7 +178,7 @@ public class Stations4Tests : IDisposable
             Assert.False((bool)Get(station, "error"));
         }
         Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
-        Assert.Contains("COM22: register 0A answered 0103020001", File.ReadAllText(Path.Combine(run, "boardserial.log")));
+        Assert.True(BoardLogged("COM22: register 0A answered 0103020001"));
     }
 
     [Fact]
