@@ -2,7 +2,8 @@
  * Group 4's stations (E1 DMIDI, HGP115, IEI001, IFG001, ING001, iPLC201, iPLC301): the steps that rest on the
  * board's test program polling the par_com links (stubs/BoardSerial/parcom.py), on the IXXAT CAN adapter with
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
- * on the mended verdict for a board that does not belong to the product.
+ * on the mended verdicts for a board that does not belong to the product and for a board whose MAC the production
+ * server refuses (iPLC201).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -18,6 +19,17 @@ public class Stations4Tests : IDisposable
 
     public void Dispose() => Down(run);
 
+    // Whether the board's serial stand-in logs text within three seconds (it logs an answer once it has read it).
+    bool BoardLogged(string text)
+    {
+        for (int i = 0; i < 30 && !File.ReadAllText(Path.Combine(run, "boardserial.log")).Contains(text); i++)
+            System.Threading.Thread.Sleep(100);
+        return File.ReadAllText(Path.Combine(run, "boardserial.log")).Contains(text);
+    }
+
+    static System.Collections.Generic.IEnumerable<Button> Buttons(Control c) =>
+        c.Controls.OfType<Button>().Concat(c.Controls.Cast<Control>().SelectMany(Buttons));
+
     [Fact]
     public void E1_DMIDI_answers_the_boards_poll_and_tells_which_of_its_ports_sent_it()
     {
@@ -25,6 +37,25 @@ public class Stations4Tests : IDisposable
         Up(run, "BoardSerial");
         using (var station = new FormE1_DMIDI())
             Assert.Equal(2, (int)Call(station, "testcom", 2, Path.Combine(run, "COM21")));
+    }
+
+    [Fact]
+    public void E1_DMIDI_crossed_RS485_COM2_cable_fails_with_the_cable_text()
+    {
+        // The board's COM1 polls on the PC's par_com4, where its COM2 belongs.
+        State(run, "boardserial.txt", "port;COM24;parcom", "parcom;COM24;0A");
+        Up(run, "BoardSerial");
+        UseSettings("BoardIP", "127.0.0.1", "BoardIP2", "127.0.0.1", "par_com4", Path.Combine(run, "COM24"));
+        var node = new TreeNode { Checked = true };
+        using (var station = new FormE1_DMIDI())
+        using (Operator(ThirdButton)) // "Netisknout"
+        {
+            Assert.False((bool)Call(station, "testKomunikace2", node));
+            Assert.Contains("kabel RS485 COM2 je špatně zapojen", Text(station, "TbLog"));
+            Assert.DoesNotContain("RS485 COM2 - OK", Text(station, "TbLog"));
+        }
+        Assert.Equal(System.Drawing.Color.Red, node.BackColor);
+        Assert.True(BoardLogged("COM24: register 0A answered 0103020001"));
     }
 
     [Fact]
@@ -41,6 +72,132 @@ public class Stations4Tests : IDisposable
                 Call(station, "FindConverter");
                 Assert.True((bool)Call(station, "READCAN", 34u, 0x1000u, (byte)0));
                 Assert.False((bool)Call(station, "READCAN", 35u, 0x1000u, (byte)0));
+            }
+        }
+        finally { File.Delete("can.txt"); }
+    }
+
+    [Fact]
+    public void E1_IFG001_board_whose_CAN_node_35_is_silent_fails_Test_CAN()
+    {
+        Up(Path.GetDirectoryName(typeof(FormE1_IFG001).Assembly.Location), "Can");
+        State(run, "can.txt", "adapter;USB-to-CAN V2 compact", "bitrate;250000", "node;34;1000;0;00000191", "node;36;1000;0;00000191");
+        Directory.CreateDirectory(Path.Combine(run, @"C:\Pracovni\AT\Tempfiles"));
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the adapter reads can.txt, EndTest empties its temp folder here
+        try
+        {
+            using (var server = new ServerStandIn())
+            using (var supply = new SilentPort())
+            {
+                UseSettings("ServerURL", server.Url, "Kazeta", "1", "BoardIP", "127.0.0.1",
+                    "MailHost", "127.0.0.1", "MailPort", FreePort().ToString(), "MailDomain", "example.com", "MailTo", "t@example.com");
+                FormStart.moduleID = "4130";
+                FormStart.kazetaNAME = "K1";
+                using (var station = new FormE1_IFG001())
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        Buttons(f).FirstOrDefault(b => b.Text == "Netisknout" || b.Text == "Nezavírat")?.PerformClick();
+                }))
+                {
+                    ((RIGOL.RIGOL_DP8xx)Get(station, "RIGOL_DP832A")).Connect("127.0.0.1", supply.Port, e => { });
+                    Put(station, "DPSmainserialnumber", "404001");
+                    Put(station, "DPSplcserialnumber", "404102");
+                    var tree = (TreeView)Get(station, "treeView1");
+                    foreach (TreeNode n in tree.Nodes) n.Checked = n.Text == "Test CAN";
+                    Call(station, "FindConverter");
+                    Call(station, "Test");
+                    Assert.True((bool)Get(station, "error"));
+                    Assert.Equal(System.Drawing.Color.Red, tree.Nodes[5].BackColor);
+                }
+                string protocol = Directory.GetFiles(Path.Combine(server.Data, "protokoly", "404001")).Single(f => f.EndsWith("_protocol_chyba.txt"));
+                Assert.Contains("Test CAN 2 ERROR", File.ReadAllText(protocol));
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            FormStart.kazetaNAME = "";
+        }
+    }
+
+    [Fact]
+    public void E1_IPLC201_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload()
+    {
+        Directory.CreateDirectory(Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC"));
+        File.WriteAllText(Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC", "autoexec.bat"), "");
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the final project's folder on L:
+        try
+        {
+            using (var server = new ServerStandIn())
+            using (var supply = new SilentPort())
+            {
+                // No FTP server at the board's address: the final files' upload fails at once.
+                UseSettings("ServerURL", server.Url, "iPLCIP", "127.0.0.1:" + FreePort());
+                FormStart.moduleID = "4150";
+                FormStart.printOKlabel = true;
+                using (var station = new FormE1_IPLC201())
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        Buttons(f).FirstOrDefault(b => b.Text == "Netisknout" || b.Text == (f.Text == "Final test" ? "Yes" : "No"))?.PerformClick();
+                }))
+                {
+                    ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                    Put(station, "DPSmainserialnumber", "406001");
+                    Put(station, "DPSplcserialnumber", "406101");
+                    Put(station, "macaddress", "02AB31400001"); // board 314001's
+                    Put(station, "filelist", new string[0]);
+                    // The MAC step as Test runs it, after the MAC finder; its verdict is error.
+                    Call(station, "EvidenceMAC");
+                    Call(station, "FinalTest", ((TreeView)Get(station, "treeView1")).Nodes[8]);
+                    Assert.True((bool)Get(station, "error"));
+                }
+                Assert.Equal("", server.Dps("406101")[8]);
+                Assert.Contains("02AB31400001", server.Dps("314001")[8]);
+                Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "406101")), f => f.EndsWith("_protocol_chyba.txt"));
+            }
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Fact]
+    public void E1_IPLC301_tests_the_boards_COM2_too_and_answers_its_poll()
+    {
+        // iPLC201 tests only the board's COM4; iPLC301 tests its COM1 to COM4, here COM2 on par_com2.
+        State(run, "boardserial.txt", "port;COM22;parcom", "parcom;COM22;0A");
+        Up(run, "BoardSerial");
+        UseSettings("par_com2", Path.Combine(run, "COM22"));
+        var node = new TreeNode { Checked = true };
+        using (var supply = new SilentPort())
+        using (var station = new FormE1_IPLC301())
+        {
+            ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            Assert.True((bool)Call(station, "testKomunikace", 2, Path.Combine(run, "COM22"), node));
+            Assert.False((bool)Get(station, "error"));
+        }
+        Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+        Assert.True(BoardLogged("COM22: register 0A answered 0103020001"));
+    }
+
+    [Fact]
+    public void E1_ING001_Test_CAN_reads_the_boards_node_36_alone()
+    {
+        // A board whose CAN nodes 34 and 35 are silent (IEI001 and IFG001 read them) and whose node 36 answers.
+        Up(Path.GetDirectoryName(typeof(FormE1_ING001).Assembly.Location), "Can");
+        File.WriteAllText("can.txt", "adapter;USB-to-CAN V2 compact\nbitrate;250000\nnode;36;1000;0;00000191\n");
+        try
+        {
+            using (var station = new FormE1_ING001())
+            using (Operator(ThirdButton)) // "Netisknout", should it fail
+            {
+                Call(station, "FindConverter");
+                Assert.True((bool)Call(station, "TestCAN", new TreeNode()));
+                Assert.False((bool)Get(station, "error"));
+                Assert.Contains("received", Text(station, "TbLog"));
+                Assert.Contains("Test CAN 3 OK.", Text(station, "TbLog"));
             }
         }
         finally { File.Delete("can.txt"); }
