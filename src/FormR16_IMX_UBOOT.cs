@@ -167,7 +167,7 @@ namespace AutoTester3
                 }
                 else
                 {
-                    System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!" + "\r\n" + data[0] , "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    ShowError("Desku nebylo možné uvolnit k programování!" + "\r\n" + data[0]);
                 }
                 Application.DoEvents();
             }

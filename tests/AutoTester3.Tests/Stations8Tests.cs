@@ -71,4 +71,83 @@ public class Stations8Tests : IDisposable
         }
         Assert.Contains("imx.COM11.rootfs;", File.ReadAllLines(Path.Combine(run, "boardserial.txt")));
     }
+
+    // The settings the i.MX stations read, pointed at the production server and the board's console in run.
+    void ImxSettings(ServerStandIn server, string console, string port) => UseSettings("ServerURL", server.Url, console, Path.Combine(run, port),
+        "Kazeta", "1", "MailHost", "127.0.0.1", "MailPort", FreePort().ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
+
+    // The operator: clicks the button with one of these texts in every window other than the station's.
+    static Timer Answer(Form station, params string[] texts) => Operator(() =>
+    {
+        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+            Buttons(f).FirstOrDefault(b => texts.Contains(b.Text))?.PerformClick();
+    });
+
+    [Fact]
+    public void R16_IMX_UBOOT_files_a_serial_the_server_does_not_know_as_failed()
+    {
+        using (var server = new ServerStandIn())
+        using (var supply = new SilentPort())   // takes the station's supply commands
+        {
+            ImxSettings(server, "ConsoleCOM", "COM11");
+            FormStart.moduleID = "8108";
+            FormStart.kazetaNAME = "Kazeta01";
+            using (var station = new FormR16_IMX_UBOOT())
+            using (Answer(station, "No", "OK", "Naprogramovat další"))
+            {
+                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                ((TreeView)Get(station, "treeView1")).Nodes[0].Checked = false;   // no board in the fixture to measure
+                Put(station, "DPSmainserialnumber", "999999");
+                Call(station, "Test");
+                Assert.True((bool)Get(station, "error"));
+                Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+            }
+            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "999999")), f => f.EndsWith("_protocol_chyba.txt"));
+        }
+    }
+
+    [Fact]
+    public void R16_IMX_UBOOT_puts_U_Boot_into_the_QSPI_flash_burns_the_boot_fuses_and_registers_the_board()
+    {
+        int rigol = FreePort();
+        Up(run, "Instruments", rigol + " " + FreePort());
+        State(run, "boardserial.txt", "port;COM11;imx", $"uboot.supply;127.0.0.1:{rigol}");
+        File.WriteAllText(Path.Combine(run, "tftp\\qspi-u-boot.imx"), "i.MX U-Boot image for the QSPI flash\n");
+        Up(run, "BoardSerial");
+        using (var server = new ServerStandIn())
+        {
+            ImxSettings(server, "ConsoleCOM", "COM11");
+            FormStart.moduleID = "8108";
+            FormStart.kazetaNAME = "Kazeta01";
+            using (var station = new FormR16_IMX_UBOOT())
+            using (Answer(station, "No", "Netisknout", "Naprogramovat další"))
+            {
+                var supply = (scpioverlan.LANSCPI)Get(station, "RIGOLDP832A");
+                supply.Connect("127.0.0.1", rigol);
+                supply.writeLine(":INST CH1");
+                supply.writeLine(":VOLT 24");
+                Put(station, "DPSmainserialnumber", "800511");
+                // the board as its power step leaves it: the console open, U-Boot seen booting
+                ((TreeView)Get(station, "treeView1")).Nodes[0].Checked = false;
+                Call(station, "Spustkonzoli");
+                Put(station, "konzdata", "Boot mode: Normal Boot");
+                try
+                {
+                    Call(station, "Test");
+                }
+                finally
+                {
+                    supply.writeLine(":OUTP CH1,OFF");
+                    ((System.IO.Ports.SerialPort)Get(station, "ConsolePort")).Close();
+                }
+                Assert.False((bool)Get(station, "error"), Text(station, "TbLog"));
+                Assert.Equal("OK", ((Button)Get(station, "BtInfo")).Text);
+            }
+            string[] board = server.Dps("800511");
+            Assert.Equal(new[] { "otestovana", "880" }, new[] { board[2], board[10] });
+        }
+        string[] state = File.ReadAllLines(Path.Combine(run, "boardserial.txt"));
+        Assert.Contains("uboot.COM11.fuse.0.5;0x0010", state);
+        Assert.Contains("uboot.COM11.fuse.0.6;0x0010", state);
+    }
 }
