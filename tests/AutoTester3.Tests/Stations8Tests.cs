@@ -150,4 +150,92 @@ public class Stations8Tests : IDisposable
         Assert.Contains("uboot.COM11.fuse.0.5;0x0010", state);
         Assert.Contains("uboot.COM11.fuse.0.6;0x0010", state);
     }
+
+    [Fact]
+    public void E1_IMX_MXPLC_L_boots_the_root_file_system_with_the_device_tree_of_its_RS232_ports()
+    {
+        int rigol = FreePort();
+        Up(run, "Instruments", rigol + " " + FreePort());
+        State(run, "boardserial.txt", "port;COM3;imx", $"uboot.supply;127.0.0.1:{rigol}");
+        File.WriteAllText(Path.Combine(run, "tftp\\rootfs-sc145_softplc.ubifs"), "SoftPLC root file system\n");
+        Up(run, "BoardSerial");
+        using (var server = new ServerStandIn())
+        {
+            UseSettings("ServerURL", server.Url, "MasterCOM", Path.Combine(run, "COM3"));
+            using (var station = new FormE1_IMX_MXPLC_L())
+            {
+                var supply = (RIGOL.RIGOL_DP8xx)Get(station, "RIGOL_DB832A");
+                supply.Connect("127.0.0.1", rigol, s => { });
+                supply.CH1_SetVoltage(24);
+                var node = new TreeNode();
+                try
+                {
+                    Call(station, "FindPeriferie", "8107");   // two RS232 ports
+                    Call(station, "EraseFlash", new TreeNode());
+                    Call(station, "BootFromServer", node);
+                }
+                finally
+                {
+                    supply.CH1_Set_OFF();
+                    FormE1_IMX_MXPLC_L.MasterPort.Close();
+                }
+                Assert.False((bool)Get(station, "error"), Text(station, "TbLog"));
+                Assert.Equal(Color.LightGreen, node.BackColor);
+            }
+        }
+        string[] state = File.ReadAllLines(Path.Combine(run, "boardserial.txt"));
+        Assert.Contains("imx.COM3.env.fdtfile;caldelio-imx-mx.dtb", state);
+        Assert.Contains("imx.COM3.rootfs;rootfs-sc145_softplc.ubifs", state);
+    }
+
+    [Fact]
+    public void E1_IPLC301_IMX_sets_the_modules_IP_by_the_MAC_the_server_gave_its_processor_board()
+    {
+        string mac;
+        using (var server = new ServerStandIn())
+        {
+            UseSettings("ServerURL", server.Url, "CHIPTOOLsoftware", "Programmers/chiptool.sh", "iPLCIP", "127.192.168.1");
+            FormStart.moduleID = "8102";
+            using (var station = new FormE1_IPLC301_IMX())
+            {
+                Put(station, "mac", Call(station, "zjistiMac", "800111"));
+                Call(station, "SetmoduleIP");
+                Assert.Equal("127.192.168.1", Get(station, "moduleip"));
+                mac = (string)Get(station, "mac");
+            }
+            Assert.Contains(mac, server.Dps("800111"));
+        }
+        Assert.EndsWith("CHIPTOOL setip " + mac + " 127.192.168.1", ProgrammersLog().Last());
+    }
+
+    [Fact]
+    public void E1_IPLCxx1_IMX_judges_the_boards_power_by_the_limits_of_its_product()
+    {
+        int rigol = FreePort();
+        Up(run, "Instruments", rigol + " " + FreePort());
+        State(run, "dp832a.txt", "CH1;360");   // 1.6 W at 24 V
+        using (var server = new ServerStandIn())
+        using (new StationCulture())
+        {
+            UseSettings("ServerURL", server.Url);
+            FormStart.moduleID = "8103";   // 1.2 W - 1.9 W
+            using (var station = new FormE1_IPLCxx1_IMX())
+            {
+                var supply = (scpioverlan.LANSCPI)Get(station, "RIGOLDP832A");
+                supply.Connect("127.0.0.1", rigol);
+                var node = new TreeNode();
+                try
+                {
+                    Call(station, "MinPowerTest", node);
+                }
+                finally
+                {
+                    supply.writeLine(":OUTP CH1,OFF");
+                }
+                Assert.False((bool)Get(station, "error"));
+                Assert.Equal(Color.LightGreen, node.BackColor);
+                Assert.Contains("POWER: Power test: 1,6 (1,2 - 1,9)", Text(station, "TbProtocol"));
+            }
+        }
+    }
 }
