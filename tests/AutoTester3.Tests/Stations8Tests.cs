@@ -1,9 +1,10 @@
 /*
  * Group 8's stations (E1 MXPLC_B, iPLC301_IMX, iPLCxx1_IMX, MXPLC_IMX_B, IMX_5xx, IMX_MXPLC_L, mark125, R16 IMX_UBOOT):
- * the verdict of the iPLC family on a board it finds unsuitable (mended in Test), with the production server on a
- * fresh copy of its data; and the i.MX SoftPLC board's console (stubs/BoardSerial/imx.py) that the IMX stations talk
- * to, fed from the DP832A stand-in, both started with their up.sh in a temporary working folder. Needs the serial
- * shim preloaded (tests/run.sh).
+ * the verdict of the iPLC family on a board it finds unsuitable (mended in Test), the module's IP set by the server's
+ * MAC (CHIPTOOL) and the power judged by the product's limits, with the production server on a fresh copy of its
+ * data; and the i.MX SoftPLC board's console (stubs/BoardSerial/imx.py) that the IMX stations and R16 talk to, fed
+ * from the DP832A stand-in, both started with their up.sh in a temporary working folder; R16's verdict on a serial
+ * the server does not release (mended: ShowError). Needs the serial shim preloaded (tests/run.sh).
  */
 using System.Collections.Generic;
 using System.Drawing;
@@ -162,6 +163,7 @@ public class Stations8Tests : IDisposable
         using (var server = new ServerStandIn())
         {
             UseSettings("ServerURL", server.Url, "MasterCOM", Path.Combine(run, "COM3"));
+            FormStart.moduleID = "8107";   // two RS232 ports
             using (var station = new FormE1_IMX_MXPLC_L())
             {
                 var supply = (RIGOL.RIGOL_DP8xx)Get(station, "RIGOL_DB832A");
@@ -170,7 +172,7 @@ public class Stations8Tests : IDisposable
                 var node = new TreeNode();
                 try
                 {
-                    Call(station, "FindPeriferie", "8107");   // two RS232 ports
+                    Call(station, "FindPeriferie", "8107");
                     Call(station, "EraseFlash", new TreeNode());
                     Call(station, "BootFromServer", node);
                 }
