@@ -177,9 +177,14 @@ public class Stations4Tests : IDisposable
             ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
             Assert.True((bool)Call(station, "testKomunikace", 2, Path.Combine(run, "COM22"), node));
             Assert.False((bool)Get(station, "error"));
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            Assert.True(BoardLogged("COM22: register 0A answered 0103020001"));
+            // The next board's COM2 is silent: what the last board sent while the port was closed does not pass it.
+            System.Threading.Thread.Sleep(2000);
+            File.AppendAllText(Path.Combine(run, "boardserial.txt"), "parcom;COM22;-\n");
+            Put(station, "error", true); // keeps ShowError's dialog away
+            Assert.False((bool)Call(station, "testKomunikace", 2, Path.Combine(run, "COM22"), new TreeNode { Checked = true }));
         }
-        Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
-        Assert.True(BoardLogged("COM22: register 0A answered 0103020001"));
     }
 
     [Fact]
