@@ -17,24 +17,31 @@ class Supply:
         """True while any of the sources feeds the board; False once after a switch-on that came between two asks."""
         if time.monotonic() >= self.asked + 0.25:
             fed = any(self.ac250() if s.lower() == 'ac250' else self.dp832a(s) for s in self.sources)
-            switched = [self.dp832a(s, ':OUTP:SWIT?') for s in self.sources if s.lower() != 'ac250']
+            switched = [self.ask(':OUTP:SWIT?', s) for s in self.sources if s.lower() != 'ac250']
             self.fed = fed and (switched == self.switched or not self.fed)
             self.switched, self.asked = switched, time.monotonic()
         return self.fed
 
-    def dp832a(self, channel, query=':MEAS:VOLT?'):
-        """Whether the channel gives more than 1 V; for another query, its answer."""
+    def dp832a(self, channel):
+        """Whether the channel gives more than 1 V."""
+        try:
+            return float(self.ask(':MEAS:VOLT?', channel)) > 1.0
+        except ValueError:
+            self.file = None
+            return False
+
+    def ask(self, query, channel):
+        """The DP832A's answer to a query about the channel; '' when it can't be asked (asked anew next time)."""
         try:
             if self.file is None:
                 host, port = self.address.rsplit(':', 1)
                 self.file = socket.create_connection((host, int(port)), timeout=2).makefile('rw')
             self.file.write('%s %s\n' % (query, channel))
             self.file.flush()
-            answer = self.file.readline()
-            return float(answer) > 1.0 if query == ':MEAS:VOLT?' else answer.strip()
-        except (OSError, ValueError):
+            return self.file.readline().strip()
+        except OSError:
             self.file = None
-            return False
+            return ''
 
     @staticmethod
     def ac250():
