@@ -55,7 +55,7 @@ public class ServerTests : IDisposable
     {
         SERVER.SENDPROTOCOLANDLOG("100003", "protocol", "FW;Nahrání procesoru: U1a;OK", true);
         SERVER.Print("Otestovano na: Kazeta01", "PN: 8249 ADR: default", "DPS 8249 CPU", "Novák", "1.1.2025", "100003", "DPSSN: 100003", "TESTED", "1", "TSC-01");
-        Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "100003"), "*_protocol_chyba.txt").Single()));
+        Assert.Equal("FW;Nahrání procesoru: U1a;OK", File.ReadAllText(server.Protocols("100003").Single(f => f.EndsWith("_protocol_chyba.txt"))));
         Assert.Contains("TESTED", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "100003"), "*_TSC-01.txt").Single()));
     }
 }

@@ -172,6 +172,9 @@ public sealed class ServerStandIn : IDisposable
     // The board's record in the server's data (dps.txt), its fields.
     public string[] Dps(string board) => File.ReadAllLines(Path.Combine(Data, "dps.txt")).First(l => l.StartsWith(board + ";")).Split(';');
 
+    // The protocols the server filed for the board (*_protocol.txt; *_protocol_chyba.txt for a failed board).
+    public string[] Protocols(string board) => Directory.GetFiles(Path.Combine(Data, "protokoly", board), "*_protocol*.txt");
+
     public void Dispose()
     {
         server.Kill();

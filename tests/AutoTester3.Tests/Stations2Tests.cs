@@ -77,8 +77,6 @@ public class Stations2Tests : IDisposable
         foreach (TreeNode n in ((TreeView)Get(station, "treeView1")).Nodes) n.Checked = on.Contains(n.Index);
     }
 
-    // What the server filed for the board: its protocols' names.
-    string[] Protocols(string board) => Directory.GetFiles(Path.Combine(server.Data, "protokoly", board)).Select(Path.GetFileName).ToArray();
 
     [Fact]
     public void MARKMX_ends_a_board_the_server_does_not_know_failed_before_its_address()
@@ -95,7 +93,7 @@ public class Stations2Tests : IDisposable
             Call(station, "Test");
             Assert.True((bool)Get(station, "error"));
         }
-        Assert.Contains(Protocols("999999"), f => f.EndsWith("_protocol_chyba.txt"));
+        Assert.Contains(server.Protocols("999999"), f => f.EndsWith("_protocol_chyba.txt"));
         Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
     }
 
@@ -119,7 +117,7 @@ public class Stations2Tests : IDisposable
         Assert.EndsWith(@"SILAB DownloadUSB -R C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex EC30000001 0 0", ProgrammersLog().Last());
         string[] board = server.Dps("241001");
         Assert.Equal(new[] { "otestovana", "211" }, new[] { board[2], board[10] });
-        Assert.Contains(Protocols("241001"), f => f.EndsWith("_protocol.txt"));
+        Assert.Contains(server.Protocols("241001"), f => f.EndsWith("_protocol.txt"));
     }
 
     [Fact]

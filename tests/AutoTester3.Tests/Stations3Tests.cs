@@ -63,10 +63,6 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
                 f.Controls.OfType<Button>().First(b => b.Text == answer || b.Text == "OK").PerformClick();
     });
 
-    // The protocols the server filed for the board: their file names (<time>_protocol.txt, _protocol_chyba.txt for
-    // an error).
-    string[] Protocols(string board) => Directory.GetFiles(Path.Combine(server.Data, "protokoly", board), "*_protocol*.txt");
-
     public void Dispose()
     {
         server.Dispose();
@@ -193,7 +189,7 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             Assert.False(station.IsDisposed);
         }
         Assert.Equal("volna", server.Dps("321003")[2]);
-        Assert.EndsWith("_protocol_chyba.txt", Protocols("321003").Single());
+        Assert.EndsWith("_protocol_chyba.txt", server.Protocols("321003").Single());
         Assert.Equal(flashed, ProgrammersLog().Length);
     }
 
@@ -232,7 +228,7 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             Assert.False(station.IsDisposed);
             Assert.Contains("není v databázi", Text(station, "TbProtokol"));
         }
-        Assert.EndsWith("_protocol_chyba.txt", Protocols("999999").Single());
+        Assert.EndsWith("_protocol_chyba.txt", server.Protocols("999999").Single());
         Assert.DoesNotContain(File.ReadAllLines(Path.Combine(server.Data, "dps.txt")), l => l.StartsWith("999999;"));
     }
 
@@ -250,7 +246,7 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             Assert.False(station.IsDisposed);
             Assert.DoesNotContain("Je dps volná", Text(station, "TbProtokol"));
         }
-        Assert.EndsWith("_protocol_chyba.txt", Protocols("1234").Single());
+        Assert.EndsWith("_protocol_chyba.txt", server.Protocols("1234").Single());
     }
 
     [Fact]
@@ -269,7 +265,7 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             }
             finally { link.Close(); }
         }
-        Assert.EndsWith("_protocol.txt", Protocols("314001").Single());
+        Assert.EndsWith("_protocol.txt", server.Protocols("314001").Single());
         Assert.Contains("COM3 1 11=0x0F00", File.ReadAllText(Path.Combine(fixture.Run, "fixture.log")));
     }
 

@@ -111,7 +111,7 @@ public class Stations4Tests : IDisposable
                     Assert.True((bool)Get(station, "error"));
                     Assert.Equal(System.Drawing.Color.Red, tree.Nodes[5].BackColor);
                 }
-                string protocol = Directory.GetFiles(Path.Combine(server.Data, "protokoly", "404001")).Single(f => f.EndsWith("_protocol_chyba.txt"));
+                string protocol = server.Protocols("404001").Single(f => f.EndsWith("_protocol_chyba.txt"));
                 Assert.Contains("Test CAN 2 ERROR", File.ReadAllText(protocol));
             }
         }
@@ -157,7 +157,7 @@ public class Stations4Tests : IDisposable
                 }
                 Assert.Equal("", server.Dps("406101")[8]);
                 Assert.Contains("02AB31400001", server.Dps("314001")[8]);
-                Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "406101")), f => f.EndsWith("_protocol_chyba.txt"));
+                Assert.Contains(server.Protocols("406101"), f => f.EndsWith("_protocol_chyba.txt"));
             }
         }
         finally { Environment.CurrentDirectory = cwd; }
@@ -232,7 +232,7 @@ public class Stations4Tests : IDisposable
                 Assert.False((bool)Call(station, "Test"));
                 Assert.True((bool)Get(station, "error"));
             }
-            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "403001")), f => f.EndsWith("_protocol_chyba.txt"));
+            Assert.Contains(server.Protocols("403001"), f => f.EndsWith("_protocol_chyba.txt"));
         }
     }
 }

@@ -183,7 +183,7 @@ public class Stations6Tests : IDisposable
             Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
             Assert.False(station.IsDisposed);
         }
-        Assert.Single(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "600053"), "*_protocol_chyba.txt"));
+        Assert.Single(server.Protocols("600053"), f => f.EndsWith("_protocol_chyba.txt"));
         Assert.False(Directory.Exists(Path.Combine(server.Data, "stitky", "600053")));
     }
 

@@ -39,7 +39,7 @@ public class Stations8Tests : IDisposable
                 Call(station, "Test");
                 Assert.True((bool)Get(station, "error"));
             }
-            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "800009")), f => f.EndsWith("_protocol_chyba.txt"));
+            Assert.Contains(server.Protocols("800009"), f => f.EndsWith("_protocol_chyba.txt"));
         }
     }
 
@@ -103,7 +103,7 @@ public class Stations8Tests : IDisposable
                 Assert.True((bool)Get(station, "error"));
                 Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
             }
-            Assert.Contains(Directory.GetFiles(Path.Combine(server.Data, "protokoly", "999999")), f => f.EndsWith("_protocol_chyba.txt"));
+            Assert.Contains(server.Protocols("999999"), f => f.EndsWith("_protocol_chyba.txt"));
         }
     }
 
