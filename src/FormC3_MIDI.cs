@@ -819,13 +819,12 @@ namespace AutoTester3
                                     Writelog(datafromserver[0]);
                                     Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                                     // The branches test the reply with Contains in order, so the
-                                    // first match wins. error;1 only warns and skips the row
-                                    // without setting error. error;2 and error;3 offer a release
-                                    // and continue when it answers OK. error;4 to error;6 and any
-                                    // other error; reply go through ShowError.
+                                    // first match wins. error;2 and error;3 offer a release
+                                    // and continue when it answers OK. A declined or failed
+                                    // release and every other error; reply go through ShowError.
                                     if (datafromserver[0].Contains("error;1"))
                                     {
-                                        System.Windows.Forms.MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         break;
                                     }
                                     else if (datafromserver[0].Contains("error;2"))
@@ -842,12 +841,13 @@ namespace AutoTester3
                                             else
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR");
-                                                System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
                                     }
@@ -863,12 +863,13 @@ namespace AutoTester3
                                             else
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR");
-                                                System.Windows.Forms.MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
 

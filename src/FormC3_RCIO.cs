@@ -573,7 +573,7 @@ namespace AutoTester3
                                     Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                                     if (datafromserver[0].Contains("error;1"))
                                     {
-                                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                         break;
                                     }
                                     else if (datafromserver[0].Contains("error;2"))
@@ -587,12 +587,13 @@ namespace AutoTester3
                                             else
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0], "ERROR");
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
                                     }
@@ -607,12 +608,13 @@ namespace AutoTester3
                                             else
                                             {
                                                 Writeprotocol("FW", "Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0], "ERROR");
-                                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + dataserver[0]);
                                                 break;
                                             }
                                         }
                                         else
                                         {
+                                            ShowError(datafromserver[0].Replace("error;", ""));
                                             break;
                                         }
                                     }

@@ -650,13 +650,14 @@ namespace AutoTester3
                         if (!datafromserver2[0].Contains("OK"))
                         {
 
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
 
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
@@ -671,29 +672,30 @@ namespace AutoTester3
                         if (!datafromserver2[0].Contains("OK"))
                         {
 
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
 
                             return false;
                         }
                     }
                     else
                     {
+                        ShowError(datafromserver[0].Replace("error;", ""));
                         return false;
                     }
                 }
                 else if (datafromserver[0].Contains("error;4"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;5"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;6"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else if (datafromserver[0].Contains("error;"))

@@ -347,11 +347,13 @@ namespace AutoTester3
         private void UploadFinalFiles(TreeNode node)
         {
             string str = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\_clean_project_mini_PLC";
+            bool errorbefore = this.error;
             this.FTPGetFileList(this.filelist, "<ftp-user>", "<ftp-password>");
             foreach (string server in this.filelist)
                 this.FTPDeleteFile(server, "<ftp-user>", "<ftp-password>");
             foreach (string file in Directory.GetFiles(str))
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");
+            this.error = errorbefore | this.error;
             this.Writeprotocol("FILES", "Upload final files from " + str, "OK");
             this.RestartModule();
         }

@@ -1,8 +1,8 @@
 /*
  * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
- * mended steps of RXIO, P400, MARKMX (a board the server does not know) and MXPLC/MXPLC_BECK (the supply's port on
- * the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
+ * mended steps of RXIO, P400, MARKMX (a board the server does not know), MIDI (a tested board not released) and
+ * MXPLC/MXPLC_BECK (the supply's port on the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
  * production server on a fresh copy of its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
@@ -144,6 +144,30 @@ public class Stations2Tests : IDisposable
         string label = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "200001")).Single());
         Assert.Contains("TESTED", label);
         Assert.Contains(@"F3120\V210\ID_61", label);
+    }
+
+    // A board already tested, scanned again and not released (No): the inputs' firmware step ends it failed, so the
+    // final firmware step neither releases nor registers it again.
+    [Fact]
+    public void MIDI_tested_board_scanned_again_and_not_released_ends_failed_and_stays_registered_as_it_was()
+    {
+        FormStart.moduleID = "3120";
+        FormStart.qrcode = "200001";
+        Firmware(@"F3120\V210\VYROBA\ID_61");
+        string dps = Path.Combine(server.Data, "dps.txt");
+        File.WriteAllLines(dps, File.ReadAllLines(dps).Select(l => l.StartsWith("200001;") ? l.Replace(";volna;;", ";otestovana;2025-01-02 10:00:00;") : l));
+        string before = string.Join(";", server.Dps("200001"));
+        using (var station = new FormC3_MIDI())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "200001");
+            Put(station, "values", new ushort[] { 1000 }); // the board is out when EndTest waits for it
+            Steps(station, 2, 12);
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Equal(before, string.Join(";", server.Dps("200001")));
     }
 
     [Fact]

@@ -233,6 +233,23 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
     }
 
     [Fact]
+    public void IFG2_board_of_another_product_ends_failed_without_taking_a_MAC()
+    {
+        FormStart.moduleID = "3150";
+        FormStart.qrcode = "321003"; // a board of product 3210
+        ImxrtFirmware();
+        using (var station = new FormD2_IFG2())
+        using (Bench("321003"))
+        {
+            Put(station, "DPSplcserialnumber", "321003");
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Equal("", server.Dps("321003")[8]);
+        Assert.EndsWith("_protocol_chyba.txt", server.Protocols("321003").Single());
+    }
+
+    [Fact]
     public void TORLALOR_serial_too_short_ends_failed_before_any_step()
     {
         FormStart.moduleID = "3170";

@@ -3,7 +3,7 @@
  * board's test program polling the par_com links (stubs/BoardSerial/parcom.py), on the IXXAT CAN adapter with
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
  * on the mended verdicts for a board that does not belong to the product and for a board whose MAC the production
- * server refuses (iPLC201).
+ * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -158,6 +158,45 @@ public class Stations4Tests : IDisposable
                 Assert.Equal("", server.Dps("406101")[8]);
                 Assert.Contains("02AB31400001", server.Dps("314001")[8]);
                 Assert.Contains(server.Protocols("406101"), f => f.EndsWith("_protocol_chyba.txt"));
+            }
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Fact]
+    public void E1_IPLC301_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload()
+    {
+        string project = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC");
+        Directory.CreateDirectory(project);
+        File.WriteAllText(Path.Combine(project, "autoexec.bat"), "");
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the final project's folder on L:
+        try
+        {
+            using (var board = new BoardStandIn())
+            using (var server = new ServerStandIn())
+            using (var supply = new SilentPort())
+            {
+                // The board's FTP takes the final files, so the refused MAC alone makes the board bad.
+                UseSettings("ServerURL", server.Url, "iPLCIP", BoardStandIn.Beck);
+                FormStart.printOKlabel = false;
+                using (var station = new FormE1_IPLC301())
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        Buttons(f).FirstOrDefault(b => b.Text == "Netisknout" || b.Text == "Yes")?.PerformClick();
+                }))
+                {
+                    ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                    Put(station, "DPSmainserialnumber", "406001");
+                    Put(station, "DPSplcserialnumber", "406101");
+                    Put(station, "macaddress", "02AB31400001"); // board 314001's
+                    Call(station, "EvidenceMAC");
+                    Call(station, "FinalTest", ((TreeView)Get(station, "treeView1")).Nodes[8]);
+                    Assert.True((bool)Get(station, "error"));
+                }
+                Assert.True(File.Exists(board.Board("ftp/A:/autoexec.bat")));
+                Assert.Equal("", server.Dps("406101")[8]);
             }
         }
         finally { Environment.CurrentDirectory = cwd; }
