@@ -64,6 +64,7 @@ namespace AutoTester3
         L0:
             BtInfo.Visible = false;
             FWID = "";
+            FWNAME = "";
 
             CreateProtokol();
 

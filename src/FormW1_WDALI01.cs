@@ -66,6 +66,7 @@ namespace AutoTester3 //replacenamespace
             {
                 BtInfo.Visible = false;
                 FWID = "";
+                FWNAME = "";
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
                 foreach (TreeNode node in treeView1.Nodes)
                 {

@@ -83,6 +83,7 @@ namespace AutoTester3
                 BtInfo.Visible = false;
 
                 FWID = "";
+                FWNAME = "";
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
                 foreach (TreeNode tn in treeView1.Nodes)
                 {

@@ -164,6 +164,7 @@ namespace AutoTester3
                 BtInfo.Visible = false;
 
                 FWID = "";
+                FWNAME = "";
                 SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 
                 // Vyckat na vlozeni desky Ean--------------------------------------------------------

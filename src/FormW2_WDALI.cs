@@ -94,6 +94,7 @@ namespace AutoTester3
             //initialize
             BtInfo.Visible = false;
             FWID = "";
+            FWNAME = "";
 
             //create new protocol and log
             SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);

@@ -104,6 +104,7 @@ namespace AutoTester3
 Znova:
             BtInfo.Visible = false;
             FWID = "";       
+            FWNAME = "";
             SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 
             foreach (TreeNode tn in treeView1.Nodes)

@@ -47,7 +47,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         this.standins = standins;
         UseSettings("STLinkport", Path.Combine(standins.Run, "COM10"), "MasterCOM", Path.Combine(standins.Run, "COM3"),
             "MasterBaudrate", "19200", "GWInstekPort", Path.Combine(standins.Run, "COM30"), "ServerURL", "http://127.0.0.1:9/",
-            "ProductFolder", standins.Run);
+            "ProductFolder", standins.Run, "STlinksoftware", "Programmers/stlink.sh");
     }
 
     readonly System.Collections.Generic.List<Form> stations = new System.Collections.Generic.List<Form>();
@@ -203,6 +203,55 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             station.Dispose();
             FormW2_WCOM.GWINSTEKPort.Close();
             standins.Fixture();
+        }
+    }
+
+    [Fact]
+    public void W2_WCOM_SecondBoardsLabelListsItsFirmwareOnce()
+    {
+        const string fw = @"L:\WORK-Elektro\ISO\FW\F8249\V100\VYROBA\ID_57", copy = @"C:\Pracovni\AT\Tempfiles\boot_8249_v100.hex";
+        Directory.CreateDirectory(fw);
+        File.Copy(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW/F8249/V100/VYROBA/ID_57/boot_8249_v100.hex"), fw + "/boot_8249_v100.hex", true);
+        standins.Fixture("COM3 2 18=10");
+        FormStart.moduleID = "7105";
+        FormStart.PROCESORTYPE = new[,] { { "STM32", "UploadSTlink" } };
+        var boards = new System.Collections.Generic.Queue<string>(new[] { "710501", "710502" });
+        var station = Station<FormW2_WCOM>();
+        try
+        {
+            using (var server = new ServerStandIn())
+            {
+                ChangeSetting("ServerURL", server.Url);
+                // The operator scans two boards with the bootloader upload and the label ticked, prints both labels
+                // and closes the window after the second.
+                using (Operator(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                        if (f is FormQRCode)
+                        {
+                            foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = node.Index % 10 == 0;
+                            ((TextBox)Get(f, "TbCode")).Text = boards.Dequeue();
+                            ((Button)Get(f, "BtOK")).PerformClick();
+                        }
+                        else if (f is FormWhatDoNext && ((Label)Get(f, "LbMessage")).Text == "Jak chcete pokračovat?")
+                            ((Button)Get(f, boards.Count > 0 ? "Bt1" : "Bt3")).PerformClick();
+                        else if (f is FormWhatDoNext && ((Label)Get(f, "LbMessage")).Text.StartsWith("Deska byla"))
+                            ((Button)Get(f, "Bt3")).PerformClick();
+                        else if (!(f is FormWhatDoNext))
+                            f.Close();
+                }))
+                    Call(station, "Start");
+                string label = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "stitky", "710502")).Single());
+                Assert.Contains("SN: 710502 FW: F8249\\V100\\ID_57,\r\n", label);
+            }
+        }
+        finally
+        {
+            station.Dispose();
+            FormW2_WCOM.GWINSTEKPort.Close();
+            standins.Fixture();
+            Directory.Delete(fw, true);
+            File.Delete(copy);
         }
     }
 
