@@ -58,7 +58,6 @@ namespace AutoTester3
             }
             treeView1.SelectedNode = null; treeView1.Refresh();
             BtInfo.Visible = false;
-            tBkonzole.Text = "";
             Text = FormStart.moduleNAME;
             findpic.FIND("automat", splitContainer5.Panel2, Name);
             StartTestRigol();
@@ -69,6 +68,7 @@ namespace AutoTester3
             {
                 treeView1.SelectedNode = null;
                 error = false;
+                tBkonzole.Text = "";
                 // Every step unchecks its node, so each board starts with all steps checked again.
                 foreach (TreeNode node in treeView1.Nodes)
                 {

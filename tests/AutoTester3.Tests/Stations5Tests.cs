@@ -3,9 +3,9 @@
  * that rest on the board's serial stand-ins (stubs/BoardSerial: the radio boards' UCA firmware, the U-Boot console),
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
- * to it), on the CHIPTOOL stand-in (programmers.log) and on the mended Cancel of the hipot test and registration of
- * a board with nothing uploaded. The stand-ins run with their up.sh in a temporary working folder; needs the serial
- * shim preloaded (tests/run.sh).
+ * to it), on the CHIPTOOL stand-in (programmers.log) and on the mended Cancel of the hipot test, registration of
+ * a board with nothing uploaded and console of R15 EM's second board. The stand-ins run with their up.sh in a
+ * temporary working folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -169,6 +169,33 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             FormR15_EM.KonzolePort.Close();
             Assert.Equal(Color.LightGreen, node.BackColor);
         }
+    }
+
+    [Fact]
+    public void R15_EM_SecondBoardsConsoleHoldsItsOwnBootAlone()
+    {
+        standins.Board("uca.load;CH1=340"); // CH1 feeds a good EM board
+        FormStart.moduleID = "5140";
+        var boards = new System.Collections.Generic.Queue<string>(new[] { "514001", "514002" });
+        // The operator tests two boards with the power and Ethernet steps and closes the window after the second.
+        using (var station = new FormR15_EM())
+        using (Operator(() =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                if (f is FormQRCode)
+                {
+                    foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = node.Index < 2;
+                    ((TextBox)Get(f, "TbCode")).Text = boards.Dequeue();
+                    ((Button)Get(f, "BtOK")).PerformClick();
+                }
+                else if (f is FormWhatDoNext && ((Label)Get(f, "LbMessage")).Text == "Jak chcete pokračovat?")
+                    ((Button)Get(f, boards.Count > 0 ? "Bt1" : "Bt3")).PerformClick();
+                else
+                    f.Close();
+        }))
+            Call(station, "Start");
+        string console = File.ReadAllText(Directory.GetFiles(Path.Combine(standins.Server.Data, "protokoly", "514002"), "*_console.txt").Single());
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(console, "Hit any key to stop autoboot"));
     }
 
     [Fact]

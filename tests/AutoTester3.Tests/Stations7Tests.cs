@@ -2,8 +2,9 @@
  * Group 7's stations (the W-series radio boards W1_*, W2_*, W3_* and W12_UI31x): the steps that rest on the radio
  * board's UCA firmware stand-in (stubs/BoardSerial/uca.py) and on what it shares with the fixture: the fixture's
  * writes driving the board's inputs, the board's outputs sensed by the fixture; the W2 stations' GW Instek AC source;
- * a station's session waiting for the board in the fixture. The fixture, the board's serial stand-in and the
- * instruments run with their up.sh in one temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * a station's session: waiting for the board in the fixture, the label of its second board. The fixture, the board's
+ * serial stand-in and the instruments run with their up.sh in one temporary working folder; needs the serial shim
+ * preloaded (tests/run.sh).
  * The production server is a refusing port unless a test starts its own.
  */
 using System.Drawing;
