@@ -138,6 +138,7 @@ namespace AutoTester3
             frmBarcode.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode; 
             error = false;
+            SERVER.CREATEPROTOCOLANDLOG(this.TbLog, this.TbProtokol);
             if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000" || DPSmainserialnumber.Length< 5)
             {
                 ShowError("Načtena DPS s číslem " + DPSmainserialnumber);
@@ -182,7 +183,6 @@ namespace AutoTester3
         private void Test()
         {
             SERVER.SERVICECOUNTERADD(FormStart.kazetaNAME);
-            SERVER.CREATEPROTOCOLANDLOG(this.TbLog, this.TbProtokol);
             Writelog("Načtena DPS s číslem " + DPSmainserialnumber);
             ///**************************************/
             ///*        ZAŠKRTNUTÍ PROVÁDĚNÝCH TESTŮ*/

@@ -247,6 +247,7 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
             Assert.DoesNotContain("Je dps volná", Text(station, "TbProtokol"));
         }
         Assert.EndsWith("_protocol_chyba.txt", server.Protocols("1234").Single());
+        Assert.Contains("Načtena DPS s číslem 1234", File.ReadAllText(server.Protocols("1234").Single()));
     }
 
     [Fact]
