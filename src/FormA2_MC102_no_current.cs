@@ -698,7 +698,7 @@ namespace AutoTester3
                 {
                     node.BackColor = System.Drawing.Color.LightGreen;
                     node.Checked = false;
-                    for (ushort i = 0; i < datafromserver.Length - 1; i++)
+                    for (ushort i = 0; i < datafromserver.Length; i++)
                     {
                         string[] radka = datafromserver[i].Replace(" ", "").Split(';');
                         adresa = Convert.ToUInt16(Convert.ToUInt16(radka[0]) + 1); //adresa je posunutá o +j, řádky od 1->2 atd.

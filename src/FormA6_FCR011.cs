@@ -1298,7 +1298,7 @@ namespace AutoTester3
             {
                 if (datafromserver[0] != "false")
                 {
-                    for (i = 0; i < datafromserver.Length - 1; i++)
+                    for (i = 0; i < datafromserver.Length; i++)
                     {
                         string[] valuereg = datafromserver[i].Split(new char[] { ';' });
                         valuereg[1] = valuereg[1].Replace("\t", "");

@@ -2352,7 +2352,7 @@ namespace AutoTester3
                 else
                 {
                     node.BackColor = Color.LightGreen;
-                    for (ushort i = 0; i < datafromserver.Length - 1; i++)
+                    for (ushort i = 0; i < datafromserver.Length; i++)
                     {
                         rozdelenaradka = datafromserver[i].Split(';');
                         valueregister = Convert.ToUInt16(Convert.ToInt16(rozdelenaradka[0]) + 1);

@@ -2214,7 +2214,7 @@ namespace AutoTester3
 				else
 				{
 					node.BackColor = Color.LightGreen;
-					for (UInt16 i = 0; i < datafromserver.Length-1; i++)
+					for (UInt16 i = 0; i < datafromserver.Length; i++)
 					{
 						String[] rozdeleno = datafromserver[i].Split(new Char[] {';'});
 						register = Convert.ToUInt16(Convert.ToInt16(rozdeleno[0])+1);

@@ -2080,7 +2080,7 @@ namespace AutoTester3
                 else
                 {
                     node.BackColor = Color.LightGreen;
-                    for (ushort i = 0; i < datafromserver.Length - 1; i++){
+                    for (ushort i = 0; i < datafromserver.Length; i++){
                         string[] rozdelenaradka = datafromserver[i].Split(new[] { ';' });
                         wreg = Convert.ToUInt16(Convert.ToInt16(rozdelenaradka[0]) + 1);
                         wvalue = Convert.ToUInt16(rozdelenaradka[1]);

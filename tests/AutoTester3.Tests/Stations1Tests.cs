@@ -173,6 +173,30 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void FCR011_and_MXIO_register_lists_write_the_last_register_too()
+    {
+        int before = FixtureLog().Length;
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+        {
+            FormStart.polozkaobjednavkyID = "19001"; // registers 20;0x0101, 21;450 (one above in the board)
+            using (var station = new FormA6_FCR011())
+            {
+                var link = Link(station);
+                Call(station, "UploadParametrizace", new TreeNode());
+                link.Close();
+            }
+            FormStart.polozkaobjednavkyID = "19002"; // registers 30;5, 31;120, 32;1
+            using (var station = new FormB1_MXIO())
+            {
+                Call(station, "SetRegisterList", new TreeNode());
+                ((modbus)Get(station, "MODBUS")).Close();
+            }
+        }
+        Assert.Contains(FixtureLog(before), l => l.EndsWith(" COM3 1 22=0x01C2"));
+        Assert.Contains(FixtureLog(before), l => l.EndsWith(" COM3 1 33=0x0001"));
+    }
+
+    [Fact]
     public void FCR011_UC_step_judges_the_boards_temperature_through_the_stations_own_Modbus_wrappers()
     {
         fixture.SetState(string.Join("\n", GoodBoard("FormA6_FCR011"))); // the board reads 23.50 degrees
