@@ -30,7 +30,7 @@ namespace AutoTester3
         string DPSID;
         string FWID;
         string uploadedFWfile;
-        bool printlabel;
+        bool printlabel = true;
 
         string DPSADDRESS = "-";
 
@@ -552,6 +552,7 @@ namespace AutoTester3
             File.Copy(J1.lastfirmware, "C:\\Pracovni\\AT\\Tempfiles\\" + Path.GetFileName(J1.lastfirmware), true);
             File.Copy(flash[0], "C:\\Pracovni\\AT\\Tempfiles\\" + T1FLASH, true);
             J1.UploadCMD("C:\\Pracovni\\AT\\Tempfiles\\" + Path.GetFileName(T1FLASH), "C:\\Pracovni\\AT\\Tempfiles\\" + Path.GetFileName(J1.lastfirmware), startaddress);
+            uploadedFWfile = J1.lastfirmware;
             if (J1.exitcode == 0)
             {
                 return true;
@@ -585,6 +586,16 @@ namespace AutoTester3
 
                 ModbusMaskWriteFunction(2, 10, 65535, 1);
                 TbLog.AppendText(DateTime.Now.ToString() + ": JLINK odpojen...\r\n");
+                node.Checked = false;
+                if (b1)
+                {
+                    node.BackColor = Color.LightGreen;
+                }
+                else
+                {
+                    node.BackColor = Color.Red;
+                    ShowError("Nepodařilo se nahrát FW.");
+                }
                 treeView1.Refresh();
                 Application.DoEvents();
             }

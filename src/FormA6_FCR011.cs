@@ -123,13 +123,22 @@ namespace AutoTester3
             treeView1.SelectedNode = null;
             error = false;
 
-            Vhodnadeska(FormStart.moduleID);
+            if (!Vhodnadeska(FormStart.moduleID))
+            {
+                ShowError("Načtena nevhodná deska");
+            }
 
             if (treeView1.Nodes[0].Checked)
             {
-                nahraniFinalE1(treeView1.Nodes[0]);
-                treeView1.Nodes[6].Checked = false;
-                treeView1.Nodes[6].BackColor = Color.LightGreen;
+                if (nahraniFinalE1(treeView1.Nodes[0]))
+                {
+                    treeView1.Nodes[6].Checked = false;
+                    treeView1.Nodes[6].BackColor = Color.LightGreen;
+                }
+                else
+                {
+                    ShowError("Nahrání finálního FW se nezdařilo");
+                }
                 Application.DoEvents();
             }
             if (treeView1.Nodes[1].Checked)

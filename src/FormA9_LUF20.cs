@@ -663,6 +663,7 @@ namespace  AutoTester3
                 }
                 attempt++;
             }
+            ModbusMaskWriteFunction(3, 5, 8, 0);
 
             CreateResume("IR", verdict, node);
         }

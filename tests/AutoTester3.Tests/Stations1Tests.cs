@@ -3,8 +3,9 @@
  * fixture's converter, on the CSC board's service console (stubs/BoardSerial/csc.py on COM2, the fixed name the CSC
  * stations open in their working folder), on the success label the CSC station offers and on the mended AI9-16 range
  * of the MXIO 5000 ohm calibration; and one step of each other station of the group (FCR013 address, FCR015 register
- * list, FCR011 UC, MC102 test FW, LUF20 button 1, R20 DMINI MACs). The stand-ins run with their up.sh in temporary
- * working folders; needs the serial shim preloaded (tests/run.sh).
+ * list, FCR011 UC, MC102 test FW, LUF20 button 1, R20 DMINI MACs); CSC_new's J-Flash step and label, FCR011's end of a
+ * board the server does not know, LUF20's IR sender off after its test. The stand-ins run with their up.sh in
+ * temporary working folders; needs the serial shim preloaded (tests/run.sh).
  */
 using System.IO.Ports;
 using Modbus_Poll_CS;
@@ -40,7 +41,8 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         this.standins = standins;
         this.fixture = fixture;
         UseSettings("ServerURL", standins.Server.Url, "Kazeta", "1", "ProductFolder", @"L:\WORK-Elektro\ISO\VYROBKY",
-            "MasterCOM", Path.Combine(fixture.Run, "COM3"), "MasterBaudrate", "19200", "SlaveCOM", Path.Combine(fixture.Run, "COM4"));
+            "MasterCOM", Path.Combine(fixture.Run, "COM3"), "MasterBaudrate", "19200", "SlaveCOM", Path.Combine(fixture.Run, "COM4"),
+            "JFlashsoftware", "Programmers/jflash.sh", "MailHost", "127.0.0.1", "MailPort", FreePort().ToString(), "MailDomain", "example.com", "MailTo", "t@example.com");
     }
 
     public void Dispose() => culture.Dispose();
@@ -91,6 +93,51 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
             Environment.CurrentDirectory = cwd;
         }
         Assert.Contains("csc.o0;0008", File.ReadAllText(Path.Combine(standins.Run, "boardserial.txt")));
+    }
+
+    [Fact]
+    public void CSC_new_labels_a_board_with_its_J_Flash_firmware_and_fails_one_J_Flash_cannot_reach()
+    {
+        FormStart.moduleID = "1107";
+        FormStart.polozkaobjednavkyID = "19001";
+        const string fw = @"L:\WORK-Elektro\ISO\FW\F1107\V201\VYROBA\ID_196", temp = @"C:\Pracovni\AT\Tempfiles\csc_display";
+        Directory.CreateDirectory(fw);
+        foreach (string f in Directory.GetFiles(Path.Combine(Stubs, "ldrive/WORK-Elektro/ISO/FW/F1107/V201/VYROBA/ID_196")))
+            File.Copy(f, fw + "/" + Path.GetFileName(f), true);
+        // The final FW step of a board with its serial scanned: the FW node as J-Flash left it.
+        Func<Form, string, TreeNode> flash = (station, board) =>
+        {
+            FormStart.qrcode = board;
+            Put(station, "DPSmainserialnumber", board);
+            var node = new TreeNode { Checked = true };
+            Call(station, "nahraniFinalJLINK", node);
+            return node;
+        };
+        try
+        {
+            using (var station = new FormA4_CSC_new())
+            using (Operator(ThirdButton)) // "Vytisknout"
+            {
+                Assert.Equal(System.Drawing.Color.LightGreen, flash(station, "190061").BackColor);
+                Call(station, "Evidence", "1107");
+            }
+            string label = File.ReadAllText(Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190061")).Single());
+            Assert.Contains("TESTED", label);
+            Assert.Contains(@"F1107\V201\ID_196/csc_display_v201.bin", label);
+            using (new BoardState("swd;dead\n"))
+            using (var station = new FormA4_CSC_new())
+            using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+            {
+                Assert.Equal(System.Drawing.Color.Red, flash(station, "190062").BackColor);
+                Assert.True((bool)Get(station, "error"));
+            }
+        }
+        finally
+        {
+            Directory.Delete(fw, true);
+            File.Delete(temp + "_v201.bin");
+            File.Delete(temp + ".jflash");
+        }
     }
 
     [Fact]
@@ -190,6 +237,50 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         fixture.SetState("");
     }
 
+    // The operator answers every question with its third button and every message box with its first, and the test
+    // keeps what each said.
+    [Fact]
+    public void FCR011_board_the_server_does_not_know_ends_failed_with_its_protocol_mail_and_the_next_board_question()
+    {
+        FormStart.moduleID = "1103";
+        FormStart.qrcode = "19012";
+        FormStart.kazetaNAME = "K1"; // the mail's sender
+        var prompts = new System.Collections.Generic.List<string>();
+        try
+        {
+            using (var station = new FormA6_FCR011())
+            using (Operator(() =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+                    if (f is FormWhatDoNext)
+                    {
+                        prompts.Add(f.Controls.Find("LbMessage", true)[0].Text);
+                        ((Button)f.Controls.Find("Bt3", true)[0]).PerformClick(); // "Netisknout", then "Zavřít okno"
+                    }
+                    else if (f.GetType().Name == "MessageBoxForm")
+                    {
+                        prompts.Add(f.Text);
+                        f.Controls.OfType<Button>().First().PerformClick();
+                    }
+            }))
+            {
+                var link = Link(station);
+                Put(station, "DPSmainserialnumber", "19012");
+                foreach (TreeNode n in ((TreeView)Get(station, "treeView1")).Nodes) n.Checked = n.Index == 0 || n.Index == 8; // final FW, address
+                Call(station, "Test");
+                link.Close();
+                Assert.True((bool)Get(station, "error"));
+            }
+        }
+        finally
+        {
+            FormStart.kazetaNAME = "";
+        }
+        // no message box: EndTest got through its mail
+        Assert.Equal(new[] { "Načtena nevhodná deska\r\nChcete vytisknout označovací štítek?\r\n", "Jak chcete pokračovat?" }, prompts);
+        Assert.Single(standins.Server.Protocols("19012"), f => f.EndsWith("_protocol_chyba.txt"));
+    }
+
     [Fact]
     public void MC102_no_current_test_FW_goes_to_the_NEC_programmer_with_the_fixed_device_file()
     {
@@ -236,6 +327,25 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         }
         string[] plunger = FixtureLog(before).Where(l => l.Contains(" COM3 1 10=")).ToArray();
         Assert.Equal(new[] { "0x0001", "0x0000" }, plunger.Select(l => l.Substring(l.Length - 6)));
+        fixture.SetState("");
+    }
+
+    [Fact]
+    public void LUF20_IR_test_switches_the_IR_sender_off_so_the_next_boards_standby_passes()
+    {
+        FormStart.moduleID = "1108";
+        fixture.SetState(string.Join("\n", GoodBoard("FormA9_LUF20")) + "\nCOM3 1 100=1");
+        using (var station = new FormA9_LUF20())
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+        {
+            var link = Link(station);
+            Put(station, "pushbuttontime", 300);
+            TreeNode ir = new TreeNode { Checked = true }, standby = new TreeNode { Checked = true };
+            Call(station, "TestIR", ir);
+            Call(station, "TestSTANDBY", standby); // the next board's first test
+            link.Close();
+            Assert.Equal(new[] { System.Drawing.Color.LightGreen, System.Drawing.Color.LightGreen }, new[] { ir.BackColor, standby.BackColor });
+        }
         fixture.SetState("");
     }
 
