@@ -9,6 +9,8 @@
 # 127.0.0.1:5555 is asked), the board's registers are forgotten: the next board comes fresh.
 rules=("$@")
 declare -A reg
+read -r p u g relaymask _ <<< "${rules[0]}"
+relay="$p $u $g"
 exec 3<>/dev/tcp/127.0.0.1/5555
 trap 'pkill -P $$; exit' INT TERM  # stopping the aid stops its pipeline too
 tail -n0 -F fixture.log | while read -r -a line; do
@@ -16,10 +18,9 @@ tail -n0 -F fixture.log | while read -r -a line; do
   port=${line[-3]} unit=${line[-2]} written=${line[-1]}
   [[ "$written" == *=0x* ]] || continue
   reg["$port $unit ${written%%=*}"]=$(( ${written#*=} ))
-  read -r p u g mask _ <<< "${rules[0]}"
   echo ":OUTP? CH1" >&3 && read -r ch1 <&3
-  if (( !(${reg["$p $u $g"]:-0} & mask) )) || [ "$ch1" = OFF ]; then
-    for k in "${!reg[@]}"; do [ "$k" = "$p $u $g" ] || unset "reg[$k]"; done
+  if (( !(${reg[$relay]:-0} & relaymask) )) || [ "$ch1" = OFF ]; then
+    for k in "${!reg[@]}"; do [ "$k" = "$relay" ] || unset "reg[$k]"; done
   fi
   load=""
   for r in "${rules[@]}"; do
