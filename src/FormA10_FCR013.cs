@@ -450,6 +450,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
 
@@ -462,7 +463,7 @@ namespace AutoTester3
 
                 #region Otevřeni MODBUSU
                 MODBUS.Open(findsetting.FindValueOf("MasterCOM"),
-                    Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")),
+                    Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")),
                     8,
                     System.IO.Ports.Parity.None,
                     System.IO.Ports.StopBits.One);
@@ -494,6 +495,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
                 else
@@ -765,16 +767,16 @@ namespace AutoTester3
             #region Zapis a vyhodnoceni MIN POWER
             if ((minpower > 1) & (minpower < 3))
             {
-                Writelog("Min power(24V DC):  " + minpower.ToString().Substring(0, 3) + "W");
-                Writeprotocol("PWR", "Min power (24V DC): " + minpower.ToString().Substring(0, 3) + "W", "OK");
+                Writelog("Min power(24V DC):  " + minpower.ToString().PadRight(3).Substring(0, 3) + "W");
+                Writeprotocol("PWR", "Min power (24V DC): " + minpower.ToString().PadRight(3).Substring(0, 3) + "W", "OK");
                 node.BackColor = System.Drawing.Color.LightGreen;
                 node.Checked = false;
             } 
             else
             {
-                Writelog("Min power(24V DC):  " + minpower.ToString().Substring(0, 3) + "W");
-                Writeprotocol("PWR", "Min power (24V DC): " + minpower.ToString().Substring(0, 3) + "W", "ERROR");
-                ShowError("Min power (24V DC):  " + minpower.ToString().Substring(0, 3) + "W \t\t|BAD|");                       
+                Writelog("Min power(24V DC):  " + minpower.ToString().PadRight(3).Substring(0, 3) + "W");
+                Writeprotocol("PWR", "Min power (24V DC): " + minpower.ToString().PadRight(3).Substring(0, 3) + "W", "ERROR");
+                ShowError("Min power (24V DC):  " + minpower.ToString().PadRight(3).Substring(0, 3) + "W \t\t|BAD|");                       
                 node.BackColor = System.Drawing.Color.Red;
                 node.Checked = false;
             }
@@ -1358,7 +1360,7 @@ namespace AutoTester3
                 value4 = "Sunday";
             }
 
-            int rozdil = (int)((((actsec) & (0xff)) - RTCvalue1 & (0xff)));
+            int rozdil = (int)(act3sec - (RTCvalue1 & (0xff)));
 
             #region Vyhodnoceni testu RTC
             if ((rozdil > 8) && (rozdil < 25) &&
@@ -1481,6 +1483,7 @@ namespace AutoTester3
                     Writelog("Počet parametrů: " + datafromserver.Length.ToString());
                     for (ushort i2 = 0; i2 < datafromserver.Length; i2++)
                     {
+                        if (datafromserver[i2] == "") continue;
                         rozdelenov = datafromserver[i2].Split(new char[] { ';' });
                         rozdelenov[1] = rozdelenov[1].Replace("\t", ""); //kvuli informacnim hlaskam v parametrizacnim souboru pro lidi
                         registr = Convert.ToUInt16(Convert.ToInt16(rozdelenov[0]) + 1);
@@ -1660,7 +1663,11 @@ namespace AutoTester3
                 }
                 return false;
             }
-            catch { return false; }
+            catch (Exception ex)
+            {
+                ShowError("Kontrola vhodnosti DPS selhala.\r\n" + ex.Message);
+                return false;
+            }
         }
         #endregion
 
