@@ -464,7 +464,7 @@ namespace AutoTester3
                 frmQRCode.ShowDialog();
 
                 DPSmainserialnumber = FormStart.qrcode;
-                Writeprotocol("AUT", "Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
+                Writeprotocol("AUT", "Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0'), "OK");
 
                 //ukonci qbp
                 KillProcess killqbp = new KillProcess("qbp");
@@ -478,6 +478,7 @@ namespace AutoTester3
                     }
 
                     this.Close();
+                    return;
                 }
 
                 RIGOLDP832A.CH1_SetVoltage(24);
@@ -486,12 +487,12 @@ namespace AutoTester3
                 Thread.Sleep(1000);
 
                 //PŘIPOJ MODBUS
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
 
                 MODBUS.MaskWriteFunction(0x02, 10, 0xEFFF, 0x0000, TbLog);
 
                 //overeni zda neni spatne nacteno 
-                if ((DPSmainserialnumber == "" | DPSmainserialnumber == null) | DPSmainserialnumber == "000000" | DPSmainserialnumber.Length != 6)
+                if ((DPSmainserialnumber == "" || DPSmainserialnumber == null) || DPSmainserialnumber == "000000" || DPSmainserialnumber.Length != 6)
                 {
                         if (opakovani < 2)
                         {
@@ -500,6 +501,7 @@ namespace AutoTester3
                         }                        
                     
                     this.Close();
+                    return;
                 }
                 else
                 {
@@ -714,16 +716,16 @@ namespace AutoTester3
             double usedpower = power - powerbeforerelayON;
             if (usedpower > 1 & usedpower < 3)
             {
-                Writelog("Min power(24V DC):  " + usedpower.ToString().Substring(0, 3) + "W");
-                Writeprotocol("PWR", "Min power (24V DC): " + usedpower.ToString().Substring(0, 3) + "W", "OK");
+                Writelog("Min power(24V DC):  " + usedpower.ToString().PadRight(3).Substring(0, 3) + "W");
+                Writeprotocol("PWR", "Min power (24V DC): " + usedpower.ToString().PadRight(3).Substring(0, 3) + "W", "OK");
                 node.BackColor = Color.LightGreen;
                 node.Checked = false;
             }
             else
             {
-                Writelog("Min power(24V DC):  " + usedpower.ToString().Substring(0, 3) + "W");
-                Writeprotocol("PWR", "Min power (24V DC): " + usedpower.ToString().Substring(0, 3) + "W", "ERROR");
-                ShowError("Min power (24V DC):  " + usedpower.ToString().Substring(0, 3) + "W \t\t|BAD|");
+                Writelog("Min power(24V DC):  " + usedpower.ToString().PadRight(3).Substring(0, 3) + "W");
+                Writeprotocol("PWR", "Min power (24V DC): " + usedpower.ToString().PadRight(3).Substring(0, 3) + "W", "ERROR");
+                ShowError("Min power (24V DC):  " + usedpower.ToString().PadRight(3).Substring(0, 3) + "W \t\t|BAD|");
                 node.BackColor = Color.Red;
                 node.Checked = false;
             }
@@ -1055,7 +1057,7 @@ namespace AutoTester3
             else if (pomD == 7) den = "Sunday";
 
 
-            int timetest = (int)(datum1 & 0x00FF) - (int)(RTCvalue1 & 0x00FF);
+            int timetest = (int)pomS - (int)((RTCvalue1 & 0x000F) + (((RTCvalue1 & 0x00F0) >> 4) * 10));
 
             if (timetest > 7 & timetest < 18 & ((datum1 & 0xFF00) == (RTCvalue1 & 0xFF00)) & datum2 == RTCvalue2 & datum3 == RTCvalue3 & datum4 == RTCvalue4)
             {
@@ -1158,6 +1160,7 @@ namespace AutoTester3
                     Writelog("Počet parametrů: " + datafromserver.Length.ToString());
                     for (ushort j = 0; j < datafromserver.Length; j++)
                     {
+                        if (datafromserver[j] == "") continue;
 
                         string[] datafromserver1 = datafromserver[j].Split(new char[] { ';' });
 
@@ -1345,8 +1348,9 @@ namespace AutoTester3
                 return false;
             }
 
-            catch        
+            catch (Exception ex)
             {
+                ShowError("Kontrola vhodnosti DPS selhala.\r\n" + ex.Message);
                 return false;
             }
 
