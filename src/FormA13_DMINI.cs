@@ -148,7 +148,7 @@ namespace AutoTester3
             // Port name and baud rate come from the settings store. The frame is fixed at 8 data
             // bits, no parity and one stop bit; testKomunikace reopens the port with the same
             // values.
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
         /// <summary>
         /// Start does not return until the operator ends the loop, so this Load handler runs the
@@ -306,7 +306,7 @@ namespace AutoTester3
                 DPSmainserialnumber = FormStart.qrcode;
                 // The serial is written to the protocol before it is checked, padded to six
                 // digits.
-                Writeprotocol("AUT", "Set mainboard serial code: " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
+                Writeprotocol("AUT", "Set mainboard serial code: " + (DPSmainserialnumber ?? "").PadLeft(6, '0'), "OK");
                 // A serial must be non-empty, all digits and not "000000". A rejected one is only
                 // logged and the loop starts again from the top.
                 if (string.IsNullOrEmpty(DPSmainserialnumber) || DPSmainserialnumber == "000000" || !DPSmainserialnumber.All(char.IsDigit))
@@ -319,7 +319,7 @@ namespace AutoTester3
                     Form = new FormQRCode("Načti procesorovou DPS");
                     Form.ShowDialog();
                     DPSplcserialnumber = FormStart.qrcode;
-                    Writeprotocol("AUT", "Set plcboard serial code: " + DPSplcserialnumber.PadLeft(6, '0'), "OK");
+                    Writeprotocol("AUT", "Set plcboard serial code: " + (DPSplcserialnumber ?? "").PadLeft(6, '0'), "OK");
                     if (string.IsNullOrEmpty(DPSplcserialnumber) || DPSplcserialnumber == "000000" || !DPSplcserialnumber.All(char.IsDigit))
                     {
                         Writelog("Načtena plc deska: " + DPSplcserialnumber);
@@ -1006,7 +1006,7 @@ namespace AutoTester3
             // Blocks up to the 12-second read timeout in testcom for each expected byte.
             com1 = 0; com1 = testcom(1, findsetting.FindValueOf("SlaveCOM"));
             Writelog("Modbus otevreni");
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
             ModbusMaskWriteFunction(3, 10, 0x02, 0x00); // zavru převodník
             string myString = "Chyba komunikace:" + "\r\n" + "\n";
             // Codes 2 to 4 all give the same wiring message; code 0 cannot come from testcom here,
@@ -1111,9 +1111,9 @@ namespace AutoTester3
                 // The first reply line is a header; blanking it makes the loop skip it.
                 datafromserver[0] = "";
                 int FWs = 0;
-                // The array has one row per line after the first. Blank lines are skipped, so
-                // filled rows come first and any rows left over stay null.
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                // The array has one row per non-blank line after the first; blank lines are
+                // skipped.
+                FormStart.FW = new string[datafromserver.Count(d => d != ""), 6];
                 foreach (string data in datafromserver)
                 {
                     if (data != "")
@@ -1165,9 +1165,10 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 Writelog("MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString());
+                if (mask != 0xFFFF) return;
             }
-            // The write is sent even when the preceding read failed, using whatever values[0]
-            // holds.
+            // After a failed read the write is sent only with a full mask, where values[0] is
+            // set entirely from setvalue.
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror)
             {
@@ -1426,6 +1427,7 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nepodarilo se pripojit " + com);
+                    return tec;
                 }
             }
             else
@@ -1519,7 +1521,7 @@ namespace AutoTester3
             ModbusMaskWriteFunction(2, 10, 0x10, 0x10); // dam INIT
 
             System.Threading.Thread.Sleep(1000);
-            ModbusMaskWriteFunction(2, 10, 0xFFFF, 0x20); //od DPS
+            ModbusMaskWriteFunction(2, 10, 0x20, 0x20); //od DPS
             System.Threading.Thread.Sleep(2000);
             ModbusMaskWriteFunction(2, 10, 0x10, 0); //od DPS
 
@@ -1585,15 +1587,15 @@ namespace AutoTester3
             } while (true);
         }
         /// <summary>
-        /// Sets the PLC clock to the PC's UTC time and reads it back. A match to the same hour and
-        /// to the same or next minute passes. It then puts the PLC into commissioning mode and
+        /// Sets the PLC clock to the PC's UTC time and reads it back. A match to the same or next
+        /// minute passes. It then puts the PLC into commissioning mode and
         /// waits for it.
         /// </summary>
         int nastavitDatumM(TreeNode node)
         {
             DateTime localDate = DateTime.UtcNow;
             Writelog("Lokální čas." + localDate.ToString());
-            DateTime cas;
+            DateTime cas = new DateTime();
             // This read uses the session left by the previous step, if any; failure is ignored.
             try { cas = client.GetPlcUtcRtc(plcAddr); Writelog("Před nahráním času UTC." + cas.ToString()); } catch { }
             try
@@ -1603,15 +1605,13 @@ namespace AutoTester3
                 Writelog("Proběhlo připojení a přihlášení plc.");
             }
             catch { Writelog("Připojení a přihlášení k PLC se nezdařilo!"); }
-            // This first set is outside any try, so a failure here throws out of the method; the
-            // guarded second set follows.
-            client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
+            // The first set's failure is ignored; the guarded second set follows.
+            try { client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime()); } catch { }
             try { client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime()); Writelog("Proběhlo zapsání času." + DateTime.UtcNow.ToUniversalTime().ToString()); }
             catch { Writelog("Nastavení času se nezdařilo!"); node.BackColor = Color.Red; }
             System.Threading.Thread.Sleep(1000);
-            // The unguarded read runs before the guarded one, so a read failure also throws out of
-            // the method.
-            cas = client.GetPlcUtcRtc(plcAddr);
+            // The first read's failure is ignored; the guarded second read follows.
+            try { cas = client.GetPlcUtcRtc(plcAddr); } catch { }
             try
             {
                 cas = client.GetPlcUtcRtc(plcAddr);
@@ -1626,10 +1626,12 @@ namespace AutoTester3
                 Writeprotocol("RTC", "Vyčtení času", "ERROR");
                 node.BackColor = Color.Red;
             }
-            // Both times are UTC. Example: start 10:14:58, PLC reads 10:15:01, so minute 15 equals
-            // 14 + 1 and it passes. A mismatch is only logged and written to the protocol, without
-            // ShowError.
-            if (cas.Year == localDate.Year && cas.Month == localDate.Month && cas.Day == localDate.Day && cas.Hour == localDate.Hour && (cas.Minute == localDate.Minute || cas.Minute == localDate.Minute + 1)) { }
+            // Both times are UTC, compared to the minute. Example: start 10:59:58, PLC reads 11:00:01,
+            // the next minute, and it passes. A mismatch is only logged and written to the protocol,
+            // without ShowError.
+            DateTime tMin = new DateTime(localDate.Year, localDate.Month, localDate.Day, localDate.Hour, localDate.Minute, 0);
+            DateTime cMin = new DateTime(cas.Year, cas.Month, cas.Day, cas.Hour, cas.Minute, 0);
+            if (cMin == tMin || cMin == tMin.AddMinutes(1)) { }
             else { Writelog("Vyčtený čas neodpovídá nastavenému!"); Writeprotocol("RTC", "Nastavení času", "ERROR"); }
 
 
@@ -1719,10 +1721,13 @@ namespace AutoTester3
                         }
                     }
                 }
-                else
-                {
-                    MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
-                }
+            }
+            else
+            {
+                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + uvolneni[0]);
             }
         }
         /// <summary>
