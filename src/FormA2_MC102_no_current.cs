@@ -108,7 +108,7 @@ namespace AutoTester3
 
             InitializeComponent();
             MODBUS.Open(findsetting.FindValueOf("MasterCOM"),
-                  Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")),
+                  Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")),
                   8,
                   Parity.None,
                   StopBits.One);
@@ -145,7 +145,7 @@ namespace AutoTester3
             DPSmainserialnumber = FormStart.qrcode;
             // PadLeft pads only the logged copy; for example, 1234 is shown as 001234.
             // DPSmainserialnumber keeps the scanned text unchanged for the server requests.
-            TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
             // The supply is set up before the fixture register write and before ReadStart is
             // armed. If its identity check fails, only a message is shown and Start carries on.
@@ -526,13 +526,13 @@ namespace AutoTester3
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test DI ON\t\t\t\t\t|OK|\r\n");
                 TbProtokol.AppendText("Test DI \t\t\t\t\t\t|OK|\r\n");
-                treeView1.Nodes[1].BackColor = Color.LightGreen;
+                treeView1.Nodes[2].BackColor = Color.LightGreen;
             }
             else
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test DI ON\t\t\t\t\t|BAD|\r\n");
                 TbProtokol.AppendText("Test DI \t\t\t\t\t\t|BAD|\r\n");
-                treeView1.Nodes[1].BackColor = Color.Red;
+                treeView1.Nodes[2].BackColor = Color.Red;
                 ShowError("Test DI BAD");
             }
 
@@ -761,6 +761,7 @@ namespace AutoTester3
                     for (ushort i = 0; i < datafromserver.Length; i++)
                     {
 
+                        if (datafromserver[i] == "") continue;
                         string[] radka = datafromserver[i].Split(';');
                         // Tabs are stripped from the value field only.
                         radka[1] = radka[1].Replace("\t", "");
@@ -943,7 +944,7 @@ namespace AutoTester3
         {
             ReadStart.Enabled = true;
             TbLog.AppendText(findsetting.FindValueOf("MasterCOM") +
-                  Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")) +
+                  Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")) +
                   " 8 None One");
         }
 
@@ -972,7 +973,7 @@ namespace AutoTester3
                 TbLog.Refresh();
                 if (MODBUS.modbusStatus.Contains("Serial port not open"))
                     TbLog.AppendText(DateTime.Now.ToString() + ": Status: " + MODBUS.modbusStatus + "- check the serial port settings\r\n");
-                else if (MODBUS.writeerror)
+                else if (MODBUS.readerror)
                     TbLog.Text = DateTime.Now.ToString() + ": Master module not connected!... \r\n";
                 else
                     TbLog.Text = DateTime.Now.ToString() + ": Waiting for " + modulename + " board... \r\n";
@@ -1127,7 +1128,7 @@ namespace AutoTester3
 
         /// <summary>
         /// Loads the product's firmware list into FormStart.FW for UploadChip. The first reply line
-        /// is treated as a header and blanked, and the array gets one row per remaining line. Each
+        /// is treated as a header and blanked, and the array gets one row per remaining non-empty line. Each
         /// non-empty line fills columns 0 to 3 from fields 4, 3, 2 and 0: board designator,
         /// processor text, path with / turned into \, and firmware id. DPSname and DPSID end up
         /// holding fields 6 and 5 of the last non-empty line. It returns false, after ShowError,
@@ -1142,9 +1143,9 @@ namespace AutoTester3
             {
                 datafromserver[0] = "";
                 int i = 0;
-                // The row count is the line count minus the header. Blank lines are skipped
-                // without advancing i, so rows after the last filled one stay null.
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                // The row count is the number of non-empty lines once the header is blanked.
+                // Blank lines are skipped without advancing i, so every row is filled.
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string radka in datafromserver)
                 {
                     if (radka != "")
@@ -1381,7 +1382,7 @@ namespace AutoTester3
             ushort[] values = new ushort[1];
             values[0] = setvalue;
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
             }
@@ -1424,6 +1425,7 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS READ ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
+                if (mask != 65535) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror)
@@ -1546,7 +1548,7 @@ namespace AutoTester3
                                     {
                                         string[] uvolnitdesku = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance="
                                     + FormStart.UzivatelID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
-                                        TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserver[0].Replace("error;", "") + "\r\n");
+                                        TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + uvolnitdesku[0] + "\r\n");
                                         if (uvolnitdesku[0].Contains("OK"))
                                         {
                                             Type thisType = this.GetType();
