@@ -311,7 +311,7 @@ namespace AutoTester3
                                         if (vysledek == DialogResult.Yes)
                                         {
                                             String[] datafromserver3 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
-                                            TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserver[0].Replace("error;", "") + "\r\n");
+                                            TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserver3[0] + "\r\n");
                                             if (datafromserver3[0].Contains("OK"))
                                             {
                                                 //OK, nahrej FW
@@ -360,6 +360,7 @@ namespace AutoTester3
                                     {
                                         //OK, nahrej FW
                                     }
+                                    else { runUpload = false; }
 
                                     if (runUpload)
                                     {
@@ -559,7 +560,7 @@ namespace AutoTester3
                     barcode.ShowDialog();
                     DPSmainserialnumber = FormStart.qrcode;
 
-                    TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+                    TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                     RIGOLDP832A.Connect(findsetting.FindValueOf("RigolDP832AIP"), Convert.ToInt16(findsetting.FindValueOf("RigolDP832APort")));
                     StartTestRigol();
@@ -569,7 +570,7 @@ namespace AutoTester3
 
                     Thread.Sleep(2000);
 
-                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                     ModbusMaskWriteFunction(2, 10, 65535, 0);
                     if (DPSmainserialnumber != "" && DPSmainserialnumber != null && DPSmainserialnumber != "000000")
                     {
@@ -728,6 +729,11 @@ namespace AutoTester3
 
             String source = Path.GetDirectoryName(rh850e2.lastfirmware);
             string[] filespath = Directory.GetFiles(source, "*.rpj", SearchOption.AllDirectories);
+            if (filespath.Length == 0)
+            {
+                Writelog("RPJ soubor nebyl nalezen: " + source);
+                return 0;
+            }
 
             String rpjpath = filespath[0];
             Writelog("RPJ file: " + rpjpath);
@@ -917,6 +923,15 @@ namespace AutoTester3
             String message = SP1.ReadExisting();
             String[] data = message.Split(';');
             String[] Temp = data[0].Split('=');
+            if (Temp.Length < 2 || data.Length < 2 || data[1].Split('=').Length < 2 || data[1].Split('=')[1].Length < 4)
+            {
+                Writelog("Stav zkratů: žádná odpověď " + message);
+                Writeprotocol("SHORT", "Stav zkratů:" + message, "ERROR");
+                ShowError("Zkrat - žádná odpověď - ERROR" + message);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                return false;
+            }
             String shortcut = Temp[1];
             Writelog("Stav zkratů message:"+message);
 
@@ -964,6 +979,7 @@ namespace AutoTester3
             String message;
             String[] data;
             String[] offset;
+            opakovat = 2;
             while (true)
             {
                 SP1.Write("c=1\r\n");
@@ -971,6 +987,15 @@ namespace AutoTester3
                 message = SP1.ReadExisting();
                 data = message.Split(';');
                 String[] Temp = data[0].Split('=');
+                if (Temp.Length < 2 || data.Length < 2 || data[1].Split('=').Length < 2 || data[1].Split('=')[1].Length < 4)
+                {
+                    Writelog("Stav propojení: žádná odpověď " + message);
+                    Writeprotocol("CONNECT", "Stav propojení:" + message, "ERROR");
+                    ShowError("Propojení - žádná odpověď - ERROR " + message);
+                    node.BackColor = Color.Red;
+                    node.Checked = false;
+                    return false;
+                }
                 String connection = Temp[1];
                 offset = data[1].Split('=');
                 Writelog("Stav propojení message:" + message);
@@ -1038,7 +1063,7 @@ namespace AutoTester3
         {
             if (!error)
             {
-                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + addressID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + uploadedFW.Remove(uploadedFW.Length - 1, 1), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + addressID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + uploadedFW.TrimEnd(','), "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                 if (datafromserver[0] == "OK;" + DPSmainserialnumber)
                 {
@@ -1064,7 +1089,7 @@ namespace AutoTester3
                             case 3:
                                 String topleft = "Otestovano na: " + FormStart.kazetaNAME;
                                 String topright = "PN: " + FormStart.moduleID + " ADR: " + DPSADDRESS;
-                                String center = DPSname + " " + uploadedFWfile.Replace(@"L:\WORK-Elektro\ISO\FW\", "").Replace(@"VYROBA\", "");
+                                String center = DPSname + " " + (uploadedFWfile ?? "").Replace(@"L:\WORK-Elektro\ISO\FW\", "").Replace(@"VYROBA\", "");
                                 String dps = FormStart.uzivatelJmeno;
                                 String left = DateTime.Now.ToString();
                                 String right = DPSmainserialnumber;
@@ -1119,6 +1144,7 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS READ ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 65535) return;
             }
             MODBUS.SendFc16(address, (UInt16)(register - 1), 1, values);
             if (MODBUS.writeerror)
