@@ -444,7 +444,7 @@ namespace AutoTester3
                     f3.ShowDialog();
                     DPSmainserialnumber = FormStart.qrcode;
 
-                    TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+                    TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                     RIGOLDP832A.Connect(findsetting.FindValueOf("RigolDP832AIP"), Convert.ToInt16(findsetting.FindValueOf("RigolDP832APort")));
                     StartTestRigol();
 
@@ -453,7 +453,7 @@ namespace AutoTester3
 
                     Thread.Sleep(1000);
 
-                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
                     ModbusMaskWriteFunction(2, 10, 65535, 0); // 0 stav vsechny masky
                     ModbusMaskWriteFunction(2, 14, 65535, 0); // ledky vypnuty
@@ -547,6 +547,11 @@ namespace AutoTester3
             J1.FoundFW(oznaceniprocesoru, "");
             string path = Path.GetDirectoryName(J1.lastfirmware);
             string[] flash = Directory.GetFiles(path, @"*.jflash");
+            if (flash.Length == 0)
+            {
+                Writelog("JFLASH soubor nebyl nalezen: " + path);
+                return false;
+            }
             string T1FLASH = Path.GetFileName(flash[0]);
             Writelog("Poslední FW: " + J1.lastfirmware);
             File.Copy(J1.lastfirmware, "C:\\Pracovni\\AT\\Tempfiles\\" + Path.GetFileName(J1.lastfirmware), true);
@@ -575,6 +580,7 @@ namespace AutoTester3
             {
                 Writeprotocol("FW", "FW neuvolněn", "ERROR");
                 ShowError("FW neuvolněn");
+                return;
             }
 
             if (FindFWs(FormStart.moduleID))
@@ -1063,7 +1069,7 @@ namespace AutoTester3
                             case 3:                                                                             // ANO
                                 string tiskarnanadpis = "Otestovano na: " + FormStart.kazetaNAME;
                                 string tiskarna1radek = "PN: " + FormStart.moduleID + " ADR: " + DPSADDRESS;
-                                string tiskarna2radek = DPSname + " " + uploadedFWfile.Replace("L:\\WORK-Elektro\\ISO\\FW\\", "").Replace("VYROBA\\", "");
+                                string tiskarna2radek = DPSname + " " + (uploadedFWfile ?? "").Replace("L:\\WORK-Elektro\\ISO\\FW\\", "").Replace("VYROBA\\", "");
                                 string tiskarnastitek3radek = FormStart.uzivatelJmeno;
                                 string tiskarnastitek4radek = DateTime.Now.ToString();
                                 string tiskarnastitek5radek = DPSmainserialnumber;
@@ -1125,6 +1131,7 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS READ ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 65535) return;
             }
 
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
