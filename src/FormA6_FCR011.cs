@@ -518,13 +518,14 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
                 RIGOLDP832A.writeLine(":OUTP CH1,ON");
 
                 Thread.Sleep(500);
 
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                 ModbusMaskWriteFunction(2, 10, 0xFFFF, 0x0);
 
                 FormStart.qrcode = null;
@@ -544,6 +545,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
                 else
@@ -601,6 +603,8 @@ namespace AutoTester3
             catch (Exception e)
             {
                 Writelog(e.ToString());
+                ShowError(e.Message);
+                EndTest();
             }
         }
 
@@ -1133,7 +1137,7 @@ namespace AutoTester3
             ModbusMaskWriteFunction(1, 52, 0xFFFF, (ushort)RTCvalue4);
             System.Threading.Thread.Sleep(300);
 
-            treeView1.Nodes[1].BackColor = Color.LightGreen;
+            treeView1.Nodes[3].BackColor = Color.LightGreen;
             treeView1.Refresh();
 
             string min = "";
@@ -1217,7 +1221,7 @@ namespace AutoTester3
             else if (DayofW2 == 6) { DayofW1 = "Saturday"; }
             else if (DayofW2 == 7) { DayofW1 = "Sunday"; }
 
-            int difftimemin = (int)((min & 0xff) - (RTCvalue1 & 0xff));
+            int difftimemin = (int)(min2 - (RTCvalue1 & 0xff));
 
             if (difftimemin > 7 && difftimemin < 18 && ((min & 0xff00) == (RTCvalue1 & 0xff00)) && hour == RTCvalue2 && Day == RTCvalue3 && DayofW == RTCvalue4)
             {
@@ -1516,6 +1520,7 @@ namespace AutoTester3
                 else
                 {
                     Writelog("MODBUS READ ERROR!Address:" + address.ToString() + " Register: " + register.ToString());
+                    if (mask != 0xFFFF) return;
                 }
             }
 
