@@ -320,13 +320,13 @@ namespace  AutoTester3
                             failed++;
                             continue;
                         }
-                        else { this.Close(); }
+                        else { this.Close(); break; }
                     }
 
                     RIGOLDP832A.writeLine(":OUTP CH1,ON");
                     System.Threading.Thread.Sleep(2000); 
 
-                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+                    MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
                     ModbusMaskWriteFunction(1, 10, 65535, 0);
                     FormStart.qrcode = null;
                     FormQRCode fqr = new FormQRCode("Načti DPS");
@@ -344,6 +344,7 @@ namespace  AutoTester3
                         else
                         {
                             this.Close();
+                            break;
                         }
                     }
                     else
@@ -396,6 +397,16 @@ namespace  AutoTester3
             catch (Exception ex)
             {
                 Writelog(ex.ToString());
+                try
+                {
+                    RIGOLDP832A.writeLine(":OUTP CH1,OFF");
+                    RIGOLDP832A.writeLine(":OUTP CH2,OFF");
+                    ModbusMaskWriteFunction(1, 10, 65535, 0);
+                }
+                catch (Exception ex2)
+                {
+                    Writelog(ex2.ToString());
+                }
             }
            
         }
@@ -730,7 +741,7 @@ namespace  AutoTester3
                                 #region //Tisk nálepky
                                 string Descript = "Otestovano na: " + FormStart.kazetaNAME;
                                 string partnumber = "PN: " + FormStart.moduleID;                                
-                                string artwork =" " + FWNAME.Replace("L:\\WORK-Elektro\\ISO\\FW\\", "").Replace("VYROBA\\","");
+                                string artwork =" " + (FWNAME ?? "").Replace("L:\\WORK-Elektro\\ISO\\FW\\", "").Replace("VYROBA\\","");
                                 string Operator = FormStart.uzivatelJmeno;
                                 string DTime = (DateTime.Now).ToString();
                                 string Batch;
@@ -854,6 +865,7 @@ namespace  AutoTester3
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(System.DateTime.Now.ToString() + ": MODBUS READ ERROR! " + "Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
+                if (mask != 65535) return;
             }  
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values); 
             if (MODBUS.writeerror)
