@@ -366,7 +366,7 @@ namespace AutoTester3
                 FormStart.qrcode = null;
                 FormQRCode frmQRCode = new FormQRCode("Načti DPS");
                 frmQRCode.ShowDialog();
-                DPSmainserialnumber = FormStart.qrcode;
+                DPSmainserialnumber = FormStart.qrcode ?? "";
                 // PadLeft only affects the text: a scan of "4521" is logged as 004521, while
                 // DPSmainserialnumber keeps "4521".
                 Writelog("Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0'));
@@ -380,6 +380,7 @@ namespace AutoTester3
                         j = j + 1; goto Start;
                     }
                     Close();
+                    return;
                 }
                 // Channel 1 powers the board at 24 V with a 1 A limit. The one-second pause comes
                 // before the Modbus port is opened and polled.
@@ -389,7 +390,7 @@ namespace AutoTester3
                 System.Threading.Thread.Sleep(1000);
                 // Port and baud rate come from the MasterCOM and MasterBaudrate settings, with 8
                 // data bits, no parity and one stop bit. The port is opened again on every loop.
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                 // An empty, null or all-zero serial counts as a failed scan and takes the same
                 // retry path as a missing supply.
                 if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000")
@@ -399,6 +400,7 @@ namespace AutoTester3
                         j = j + 1; goto Start;
                     }
                     Close();
+                    return;
                 }
                 else
                 {
@@ -943,8 +945,9 @@ namespace AutoTester3
         }
         /// <summary>
         /// Fetches the product's firmware list and rebuilds FormStart.FW from it. The first reply
-        /// line is blanked, so it and any blank line are skipped. The array gets one row per line
-        /// after the first; a three-line reply gives two rows. Each used line needs at least seven
+        /// line is blanked, so it and any blank line are skipped. The array gets one row per
+        /// non-blank line after the first; a three-line reply with no blank line gives two rows.
+        /// Each used line needs at least seven
         /// ';' fields, or the indexing throws out of this method.
         /// </summary>
         private bool FindFWs(string moduleid)
@@ -954,7 +957,7 @@ namespace AutoTester3
             {
                 datafromserver[0] = "";
                 int i = 0;
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string dataradka in datafromserver)
                 {
                     if (dataradka != "")
@@ -2397,13 +2400,15 @@ namespace AutoTester3
             File.Copy(rpjfirmware, temprpjfileE1,true);
             string renesasport = findsetting.FindValueOf("Renesasport");
             string DATA = File.ReadAllText(temprpjfileE1);
-            // The port name is taken as the four characters from the first "COM", for example
-            // COM3. Every occurrence of that text in the copied project is replaced with the
+            // The port name is taken as the first "COM" and the digits after it, for example COM3
+            // or COM12. Every occurrence of that text in the copied project is replaced with the
             // configured port, and the original project file is left untouched.
             if (DATA.Contains("COM"))
             {
                 int start = DATA.IndexOf("COM");
-                String portdata = DATA.Substring(start, 4);
+                int end = start + 3;
+                while (end < DATA.Length && char.IsDigit(DATA[end])) end++;
+                String portdata = DATA.Substring(start, end - start);
 
                 DATA = DATA.Replace(portdata, renesasport);
                 File.WriteAllText(temprpjfileE1, DATA);
