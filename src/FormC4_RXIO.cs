@@ -55,8 +55,8 @@ namespace AutoTester3
         {
             InitializeComponent();
 
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8,System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
-            MODBUSSLAVE.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8,System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8,System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
+            MODBUSSLAVE.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8,System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
                                       
         }
         private void Start()
@@ -111,6 +111,7 @@ namespace AutoTester3
                         continue;
                     }
                     this.Close();
+                    return;
                 }
                 else
                 {
@@ -1540,6 +1541,7 @@ namespace AutoTester3
                 Writelog("Test DI8 \t\t\t|BAD|");
                 Writeprotocol("Test DI8", " ","BAD");
                 node.BackColor = Color.Red;
+                ShowError("TEST DI 8 - BAD");
             }
             if ((values[0] & 0b_1_0000_0000) == 0)
             {
@@ -2453,7 +2455,7 @@ namespace AutoTester3
             ushort[] values_local = new ushort[1];
             values_local[0] = setvalue;
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values_local);
-            if (MODBUSMASTER.readerror)
+            if (MODBUS.writeerror)
                 ShowError("ModbusWriteFunction: " + MODBUS.ToString() + ",adresa:" + address.ToString() + "reg:" + register.ToString() + "data:" + setvalue.ToString());
         }//OK
         private void ModbusReadFunction(Modbus_Poll_CS.modbus MODBUS, byte address, ushort register )
@@ -2464,9 +2466,9 @@ namespace AutoTester3
         private void ModbusMaskWriteFunction(Modbus_Poll_CS.modbus MODBUS, byte address, ushort register, ushort mask, ushort setvalue )
         {
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);
+            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); if (mask != 0xFFFF) return; }
             values[0] = Convert.ToUInt16(values[0] & ~(mask));
             values[0] |= (setvalue);
-            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror) { Writelog(MODBUS.modbusStatus); }
 
