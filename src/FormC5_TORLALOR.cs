@@ -37,7 +37,7 @@ namespace AutoTester3
         public FormC5_TORLALOR()
         {
             InitializeComponent();
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
             MODBUSSLAVE.Open(findsetting.FindValueOf("SlaveCOM"), Convert.ToInt32(findsetting.FindValueOf("SlaveBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 
@@ -79,6 +79,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        break;
                     }
 
                 }
@@ -239,14 +240,14 @@ namespace AutoTester3
                 treeView1.Refresh();
                 Application.DoEvents();
             }
-            EndTest();
-
             if (treeView1.Nodes[10].Checked)
             {
                 CreateLabel(FormStart.moduleID, treeView1.Nodes[10]);
                 treeView1.Refresh();
                 Application.DoEvents();
             }
+
+            EndTest();
 
             FormWhatDoNext ggg = new FormWhatDoNext("Jak chcete pokračovat?", "Naprogramovat další", "", "Zavřít okno", "Nezavírat", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
             ggg.ShowDialog();
@@ -501,6 +502,7 @@ namespace AutoTester3
                 .Split(new[] {"\r\n", "\n"}, StringSplitOptions.None);
             datafromserver[0] = "";
             int c = 0;
+            FWID = "";
             FormStart.FW = new string[datafromserver.Length - 1, 4];
             foreach (string radka in datafromserver)
             {
@@ -686,6 +688,7 @@ namespace AutoTester3
 
             if (!failed)
             {
+                retry = 0;
                 MODBUSSLAVE.WriteFunction(1, 92, 65535, TbLog);
                 while (values[0] != 0)
                 {
@@ -724,7 +727,8 @@ namespace AutoTester3
             long dpsnum = lo + (values[0] << 16);
             Writelog("Read PCB number from modbus table:" + dpsnum.ToString());
             Writelog("Read PCB number from QR reader:" + DPSmainserialnumber.ToString());
-            if (DPSmainserialnumber.ToString().Contains(dpsnum.ToString()))
+            long qrnum;
+            if (long.TryParse(DPSmainserialnumber, out qrnum) && qrnum == dpsnum)
             {
                 Writelog("PCB number is written in the processor - OK.");
                 node.BackColor = Color.LightGreen;
