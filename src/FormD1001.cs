@@ -67,7 +67,7 @@ namespace AutoTester3
             InitializeComponent();
             // The bus port is opened once with 8 data bits, no parity and one stop bit, and stays
             // open until FormMCIOII_FormClosed closes it.
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
         #region TEST
 
@@ -215,7 +215,7 @@ namespace AutoTester3
                 // valodace kontrola data
 
 
-                if (p.ExitCode == 0)
+                if (p.ExitCode != 1 && p.ExitCode != 2)
                 {
                     treeView1.Nodes[0].BackColor = Color.Red;//ERROR
                     TbLog.AppendText(DateTime.Now.ToString() + ": NEC uploading error!\t\t\t|BAD|" + "\r\n");
@@ -241,6 +241,8 @@ namespace AutoTester3
                     treeView1.Refresh();
                 }
 
+
+            p.Dispose();
 
             // END
             ModbusMaskWriteFunction(2, 9, 0b1111111111111111, 0b00000100);
@@ -787,6 +789,9 @@ namespace AutoTester3
                         else
                         {
                             TbLog.AppendText(DateTime.Now.ToString() + ": Write to eeprom:  \t\t\t\t|BAD|" + "\r\n");
+                            treeView1.Nodes[4].BackColor = Color.Red;//ERROR
+                            treeView1.Refresh();
+                            ShowError();
                         }
                         i = 500;
                     }
@@ -924,7 +929,7 @@ namespace AutoTester3
             // poll master write
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
 
-            if (MODBUS.readerror == true)
+            if (MODBUS.writeerror == true)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
             }
@@ -965,6 +970,7 @@ namespace AutoTester3
         /// the whole word is written back. For example, a read of 0x0014 with mask 0x0008 and
         /// setvalue 0x0008 gives 0x001C. Bits of setvalue outside the mask are set too, and the
         /// full mask 0xFFFF writes setvalue unchanged. Afterwards values[0] holds the written word.
+        /// When the read fails, only the full mask is still written.
         /// </summary>
         private void ModbusMaskWriteFunction(byte address, ushort register, ushort mask, ushort setvalue)
         {
@@ -978,12 +984,13 @@ namespace AutoTester3
             if (MODBUS.readerror == true)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
+                if (mask != 0xFFFF) return;
             }
 
             // poll master WRITE
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
 
-            if (MODBUS.readerror == true)
+            if (MODBUS.writeerror == true)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
             }
