@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
 using ESG.Drivers.SscpClient;
@@ -62,7 +63,7 @@ namespace AutoTester3
             InitializeComponent();
 
             //Set up MasterPort
-            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None,System.IO.Ports.StopBits.One);
         }
 
         //
@@ -174,6 +175,7 @@ namespace AutoTester3
                 // - board
 
                 DPSplcserialnumber = FormStart.qrcode;
+                error = false;
                 if (string.IsNullOrEmpty(DPSplcserialnumber) || DPSplcserialnumber == "000000" || DPSplcserialnumber.Length<5)
                 {
 
@@ -183,7 +185,6 @@ namespace AutoTester3
 
 
                 treeView1.SelectedNode = null;
-                error = false;
 
 
                 //dotaz vlozitDPSdokazety  bin\Debug\funkcni\Sipky_dole.jpg
@@ -202,7 +203,7 @@ namespace AutoTester3
                     case 4:
                         FormStart.work = "";
                         this.Close();
-                        break;
+                        return;
                 }
 
                 //zde vstoupím do testu
@@ -244,7 +245,7 @@ namespace AutoTester3
             //check all
             foreach (TreeNode node in treeView1.Nodes)
             {
-                node.Checked = true;
+                node.Checked = !error;
                 node.BackColor = Color.LightGray;
             }
             //
@@ -427,7 +428,12 @@ namespace AutoTester3
                         FWID = rozdelenaradka[0];
 
                             string FWloc = rozdelenaradka[2].Replace("/", "\\") + "RT_BOOTLDR\\";
-                            string[] myarr = Directory.GetFiles(FWloc, "*.bin");
+                            string[] myarr = Directory.Exists(FWloc) ? Directory.GetFiles(FWloc, "*.bin") : new string[0];
+                            if (myarr.Length == 0)
+                            {
+                                ShowError("Nebyl nalezen FW ve složce " + FWloc);
+                                return false;
+                            }
 
                             slozkaFinalRT = myarr[0]; 
 
@@ -458,6 +464,7 @@ namespace AutoTester3
             if (MODBUS.readerror == true)
             {
                 Writelog("MODBUS READ ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString());
+                if (mask != 0xFFFF) return;
             }
             System.Threading.Thread.Sleep(100);
             //nastavi
@@ -801,6 +808,13 @@ namespace AutoTester3
         private bool SetMAC(TreeNode node)
         {
             datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=" + DPSplcserialnumber, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            if (datafromserver.Length < 2)
+            {
+                ShowError("Set MAC ERROR.");
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                return false;
+            }
             rozdelenaradka = datafromserver[1].Split(new char[] { ';' });
 
 
@@ -818,7 +832,14 @@ namespace AutoTester3
                 Writelog(" Pro DPS: " + DPSplcserialnumber +" byla vygenerována nová mac adresa v managementu: " + mac1);
             }
 
-              long tempmac1= long.Parse(mac1, System.Globalization.NumberStyles.HexNumber);
+              long tempmac1;
+              if (!long.TryParse(mac1, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out tempmac1))
+              {
+                  ShowError("Set MAC ERROR.");
+                  node.BackColor = Color.Red;
+                  node.Checked = false;
+                  return false;
+              }
               long tempmac2 = tempmac1 + 1;
               mac2 = tempmac2.ToString("X12");
 
@@ -871,8 +892,13 @@ namespace AutoTester3
             process.StandardInput.WriteLine(arguments);
             process.StandardInput.Flush();
             process.StandardInput.Close();
-            process.WaitForExit(20000);
-            outlist = process.StandardOutput.ReadToEnd();
+            Task<string> output = process.StandardOutput.ReadToEndAsync();
+            process.StandardError.ReadToEndAsync();
+            if (output.Wait(20000))
+            {
+                outlist = output.Result;
+            }
+            process.Dispose();
             Writelog(outlist);
             return outlist;
         }
@@ -1112,6 +1138,7 @@ namespace AutoTester3
             process.StandardInput.Close();
             process.WaitForExit(10000);
             outlist = process.StandardOutput.ReadToEnd();
+            process.Dispose();
             writeconsole(outlist);
             return outlist;
         }
