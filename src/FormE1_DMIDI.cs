@@ -73,7 +73,7 @@ namespace AutoTester3
         private bool error = false;
         /// <summary>
         /// Result codes from testcom: 1 to 4 name the pattern that arrived, 5 means nothing usable
-        /// was read before the read timed out.
+        /// was read, because the port did not open or the read timed out.
         /// </summary>
         private int com1 = 0;
         private int com2 = 0;
@@ -228,7 +228,7 @@ namespace AutoTester3
         /// </summary>
         private void Start()
         {
-            // Counts failed scans across all three boards and across retries within this call;
+            // Counts failed scans across all three boards and across retries of one board set;
             // every failed scan restarts the pass from the main board, and the third failure leads
             // to Close.
             int i = 0;
@@ -293,6 +293,7 @@ namespace AutoTester3
                     {
                         //ukončení
                         Close();
+                        return;
                     }
                 }
 
@@ -316,6 +317,7 @@ namespace AutoTester3
                     {
                         //ukončení
                         Close();
+                        return;
                     }
                 }
 
@@ -338,6 +340,7 @@ namespace AutoTester3
                     {
                         //ukončení
                         Close();
+                        return;
                     }
                 }
                 // Test runs every checked step; the dialog after it decides whether another board
@@ -351,7 +354,7 @@ namespace AutoTester3
                 switch (FormStart.returnvalue)
                 {
                     case 1:
-                        Start();
+                        i = 0;
                         break;
                     case 2:
                         FormStart.work = "mechanical";
@@ -529,17 +532,17 @@ namespace AutoTester3
                 MessageBox.Show(exp.Message);
             }
             FormWhatDoNext frmEND;
-            // The end dialog wording and colour depend on error; it is created, shown without
-            // waiting and then closed.
+            // The end dialog wording and colour depend on error; it is created, shown until the
+            // operator closes it and then closed.
             if (error)
             {
                 frmEND = new FormWhatDoNext("Odeberte špatnou DPS.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.Salmon, Color.Salmon, "");
-                frmEND.Show();
+                frmEND.ShowDialog();
             }
             else
             {
                 frmEND = new FormWhatDoNext("DPS je otestovaná a funkční.\r\nOdeberte otestovanou DPS z fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.Salmon, Color.LightGreen, "");
-                frmEND.Show();
+                frmEND.ShowDialog();
             }
             frmEND.Close();
         }
@@ -649,8 +652,8 @@ namespace AutoTester3
                     {
                         Writelog("Nahrávání projektu...");
                         // The whole file is streamed to the fixed target with its length as
-                        // UInt32; on failure the method logs and returns false without setting the
-                        // error flag.
+                        // UInt32; on failure the method logs, reports through ShowError and
+                        // returns false.
                         client.SendData(plcAddr, fileToSend, "/sys/sexm", (UInt32)fileToSend.Length, DateTime.UtcNow, CancellationToken.None);
                         Thread.Sleep(2000);
                         Writelog("Proběhlo nahrání projektu");
@@ -658,6 +661,7 @@ namespace AutoTester3
                     catch (Exception ex)
                     {
                         Writelog("Neproběhlo nahrání projektu!" + ex.Message.ToString());
+                        ShowError("Neproběhlo nahrání projektu!" + ex.Message.ToString());
                         return false;
                     }
                 }
@@ -732,8 +736,8 @@ namespace AutoTester3
                 long decValue = long.Parse(mac1, System.Globalization.NumberStyles.HexNumber);
                 uint uiResult = (uint)client.SetBasicInfo(plcAddr, decValue, "admin", "rw",File.ReadAllBytes(path));
                 System.Threading.Thread.Sleep(10000);
-                // A zero result counts as success; any other value only paints the node red and
-                // does not call ShowError. The 10-second wait above runs in both cases.
+                // A zero result counts as success; any other value paints the node red and goes
+                // through ShowError. The 10-second wait above runs in both cases.
                 if (uiResult == 0)
                 {
                     Writelog("Konfigurace proběhla.");
@@ -743,6 +747,7 @@ namespace AutoTester3
                 {
                     Writelog("Konfigurace neproběhla!");
                     node.BackColor = Color.Red;
+                    ShowError("Konfigurace neproběhla!");
                 }
                 node.Checked = false;
             }
@@ -1028,7 +1033,7 @@ namespace AutoTester3
         {
             // Opens the named port at 9600 baud, 8 data bits, no parity, one stop bit, with a
             // 12-second read timeout, waits for one of four fixed patterns and answers the first
-            // port message it matches. An open failure is only logged.
+            // port message it matches. An open failure is logged and gives result 5.
             SerialPort RS485 = new SerialPort();
 
             if (RS485.IsOpen == false)
@@ -1052,6 +1057,7 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nepodarilo se pripojit " + com);
+                    return 5;
                 }
             }
             else
@@ -1315,7 +1321,7 @@ namespace AutoTester3
                 Writelog("Uploaded FW iD : " + uploadedFWID);
                 // The trailing semicolon of uploadedFWID is removed, for example "57;" is sent as
                 // "57".
-                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + ADDRESSID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + uploadedFWID.Remove(uploadedFWID.Length - 1, 1), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=" + ADDRESSID + "&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + uploadedFWID.TrimEnd(';'), "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 // Success only when the first reply line is exactly "OK;" followed by the main
                 // board code.
                 if (datafromserver[0] == "OK;" + DPSmainserialnumber)
@@ -1377,7 +1383,7 @@ namespace AutoTester3
         {
             // Reference time for the minute comparison below, captured before any PLC call.
             DateTime dt = DateTime.UtcNow;
-            DateTime cas;
+            DateTime cas = dt;
             //UTC  Time get -nejprve cte hned po pusteni
             try
             {
@@ -1402,9 +1408,9 @@ namespace AutoTester3
             }
             // The PLC clock is written with the PC's UTC time, and the read-back below is compared
             // with the reference time.
-            client.SetPlcUtcRtc(plcAddr, System.DateTime.UtcNow.ToUniversalTime());
             try
             {
+                client.SetPlcUtcRtc(plcAddr, System.DateTime.UtcNow.ToUniversalTime());
                 //UTC  Time set
                 client.SetPlcUtcRtc(plcAddr, System.DateTime.UtcNow.ToUniversalTime());
                 Writelog("Proběhlo zapsání času." + System.DateTime.UtcNow.ToUniversalTime().ToString());
@@ -1418,9 +1424,9 @@ namespace AutoTester3
 
             //UTC  Time get
 
-            cas = client.GetPlcUtcRtc(plcAddr);
             try
             {
+                cas = client.GetPlcUtcRtc(plcAddr);
                 cas = client.GetPlcUtcRtc(plcAddr);
                 Writelog("Proběhlo vyčtení času UTC." + cas.ToString());
                 Writelog("aktuální pc  čas UTC." + System.DateTime.UtcNow.ToUniversalTime().ToString());
