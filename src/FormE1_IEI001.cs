@@ -576,7 +576,13 @@ namespace AutoTester3
                 Writelog("Projekt akceptován.");
             }
             catch 
-                { Writelog("Projekt neakceptován!"); }
+                {
+                    Writelog("Projekt neakceptován!");
+                    Writeprotocol("PRJ", "Upload test project", "ERROR");
+                    ShowError("Projekt neakceptován!");
+                    node.BackColor = Color.Red;
+                    return false;
+                }
             Writelog("Proběhlo nahrání testovacího projektu");
             Writeprotocol("PRJ", "Upload test project", "OK");
             node.Checked = false;
@@ -611,7 +617,7 @@ namespace AutoTester3
             { 
                Writelog("Vyčtení RTC před nahráním RTC." + client.GetPlcUtcRtc(plcAddr).ToString()); }
                catch { };
-               client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
+               try { client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime()); } catch { }
              try
             {      
                client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());              
@@ -643,7 +649,9 @@ namespace AutoTester3
                 return false;
             }
 
-            if (ctime.Year != t.Year | ctime.Month != t.Month | ctime.Day != t.Day | ctime.Hour != t.Hour |( ctime.Minute != t.Minute & ctime.Minute != t.Minute + 1))
+            DateTime tMin = new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, 0);
+            DateTime cMin = new DateTime(ctime.Year, ctime.Month, ctime.Day, ctime.Hour, ctime.Minute, 0);
+            if (cMin != tMin && cMin != tMin.AddMinutes(1))
             {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");
@@ -674,6 +682,8 @@ namespace AutoTester3
                 catch            
                 {
                     Writelog("Nepodařilo se přihlášení do plc.");
+                    ShowError("Nepodařilo se přihlášení do plc.");
+                    node.BackColor = Color.Red;
                     return false; 
                 }
 
@@ -696,7 +706,9 @@ namespace AutoTester3
                     return false;
                 }
 
-            if (ctime.Year != t.Year | ctime.Month != t.Month | ctime.Day != t.Day | ctime.Hour != t.Hour | (ctime.Minute != t.Minute & ctime.Minute != t.Minute+1))
+            DateTime tMin = new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, 0);
+            DateTime cMin = new DateTime(ctime.Year, ctime.Month, ctime.Day, ctime.Hour, ctime.Minute, 0);
+            if (cMin != tMin && cMin != tMin.AddMinutes(1))
             {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");
@@ -780,8 +792,10 @@ namespace AutoTester3
                         catch
                         {
                             Writelog("Připojení a přihlášení plc selhalo.");
+                            ShowError("Připojení a přihlášení plc selhalo.");
                             node.BackColor = Color.Red;
                             node.Checked = false;                     
+                            break;
                         }
 
                         using (FileStream fs = new FileStream(lokaceRT, FileMode.Open))
@@ -815,7 +829,12 @@ namespace AutoTester3
                 ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver[0]);
             }
             if (!nahrano)
+            {
                 ShowError("Nebylo možné nahrát RT!");
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                return;
+            }
             Writelog("Proběhlo nahrání RT");
             node.BackColor = Color.LightGreen;
             node.Checked = false;
@@ -849,6 +868,7 @@ namespace AutoTester3
                     Writelog("Chyba funkce ResetToFactoryDefaults");
                     Writeprotocol("RST", "Reset to factory default", "ERROR");
                     ShowError("Nepodařil se reset dotovárního nastavení.");                   
+                    return false;
                 }
             }
             catch 
@@ -1464,6 +1484,11 @@ namespace AutoTester3
         private bool READCAN(uint nodeid, uint register, byte subindex )
         {
             msgrec = "";
+            if (devs == null || devs.Length == 0)
+            {
+                Writelog("CAN převodník nenalezen.");
+                return false;
+            }
             devs[0].baudrate = Convert.ToUInt32(250000);
             devs[0].canmask = UCAN_MSGID_EXT | UCAN_MSGID_MASK29;
             devs[0].canid = 0x601;
