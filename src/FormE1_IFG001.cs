@@ -424,7 +424,7 @@ namespace AutoTester3
                 ReadRTC(treeView1.Nodes[8]);
                 Application.DoEvents();
             }
-            // FinalSetting returns false only when it cannot connect or the reset call throws;
+            // FinalSetting returns false only when it cannot connect or the reset fails;
             // that result alone decides the node colour here.
             if (treeView1.Nodes[9].Checked)
             {
@@ -739,7 +739,6 @@ namespace AutoTester3
             catch
             {
             }
-            client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
             try
             {
                 client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
@@ -812,6 +811,8 @@ namespace AutoTester3
             catch
             {
                 Writelog("Nepodařilo se přihlášení do plc.");
+                ShowError("Nepodařilo se přihlásit k plc");
+                node.BackColor = Color.Red;
                 return false;
             }
             DateTime plcTime;
@@ -954,7 +955,7 @@ namespace AutoTester3
                 int count = FormStart.FW.GetLength(0);
                 for (int row = 0; row < count; row++)
                 {
-                    if (FormStart.FW[row, 0].Equals("U1"))
+                    if ("U1".Equals(FormStart.FW[row, 0]))
                     {
                         uploadedFW = uploadedFW + FormStart.FW[row, 3] + ",";
                         // The folder comes from column 2 of the row, as filled by FindFWs.
@@ -992,6 +993,8 @@ namespace AutoTester3
                             Writelog("Připojení a přihlášení plc selhalo.");
                             node.BackColor = Color.Red;
                             node.Checked = false;
+                            ShowError("Připojení a přihlášení plc selhalo.");
+                            break;
                         }
                         // The image is streamed from the temporary copy, followed by a two-second
                         // pause before the connection is used again.
@@ -1013,10 +1016,14 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError("Desku nebylo možné uvolnit k programování!\r\n" + response[0]);
             }
-            // uploaded stays false when the release is refused or no row carries the "U1" tag.
+            // uploaded stays false when the release is refused, no row carries the "U1" tag or the
+            // board does not connect.
             if (!uploaded)
             {
                 ShowError("Nebylo možné nahrát RT!");
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                return;
             }
             Writelog("Proběhlo nahrání RT");
             node.BackColor = Color.LightGreen;
@@ -1025,7 +1032,7 @@ namespace AutoTester3
 
         /// <summary>
         /// Reconnects and resets the board to factory defaults, waiting eight seconds after a
-        /// successful reset. Returns false when it cannot connect or the reset call throws.
+        /// successful reset. Returns false when it cannot connect or the reset fails.
         /// </summary>
         private bool FinalSetting()
         {
@@ -1060,6 +1067,7 @@ namespace AutoTester3
                     Writelog("Chyba funkce ResetToFactoryDefaults");
                     Writeprotocol("RST", "Reset to factory default", "ERROR");
                     ShowError("Nepodařil se reset dotovárního nastavení.");
+                    return false;
                 }
             }
             catch
@@ -1116,10 +1124,6 @@ namespace AutoTester3
                     email.SEND(this.Name, TbLog.Text);
                 }
                 TbLog.AppendText(DateTime.Now.ToString() + ": Remove board... \r\n");
-                // If a call above throws, this dialog is not shown and FormStart.returnvalue still
-                // holds the previous dialog's answer, which Start then acts on.
-                FormWhatDoNext whatNext = new FormWhatDoNext("Jak chcete pokračovat?", "Naprogramovat další", "", "Zavřít okno", "Nezavírat", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
-                whatNext.ShowDialog();
             }
             catch (InvalidCastException)
             {
@@ -1128,7 +1132,18 @@ namespace AutoTester3
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                try
+                {
+                    RIGOL_DP832A.CH1_Set_OFF();
+                    RIGOL_DP832A.Close();
+                }
+                catch
+                {
+                }
             }
+            // Asked also when a call above throws, so Start never acts on an earlier dialog's answer.
+            FormWhatDoNext whatNext = new FormWhatDoNext("Jak chcete pokračovat?", "Naprogramovat další", "", "Zavřít okno", "Nezavírat", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
+            whatNext.ShowDialog();
             return true;
         }
 
