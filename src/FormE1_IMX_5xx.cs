@@ -87,7 +87,7 @@ namespace AutoTester3
             FormQRCode cs = new FormQRCode("Načti základní DPS");
             cs.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode;
-            Writeprotocol("AUT", "Set mainboard serial code: " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
+            Writeprotocol("AUT", "Set mainboard serial code: " + (DPSmainserialnumber ?? "").PadLeft(6, '0'), "OK");
 
             if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000")
             {
@@ -99,7 +99,7 @@ namespace AutoTester3
             cs = new FormQRCode("Načti procesorovou DPS");
             cs.ShowDialog();
             DPSplcserialnumber = FormStart.qrcode;
-            Writeprotocol("AUT", "Set plcboard serial code: " + DPSplcserialnumber.PadLeft(6, '0'), "OK");
+            Writeprotocol("AUT", "Set plcboard serial code: " + (DPSplcserialnumber ?? "").PadLeft(6, '0'), "OK");
 
             if (DPSplcserialnumber == "" || DPSplcserialnumber == null || DPSplcserialnumber == "000000")
             {
@@ -113,7 +113,7 @@ namespace AutoTester3
                 cs = new FormQRCode("Načti desku s displejem nebo ledkami.");
                 cs.ShowDialog();
                 DPSledserialnumber = FormStart.qrcode;
-                Writeprotocol("AUT", "Set board with led or display: " + DPSledserialnumber.PadLeft(6, '0'), "OK");
+                Writeprotocol("AUT", "Set board with led or display: " + (DPSledserialnumber ?? "").PadLeft(6, '0'), "OK");
 
                 if (DPSledserialnumber == "" || DPSledserialnumber == null || DPSledserialnumber == "000000")
                 {
@@ -869,7 +869,15 @@ namespace AutoTester3
                 com2.StopBits = StopBits.One;
                 com2.WriteBufferSize = 30000;
                 com2.Close();
-                com2.Open();
+                try
+                {
+                    com2.Open();
+                }
+                catch
+                {
+                    com1.Close();
+                    throw;
+                }
                 com2.DiscardOutBuffer();
                 com2.DiscardInBuffer();
                 com2.ReadTimeout = 50;
@@ -892,7 +900,16 @@ namespace AutoTester3
                 com3.StopBits = StopBits.One;
                 com3.WriteBufferSize = 30000;
                 com3.Close();
-                com3.Open();
+                try
+                {
+                    com3.Open();
+                }
+                catch
+                {
+                    com1.Close();
+                    com2.Close();
+                    throw;
+                }
                 com3.DiscardOutBuffer();
                 com3.DiscardInBuffer();
                 com3.ReadTimeout = 50;
@@ -915,7 +932,17 @@ namespace AutoTester3
                 com4.StopBits = StopBits.One;
                 com4.WriteBufferSize = 30000;
                 com4.Close();
-                com4.Open();
+                try
+                {
+                    com4.Open();
+                }
+                catch
+                {
+                    com1.Close();
+                    com2.Close();
+                    com3.Close();
+                    throw;
+                }
                 com4.DiscardOutBuffer();
                 com4.DiscardInBuffer();
                 com4.ReadTimeout = 50;
@@ -1458,6 +1485,7 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nepodarilo se pripojit " + com);
+                    return 5;
                 }
             }
             else
@@ -1719,12 +1747,12 @@ namespace AutoTester3
 
             if (datafromserver[0].Contains("1") | datafromserver[0].Contains("2"))
             {
-                treeView1.Nodes[7].Checked = true;
+                treeView1.Nodes[9].Checked = true;
                 int.TryParse(datafromserver[0], out komunikaceRS485);
             }
             else
             {
-                treeView1.Nodes[7].Checked = false;
+                treeView1.Nodes[9].Checked = false;
                 komunikaceRS485 = 0;
             }
 
@@ -1785,7 +1813,7 @@ namespace AutoTester3
                     ShowError("Chyba při vyčtení hesla." + rozdelenaradka[0] + ";" + rozdelenaradka[1] + "špatná délka");
             }
             else
-                ShowError("Chyba při vyčtené hesla." + rozdelenaradka[0] + ";" + rozdelenaradka[1]);
+                ShowError("Chyba při vyčtené hesla." + string.Join(";", rozdelenaradka.Take(2)));
         }
 
         private static List<IPAddress> GetLocalAddresses()
@@ -1894,6 +1922,7 @@ namespace AutoTester3
             if (datafromserver.Length > 1)
             {
                 datafromserver[0] = "";
+                FWID = "";
                 int index1 = 0;
                 FormStart.FW = new string[datafromserver.Length - 1, 6];
 
@@ -2131,7 +2160,10 @@ namespace AutoTester3
             WriteToConsole(ConsolePort, ctrl_char.ToString());
             ReadTo(ConsolePort, "<INTERRUPT>", 10);
             mac = zjistiMac(DPSplcserialnumber);
-            macstring = mac.Substring(0, 2) + ":" + mac.Substring(2, 2) + ":" + mac.Substring(4, 2) + ":" + mac.Substring(6, 2) + ":" + mac.Substring(8, 2) + ":" + mac.Substring(10, 2);
+            if (mac.Length < 12)
+                ShowError("Chyba při získání MAC adresy: " + mac);
+            else
+                macstring = mac.Substring(0, 2) + ":" + mac.Substring(2, 2) + ":" + mac.Substring(4, 2) + ":" + mac.Substring(6, 2) + ":" + mac.Substring(8, 2) + ":" + mac.Substring(10, 2);
             WriteToConsole(ConsolePort, "setenv ethaddr '" + macstring + "'\n");
             WriteToConsole(ConsolePort, "save\n");
             System.Threading.Thread.Sleep(2000);
@@ -2179,7 +2211,7 @@ namespace AutoTester3
             datumCas = DateTime.Now.Year.ToString() + "-" + datmon + "-" + datday + " " + dathou + ":" + datmin + ":" + datsec + "'";
             Writelog("Aktuální datum a čas: " + datumCas);
 
-            if (str1.Contains(DateTime.Now.Year.ToString()) & str1.Contains(DateTime.Now.Day.ToString()) & str1.Contains(DateTime.Now.Hour.ToString()))
+            if (str1.Contains(DateTime.Now.Year.ToString()) & (str1.Contains(" " + DateTime.Now.Day.ToString() + " ") | str1.Contains(" " + datday + " ")) & str1.Contains(" " + dathou + ":"))
             {
                 node.Checked = false;
                 node.BackColor = Color.LightGreen;
