@@ -171,6 +171,7 @@ namespace AutoTester3
             SERVER.SERVICECOUNTERADD(FormStart.kazetaNAME);
             treeView1.SelectedNode = null;
             error = false;
+            results = 1;
 
             if (DPSmainserialnumber == DPSplcserialnumber | DPSledserialnumber == DPSplcserialnumber | DPSledserialnumber == DPSmainserialnumber)
             {
@@ -1340,7 +1341,7 @@ namespace AutoTester3
                     Thread.Sleep(50);
                     for (int i = 0; i < pocetRet; i++)
                     {
-                        if ((result.IndexOf(text[i], 0)) > 0)
+                        if ((result.IndexOf(text[i], 0)) > -1)
                         {
                             Writelog("Nalezen text: \"" + text[i] + "\"");
                             vysledek = false; vracenaHodnota = i + 1;
@@ -1402,6 +1403,7 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nepodarilo se pripojit " + com);
+                    return result;
                 }
             }
             else
@@ -1674,12 +1676,14 @@ namespace AutoTester3
             Writelog("Počet RS485 - parametr 75: " + datafromserver[0]);
             if ((datafromserver[0].Contains("1")) | (datafromserver[0].Contains("2")))
             {
-                treeView1.Nodes[7].Checked = true;
+                treeView1.Nodes[8].Checked = true;
+                treeView1.Nodes[9].Checked = true;
                 int.TryParse((datafromserver[0]), out komunikaceRS485);
             }
             else
             {
-                treeView1.Nodes[7].Checked = false;
+                treeView1.Nodes[8].Checked = false;
+                treeView1.Nodes[9].Checked = false;
                 komunikaceRS485 = 0;
             }
 
@@ -1746,7 +1750,7 @@ namespace AutoTester3
             }
             else
             {
-                ShowError("Chyba při vyčtené hesla." + rozdelenaradka[0] + ";" + rozdelenaradka[1]);
+                ShowError("Chyba při vyčtené hesla." + string.Join(";", rozdelenaradka.Take(2)));
             }
         }
 
@@ -2131,6 +2135,11 @@ namespace AutoTester3
             write_com_log(MasterPort, ctrl_char.ToString());
             readto(MasterPort, "<INTERRUPT>", 10);
             mac = zjistiMac(DPSplcserialnumber);
+            if (mac.Length < 12)
+            {
+                ShowError("Chyba při získání MAC adresy: " + mac);
+                return;
+            }
             macstring = mac.Substring(0, 2) + ":" + mac.Substring(2, 2) + ":" + mac.Substring(4, 2) + ":" + mac.Substring(6, 2) + ":" + mac.Substring(8, 2) + ":" + mac.Substring(10, 2);
             write_com_log(MasterPort, "setenv ethaddr '" + macstring + "'\n");
             write_com_log(MasterPort, "save\n");
@@ -2193,7 +2202,7 @@ namespace AutoTester3
 
             datumCas = System.DateTime.Now.Year.ToString() + "-" +  datmon + "-" + datday + " " + dathou + ":" + datmin + ":" + datsec + "'";
             Writelog("Aktuální datum a čas: " + datumCas);
-            if (datecheck.Contains(System.DateTime.Now.Year.ToString()) & (datecheck.Contains(System.DateTime.Now.Day.ToString()) & (datecheck.Contains(System.DateTime.Now.Hour.ToString()))))
+            if (datecheck.Contains(System.DateTime.Now.Year.ToString()) & ((datecheck.Contains(" " + System.DateTime.Now.Day.ToString() + " ") | datecheck.Contains(" " + datday + " ")) & (datecheck.Contains(" " + dathou + ":"))))
             {
                 node.Checked = false;
                 node.BackColor = Color.LightGreen;
