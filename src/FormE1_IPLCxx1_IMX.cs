@@ -130,7 +130,7 @@ namespace AutoTester3
             FormQRCode formqrcode = new FormQRCode("Načti základní DPS");
             formqrcode.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode;
-            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
             #endregion
             #region QR2
@@ -138,7 +138,7 @@ namespace AutoTester3
             formqrcode = new FormQRCode("Načti procesorovou DPS");
             formqrcode.ShowDialog();
             DPSplcserialnumber = FormStart.qrcode;
-            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + DPSplcserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + (DPSplcserialnumber ?? "").PadLeft(6, '0') + "\r\n");
             #endregion
             #region QR3
             if (LCD_displej)
@@ -147,7 +147,7 @@ namespace AutoTester3
                 formqrcode = new FormQRCode("Načti desku s displejem nebo ledkami.");
                 formqrcode.ShowDialog();
                 DPSledserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + DPSledserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + (DPSledserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                 if ((DPSplcserialnumber == "" || DPSplcserialnumber == null || DPSplcserialnumber == "000000") ||
                     (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") ||
@@ -161,6 +161,7 @@ namespace AutoTester3
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
             }
@@ -178,6 +179,7 @@ namespace AutoTester3
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
             }
@@ -490,10 +492,13 @@ namespace AutoTester3
             Writelog("Testovací Projekt - parametr 73: " + datafromserver[0]);
             string dir = datafromserver[0].Replace(@"\\", @"\");
             string[] fileList = System.IO.Directory.GetFiles(dir);
+            bool chybauploadu = false;
             foreach (string file in fileList)
             {
                 FTPUploadfile(file, "ftp", "ftp");
+                chybauploadu = chybauploadu || error;
             }
+            error = error || chybauploadu;
             if (!error)
             {
                 Writeprotocol("FILES", "Upload test files from " + dir, "OK");
@@ -517,10 +522,13 @@ namespace AutoTester3
             string dir = datafromserver[0].Replace(@"\\", @"\");
             DeleteFiles(node);
             string[] fileList = System.IO.Directory.GetFiles(dir);
+            bool chybauploadu = false;
             foreach (string file in fileList)
             {
                 FTPUploadfile(file, "ftp", "ftp");
+                chybauploadu = chybauploadu || error;
             }
+            error = error || chybauploadu;
             if (!error)
             {
                 Writeprotocol("FILES", "Upload final files from " + dir, "OK");
@@ -554,17 +562,21 @@ namespace AutoTester3
                 byte[] buffer = new byte[bufferLength];
 
                 Thread.Sleep(200);
-                FileStream openuploadfile = uploadfile.OpenRead();
-                Thread.Sleep(200);
-                Stream myStream = request.GetRequestStream();
-                int readed = openuploadfile.Read(buffer, 0, bufferLength);
-                while (readed != 0)
+                using (FileStream openuploadfile = uploadfile.OpenRead())
                 {
-                    myStream.Write(buffer, 0, readed);
-                    readed = openuploadfile.Read(buffer, 0, bufferLength);
+                    Thread.Sleep(200);
+                    using (Stream myStream = request.GetRequestStream())
+                    {
+                        int readed = openuploadfile.Read(buffer, 0, bufferLength);
+                        while (readed != 0)
+                        {
+                            myStream.Write(buffer, 0, readed);
+                            readed = openuploadfile.Read(buffer, 0, bufferLength);
+                        }
+                        myStream.Close();
+                    }
+                    openuploadfile.Close();
                 }
-                myStream.Close();
-                openuploadfile.Close();
 
                 TbLog.AppendText(DateTime.Now.ToString() + " Uploading file: " + filetoupload.ToString() + " OK\r\n");
             }
@@ -633,6 +645,7 @@ namespace AutoTester3
                 ftpUriReq.KeepAlive = true;
                 ftpUriReq.EnableSsl = false;
                 FtpWebResponse ftpResponseDelete = (FtpWebResponse)ftpUriReq.GetResponse();
+                ftpResponseDelete.Close();
                 ftpUriReq = null;
 
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |OK|\r\n");
@@ -640,6 +653,7 @@ namespace AutoTester3
             catch
             {
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |ERROR|\r\n");
+                error = true;
 
             }
 
@@ -936,6 +950,11 @@ namespace AutoTester3
 
             //vytvoření dvou písmen rozhodující o bliknutí diody COM1
             SerialPort port1 = new SerialPort();
+            SerialPort port2 = new SerialPort();
+            SerialPort port3 = new SerialPort();
+            SerialPort port4 = new SerialPort();
+            try
+            {
             if (!port1.IsOpen)
             {
                 port1.PortName = findsetting.FindValueOf("par_com1");
@@ -962,7 +981,6 @@ namespace AutoTester3
 
 
             //vytvoření dvou písmen rozhodující o bliknutí diody COM2
-            SerialPort port2 = new SerialPort();
             if (!port2.IsOpen)
             {
                 port2.PortName = findsetting.FindValueOf("par_com2");
@@ -987,7 +1005,6 @@ namespace AutoTester3
 
 
             //vytvoření dvou písmen rozhodující o bliknutí diody COM3
-            SerialPort port3 = new SerialPort();
             if (!port3.IsOpen)
             {
                 port3.PortName = findsetting.FindValueOf("par_com3");
@@ -1010,7 +1027,6 @@ namespace AutoTester3
             port3.DataReceived += new SerialDataReceivedEventHandler(testkontrola3);
 
             //vytvoření dvou písmen rozhodující o bliknutí diody COM4
-            SerialPort port4 = new SerialPort();
             if (!port4.IsOpen)
             {
                 port4.PortName = findsetting.FindValueOf("par_com4");
@@ -1057,10 +1073,14 @@ namespace AutoTester3
                 ShowError();
             }
 
-            port1.Close();
-            port2.Close();
-            port3.Close();
-            port4.Close();
+            }
+            finally
+            {
+                port1.Close();
+                port2.Close();
+                port3.Close();
+                port4.Close();
+            }
 
 
         }
