@@ -71,12 +71,12 @@ namespace AutoTester3 {
                 FormQRCode formq = new FormQRCode("Načti základní DPS");
                 formq.ShowDialog();
                 DPSmainserialnumber = FormStart.qrcode;
-                Writeprotocol("AUT", "Set mainboard serial code: " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
+                Writeprotocol("AUT", "Set mainboard serial code: " + (DPSmainserialnumber ?? "").PadLeft(6, '0'), "OK");
                 FormStart.qrcode = null;
                 formq = new FormQRCode("Načti procesorovou DPS");
                 formq.ShowDialog();
                 DPSplcserialnumber = FormStart.qrcode;
-                Writeprotocol("AUT", "Set plcboard serial code: " + DPSplcserialnumber.PadLeft(6, '0'), "OK");
+                Writeprotocol("AUT", "Set plcboard serial code: " + (DPSplcserialnumber ?? "").PadLeft(6, '0'), "OK");
                 if (DPSplcserialnumber == "" || DPSplcserialnumber == null || DPSplcserialnumber == "000000" || DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") continue;
                 Test();
                 if (FormStart.returnvalue == 1) continue;
@@ -492,6 +492,7 @@ namespace AutoTester3 {
                     string[] files = Directory.GetFiles(directory2send, "*.*", SearchOption.TopDirectoryOnly);
                     string srcPath = directory2send;
                     string destPath = @"C:\Pracovni\AT\Tempfiles\WEB\";
+                    Directory.CreateDirectory(destPath);
 
                     // pro každý podadresář uvnitř zdrojového adresáře
                     foreach (string dirPath in Directory.GetDirectories(srcPath, "*", SearchOption.AllDirectories))
@@ -569,7 +570,8 @@ namespace AutoTester3 {
                             FormStart.work = "";
                             break;
                     }
-                    return true;
+                    ShowError("Nepodařilo se nahrát web");
+                    return false;
                 }
             }
         }
@@ -595,7 +597,7 @@ namespace AutoTester3 {
                 plc_RTC_p = client.GetPlcUtcRtc(plcAddr);
                 Writelog("Vyčtení RTC před nahráním RTC." + plc_RTC_p);
             } catch { }
-            client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow);
+            try { client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow); } catch { }
             try {
                 client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow);
                 Writelog("Proběhlo zapsání času." + DateTime.UtcNow.ToUniversalTime());
@@ -606,7 +608,7 @@ namespace AutoTester3 {
                 return false;
             }
             System.Threading.Thread.Sleep(1000);
-            plc_RTC_a = client.GetPlcUtcRtc(plcAddr);
+            try { plc_RTC_a = client.GetPlcUtcRtc(plcAddr); } catch { }
             try {
                 plc_RTC_a = client.GetPlcUtcRtc(plcAddr);
                 Writelog("Proběhlo vyčtení času UTC." + plc_RTC_a);
@@ -621,7 +623,8 @@ namespace AutoTester3 {
                 return false;
             }
 
-            if (plc_RTC_a.Year == datum_pc.Year && plc_RTC_a.Month == datum_pc.Month && plc_RTC_a.Day == datum_pc.Day && plc_RTC_a.Hour == datum_pc.Hour && (plc_RTC_a.Minute == datum_pc.Minute || plc_RTC_a.Minute == (datum_pc.Minute + 1))) { }
+            DateTime minuta_pc = datum_pc.AddTicks(-(datum_pc.Ticks % TimeSpan.TicksPerMinute));
+            if (plc_RTC_a >= minuta_pc && plc_RTC_a < minuta_pc.AddMinutes(2)) { }
             else {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");
@@ -820,7 +823,12 @@ namespace AutoTester3 {
                 comport3.StopBits = StopBits.One;
                 comport3.WriteBufferSize = 30000;
                 comport3.Close();
-                comport3.Open();                                            // Otevři port
+                try {
+                    comport3.Open();                                        // Otevři port
+                } catch {
+                    comport2.Close();
+                    throw;
+                }
                 comport3.DiscardOutBuffer();                            // Smaž výstupní buffer
                 comport3.DiscardInBuffer();                             // Smaž vstupní buffer
                 comport3.ReadTimeout = 50;                              // Nastav time-out na vstupním bufferu
@@ -915,7 +923,7 @@ namespace AutoTester3 {
                     sp.ReadTimeout = 12000;                             // Nastav time-out na vstupním bufferu
 
                     Writelog("Pripojen " + com);
-                } catch { Writelog("Nepodarilo se pripojit " + com); }
+                } catch { Writelog("Nepodarilo se pripojit " + com); return cislo; }
             } else {
                 sp.Close();
                 sp.Open();
@@ -1046,6 +1054,7 @@ namespace AutoTester3 {
                             Writelog("Připojení a přihlášení plc selhalo.");
                             node.BackColor = System.Drawing.Color.Red;
                             node.Checked = false;
+                            break;
                         }
                         using (FileStream fs = new FileStream(source_to_upload, FileMode.Open)) {
                             client.SendData(plcAddr, fs, @"/sys/rt", (uint)fs.Length, DateTime.UtcNow, CancellationToken.None);
@@ -1061,7 +1070,12 @@ namespace AutoTester3 {
                 node.Checked = false;
                 ShowError("Desku nebylo možné uvolnit k programování!" + "\r\n" + uvolneni[0]);
             }
-            if (!nahrano) ShowError("Nebylo možné nahrát RT!");
+            if (!nahrano) {
+                ShowError("Nebylo možné nahrát RT!");
+                node.BackColor = System.Drawing.Color.Red;
+                node.Checked = false;
+                return;
+            }
 
             Writelog("Proběhlo nahrání RT");
             node.BackColor = System.Drawing.Color.LightGreen;
@@ -1288,6 +1302,7 @@ namespace AutoTester3 {
             StartInfo.Arguments = "/C arp -d";
             Proc.StartInfo = StartInfo;
             Proc.Start();
+            Proc.Dispose();
             Writelog("Vyčištění arp tabulky.");
             System.Threading.Thread.Sleep(3000);
             RIGOL_DB832A.CH1_Set_ON();
