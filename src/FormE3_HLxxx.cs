@@ -309,6 +309,7 @@ namespace AutoTester3
                else
                {
                   this.Close();
+                  return;
                }
             }
 
@@ -320,10 +321,10 @@ namespace AutoTester3
             //---vyhodnoceni returnvalue v podminkach
             switch (FormStart.returnvalue)
             {
-               // Case 1 starts a fresh session by calling Start recursively, so this loop resumes
-               // only after that nested session returns.
+               // Case 1 clears the reject count and sets znovu, so this loop scans another board.
                case 1:
-                  Start();
+                  naprogramovanoDPSchyba = 0;
+                  znovu = true;
                   break;
                case 2:
                   FormStart.work = "mechanical";
@@ -341,8 +342,8 @@ namespace AutoTester3
                   break;
             }
 
-            // This chain reads returnvalue again, as it stands after any nested run; a value of 1
-            // sets znovu, so this loop scans another board.
+            // This chain reads returnvalue again; a value of 1 sets znovu, so this loop scans
+            // another board.
             if (FormStart.returnvalue == 1)
             {
                znovu = true;
@@ -495,12 +496,12 @@ namespace AutoTester3
          if (error)
          {
             whatnext = new FormWhatDoNext("Odeberte špatnou DPS.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.Salmon, Color.Salmon, "");
-            whatnext.Show();
+            whatnext.ShowDialog();
          }
          else
          {
             whatnext = new FormWhatDoNext("DPS je otestovaná a funkční.\r\nOdeberte otestovanou DPS z fixtury.", "", "", "", "", Color.LightGray, Color.LightGray, Color.LightGray, Color.Salmon, Color.LightGreen, "");
-            whatnext.Show();
+            whatnext.ShowDialog();
          }
          whatnext.Close();
       }
@@ -752,9 +753,9 @@ namespace AutoTester3
 
             //-----upload projektu
 
-            using (FileStream filestream = new FileStream(sourceFile, FileMode.Open))
+            try
             {
-               try
+               using (FileStream filestream = new FileStream(sourceFile, FileMode.Open))
                {
                   Writelog("Nahrávání projektu...");
                   // Sends the whole file to the unit's system path with its length and the current
@@ -763,11 +764,12 @@ namespace AutoTester3
                   Thread.Sleep(2000);
                   Writelog("Proběhlo nahrání projektu");
                }
-               catch (Exception ex)
-               {
-                  Writelog("Neproběhlo nahrání projektu!" + ex.Message.ToString());
-                  return false;
-               }
+            }
+            catch (Exception ex)
+            {
+               Writelog("Neproběhlo nahrání projektu!" + ex.Message.ToString());
+               ShowError("Neproběhlo nahrání projektu!");
+               return false;
             }
             //-----
             try
@@ -784,8 +786,8 @@ namespace AutoTester3
             {
                // Sequence: wait for Stopped, start in commissioning mode, wait for
                // RunInSimulation, create the boot project, then wait 45 s before logging out and
-               // disconnecting. A failure anywhere here is only logged, so true means only that
-               // the file itself was sent.
+               // disconnecting. A failure anywhere here fails the run through ShowError, while
+               // true still means only that the file itself was sent.
                WaitForState(client, plcAddr, EvaluatorState.Stopped);
                Thread.Sleep(500);
                client.StartPlcApplication(plcAddr, RunMode.Commissioning, false, false);
@@ -806,6 +808,7 @@ namespace AutoTester3
             catch
             {
                Writelog("Nepodařilo se spustit a nastavit boot projekt.");
+               ShowError("Nepodařilo se spustit a nastavit boot projekt.");
             }
             return true;
          }
@@ -867,9 +870,9 @@ namespace AutoTester3
 
             //-----upload projektu
 
-            using (FileStream filestream = new FileStream(sourceFile, FileMode.Open))
+            try
             {
-               try
+               using (FileStream filestream = new FileStream(sourceFile, FileMode.Open))
                {
                   Writelog("Nahrávání konfigurace HMI...");
                   // The 15 s pause after sending is taken before the method reports success;
@@ -879,11 +882,12 @@ namespace AutoTester3
                   Writelog("Proběhlo nahrání konfigurace HMI");
                   return true;
                }
-               catch (Exception ex)
-               {
-                  Writelog("Neproběhlo nahrání konfigurace HMI!" + ex.Message.ToString());
-                  return false;
-               }
+            }
+            catch (Exception ex)
+            {
+               Writelog("Neproběhlo nahrání konfigurace HMI!" + ex.Message.ToString());
+               ShowError("Neproběhlo nahrání konfigurace HMI!");
+               return false;
             }
          }
          // Reached only when the server reply contains "error"; the message text reuses the
@@ -970,6 +974,12 @@ namespace AutoTester3
 
                   n++;
                }
+            }
+            if (uploadedFWID == "")
+            {
+               ShowError("Nebyl nalezen žádný FW!" +
+                  "\r\nZkontrolujte napárování FW k výrobku: " + moduleid);
+               return false;
             }
             return true;
          }
@@ -1163,7 +1173,7 @@ namespace AutoTester3
 
          
          // Opens the port from the setting at 9600 baud, 8 data bits, no parity and 1 stop bit,
-         // with a 12 s read timeout. An open failure is only logged.
+         // with a 12 s read timeout. An open failure is logged and returns 5 (no communication).
          SerialPort serialPort1 = new SerialPort(); ;
 
          if (!serialPort1.IsOpen)
@@ -1187,6 +1197,7 @@ namespace AutoTester3
             catch
             {
                Writelog("Nepodarilo se pripojit " + com);
+               return 5;
             }
          }
          else
@@ -1566,8 +1577,6 @@ namespace AutoTester3
             Writelog("Připojení a přihlášení k PLC se nezdařilo!");
          }
 
-         client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
-
          try
          {
             
@@ -1583,7 +1592,14 @@ namespace AutoTester3
 
          
 
-         readedtime = client.GetPlcUtcRtc(plcAddr);
+         try
+         {
+            readedtime = client.GetPlcUtcRtc(plcAddr);
+         }
+         catch
+         {
+            readedtime = DateTime.MinValue;
+         }
 
          try
          {
@@ -1603,13 +1619,11 @@ namespace AutoTester3
          }
 
 
-         // Uses the same hour and minute tolerance as nastavitDatum.
+         // Passes when the read-back falls in the same minute as the reference or in the next
+         // one, also across an hour or day boundary.
          if (
-            readedtime.Year == time1.Year &&
-            readedtime.Month == time1.Month &&
-            readedtime.Day == time1.Day &&
-            readedtime.Hour == time1.Hour &&
-            (readedtime.Minute == time1.Minute || readedtime.Minute == time1.Minute + 1)
+            readedtime.Ticks / TimeSpan.TicksPerMinute - time1.Ticks / TimeSpan.TicksPerMinute >= 0 &&
+            readedtime.Ticks / TimeSpan.TicksPerMinute - time1.Ticks / TimeSpan.TicksPerMinute <= 1
             )
          {
          }
