@@ -208,6 +208,7 @@ namespace AutoTester3
             FormQRCode formpcb = new FormQRCode("Vlož DPS a načti QR");
             formpcb.ShowDialog();
             DPSplcserialnumber = FormStart.qrcode;
+            error = false;
             // Rejects null, empty, the literal "000000" and anything under five characters. The
             // null test comes before Length, so a null code never throws. For example, "1234" is
             // rejected and "12345" accepted.
@@ -217,10 +218,9 @@ namespace AutoTester3
             }
             TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSplcserialnumber + "\r\n");
             treeView1.SelectedNode = null;
-            // The flag is cleared after the scan check, so each Test starts with no recorded
-            // failure and ShowError can prompt again during it.
-            error = false;
-            Test();
+            // The flag is cleared before the scan check, so each board starts with no recorded
+            // failure and ShowError can prompt again for it.
+            if (!error) { Test(); }
             FormWhatDoNext formtestend = new FormWhatDoNext("Jak chcete pokračovat?", "Naprogramovat další", "", "Zavřít okno", "Nezavírat", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
             formtestend.ShowDialog();
             // Dialog button 1 repeats the cycle from the label. Buttons 2 and 3 close the form
@@ -263,7 +263,10 @@ namespace AutoTester3
             // Always true after the loop above; the test keeps the same gate shape as node 1.
             if (treeView1.Nodes[0].Checked == true)
             {
-                NahratTestRT(treeView1.Nodes[0]);
+                if (!NahratTestRT(treeView1.Nodes[0]))
+                {
+                    ShowError("Nepodařilo se nahrát RT");
+                }
                 Application.DoEvents();
             }
 
@@ -633,8 +636,7 @@ namespace AutoTester3
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                 // Codes are matched as substrings in the order 1, 2, 3, 4, 5, 6 and then any
                 // "error;", so the first match wins. Codes 1, 4, 5 and 6 only show a message and
-                // return false without ShowError, which leaves the error flag clear and the MAC
-                // node checked for Test.
+                // return false without ShowError here; Test raises it on the false result.
                 if (datafromserver[0].Contains("error;1"))
                 {
                     MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
@@ -947,12 +949,14 @@ namespace AutoTester3
             cmd.StandardInput.WriteLine(arguments);
             cmd.StandardInput.Flush();
             cmd.StandardInput.Close();
+            cmd.BeginErrorReadLine();
             int cas = 20000;
             // WaitForExit gives up after 20 seconds without stopping the process, but ReadToEnd
             // still waits for the output stream to close. The text also holds cmd's own banner and
             // prompt lines, so callers search it with Contains.
             cmd.WaitForExit(cas);
             output = cmd.StandardOutput.ReadToEnd();
+            cmd.Dispose();
             Writelog(output);
             return output;
         }
