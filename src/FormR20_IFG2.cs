@@ -17,6 +17,7 @@ using System.IO.Ports;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ESG.Drivers.SscpClient;
 using ESG.Drivers.SscpParser;
@@ -194,6 +195,9 @@ namespace AutoTester3
                 FormQRCode forqr = new FormQRCode("Vlož DPS a načti QR");
                 forqr.ShowDialog();
                 DPSplcserialnumber = FormStart.qrcode;
+                // The flag is reset before the QR check, so each board starts with no error
+                // recorded and a rejected code is recorded against this board.
+                error = false;
                 // Rejects an empty or missing code, the all-zero code, and anything shorter than 5
                 // characters; for example, "1234" fails on length.
                 if (DPSplcserialnumber == "" || DPSplcserialnumber == null || DPSplcserialnumber == "000000" || DPSplcserialnumber.Length < 5)
@@ -203,9 +207,6 @@ namespace AutoTester3
                 TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSplcserialnumber + "\r\n");
 
                 treeView1.SelectedNode = null;
-                // The flag is reset after the QR check, so each board's tasks in `Test` start with
-                // no error recorded.
-                error = false;
                 Test();
                 // The returned choice is read from `FormStart.returnvalue`: 1 runs the next board,
                 // 2 and 3 close the form with different `FormStart.work` values, and 4 only clears
@@ -245,10 +246,11 @@ namespace AutoTester3
             SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
 
             // Checks every node again for this board, including the evidence node, because
-            // `ShowError` and finished tasks on the previous board left them unchecked.
+            // `ShowError` and finished tasks on the previous board left them unchecked. A board
+            // whose QR code was rejected keeps them unchecked, so no task runs.
             foreach (TreeNode node in treeView1.Nodes)
             {
-                node.Checked = true;
+                node.Checked = !error;
                 node.BackColor = Color.LightGray;
             }
 
@@ -259,7 +261,10 @@ namespace AutoTester3
             // `ShowError` has unchecked it.
             if (treeView1.Nodes[0].Checked)
             {//task 0 
-                NahratTestRT(treeView1.Nodes[0]);
+                if (!NahratTestRT(treeView1.Nodes[0]))
+                {
+                    ShowError("Deska nebyla naprogramována.");
+                }
                 Application.DoEvents();
             }
             if (treeView1.Nodes[1].Checked)
@@ -473,9 +478,13 @@ namespace AutoTester3
                         string FW1 = rozdelenaradka[2].Replace("/", @"\") + "RT_BOOTLDR" + @"\";
 
                         // The RT_BOOTLDR folder must exist and hold at least one .bin file;
-                        // otherwise this line or the `files[0]` access below throws instead of
-                        // returning false.
-                        string[] files = System.IO.Directory.GetFiles(FW1, "*.bin");
+                        // otherwise the error is shown and false returned.
+                        string[] files = System.IO.Directory.Exists(FW1) ? System.IO.Directory.GetFiles(FW1, "*.bin") : new string[0];
+                        if (files.Length == 0)
+                        {
+                            ShowError("Nebyl nalezen FW ve složce " + FW1);
+                            return false;
+                        }
                         slozkaFinalRT = files[0];
 
 
@@ -696,8 +705,8 @@ namespace AutoTester3
                 datafromserver = SERVER.SEND("midam_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 // The raw first reply line becomes the status column of this protocol row.
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
-                // Codes 1, 4, 5 and 6 abort with a message box only. They do not call `ShowError`,
-                // so `error` stays false and the later tasks stay checked.
+                // Codes 1, 4, 5 and 6 abort with a message box only. They do not call `ShowError`
+                // here; `Test` records the error when this method returns false.
                 if (datafromserver[0].Contains("error;1"))
                 {
                     MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
@@ -887,8 +896,15 @@ namespace AutoTester3
             while (true)
             {
                 // The board-info reply is read as a status line followed by a semicolon-separated
-                // data line; a reply with fewer than two lines throws on the next line.
+                // data line; a reply with fewer than two lines records the error.
                 datafromserver = SERVER.SEND("midam_vyroba/dps_info.php?type=info_o_dps&vyrobni_cislo_dps=" + DPSplcserialnumber, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                if (datafromserver.Length < 2)
+                {
+                    ShowError("Set MAC ERROR.");
+                    node.BackColor = Color.Red;
+                    node.Checked = false;
+                    return false;
+                }
                 rozdelenaradka = datafromserver[1].Split(';');
                 // An "error" status shows the second line through `ShowError` and returns false.
                 if (datafromserver[0].Contains("error"))
@@ -916,9 +932,16 @@ namespace AutoTester3
                     Writelog(" Pro DPS: " + DPSplcserialnumber + " byla vygenerována nová mac adresa v managementu: " + mac1);
 
                 }
-                // The address must be plain hexadecimal with no separators, or `long.Parse`
-                // throws.
-                long macint = long.Parse(mac1, System.Globalization.NumberStyles.HexNumber);// převod na dec
+                // The address must be plain hexadecimal with no separators; anything else records
+                // the error.
+                long macint;// převod na dec
+                if (!long.TryParse(mac1, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out macint))
+                {
+                    ShowError("Set MAC ERROR.");
+                    node.BackColor = Color.Red;
+                    node.Checked = false;
+                    return false;
+                }
                                                                                             //WRITE MAC TO PSITE and IPT
                 Writelog("DPS: " + DPSplcserialnumber + " Obsahuje MAC adresu 1: " + mac1);
                 string finalmac = "";
@@ -997,12 +1020,18 @@ namespace AutoTester3
             process.StandardInput.WriteLine(arguments);
             process.StandardInput.Flush();
             process.StandardInput.Close();
-            // Waits at most 20 s for the command, then reads whatever standard output is
-            // available.
-            process.WaitForExit(20000);
-            ReturnValue = process.StandardOutput.ReadToEnd();
+            // Both output streams are read in the background, so a full pipe cannot stall the
+            // command. Waits at most 20 s for standard output to end; otherwise the result is
+            // empty.
+            Task<string> output = process.StandardOutput.ReadToEndAsync();
+            process.StandardError.ReadToEndAsync();
+            if (output.Wait(20000))
+            {
+                ReturnValue = output.Result;
+            }
             Writelog(ReturnValue);
 
+            process.Dispose();
             return ReturnValue;
         }
 
