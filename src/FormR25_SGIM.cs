@@ -208,6 +208,7 @@ namespace AutoTester3
                 // failure state do not carry over to the next board.
                 treeView1.SelectedNode = null;
                 FWID = ""; error = false;
+                LbInfo.Visible = false;
 				SPtoauthorization = "";
 
 
@@ -293,8 +294,8 @@ namespace AutoTester3
         /// <summary>
         /// Runs the four steps in the order the tree nodes are added in InitializeComponent,
         /// indices 0 to 3. A step runs only while its node is still checked, and ShowError unchecks
-        /// all nodes, so the first reported failure skips every step after it. The steps' return
-        /// values are not used; each outcome is shown by node colour and the error flag.
+        /// all nodes, so the first reported failure skips every step after it. A false return from
+        /// either upload step goes through ShowError; other outcomes show by node colour and the error flag.
         /// </summary>
         private void Test()
         {
@@ -316,14 +317,15 @@ namespace AutoTester3
             {
                 // FindFWs runs here, before the bootloader step, because it sets DPSID for the
                 // availability query and FWID for Mechanical.
-                FindFWs(FormStart.moduleID);
-                NahratBootloader(treeView1.Nodes[0]);
+                if (FindFWs(FormStart.moduleID) && !NahratBootloader(treeView1.Nodes[0]))
+                    ShowError(datafromserver[0].Replace("error;", ""));
                 Application.DoEvents();
             };
 
             if (treeView1.Nodes[1].Checked)
             {
-                NahratAplikaci(treeView1.Nodes[1]);
+                if (!NahratAplikaci(treeView1.Nodes[1]))
+                    ShowError(datafromserver[0].Replace("error;", ""));
                 Application.DoEvents();
             };
 
@@ -487,6 +489,11 @@ namespace AutoTester3
                         // Each row's folder must hold at least one .hex file. The first one found
                         // is kept, and the last row's choice is what stays in slozkaFinalRT.
                         string[] soubory = Directory.GetFiles(slozkaSTM, "*.hex");
+                        if (soubory.Length == 0)
+                        {
+                            ShowError("Nebyl nalezen soubor .hex ve složce FW: " + slozkaSTM);
+                            return false;
+                        }
                         slozkaFinalRT = soubory[0];
 
                         Writelog("Nalezený FW #" + x.ToString() + ": " + slozkaFinalRT);
@@ -620,13 +627,13 @@ namespace AutoTester3
         /// <summary>
         /// Asks the server whether the scanned board may be programmed, then flashes the bootloader
         /// through UploadJLINK. Error codes 1, 4, 5 and 6 only show a message and return false
-        /// without ShowError, so the error flag stays clear and the next tree step still runs.
+        /// without ShowError here; Test then reports the false return through ShowError.
         /// Codes 2 and 3 offer to release the board, and any other "error;" reply goes through
         /// ShowError.
         /// </summary>
         private bool NahratBootloader(TreeNode node)
         {
-            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+            datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             // The server's raw first line is written as the status column, so the protocol keeps
             // the exact answer.
             Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
@@ -642,7 +649,7 @@ namespace AutoTester3
                 // OK. Declining, or any reply without OK, returns false.
                 if (result1 == DialogResult.Yes)
                 {
-                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                     Writeprotocol("MAN", "Uvolnit desku k programování ? " + datafromserver1[0], "X");
                     if (datafromserver1[0].Contains("OK")) { } else
                         {
@@ -660,7 +667,7 @@ namespace AutoTester3
                 DialogResult result1 = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
                 if (result1 == DialogResult.Yes)
                 {
-                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                     Writeprotocol("MAN", "Uvolnit desku k programování ? " + datafromserver1[0], "X");
                     if (datafromserver1[0].Contains("OK"))
                     {
@@ -737,7 +744,7 @@ namespace AutoTester3
         /// </summary>
         private bool NahratAplikaci(TreeNode node)
         {
-			datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+			datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + DPSID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 			Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
 			if (datafromserver[0].Contains("error;1"))
             {
@@ -749,7 +756,7 @@ namespace AutoTester3
                 DialogResult result1 = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
                 if (result1 == DialogResult.Yes)
                 {
-                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                     Writeprotocol("MAN", "Uvolnit desku k programování ? " + datafromserver1[0], "X");
                     if (datafromserver1[0].Contains("OK")) { } else
                         {
@@ -767,7 +774,7 @@ namespace AutoTester3
                 DialogResult result1 = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
                 if (result1 == DialogResult.Yes)
                 {
-                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    string[] datafromserver1 = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                     Writeprotocol("MAN", "Uvolnit desku k programování ? " + datafromserver1[0], "X");
                     if (datafromserver1[0].Contains("OK"))
                     {
@@ -885,7 +892,7 @@ namespace AutoTester3
 		/// <summary>
 		/// Walks the module's component list and asks the operator to scan the board and some
 		/// components. It fills DPSmainserialnumber and SPtoauthorization, and leaves the last
-		/// scanned code in FormStart.qrcode, which the availability queries send.
+		/// scanned code in FormStart.qrcode.
 		/// </summary>
 		private void FindComponents(string moduleid)
 		{
