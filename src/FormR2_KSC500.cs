@@ -50,6 +50,7 @@ namespace AutoTester3
 
             BtInfo.Visible = false;
             FWID = "";
+            error = false;
             CreateProtokol();
             foreach (TreeNode item in this.treeView1.Nodes)
             {
@@ -79,7 +80,11 @@ namespace AutoTester3
                     retry++;
                     goto Restart;
                 }
-                else Close();
+                else
+                {
+                    Close();
+                    return;
+                }
             }
 
             else
@@ -123,8 +128,6 @@ namespace AutoTester3
         {
             SERVER.SERVICECOUNTERADD(FormStart.kazetaNAME);
             treeView1.SelectedNode = null;
-
-            error = false;
 
             if (Vhodnadeska(FormStart.moduleID))
             {
@@ -544,9 +547,10 @@ MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 }
                 return false;
             }
-            catch
+            catch (Exception ex)
             {
-
+                Writelog("Chyba při načtení informací o desce: " + ex.Message);
+                ShowError("Chyba při načtení informací o desce: " + ex.Message);
                 return false;
             }
         }//Vhodnadeska
