@@ -393,7 +393,11 @@ namespace AutoTester3
                         pocetpokusu++;
                         goto Start;
                     }
-                    else Close();
+                    else
+                    {
+                        Close();
+                        return;
+                    }
                     
                 }
 
@@ -404,7 +408,7 @@ namespace AutoTester3
 
                 MODBUS.Open(
                     findsetting.FindValueOf("MasterCOM"),
-                    Convert.ToInt16(
+                    Convert.ToInt32(
                         findsetting.FindValueOf("MasterBaudrate"))
                     , 8
                     , System.IO.Ports.Parity.None
@@ -418,7 +422,7 @@ namespace AutoTester3
                 DPSmainserialnumber = FormStart.qrcode;
 
                 
-                TbProtokol.AppendText(System.DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6,'0') + "\r\n");
+                TbProtokol.AppendText(System.DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6,'0') + "\r\n");
                 
 
                 if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000" || DPSmainserialnumber.Length != 6)
@@ -428,7 +432,11 @@ namespace AutoTester3
                         pocetpokusu++;
                         goto Start;
                     }
-                    else Close();
+                    else
+                    {
+                        Close();
+                        return;
+                    }
                 }
                     
 
@@ -566,6 +574,7 @@ namespace AutoTester3
             {
                 Writeprotocol("TEST FW", "FW neuvolněn", "ERROR");
                 ShowError("FW neuvolněn");
+                return;
             }
 
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=69", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
@@ -1356,7 +1365,7 @@ namespace AutoTester3
                     Application.DoEvents();
                     switch (FormStart.returnvalue)
                     {
-                        case 2:
+                        case 1:
                             {
                                 Writelog("Test KNOB: ERROR");
                                 Writeprotocol("KNOB", "Knob test", "ERROR");
@@ -1377,7 +1386,7 @@ namespace AutoTester3
                     Application.DoEvents();
                     switch (FormStart.returnvalue)
                     {
-                        case 2:
+                        case 1:
                             {
                                 Writelog("Test KNOB: ERROR");
                                 Writeprotocol("KNOB", "Knob test", "ERROR");
@@ -1418,6 +1427,7 @@ namespace AutoTester3
                 PIR = values[0];
 
                 Thread.Sleep(1000);
+                Application.DoEvents();
                 switch (FormStart.returnvalue)
                 {
                     case 1:
