@@ -81,7 +81,7 @@ namespace AutoTester3
         {
             InitializeComponent();
 
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
             OpenCommunicationwithmodule();
         }
 
@@ -353,7 +353,10 @@ namespace AutoTester3
                 treeView1.SelectedNode = treeView1.Nodes[7];
                 //uploud parametrizace
                 Writelog("Parametrization sector");
-                UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[7]);
+                if (UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[7]) == 0)
+                {
+                    ShowError("Parametrization upload ERROR");
+                }
             }
 
             if (treeView1.Nodes[8].Checked)
@@ -1363,11 +1366,13 @@ namespace AutoTester3
             float aa1 = 0;
             float aa2 = 0;
             string receivedvalue = "";
+            bool ok = true;
 
             receivedvalue = function_UCA(UCA_FC.SetRFModulation, "1");
             if (receivedvalue != "X1" + "\r\n" + "X 1" + "\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + receivedvalue);
+                ok = false;
             }
             else
             {
@@ -1389,6 +1394,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("CHB", String.Format("RF Channel Usage 1xChBW: {0:N1}, {1:N1}, dBm", (amplituda - aa2), (aa1 - aa2)), "ERROR");
+                    ok = false;
                 }
 
                 spektrak.SAConfig2chBW();
@@ -1409,6 +1415,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("CHB", String.Format("RF Channel Usage 2xChBW: {0:N1}, {1:N1}, dBm", (amplituda - aa2), (aa1 - aa2)), "ERROR");
+                    ok = false;
                 }
 
                 spektrak.SAConfig5chBW();
@@ -1429,6 +1436,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("CHB", String.Format("RF Channel Usage 5xChBW: {0:N1}, {1:N1}, dBm", (amplituda - aa2), (aa1 - aa2)), "ERROR");
+                    ok = false;
                 }
 
                 spektrak.SAConfigEmissionHB();
@@ -1443,6 +1451,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("TXE", String.Format("RF Tx emission > 1GHz: {0:N6} MHz: {1:N1} dBm", frekvence / 1e6f, amplituda), "ERROR");
+                    ok = false;
                 }
             }
 
@@ -1458,6 +1467,7 @@ namespace AutoTester3
             if (receivedvalue != "F1" + "\r\n" + "F 1" + "\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + receivedvalue);
+                ok = false;
             }
             else
             {
@@ -1473,6 +1483,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("RXE", String.Format("RF Rx emission < 1GHz: {0:N6} MHz: {1:N1} dBm", frekvence / 1e6f, amplituda), "ERROR");
+                    ok = false;
                 }
 
                 spektrak.SAConfigEmissionHB();
@@ -1487,6 +1498,7 @@ namespace AutoTester3
                 else
                 {
                     Writeprotocol("RXE", String.Format("RF Rx emission > 1GHz: {0:N6} MHz: {1:N1} dBm", frekvence / 1e6f, amplituda), "ERROR");
+                    ok = false;
                 }
             }
 
@@ -1501,6 +1513,14 @@ namespace AutoTester3
             else
             {
                 Writelog("Ukončení měření emisí.");
+            }
+
+            if (!ok)
+            {
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("RF channel usage / emission - ERROR");
+                return false;
             }
 
             node.BackColor = Color.LightGreen;
