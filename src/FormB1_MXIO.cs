@@ -52,7 +52,7 @@ namespace AutoTester3
         public FormB1_MXIO()
         {
             InitializeComponent();
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 
         private void Test()
@@ -2660,7 +2660,7 @@ namespace AutoTester3
         private void BtStart_Click(object sender, EventArgs e)
         {
             ReadStart.Enabled = true;
-            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")).ToString() + " 8" + " None" + " One");
+            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")).ToString() + " 8" + " None" + " One");
         }
         private void ModbusWriteFunction(byte address, ushort register, ushort setvalue)
         {

@@ -241,7 +241,7 @@ namespace AutoTester3
                 RIGOL_DP832A.CH1_Set_ON();
                 Thread.Sleep(1000);
 
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
                 if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000")    // K2) Kontrola neprázdné hodnoty DPSSN
                 {

@@ -41,8 +41,8 @@ namespace AutoTester3
 		{
 			InitializeComponent();
 			
-			MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")) , 8, Parity.None, StopBits.One);
-			MODBUSSLAVE.Open(findsetting.FindValueOf("SlaveCOM"), Convert.ToInt16(findsetting.FindValueOf("SlaveBaudrate")) , 8,  Parity.None,  StopBits.One);
+			MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")) , 8, Parity.None, StopBits.One);
+			MODBUSSLAVE.Open(findsetting.FindValueOf("SlaveCOM"), Convert.ToInt32(findsetting.FindValueOf("SlaveBaudrate")) , 8,  Parity.None,  StopBits.One);
 		}
 		
 		

@@ -2698,11 +2698,9 @@ namespace AutoTester3
             Writelog("Obsahuje počet mac - " + datafromserver[0]); //počet mac adress
             if (datafromserver[0] == "2") //test CI
             {
-                // Both ports use 8 data bits, no parity and one stop bit. The baud-rate settings
-                // go through Convert.ToInt16, so they must be 32767 or less or the conversion
-                // throws into Start's catch.
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
-                MODBUSUART.Open(findsetting.FindValueOf("UARTCOM"), Convert.ToInt16(findsetting.FindValueOf("UARTBaudrate")), 8, Parity.None, StopBits.One);
+                // Both ports use 8 data bits, no parity and one stop bit.
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUSUART.Open(findsetting.FindValueOf("UARTCOM"), Convert.ToInt32(findsetting.FindValueOf("UARTBaudrate")), 8, Parity.None, StopBits.One);
                 Writelog("Nastaveni pro UART komunikaci");
                 testfw = "U1a";
                 addfw = false;
@@ -2710,7 +2708,7 @@ namespace AutoTester3
             }
             else
             {
-                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                 MODBUSUART = MODBUS;
                 Writelog("Nastaveni pro RS485 komunikaci");
                 testfw = "U1";

@@ -81,12 +81,12 @@ namespace AutoTester3
 
         /// <summary>
         /// Opens the Modbus port as soon as the form is built, with 8 data bits, no parity and one
-        /// stop bit; the baud setting must parse as an Int16 or Convert throws.
+        /// stop bit; the baud setting must parse as a number or Convert throws.
         /// </summary>
         public FormD1_HT10X()
         {
             InitializeComponent();
-            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
 
         /// <summary>

@@ -104,13 +104,12 @@ namespace AutoTester3
          #region setup
         /// <summary>
         /// Opens the Modbus master on the port named by the MasterPort setting at 8N1;
-        /// FormMCIOII_FormClosed closes it. The baud rate setting goes through Convert.ToInt16, so
-        /// a value above 32767 throws OverflowException here and the form is not created.
+        /// FormMCIOII_FormClosed closes it.
         /// </summary>
         public FormD1_PLCDPS()
         {
             InitializeComponent();
-            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 
         private void FormMain_Load(object sender, EventArgs e)

@@ -159,9 +159,7 @@ namespace AutoTester3
 			// The Modbus port opens here, before the form is shown, because Load starts Test at
 			// once and Test's first action is a Modbus power write.
 			InitializeComponent();
-            // Convert.ToInt16 limits the MasterBaudrate setting to at most 32767. A value such as
-            // 115200 throws OverflowException, and the form is not created.
-            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
 		
 		/// <summary>

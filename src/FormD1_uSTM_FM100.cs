@@ -298,9 +298,7 @@ namespace AutoTester3
             {
                 SERVER.SERVICECOUNTERADD(FormStart.kazetaNAME);
 
-                // Convert.ToInt16 limits the configured baud rate to 32767; a larger setting
-                // throws an OverflowException here.
-                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
                 BtInfo.Visible = false;
                 uploadedFW = ""; //nahraty FW

@@ -86,7 +86,7 @@ namespace AutoTester3
             InitializeComponent();
             // The port name and baud rate come from the settings store; framing is fixed at 8 data
             // bits, no parity, one stop bit. The port stays open until FormClosed.
-            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
 
         private void FormMain_Load(object sender, EventArgs e)

@@ -43,7 +43,7 @@ namespace AutoTester3
         public FormD2_TORLALOR()
         {
             InitializeComponent();
-            this.MODBUS.Open(this.findsetting.FindValueOf("MasterPort"), Convert.ToInt16(this.findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            this.MODBUS.Open(this.findsetting.FindValueOf("MasterPort"), Convert.ToInt32(this.findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
         /// <summary>
         /// load script when form is loading

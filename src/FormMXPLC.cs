@@ -83,12 +83,10 @@ namespace AutoTester3
             InitializeComponent();
 
             //port , baudrate , databits , parity, stopbits
-            MODBUSMASTER.Open(FormStart.SAVEDATA[5], Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(FormStart.SAVEDATA[5], Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
             // Both links open with the same port name and baud rate, 8 data bits, no parity and
-            // one stop bit. Convert.ToInt16 limits the baud setting to 32767, so a value such as
-            // 38400 throws OverflowException here and the form is never built. A non-numeric
-            // setting throws FormatException.
-            MODBUSSLAVE.Open(FormStart.SAVEDATA[5], Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            // one stop bit. A non-numeric baud setting throws FormatException.
+            MODBUSSLAVE.Open(FormStart.SAVEDATA[5], Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
         }
 
         /// <summary>
@@ -1755,13 +1753,13 @@ namespace AutoTester3
 
         /// <summary>
         /// Starts polling for a board. The log line shows the port and baud settings with fixed
-        /// framing text, and the Int16 conversion throws for the same bad baud values as in the
+        /// framing text, and the conversion throws for the same bad baud values as in the
         /// constructor.
         /// </summary>
         private void BtStart_Click(object sender, EventArgs e)
         {
             ReadStart.Enabled = true;
-            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")) + " 8 None One");
+            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")) + " 8 None One");
         }
 
         #region Modbus function

@@ -57,7 +57,7 @@ namespace AutoTester3
         public FormP400()
         {
             InitializeComponent();
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace AutoTester3
             ReadStart.Enabled = true;
             // Echoes the master port name and baud as FindValueOf returns them, with no timestamp
             // or line break.
-            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")) + " 8 None One");
+            TbLog.AppendText(findsetting.FindValueOf("MasterCOM") + Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")) + " 8 None One");
         }
 
         private void ModbusWriteFunction(byte address, ushort register, ushort setvalue)

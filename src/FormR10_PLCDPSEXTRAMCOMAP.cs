@@ -109,10 +109,7 @@ namespace AutoTester3
         public FormR10_PLCDPSEXTRAMCOMAP()
         {
             InitializeComponent();
-            // The baud rate goes through Convert.ToInt16, so the setting must fit in 16 bits
-            // signed. For example, 19200 parses, while 38400 throws OverflowException and the form
-            // is not built.
-            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, 
+            MODBUS.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, 
                 System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
         }
 

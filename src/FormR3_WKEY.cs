@@ -54,7 +54,7 @@ namespace AutoTester3
         public FormR3_WKEY()
         {
             this.InitializeComponent();
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
             OpenCommunicationwithmodule();
         }
 

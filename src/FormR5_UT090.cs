@@ -56,7 +56,7 @@ namespace AutoTester3
         {
             //DEFINICE PROMENNYCH, OTEVRENI PORTU OVLADANI .....
             int connect = 0;
-            if (MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"),Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")),8,Parity.None,StopBits.One) == false)
+            if (MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"),Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")),8,Parity.None,StopBits.One) == false)
             {
                 Writelog("Zkontrolujte připojení USB převodníku M080 poté zrestartujte AT");
             }

@@ -54,7 +54,7 @@ namespace AutoTester3 //replacenamespace
         public FormW1_WDALI01()
         {
             InitializeComponent();
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")),                 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")),                 8, Parity.None, StopBits.One);
             OpenCommunicationwithmodule();
         }
 

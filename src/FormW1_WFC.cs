@@ -63,7 +63,7 @@ namespace AutoTester3
         {
             InitializeComponent();
 
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
             OpenCommunicationwithmodule();//otevreni komunikace od desky
         }

@@ -140,7 +140,7 @@ namespace AutoTester3
         {
             InitializeComponent();
             //otevri COM port pro modbus komunikaci
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
             // otevreni komunikace se zdrojem
             OpenCommunicationwithmodule();
         }
@@ -2209,7 +2209,7 @@ namespace AutoTester3
                 Writelog("Obnovení komunikace MODBUSMASTER");
                 // Reopens the master with the station settings, so the fixture writes in later
                 // steps work again.
-                MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
+                MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
             }
 

@@ -93,7 +93,7 @@ namespace AutoTester3
         public FormW3_WINx()
         {
             InitializeComponent();
-            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt16(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            MODBUSMASTER.Open(findsetting.FindValueOf("MasterCOM"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
             OpenCommunicationwithmodule();
         }
 
