@@ -73,9 +73,47 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
             Put(station, "uploadedFWfile", @"L:\WORK-Elektro\ISO\FW\F1106\V104\VYROBA\ID_195/csc_v104.hex");
             Call(station, "Evidence", "1106");
         }
-        Assert.Contains("190051;11061;otestovana", File.ReadAllText(Path.Combine(standins.Server.Data, "dps.txt")));
-        string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190051")).Single();
-        Assert.Contains("TESTED", File.ReadAllText(label));
+        using (var station = new FormA4_CSC())
+        using (Operator(ThirdButton)) // "Vytisknout"
+        {
+            // a board whose FW step the operator unchecked: no FW uploaded
+            Put(station, "DPSmainserialnumber", "190052");
+            Put(station, "uploadedFW", "");
+            Call(station, "Evidence", "1106");
+        }
+        foreach (string board in new[] { "190051", "190052" })
+        {
+            Assert.Contains(board + ";11061;otestovana", File.ReadAllText(Path.Combine(standins.Server.Data, "dps.txt")));
+            string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", board)).Single();
+            Assert.Contains("TESTED", File.ReadAllText(label));
+        }
+    }
+
+    [Fact]
+    public void CSC_short_and_connection_steps_fail_a_board_that_does_not_answer()
+    {
+        string state = Path.Combine(standins.Run, "boardserial.txt");
+        File.AppendAllText(state, "csc.silent;1\n");
+        try
+        {
+            using (var station = new FormA4_CSC())
+            using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+            {
+                var link = Link(station);
+                var port = (SerialPort)Get(station, "SP1");
+                port.PortName = Path.Combine(standins.Run, "COM2");
+                port.Open();
+                Assert.False((bool)Call(station, "TestShortcut", new TreeNode()));
+                Assert.False((bool)Call(station, "TestConnection", new TreeNode()));
+                port.Close();
+                link.Close();
+                Assert.True((bool)Get(station, "error"));
+            }
+        }
+        finally
+        {
+            File.WriteAllLines(state, File.ReadAllLines(state).Where(l => l != "csc.silent;1"));
+        }
     }
 
     [Fact]
