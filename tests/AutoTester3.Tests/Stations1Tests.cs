@@ -169,6 +169,14 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
                 Assert.Equal(System.Drawing.Color.Red, flash(station, "190062").BackColor);
                 Assert.True((bool)Get(station, "error"));
             }
+            int flashed = ProgrammersLog().Length;
+            using (var station = new FormA4_CSC_new())
+            using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+            {
+                flash(station, "190069"); // a board the server does not know does not get released for programming
+                Assert.True((bool)Get(station, "error"));
+            }
+            Assert.Equal(flashed, ProgrammersLog().Length);
         }
         finally
         {
