@@ -401,6 +401,21 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void LUF20_evidence_labels_a_board_whose_FW_step_was_unchecked()
+    {
+        FormStart.moduleID = "1108";
+        FormStart.polozkaobjednavkyID = "19001";
+        using (var station = new FormA9_LUF20())
+        using (Operator(ThirdButton)) // "Vytisknout"
+        {
+            Put(station, "DPSmainserialnumber", "190071");
+            Call(station, "Evidence", "1108");
+        }
+        string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190071")).Single();
+        Assert.Contains("TESTED", File.ReadAllText(label));
+    }
+
+    [Fact]
     public void LUF20_IR_test_switches_the_IR_sender_off_so_the_next_boards_standby_passes()
     {
         FormStart.moduleID = "1108";
