@@ -3,15 +3,16 @@
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
  * mended steps of RXIO, P400, MARKMX (a board the server does not know), MIDI (a tested board not released) and
  * MXPLC/MXPLC_BECK (the supply's port on the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
- * production server on a fresh copy of its data. The programs started with a file or a Windows folder as working directory need the shim preloaded
+ * production server on a fresh copy of its data; RXIO's DI test and TORLALOR's PCB number check on the fixture stand-in. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
 using System.Drawing;
 using System.Text;
 
-public class Stations2Tests : IDisposable
+public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
 {
     readonly ServerStandIn server;
+    readonly FixtureStandIn fixture;
     readonly string[] made = { @"L:\WORK-Elektro\ISO\FW\F0802\VYROBA", @"L:\WORK-Elektro\ISO\FW\F0400\VYROBA\p400.xcf",
         @"L:\WORK-Elektro\ISO\FW\F0901\SILAB_R", @"Protokoly\P400\400003.txt", @"C:\Pracovni\AT\Tempfiles\cuman_boot.hex",
         @"L:\WORK-Elektro\ISO\VYROBKY\2000\PN2501\programming\vyroba\fentevo_num_write.exe",
@@ -21,8 +22,9 @@ public class Stations2Tests : IDisposable
         @"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj", @"L:\WORK-Elektro\ISO\FW\F2601\TEST\VYROBA",
         @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj" };
 
-    public Stations2Tests()
+    public Stations2Tests(FixtureStandIn fixture)
     {
+        this.fixture = fixture;
         new FormStart().Dispose();
         server = new ServerStandIn();
         ChangeSetting("ServerURL", server.Url);
@@ -207,6 +209,23 @@ public class Stations2Tests : IDisposable
         Assert.Equal(new[] { "otestovana", "2211", "21" }, new[] { board[2], board[5], board[6] });
     }
 
+    // DI8 reads off on the even pattern too (a dead input): only that pattern's check can see it.
+    [Fact]
+    public void RXIO_DI_test_fails_a_board_whose_DI8_stays_off()
+    {
+        ChangeSetting("MasterCOM", Path.Combine(fixture.Run, "COM3"));
+        fixture.SetState("COM3 1 36=0x5555 if COM3 1 24&0xFFFF=0x5555\nCOM3 1 36=0xAA2A if COM3 1 24&0xFFFF=0xAAAA\n" +
+            "COM3 1 37=0x5555 if COM3 1 25&0xFFFF=0x5555\nCOM3 1 37=0xAAAA if COM3 1 25&0xFFFF=0xAAAA");
+        using (var station = new FormC4_RXIO())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Call(station, "TestDIDO", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+            Call(station, "Form_Closed", null, null);
+        }
+        fixture.SetState("");
+    }
+
     [Fact]
     public void MC102_NEC_upload_runs_the_script_its_savedata_names_with_the_newest_hex()
     {
@@ -220,6 +239,7 @@ public class Stations2Tests : IDisposable
             Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
         }
         Assert.EndsWith(@"NEC MINICUBE2 uPD78F0547 L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", ProgrammersLog().Last());
+    }
     }
 
     [Fact]
