@@ -20,7 +20,7 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
         @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex",
         @"L:\WORK-Elektro\ISO\FW\F3120\V210\VYROBA\ID_61", @"C:\Pracovni\AT\Tempfiles\main_3120_v210.hex",
         @"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj", @"L:\WORK-Elektro\ISO\FW\F2601\TEST\VYROBA",
-        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj" };
+        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj", "necscript_killed.sh" };
 
     public Stations2Tests(FixtureStandIn fixture)
     {
@@ -239,7 +239,15 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
             Assert.Equal(Color.LightGreen, ((TreeView)Get(station, "treeView1")).Nodes[0].BackColor);
         }
         Assert.EndsWith(@"NEC MINICUBE2 uPD78F0547 L:\WORK-Elektro\ISO\FW\F0802\VYROBA/mc102_v212.hex", ProgrammersLog().Last());
-    }
+        // The script killed before it ends: the upload failed.
+        File.WriteAllText("necscript_killed.sh", "#!/bin/sh\nkill -9 $$\n");
+        System.Diagnostics.Process.Start("chmod", "+x necscript_killed.sh").WaitForExit();
+        FormStart.SAVEDATA[3] = "necscript_killed.sh";
+        using (var station = new FormD1001())
+        {
+            Call(station, "UploadNEC");
+            Assert.True((bool)Get(station, "error"));
+        }
     }
 
     [Fact]
