@@ -339,4 +339,22 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
         string numbers = string.Concat(Encoding.ASCII.GetBytes("250100001;CA2501-000001").Select(b => b.ToString("X2")));
         Assert.Contains(numbers, File.ReadAllText(@"C:\Pracovni\AT\Tempfiles\cuman_boot.hex"));
     }
+
+    [Fact]
+    public void TORLALOR_fails_a_board_whose_processor_holds_no_PCB_number()
+    {
+        ChangeSetting("SlaveCOM", Path.Combine(fixture.Run, "COM4"));
+        fixture.SetState("COM4 1 20=0\nCOM4 1 48=0");
+        using (var supply = new SilentPort())
+        using (var station = new FormC5_TORLALOR())
+        using (StandIns.Operator(ThirdButton))
+        {
+            ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            Put(station, "DPSmainserialnumber", "250009");
+            Call(station, "CheckPCBnumber", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+            ((Modbus_Poll_CS.modbus)Get(station, "MODBUSSLAVE")).Close();
+        }
+        fixture.SetState("");
+    }
 }
