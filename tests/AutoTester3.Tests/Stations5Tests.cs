@@ -92,6 +92,8 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
                 fixture.SetState("COM4 poll 1 " + register);
                 Assert.Equal(code, (int)Call(station, "testcom", 1, Path.Combine(fixture.Run, "COM4")));
             }
+            // a port that cannot be opened: no answer (5)
+            Assert.Equal(5, (int)Call(station, "testcom", 1, Path.Combine(fixture.Run, "COM99")));
         }
         fixture.SetState("");
     }
