@@ -291,4 +291,22 @@ public class Stations6Tests : IDisposable
         Assert.Equal(new[] { "otestovana", "619" }, new[] { server.Dps("600071")[2], server.Dps("600071")[10] });
         Assert.Contains("TESTED", Label("600071"));
     }
+
+    [Fact]
+    public void R2_KSC500_BoardWhoseSupplyWasNotFoundIsNotRegistered()
+    {
+        Serve("6180");
+        FormStart.qrcode = "600072";
+        using (var station = new FormR2_KSC500())
+        using (Answers(prompt => "Nezavírat"))
+        {
+            Put(station, "DPSmainserialnumber", "600072");
+            // as the start leaves it when it finds no supply: the error shown and every step unchecked
+            Put(station, "error", true);
+            foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = false;
+            Call(station, "Test");
+            Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
+        }
+        Assert.NotEqual("otestovana", server.Dps("600072")[2]);
+    }
 }
