@@ -126,6 +126,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     [Fact]
     public void W2_WOUT_OutputTestSeesTheBoardsOutputsInTheFixture()
     {
+        ChangeSetting("MasterBaudrate", "38400"); // a bus faster than 32767 Bd
         using (var station = Station<FormW2_WOUT>())
             Assert.True((bool)Call(station, "TestDO", new TreeNode()));
     }
