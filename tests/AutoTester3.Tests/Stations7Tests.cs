@@ -286,6 +286,34 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     }
 
     [Fact]
+    public void W12_UI31x_KnobStepFailsTheKnobTheOperatorReportsBroken()
+    {
+        standins.Fixture("COM3 1 11=100", "COM3 1 10=0");
+        using (var station = new FormW12_UI31x())
+        {
+            var bus = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
+            bus.Open(Path.Combine(standins.Run, "COM3"), 19200, 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+            Put(station, "error", true);
+            // The knob moves only later, so a step that misses the operator's answer ends instead of waiting for ever.
+            var late = System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => standins.Fixture("COM3 1 11=200", "COM3 1 10=4"));
+            try
+            {
+                var node = new TreeNode();
+                // The operator answers "Nefunguje", the question's only button.
+                using (Operator(() => Application.OpenForms.OfType<FormWhatDoNext>().ToList().ForEach(f => ((Button)Get(f, "Bt1")).PerformClick())))
+                    Call(station, "TestKnob", node);
+                Assert.Equal(Color.Red, node.BackColor);
+            }
+            finally
+            {
+                bus.Close();
+                late.Wait();
+                standins.Fixture();
+            }
+        }
+    }
+
+    [Fact]
     public void W3_WINx_KeyStepPressesEachKeyThroughTheFixture()
     {
         standins.Board("uca.V", "32,4,8,1,0,0,0");
