@@ -250,6 +250,25 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
     }
 
     [Fact]
+    public void R20_IFG2_board_of_another_product_ends_failed_without_taking_a_MAC()
+    {
+        FormStart.moduleID = "3200";
+        FormStart.qrcode = "321003"; // a board of product 3210
+        ImxrtFirmware();
+        using (var supply = new SilentPort())
+        using (var station = new FormR20_IFG2())
+        using (Bench("321003"))
+        {
+            ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            Put(station, "DPSplcserialnumber", "321003");
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Equal("", server.Dps("321003")[8]);
+        Assert.EndsWith("_protocol_chyba.txt", server.Protocols("321003").Single());
+    }
+
+    [Fact]
     public void TORLALOR_serial_too_short_ends_failed_before_any_step()
     {
         FormStart.moduleID = "3170";
