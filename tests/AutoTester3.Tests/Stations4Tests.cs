@@ -36,7 +36,10 @@ public class Stations4Tests : IDisposable
         State(run, "boardserial.txt", "port;COM21;parcom", "parcom;COM21;0B");
         Up(run, "BoardSerial");
         using (var station = new FormE1_DMIDI())
+        {
             Assert.Equal(2, (int)Call(station, "testcom", 2, Path.Combine(run, "COM21")));
+            Assert.Equal(5, (int)Call(station, "testcom", 2, Path.Combine(run, "COM29"))); // no such port
+        }
     }
 
     [Fact]
