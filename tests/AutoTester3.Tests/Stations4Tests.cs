@@ -75,6 +75,9 @@ public class Stations4Tests : IDisposable
                 Call(station, "FindConverter");
                 Assert.True((bool)Call(station, "READCAN", 34u, 0x1000u, (byte)0));
                 Assert.False((bool)Call(station, "READCAN", 35u, 0x1000u, (byte)0));
+                File.WriteAllText("can.txt", "bitrate;250000\n"); // the adapter unplugged
+                Call(station, "FindConverter");
+                Assert.False((bool)Call(station, "READCAN", 34u, 0x1000u, (byte)0));
             }
         }
         finally { File.Delete("can.txt"); }
