@@ -61,6 +61,40 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void DMINI_power_step_switches_the_board_on_with_INIT_held()
+    {
+        int before = FixtureLog().Length;
+        using (var station = new FormA13_DMINI())
+        {
+            Put(station, "error", true); // no supply here: no error-label dialog
+            Call(station, "MinPowerTest", new TreeNode());
+        }
+        string[] writes = FixtureLog(before).Select(l => l.Substring(l.IndexOf(" COM3 ") + 1)).Where(l => l.StartsWith("COM3 2 10=")).ToArray();
+        Assert.Equal(new[] { "COM3 2 10=0x0040", "COM3 2 10=0x0050", "COM3 2 10=0x0070", "COM3 2 10=0x0060" }, writes);
+    }
+
+    [Fact]
+    public void DMINI_runtime_step_fails_a_processor_board_the_server_does_not_release()
+    {
+        using (var station = new FormA13_DMINI())
+        using (Operator(() =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+                if (f is FormWhatDoNext)
+                    ((Button)f.Controls.Find("Bt3", true)[0]).PerformClick(); // "Netisknout"
+                else if (f.GetType().Name == "MessageBoxForm")
+                    f.Controls.OfType<Button>().First().PerformClick();
+        }))
+        {
+            Put(station, "DPSplcserialnumber", "199999"); // not on the server
+            var node = new TreeNode { Checked = true };
+            Call(station, "UploadRT", node);
+            Assert.True((bool)Get(station, "error"));
+            Assert.Equal(System.Drawing.Color.Red, node.BackColor);
+        }
+    }
+
+    [Fact]
     public void CSC_evidence_registers_the_board_and_prints_its_label()
     {
         FormStart.moduleID = "1106";
@@ -243,6 +277,42 @@ public class Stations1Tests : IClassFixture<Group1StandIns>, IClassFixture<Fixtu
         Assert.Equal(new[] { "otestovana", "1901", "1" }, new[] { board[2], board[5], board[6] });
         string label = Directory.GetFiles(Path.Combine(standins.Server.Data, "stitky", "190001")).Single();
         Assert.Contains("ADR: 1", File.ReadAllText(label));
+    }
+
+    [Fact]
+    public void FCR013_power_step_fails_a_board_whose_draw_does_not_change()
+    {
+        using (var station = new FormA10_FCR013()) // its supply unreached: both readings 0 W
+        using (Operator(ThirdButton)) // the error label's question: "Netisknout"
+        {
+            var link = Link(station);
+            var node = new TreeNode { Checked = true };
+            Call(station, "MinPowerTest", node);
+            link.Close();
+            Assert.Equal(System.Drawing.Color.Red, node.BackColor);
+            Assert.True((bool)Get(station, "error"));
+        }
+    }
+
+    [Fact]
+    public void FCR015_RTC_test_passes_a_clock_that_ran_on_for_fifteen_seconds()
+    {
+        // Set to 12:09:00 on Monday 2 March 2026 (BCD), read back at 12:09:15.
+        fixture.SetState("COM3 1 49=0x0915\nCOM3 1 50=0x0112\nCOM3 1 51=0x0302\nCOM3 1 52=0x0026");
+        using (var station = new FormA10_FCR015())
+        using (Operator(ThirdButton)) // a failed step's label question: "Netisknout"
+        {
+            var link = Link(station);
+            Put(station, "RTCvalue1", 0x0900L);
+            Put(station, "RTCvalue2", 0x0112L);
+            Put(station, "RTCvalue3", 0x0302L);
+            Put(station, "RTCvalue4", 0x0026L);
+            var node = new TreeNode { Checked = true };
+            Call(station, "TestRTC", node);
+            link.Close();
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+        }
+        fixture.SetState("");
     }
 
     [Fact]
