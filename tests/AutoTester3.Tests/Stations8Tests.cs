@@ -73,6 +73,13 @@ public class Stations8Tests : IDisposable
         Assert.Contains("imx.COM11.rootfs;", File.ReadAllLines(Path.Combine(run, "boardserial.txt")));
     }
 
+    [Fact]
+    public void E1_IMX_5xx_reports_a_serial_port_it_cannot_open_as_not_communicating()
+    {
+        using (var station = new FormE1_IMX_5xx())
+            Assert.Equal(5, Call(station, "testcom", 1, Path.Combine(run, "COM9")));
+    }
+
     // The settings the i.MX stations read, pointed at the production server and the board's console in run.
     void ImxSettings(ServerStandIn server, string console, string port) => UseSettings("ServerURL", server.Url, console, Path.Combine(run, port),
         "Kazeta", "1", "MailHost", "127.0.0.1", "MailPort", FreePort().ToString(), "MailDomain", "alrator.example", "MailTo", "tester@alrator.example");
