@@ -82,6 +82,19 @@ public class SscpTests
     }
 
     [Fact]
+    public void Mark125_FailedWebUploadTheOperatorClosesIsAnError()
+    {
+        Connect();
+        FormStart.FW = new string[,] { { "U1", "", Path.Combine(Path.GetTempPath(), "no-such-fw") + "/", "1", "", "" } };
+        using (var station = new FormE1_mark125())
+        using (Operator(() => { foreach (Form f in Application.OpenForms.OfType<FormWhatDoNext>().ToList()) f.Close(); }))
+        {
+            Call(station, "UploadWEB", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+        }
+    }
+
+    [Fact]
     public void SetMacAddress_DiscoveryOnEveryInterfaceFindsTheBoardWithIt()
     {
         var client = Connect();
