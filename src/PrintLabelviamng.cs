@@ -12,9 +12,9 @@ namespace AutoTester3
 {
     public class PrintLabelviamng
     {
-        public void Print(string label1, string label2, string label3, string label4, string label5, string label6, string label7, string label8, string label9, string printer)
+        public void Print(string title, string line1, string line2, string user, string date, string barcode, string barcodeText, string status, string copies, string printer)
         {
-            string[] lines = { label1, label2, label3, label4, label5, label6, label7, label8, label9, printer };
+            string[] lines = { title, line1, line2, user, date, barcode, barcodeText, status, copies, printer };
             for (int i = 0; i < lines.Length; i++)
             {
                 lines[i] = (lines[i] ?? "").Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ');
