@@ -1,7 +1,7 @@
 /*
  * Group 1's stations (FCR, DMINI, MC102, CSC, LUF20, MXIO): the steps that rest on the board's RS-485 poll behind the
  * fixture's converter, on the CSC board's service console (stubs/BoardSerial/csc.py on COM2, the fixed name the CSC
- * stations open in their working folder), on the success label the CSC station offers and on the mended AI9-16 range
+ * stations open in their working folder), on the success label the CSC station offers and on the AI9-16 range
  * of the MXIO 5000 ohm calibration; and one step of each other station of the group (FCR013 address, FCR015 register
  * list, FCR011 UC, MC102 test FW, LUF20 button 1, R20 DMINI MACs); CSC_new's J-Flash step and label, FCR011's end of a
  * board the server does not know, LUF20's IR sender off after its test. The stand-ins run with their up.sh in

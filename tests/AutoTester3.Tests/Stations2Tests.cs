@@ -1,7 +1,7 @@
 /*
  * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
- * mended steps of RXIO, P400, MARKMX (a board the server does not know), MIDI (a tested board not released) and
+ * steps of RXIO, P400, MARKMX (a board the server does not know), MIDI (a tested board not released) and
  * MXPLC/MXPLC_BECK (the supply's port on the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
  * production server on a fresh copy of its data; RXIO's DI test and TORLALOR's PCB number check on the fixture stand-in. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).

@@ -2,7 +2,7 @@
  * Group 4's stations (E1 DMIDI, HGP115, IEI001, IFG001, ING001, iPLC201, iPLC301): the steps that rest on the
  * board's test program polling the par_com links (stubs/BoardSerial/parcom.py), on the IXXAT CAN adapter with
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
- * on the mended verdicts for a board that does not belong to the product and for a board whose MAC the production
+ * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
  * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board).
  * Needs the serial shim preloaded (tests/run.sh).
  */

@@ -3,7 +3,7 @@
  * that rest on the board's serial stand-ins (stubs/BoardSerial: the radio boards' UCA firmware, the U-Boot console),
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
- * to it), on the CHIPTOOL stand-in (programmers.log) and on the mended Cancel of the hipot test, registration of
+ * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded and console of R15 EM's second board. The stand-ins run with their up.sh in a
  * temporary working folder; needs the serial shim preloaded (tests/run.sh).
  */

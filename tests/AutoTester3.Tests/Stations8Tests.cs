@@ -1,10 +1,10 @@
 /*
  * Group 8's stations (E1 MXPLC_B, iPLC301_IMX, iPLCxx1_IMX, MXPLC_IMX_B, IMX_5xx, IMX_MXPLC_L, mark125, R16 IMX_UBOOT):
- * the verdict of the iPLC family on a board it finds unsuitable (mended in Test), the module's IP set by the server's
+ * the verdict of the iPLC family on a board it finds unsuitable, the module's IP set by the server's
  * MAC (CHIPTOOL) and the power judged by the product's limits, with the production server on a fresh copy of its
  * data; and the i.MX SoftPLC board's console (stubs/BoardSerial/imx.py) that the IMX stations and R16 talk to, fed
  * from the DP832A stand-in, both started with their up.sh in a temporary working folder; R16's verdict on a serial
- * the server does not release (mended: ShowError). Needs the serial shim preloaded (tests/run.sh).
+ * the server does not release. Needs the serial shim preloaded (tests/run.sh).
  */
 using System.Collections.Generic;
 using System.Drawing;
