@@ -231,7 +231,7 @@ namespace AutoTester3
                     case 4:
                         FormStart.work = "";
                         Close();
-                        break;
+                        return;
                 }
                 whatNext = new FormWhatDoNext("Jak chcete pokračovat?", "Naprogramovat další", "", "Zavřít okno", "Nezavírat", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 whatNext.ShowDialog();
@@ -397,9 +397,9 @@ namespace AutoTester3
                 // The first line is blanked, so the loop below skips it like any other empty line.
                 datafromserver[0] = "";
                 int index = 0;
-                // Rows are allocated for every line after the first, but index advances only on
-                // non-empty lines, so a trailing blank line leaves the last row unfilled.
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                // Rows are allocated for every non-empty line after the first, so every row is
+                // filled.
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string line in datafromserver)
                 {
                     if (line != "")
@@ -529,12 +529,12 @@ namespace AutoTester3
                         datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=je_dps_volna_k_programovani&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_zamestnance=" + FormStart.UzivatelID + "&id_osazene_desky=" + FormStart.FW[fwIndex, 5], "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                         Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                         bool upload = false;
-                        // Codes 1 and 4 to 6 only warn. Codes 2 and 3 let the operator ask the
-                        // server to release the board, and uploading goes ahead only if that reply
-                        // contains "OK". Other error codes go to ShowError.
+                        // Codes 2 and 3 let the operator ask the server to release the board, and
+                        // uploading goes ahead only if that reply contains "OK". A declined or
+                        // failed release and every other error code go to ShowError.
                         if (datafromserver[0].Contains("error;1"))
                         {
-                            MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         }
                         else if (datafromserver[0].Contains("error;2"))
                         {
@@ -549,8 +549,12 @@ namespace AutoTester3
                                 }
                                 else
                                 {
-                                    MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + response[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError("Desku nebylo možné uvolnit k programování!\r\n" + response[0]);
                                 }
+                            }
+                            else
+                            {
+                                ShowError(datafromserver[0].Replace("error;", ""));
                             }
                         }
                         else if (datafromserver[0].Contains("error;3"))
@@ -566,13 +570,17 @@ namespace AutoTester3
                                 }
                                 else
                                 {
-                                    MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + response[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError("Desku nebylo možné uvolnit k programování!\r\n" + response[0]);
                                 }
+                            }
+                            else
+                            {
+                                ShowError(datafromserver[0].Replace("error;", ""));
                             }
                         }
                         else if (datafromserver[0].Contains("error;4") || datafromserver[0].Contains("error;5") || datafromserver[0].Contains("error;6"))
                         {
-                            MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         }
                         else if (datafromserver[0].Contains("error;"))
                         {
@@ -674,14 +682,15 @@ namespace AutoTester3
             values[0] &= (ushort)~mask;
             // setvalue is ORed without masking, so bits of setvalue outside mask are set as well.
             values[0] |= setvalue;
-            // A read failure is only logged; the write below still sends whatever the buffer now
-            // holds.
+            // After a failed read the write is sent only with a full mask, where values[0] is set
+            // entirely from setvalue.
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 65535) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
             }
