@@ -265,7 +265,7 @@ namespace AutoTester3
                     case 4:
                         FormStart.work = "";
                         this.Close();
-                        break;
+                        return;
                     default:
                         break;
                 }
@@ -538,14 +538,15 @@ namespace AutoTester3
             MODBUS.SendFc3(address, (UInt16)(register - 1), 1, ref values);
             values[0] &= (ushort)~mask;
             values[0] |= setvalue;
-            // This check logs a failed read with the write message; the write below is still sent
-            // with whatever values[0] then holds.
+            // This check logs a failed read with the write message; the write below is then sent
+            // only with a full mask, where values[0] is set entirely from setvalue.
             if (MODBUS.readerror == true)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 0xFFFF) return;
             }
             MODBUS.SendFc16(address, (UInt16)(register - 1), 1, values);
-            if (MODBUS.readerror == true)
+            if (MODBUS.writeerror == true)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
             }
