@@ -624,6 +624,11 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort"));
+                    MODBUS.Open(findsetting.FindValueOf("MasterPort"), 9600, 8, Parity.None, StopBits.One);
+                    node.Checked = false;
+                    node.BackColor = System.Drawing.Color.Red;
+                    ShowError("Nefungují periferie.");
+                    return false;
                 }
             }
             else
@@ -1101,9 +1106,10 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 TbLog.AppendText(System.DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 0xffff) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(System.DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
             }
