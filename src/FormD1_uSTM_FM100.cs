@@ -367,7 +367,10 @@ namespace AutoTester3
 
                 if (treeView1.Nodes[3].Checked)
                 {
-                    NahratFinalRT(treeView1.Nodes[3]);
+                    if (!NahratFinalRT(treeView1.Nodes[3]))
+                    {
+                        ShowError("Nepodařilo se nahrát finální RT");
+                    }
                     Application.DoEvents();
                 }
 
@@ -635,7 +638,7 @@ namespace AutoTester3
             else
             {
                 MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
-                if (MODBUS.readerror)
+                if (MODBUS.writeerror)
                 {
                     TbLog.AppendText(System.DateTime.Now.ToString() + ": MODBUS WRITE ERROR! " + "Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " " + "\r\n");
                     return false;
@@ -1299,7 +1302,7 @@ namespace AutoTester3
                     // loop below.
                     spt.ReadTimeout = 12000;
                 }
-                catch { Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort")); }
+                catch { Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort")); node.Checked = false; node.BackColor = Color.Red; ShowError("Nefungují periferie."); return false; }
             }
             else
             {
