@@ -208,8 +208,8 @@ namespace AutoTester3
                 treeView1.SelectedNode = null;
                 FormWhatDoNext frmWDN = new FormWhatDoNext("Vložte DPS", "", "", "DPS vložena", "Zavřít", Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, Color.LightGray, "");
                 frmWDN.ShowDialog();
-                // Only answer 4 (close) does anything here; other answers fall through to the test
-                // steps.
+                // Only answer 4 (close) does anything here, closing the form and leaving Test;
+                // other answers fall through to the test steps.
                 switch (FormStart.returnvalue)
                 {
                     case 1:
@@ -225,7 +225,7 @@ namespace AutoTester3
                             FormStart.work = "";
                             Close();
                         }
-                        break;
+                        return;
                     default:
                         break;
                 }
@@ -452,11 +452,12 @@ namespace AutoTester3
             // 255 and value 4 becomes 0x1200, then 0x1204.
             this.values[0] &= (ushort)~mask;
             this.values[0] |= setvalue;
-            // A failed read is only logged; the write below still follows with the buffer's
-            // current contents.
+            // After a failed read the write follows only with a full mask, where the buffer is set
+            // entirely from setvalue.
             if (this.MODBUS.readerror)
             {
                 this.TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
+                if (mask != 65535) return;
             }
             this.MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (this.MODBUS.writeerror)
