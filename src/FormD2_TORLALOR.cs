@@ -155,7 +155,7 @@ namespace AutoTester3
                 case 4:
                     FormStart.work = "";
                     this.Close();
-                    break;
+                    return;
             }
             //Start TEST
             Test();
@@ -869,6 +869,7 @@ namespace AutoTester3
             process.StandardInput.WriteLine(arguments);
             process.StandardInput.Flush();
             process.StandardInput.Close();
+            process.BeginErrorReadLine();
             process.WaitForExit(10000);
             Result = process.StandardOutput.ReadToEnd();
             if (!hideSecret)
