@@ -279,7 +279,7 @@ namespace AutoTester3
                     case 4:
                         FormStart.work = "";
                         Close();
-                        break;
+                        return;
                 }
 
                 #region Nahrani FW
@@ -961,8 +961,8 @@ namespace AutoTester3
 
         /// <summary>
         /// Read-modify-write: the bits in mask are cleared, then setvalue is ORed in. For example,
-        /// old value 0x1234 with mask 0xFF and setvalue 0x12 gives 0x1212. A failed read still goes
-        /// on to write whatever values holds.
+        /// old value 0x1234 with mask 0xFF and setvalue 0x12 gives 0x1212. After a failed read only
+        /// a full-mask write, which takes all of its value from setvalue, still goes out.
         /// </summary>
         private void ModbusMaskWriteFunction(byte address, ushort register, ushort mask, ushort setvalue)
         {
@@ -973,6 +973,7 @@ namespace AutoTester3
             if (MODBUS.readerror == true)
             {
                 Writelog("MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue);
+                if (mask != 0xFFFF) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror == true)
