@@ -220,7 +220,7 @@ namespace AutoTester3
             if (DPSmainserialnumber == "" | DPSmainserialnumber == null | DPSmainserialnumber == "000000")
             {
                 if (attemps < 2) { attemps++; goto start; }
-                else { Close(); }
+                else { Close(); return; }
             }
             else
             {
@@ -660,10 +660,10 @@ namespace AutoTester3
         {
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             // The first reply line is blanked so the loop below skips it. The table therefore gets
-            // one row fewer than the number of lines.
+            // one row per non-empty line after it.
             datafromserver[0] = "";
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string line in datafromserver)
             {
                 if (line != "")
