@@ -204,7 +204,7 @@ namespace AutoTester3
                 Writeprotocol("AUT", "PCB board number", (DPSmainserialnumber ?? "").PadLeft(6, '0'));
 
                 // A null, empty or "000000" scan never reaches Test.
-                if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") { if (errorReadPN < 2) { errorReadPN++; continue; } this.Close(); }
+                if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") { if (errorReadPN < 2) { errorReadPN++; continue; } this.Close(); return; }
                 else
                 {
                     // Waits for the operator to confirm the board is in the fixture before any
@@ -538,17 +538,17 @@ namespace AutoTester3
         }
 
         /// <summary>
-        /// Rebuilds FormStart.FW from the server's firmware list for the product, one row per line
-        /// after the first. Column 0 takes field 4, column 1 field 3, column 2 the path from field
+        /// Rebuilds FormStart.FW from the server's firmware list for the product, one row per
+        /// non-empty line after the first. Column 0 takes field 4, column 1 field 3, column 2 the path from field
         /// 2 with slashes turned into backslashes, and column 3 the ID from field 0.
         /// </summary>
         private void FindFWs(string moduleid)
         {
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
-            // The first reply line is blanked so the loop skips it, and the table is sized for all
-            // the lines that follow it.
+            // The first reply line is blanked so the loop skips it, and the table is sized for the
+            // non-empty lines that follow it.
             datafromserver[0] = ""; int index = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (var item in datafromserver)
             {
                 if (item != "")
