@@ -312,7 +312,7 @@ namespace AutoTester3
                                 // ERROR - chyba v technologii - pak již není možné DPS uvádět do stavu volná k programování
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 // ERROR - bylo provedeno testování - je možné desku uvolnit k programování a tím ji odblokovat
@@ -331,12 +331,13 @@ namespace AutoTester3
                                         }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserveruvolnit[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserveruvolnit[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
@@ -350,31 +351,32 @@ namespace AutoTester3
                                         + "vyrobni_cislo_dps=" + FormStart.qrcode
                                         + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
-                                        TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserver[0].Replace("error;", "") + "\r\n");
+                                        TbProtokol.AppendText(DateTime.Now.ToString() + " MAN: Uvolnit desku k programování? " + datafromserveruvolnit[0] + "\r\n");
                                         if (datafromserveruvolnit[0].Contains("OK")) 
                                         {
                                         }
                                         else
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserveruvolnit[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserveruvolnit[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
                                 // ERROR - technologie i pro mechanicke programovani jde pouzit ke kternekoli operaci
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 // ERROR - technologie neumoznuje dane procedure (stroju)  - spatna technologie
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))
@@ -2525,7 +2527,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int j = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string nahranost in datafromserver)
             {
                 if (nahranost != "")
@@ -2667,7 +2669,7 @@ namespace AutoTester3
             ushort[] data = new ushort[1];
             data[0] = setvalue;
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, data);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
             }
@@ -2699,9 +2701,10 @@ namespace AutoTester3
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
                 if(address==2)
                     ShowError("Ovládací modul nekomunikuje. Zkontrolujte zda je testovací modul na adrese 1!");
+                if (mask != 65535) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address.ToString() + " Register:" + register.ToString() + "Value:" + setvalue.ToString() + " \r\n");
                 if(address==2)
@@ -2836,7 +2839,7 @@ namespace AutoTester3
             FormQRCode panelSIN = new FormQRCode("Načti DPS");
             panelSIN.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode;
-            TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtokol.AppendText(DateTime.Now.ToString() + " AUT: Načtena DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
             if (FormStart.manualstart)
             {
                 ReadStart.Enabled = false;
