@@ -219,7 +219,7 @@ namespace AutoTester3
 
                 FormQRCode formqrcode = new FormQRCode(@"Načti DPS");                           // Dotaz na načtení sériového čísla základní DPS
                 formqrcode.ShowDialog();
-                DPSmainserialnumber = FormStart.qrcode;
+                DPSmainserialnumber = FormStart.qrcode ?? "";
 
                 Writelog("Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0'));   // Načtení sériového čísla základní DPS
                 Writeprotocol("AUT", "Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
@@ -233,7 +233,10 @@ namespace AutoTester3
                         goto loop;
                     }
                     else
+                    {
                         this.Close();
+                        return;
+                    }
                 }
 
                 RIGOL_DP832A.CH1_SetVoltage(24.0);
@@ -251,7 +254,10 @@ namespace AutoTester3
                         goto loop;
                     }
                     else
+                    {
                         this.Close();
+                        return;
+                    }
                 }
                 else
                 {
@@ -690,7 +696,7 @@ namespace AutoTester3
             {
                 datafromserver[0] = "";
                 int j = 0;
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string row in datafromserver)
                 {
                     if (row != "")
@@ -1977,7 +1983,9 @@ namespace AutoTester3
             if (fileText.Contains("COM"))
             {
                 int start = fileText.IndexOf("COM");                
-                string port = fileText.Substring(start, 4);
+                int end = start + 3;
+                while (end < fileText.Length && char.IsDigit(fileText[end])) end++;
+                string port = fileText.Substring(start, end - start);
                 fileText = fileText.Replace(port, newport);
                 System.IO.File.WriteAllText(destRPJ, fileText);
             }
