@@ -2404,7 +2404,7 @@ namespace AutoTester3
 			datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku="+moduleid+"&type=fw","").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 			datafromserver[0]="";
 			Int32 i = 0;
-			FormStart.FW = new string[datafromserver.Length-1,4];
+			FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length,4];
 			foreach (string line in datafromserver)
 			{
 				if (line!="")
@@ -2486,12 +2486,13 @@ namespace AutoTester3
 										}
 										else
 										{
-											MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n"+uvolneni[0],"ERROR",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+											ShowError("Desku nebylo možné uvolnit k programování!\r\n"+uvolneni[0]);
 											return;
 										}
 									}
 									else
 									{
+										ShowError(datafromserver[0].Replace("error;",""));
 										return;
 									}
 								}
@@ -2509,23 +2510,24 @@ namespace AutoTester3
 										}
 										else
 										{
-											MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n"+uvolneni[0],"ERROR",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+											ShowError("Desku nebylo možné uvolnit k programování!\r\n"+uvolneni[0]);
 											return;
 										}
 									}
 									else
 									{
+										ShowError(datafromserver[0].Replace("error;",""));
 										return;
 									}
 								}
 								if (datafromserver[0].Contains("error;4"))  //nemuze se programovat, protoze je zmrzla - je nutne vratit nejprve zpatky
 								{
-									MessageBox.Show(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!","POZOR",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+									ShowError(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 									return;
 								}
 								if (datafromserver[0].Contains("error;5"))  //v poslednim kroku zapisuje nove desce FW
 								{
-									MessageBox.Show(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!","POZOR",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+									ShowError(datafromserver[0].Replace("error;","")+"\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
 									return;
 								}
 								if (datafromserver[0].Contains("error;"))  //jina chyba 
