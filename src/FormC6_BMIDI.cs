@@ -291,7 +291,7 @@ namespace AutoTester3
                     FormStart.qrcode = null;
                     FormQRCode qrcode = new FormQRCode("Načti DPS");
                     qrcode.ShowDialog();
-                    DPSmainserialnumber = FormStart.qrcode;
+                    DPSmainserialnumber = FormStart.qrcode ?? "";
                     // PadLeft only affects the logged text, e.g. "4521" is logged as "004521". The
                     // field keeps the unpadded value used in server queries.
                     Writelog("Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0'));
@@ -313,7 +313,7 @@ namespace AutoTester3
                             qrnumber++;
                             continue;
                         }
-                        else Close();
+                        else { Close(); return; }
                     }
                     RIGOL_DP832A.CH1_SetVoltage(24);
                     RIGOL_DP832A.CH1_SetCurrent(1);
@@ -332,7 +332,7 @@ namespace AutoTester3
                             qrnumber++;
                             continue;
                         }
-                        else Close();
+                        else { Close(); return; }
                     }
                     else
                     {
@@ -1107,9 +1107,9 @@ namespace AutoTester3
             {
                 datafromserver[0] = "";
                 int i = 0;
-                // One row per line after the header. A reply of a header and two firmware lines
-                // gives a 2×6 table, and rows for skipped empty lines stay null.
-                FormStart.FW = new string[(datafromserver.Length - 1), 6];
+                // One row per non-empty line after the header. A reply of a header and two firmware
+                // lines gives a 2×6 table; empty lines are skipped.
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string item in datafromserver)
                 {
                     if (item != "")
@@ -2506,13 +2506,15 @@ namespace AutoTester3
 
             string rjmportna = findsetting.FindValueOf("Renesasport");
             string text = System.IO.File.ReadAllText(temppath3);
-            // Takes the four characters starting at the first "COM" and replaces every occurrence
-            // of that text. "COM3" with a setting of "COM7" becomes "COM7" throughout the copied
-            // project.
+            // Takes the first "COM" and the digits after it, for example COM3 or COM12, and replaces
+            // every occurrence of that text. "COM3" with a setting of "COM7" becomes "COM7"
+            // throughout the copied project.
             if (text.Contains("COM"))
             {
                 int index = text.IndexOf("COM");
-                string komport = text.Substring(index, 4);
+                int end = index + 3;
+                while (end < text.Length && char.IsDigit(text[end])) end++;
+                string komport = text.Substring(index, end - index);
                 text = text.Replace(komport, rjmportna);
                 System.IO.File.WriteAllText(temppath3, text);
             }
