@@ -93,9 +93,9 @@ namespace AutoTester3
             p.Start();
             // Blocks the UI thread, and with it both timers, until the tool exits.
             p.WaitForExit();
-            // Exit code 0 counts as failure and 1 as success. Any other code colours nothing and
-            // calls no ShowError, leaving only the closing log line.
-            if (p.ExitCode == 0)
+            // Exit code 1 counts as success; any other code, such as 0 or a killed tool's, counts
+            // as failure.
+            if (p.ExitCode != 1)
             {
                 treeView1.Nodes[0].BackColor = Color.Red;
                 TbLog.AppendText(DateTime.Now.ToString() + ": LATTICE uploading ended!\t\t\t|BAD|\r\n");
@@ -480,7 +480,7 @@ namespace AutoTester3
             // Register numbers are one-based here and sent zero-based, so register 1 goes out as
             // 0. Register 0 would wrap to 65535 through the ushort cast.
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, arr);
-            if (MODBUS.readerror)
+            if (MODBUS.writeerror)
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
             }
@@ -516,8 +516,9 @@ namespace AutoTester3
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);
             values[0] &= (ushort)~mask;
             values[0] |= setvalue;
-            // When writeerror is set the write is skipped, leaving the register unchanged.
-            if (MODBUS.writeerror)
+            // When writeerror is set, or the read failed and the mask is not full (a full mask does
+            // not use the read value), the write is skipped, leaving the register unchanged.
+            if (MODBUS.writeerror || (MODBUS.readerror && mask != 0xFFFF))
             {
                 TbLog.AppendText(DateTime.Now.ToString() + ": MODBUS WRITE ERROR! Address:" + address + " Register:" + register + "Value:" + setvalue + " \r\n");
                 ShowError();
