@@ -558,8 +558,8 @@ namespace AutoTester3
         /// <summary>
         /// Programs the third processor in a single attempt. It sets fixture bit 0x0800 of register
         /// 25, runs the program named by SAVEDATA[7] with the quoted SAVEDATA[9], SAVEDATA[11] and
-        /// firmware path, and clears the bit afterwards. Exit code 1 turns node 3 green, and exit
-        /// codes 0 and 2 turn it red and call ShowError. No status line is written to the protocol
+        /// firmware path, and clears the bit afterwards. Exit code 1 turns node 3 green, and any
+        /// other exit code turns it red and calls ShowError. No status line is written to the protocol
         /// here; Calibration1600OhmAI1 writes it.
         /// </summary>
         private void UploadNEC()
@@ -583,7 +583,7 @@ namespace AutoTester3
             UPLOAD.Start();
             UPLOAD.WaitForExit();
 
-            if (UPLOAD.ExitCode == 0)
+            if (UPLOAD.ExitCode != 1 && UPLOAD.ExitCode != 2)
             {
                 treeView1.Nodes[3].BackColor = Color.Red;
                 TbLog.AppendText(DateTime.Now.ToString() + ": NEC uploading error!" + "\t\t\t|BAD|" + "\r\n");
@@ -1774,7 +1774,7 @@ namespace AutoTester3
             UInt16[] values = new ushort[1];
             values[0] = setvalue;
             MODBUS.SendFc16(address, (ushort)(register-1), 1, values);
-            if (MODBUSMASTER.readerror) 
+            if (MODBUS.writeerror) 
             {
                 ShowError();
             }
@@ -1795,15 +1795,15 @@ namespace AutoTester3
         /// Read-modify-write of one register: reads it, clears the bits in mask, ORs in setvalue
         /// and writes it back. setvalue is not limited to mask, so any bit it carries outside mask
         /// is set too. Example: 0x8123 with mask 0x0FFF and setvalue 74 (0x004A) becomes 0x804A. A
-        /// failed read or write is only logged with the link's status text, and the write still
-        /// uses whatever values[0] held.
+        /// failed read or write is only logged with the link's status text; after a failed read
+        /// only the full mask 0xFFFF is still written.
         /// </summary>
         private void ModbusMaskWriteFunction(Modbus_Poll_CS.modbus MODBUS, byte address, ushort register, ushort mask, ushort setvalue)
         {
             MODBUS.SendFc3(address, (ushort)(register-1), 1, ref values);
             values[0] &= (ushort)~mask;
             values[0] |= setvalue;
-            if (MODBUS.readerror) { TbLog.AppendText(DateTime.Now.ToString() + "(" + MODBUS.modbusStatus + ") \r\n"); }
+            if (MODBUS.readerror) { TbLog.AppendText(DateTime.Now.ToString() + "(" + MODBUS.modbusStatus + ") \r\n"); if (mask != 0xFFFF) return; }
             MODBUS.SendFc16(address, (ushort)( register-1), 1, values);
             if (MODBUS.writeerror) { TbLog.AppendText(DateTime.Now.ToString() + "(" + MODBUS.modbusStatus + ") \r\n"); }
         }
