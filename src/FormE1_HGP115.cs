@@ -680,7 +680,7 @@ namespace AutoTester3
             if (!error)
             {
                 Writelog("Uploaded FW iD : " + uploadedFWID);
-                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky="+ FormStart.polozkaobjednavkyID + "&id_adresace=&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + uploadedFWID.Remove(uploadedFWID.Length - 1, 1), "").Split(new[] { "\n", "\r\n" }, StringSplitOptions.None);
+                datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky="+ FormStart.polozkaobjednavkyID + "&id_adresace=&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + (uploadedFWID ?? "").TrimEnd(';'), "").Split(new[] { "\n", "\r\n" }, StringSplitOptions.None);
 
                 if (datafromserver[0] == "OK;" + DPSmainserialnumber)
                 {
