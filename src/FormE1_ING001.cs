@@ -255,13 +255,13 @@ namespace AutoTester3
             DPSmainserialnumber = FormStart.qrcode;
             // PadLeft affects only the protocol text; for example "123" is logged as "000123",
             // while the field keeps "123".
-            Writeprotocol("AUT", "Set mainboard serial code: " + DPSmainserialnumber.PadLeft(6, '0'), "OK");
+            Writeprotocol("AUT", "Set mainboard serial code: " + (DPSmainserialnumber ?? "").PadLeft(6, '0'), "OK");
 
             FormStart.qrcode = null;
             formqrcode = new FormQRCode("Načti procesorovou DPS");
             formqrcode.ShowDialog();
             DPSplcserialnumber = FormStart.qrcode;
-            Writeprotocol("AUT", "Set plcboard serial code: " + DPSplcserialnumber.PadLeft(6, '0'), "OK");
+            Writeprotocol("AUT", "Set plcboard serial code: " + (DPSplcserialnumber ?? "").PadLeft(6, '0'), "OK");
 
             //Nacten QR kod, Test.
             if (DPSplcserialnumber == "" || DPSplcserialnumber == null || DPSplcserialnumber == "000000" || DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000")
@@ -700,13 +700,16 @@ namespace AutoTester3
             }
             try
             {
-                // A failed accept is only logged; the step still reports OK below.
                 client.AcceptNewImage(plcAddr, false, true);
                 Writelog("Projekt akceptován.");
             }
             catch
             {
                 Writelog("Projekt neakceptován!");
+                Writeprotocol("PRJ", "Upload test project", "ERROR");
+                ShowError("Projekt neakceptován!");
+                node.BackColor = Color.Red;
+                return false;
             }
 
             //Ukonceni
@@ -720,8 +723,8 @@ namespace AutoTester3
         }
         /// <summary>
         /// Sets the board's real-time clock to the PC's UTC time and verifies it. The comparison
-        /// uses timenow, taken at entry, against the value read back after a 1 s pause. Year,
-        /// month, day and hour must be equal, and the minute equal or one greater.
+        /// uses timenow, taken at entry, against the value read back after a 1 s pause, which must
+        /// fall in the same minute or the next one, also across an hour or day boundary.
         /// </summary>
         private bool SetRTC(TreeNode node)
         {
@@ -761,7 +764,7 @@ namespace AutoTester3
             catch { }
 
             //Writing and reading time from RTC in UTC format
-            client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime());
+            try { client.SetPlcUtcRtc(plcAddr, DateTime.UtcNow.ToUniversalTime()); } catch { }
 
             try
             {
@@ -804,7 +807,8 @@ namespace AutoTester3
 
             //Comparing time read from RTC with PC time
 
-            if (utcTime.Year == timenow.Year && utcTime.Month == timenow.Month && utcTime.Day == timenow.Day && utcTime.Hour == timenow.Hour && (utcTime.Minute == timenow.Minute | utcTime.Minute == timenow.Minute + 1))//pridana moznost rozdilu 1 minuty
+            DateTime minuta_pc = timenow.AddTicks(-(timenow.Ticks % TimeSpan.TicksPerMinute));
+            if (utcTime >= minuta_pc && utcTime < minuta_pc.AddMinutes(2))//pridana moznost rozdilu 1 minuty
             {
 
             }
@@ -825,8 +829,8 @@ namespace AutoTester3
 
         /// <summary>
         /// Reads the clock without setting it and applies the same one-minute comparison as SetRTC
-        /// to a fresh UTC snapshot. A connection failure returns false without ShowError or
-        /// colouring the node.
+        /// to a fresh UTC snapshot. A connection failure is reported through ShowError and colours
+        /// the node red.
         /// </summary>
         private bool ReadRTC(TreeNode node)
         {
@@ -849,6 +853,8 @@ namespace AutoTester3
             catch
             {
                 Writelog("Nepodařilo se přihlášení do plc.");
+                ShowError("Nepodařilo se přihlášení do plc.");
+                node.BackColor = Color.Red;
                 return false;
             }
 
@@ -874,7 +880,8 @@ namespace AutoTester3
 
             //Comparing time read from RTC with PC time
 
-            if (utcTime.Year == timenow.Year && utcTime.Month == timenow.Month && utcTime.Day == timenow.Day && utcTime.Hour == timenow.Hour && (utcTime.Minute == timenow.Minute | utcTime.Minute == timenow.Minute + 1))//pridana moznost rozdilu 1 minuty
+            DateTime minuta_pc = timenow.AddTicks(-(timenow.Ticks % TimeSpan.TicksPerMinute));
+            if (utcTime >= minuta_pc && utcTime < minuta_pc.AddMinutes(2))//pridana moznost rozdilu 1 minuty
             {
 
             }
@@ -1028,6 +1035,7 @@ namespace AutoTester3
                             Writelog("Připojení a přihlášení plc selhalo.");
                             node.BackColor = Color.Red;
                             node.Checked = false;
+                            break;
                         }
 
                         //start upload
@@ -1048,9 +1056,12 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError("Desku nebylo možné uvolnit k programování!\r\n" + data[0]);
             }
-            // Reached when release failed or no row has type "U1". After a failed release
+            // Reached when release or connection failed or no row has type "U1". After a failed release
             // ShowError has already set error, so this call shows nothing.
             ShowError("Nebylo možné nahrát RT!");
+            node.BackColor = Color.Red;
+            node.Checked = false;
+            return;
             data1:
             Writelog("Proběhlo nahrání RT");
             node.BackColor = Color.LightGreen;
@@ -1058,8 +1069,8 @@ namespace AutoTester3
         }
         /// <summary>
         /// Restores factory settings over a fresh connection. A true result is followed by an 8 s
-        /// wait. Only an exception returns false; a false result is logged and reported through
-        /// ShowError.
+        /// wait. An exception or a false result is logged, reported through ShowError and returns
+        /// false.
         /// </summary>
         private bool FinalSetting()
         {
@@ -1105,6 +1116,7 @@ namespace AutoTester3
                 ShowError("Nepodařil se reset dotovárního nastavení.");
                 return false;
             }
+            if (error) return false;
             Writeprotocol("RST", "Reset to factory default", "OK");
 
             Writelog("Konec testu.");
@@ -1830,6 +1842,11 @@ namespace AutoTester3
         private bool READCAN(UInt32 nodeid, UInt32 register, byte subindex)
         {
             msgrec = "";
+            if (devs == null || devs.Length == 0)
+            {
+                Writelog("CAN převodník nenalezen.");
+                return false;
+            }
             devs[0].baudrate = Convert.ToUInt32(250000);
             devs[0].canmask = UCAN_MSGID_EXT | UCAN_MSGID_MASK29;
             devs[0].canid = 0x601;
