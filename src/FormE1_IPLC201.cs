@@ -64,7 +64,7 @@ namespace AutoTester3
             FormQRCode qrcode = new FormQRCode("Načti základní DPS");
             qrcode.ShowDialog();
             DPSmainserialnumber = FormStart.qrcode;
-            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
             if (LCD_displej == true)
             {
@@ -72,7 +72,7 @@ namespace AutoTester3
                 FormQRCode qrcodeled = new FormQRCode("Načti desku s displejem nebo ledkami.");
                 qrcodeled.ShowDialog();
                 DPSledserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s displejem s číslem " + DPSledserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s displejem s číslem " + (DPSledserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                 if (DPSledserialnumber == "" | DPSledserialnumber == null | DPSledserialnumber == "000000") { Writelog("Načtena deska: " + DPSledserialnumber); goto TestStart; }
             }
@@ -81,10 +81,10 @@ namespace AutoTester3
             qrcodeplc.ShowDialog();
             DPSplcserialnumber = FormStart.qrcode;
 
-            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + DPSplcserialnumber.PadLeft(6, '0') + "\r\n");
+            TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + (DPSplcserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
             if (DPSplcserialnumber == "" | DPSplcserialnumber == null | DPSplcserialnumber == "000000" | DPSmainserialnumber == "" | DPSmainserialnumber == null | DPSmainserialnumber == "000000")
-            { if (testcounter < 3) { testcounter++; goto TestStart; } else { Close(); } }
+            { if (testcounter < 3) { testcounter++; goto TestStart; } else { Close(); return; } }
 
             if (Test() == true) { goto TestStart; }
         }
@@ -356,7 +356,7 @@ namespace AutoTester3
                     pcomProhl.Open();
                     pcomProhl.ReadTimeout = 12000;
                 }
-                catch { }
+                catch { return 5; }
             }
             else
             {
@@ -762,10 +762,11 @@ namespace AutoTester3
                 reqFTP.Credentials = new NetworkCredential(user, password);
                 reqFTP.Method = WebRequestMethods.Ftp.DeleteFile;
                 FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
+                response.Close();
                 reqFTP = null;
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|OK|\r\n");
             }
-            catch { TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|ERROR|\r\n"); }
+            catch { TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|ERROR|\r\n"); error = true; }
         }
 
         private void UploadTestFiles(TreeNode node)
