@@ -71,17 +71,17 @@ namespace AutoTester3
                 FormStart.qrcode = (string)null;
                 new FormQRCode("Načti základní DPS").ShowDialog();
                 this.DPSmainserialnumber = FormStart.qrcode;
-                this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + this.DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+                this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (this.DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                 FormStart.qrcode = (string)null;
                 new FormQRCode("Načti procesorovou DPS").ShowDialog();
                 this.DPSplcserialnumber = FormStart.qrcode;
-                this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + this.DPSplcserialnumber.PadLeft(6, '0') + "\r\n");
+                this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + (this.DPSplcserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                 if (this.LCD_displej)
                 {
                     FormStart.qrcode = (string)null;
                     new FormQRCode("Načti desku s displejem nebo ledkami.").ShowDialog();
                     this.DPSledserialnumber = FormStart.qrcode;
-                    this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s displejem s číslem " + this.DPSledserialnumber.PadLeft(6, '0') + "\r\n");
+                    this.TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s displejem s číslem " + (this.DPSledserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                     if (this.DPSledserialnumber == "" || this.DPSledserialnumber == null || this.DPSledserialnumber == "000000")
                     {
                         this.Writelog("Načtena deska: " + this.DPSledserialnumber);
@@ -328,8 +328,13 @@ namespace AutoTester3
         private void UploadTestFiles(TreeNode node)
         {
             string str = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\miniPLC";
+            bool chybauploadu = false;
             foreach (string file in Directory.GetFiles(str))
+            {
                 this.FTPUploadfile(file, "ftp", "ftp");
+                chybauploadu = chybauploadu || this.error;
+            }
+            this.error = this.error || chybauploadu;
             if (!this.error)
             {
                 this.Writeprotocol("FILES", "Upload test files from " + str, "OK");
@@ -430,12 +435,14 @@ namespace AutoTester3
                 ftpWebRequest.Credentials = (ICredentials)new NetworkCredential(user, password);
                 ftpWebRequest.Method = "DELE";
                 FtpWebResponse response = (FtpWebResponse)ftpWebRequest.GetResponse();
+                response.Close();
                 ftpWebRequest = (FtpWebRequest)null;
                 this.TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|OK|\r\n");
             }
             catch
             {
                 this.TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|ERROR|\r\n");
+                this.error = true;
             }
         }
         private void FormMain_Load(object sender, EventArgs e)
