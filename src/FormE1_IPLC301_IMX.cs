@@ -76,14 +76,14 @@ namespace AutoTester3
                 FormQRCode formqrcode = new FormQRCode("Načti základní DPS");
                 formqrcode.ShowDialog();
                 DPSmainserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                 //NACTENI PLC DPS
                 FormStart.qrcode = null;
                 formqrcode = new FormQRCode("Načti procesorovou DPS");
                 formqrcode.ShowDialog();
                 DPSplcserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + DPSplcserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + (DPSplcserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                 //NACTENI DPS DISPLAY nebo ledky
                 FormStart.qrcode = null;
@@ -91,7 +91,7 @@ namespace AutoTester3
                 formqrcode.ShowDialog();
                 DPSledserialnumber = FormStart.qrcode;
 
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + DPSledserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + (DPSledserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
 
 
@@ -108,7 +108,7 @@ namespace AutoTester3
                     else
                     {
                         this.Close();
-
+                        return;
                     }
                 }
 
@@ -361,8 +361,13 @@ namespace AutoTester3
             string testfolder = datafromserver[0].Replace("\\\\", "\\");
             string[] filesToOpen = Directory.GetFiles(testfolder);
 
+            bool chybauploadu = false;
             foreach (string filetoopen in filesToOpen)
+            {
                 this.FTPUploadfile(filetoopen, "ftp", "ftp");
+                chybauploadu = chybauploadu || error;
+            }
+            error = error || chybauploadu;
             if (!error)
             {
                 Writeprotocol("FILES", "Upload test files from " + testfolder, "OK");
@@ -386,8 +391,13 @@ namespace AutoTester3
             DeleteFiles(node);
             string[] filesToOpen = Directory.GetFiles(testfolder);
 
+            bool chybauploadu = false;
             foreach (string filetoopen in filesToOpen)
+            {
                 this.FTPUploadfile(filetoopen, "ftp", "ftp");
+                chybauploadu = chybauploadu || error;
+            }
+            error = error || chybauploadu;
             if (!error)
             {
                 Writeprotocol("FILES", "Upload final files from " + testfolder, "OK");
@@ -507,12 +517,14 @@ namespace AutoTester3
                 ftpwebrequest.KeepAlive = true;
                 ftpwebrequest.EnableSsl = false;
                 FtpWebResponse ftpresponse = (FtpWebResponse)ftpwebrequest.GetResponse();
+                ftpresponse.Close();
                 ftpwebrequest = null;
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |OK|\r\n");
             }
             catch
             {
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |ERROR|\r\n");
+                error = true;
             }
 
         }
