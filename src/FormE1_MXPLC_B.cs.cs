@@ -94,19 +94,19 @@ namespace AutoTester3
                 FormQRCode FormRead = new FormQRCode("Načti základní DPS");
                 FormRead.ShowDialog();
                 this.DPSmainserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + DPSmainserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena základní DPS s číslem " + (DPSmainserialnumber ?? "").PadLeft(6, '0') + "\r\n");
 
                 FormStart.qrcode = null;
                 FormQRCode FormRead2 = new FormQRCode("Načti procesorovou DPS");
                 FormRead2.ShowDialog();
                 this.DPSplcserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + DPSplcserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena procesorová DPS s číslem " + (DPSplcserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                 
                 FormStart.qrcode = null;
                 FormQRCode FormRead3 = new FormQRCode("Načti desku s displejem nebo ledkami.");
                 FormRead3.ShowDialog();
                 this.DPSledserialnumber = FormStart.qrcode;
-                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + DPSledserialnumber.PadLeft(6, '0') + "\r\n");
+                TbProtocol.AppendText(DateTime.Now.ToString() + " AUT: Načtena deska s LED s číslem " + (DPSledserialnumber ?? "").PadLeft(6, '0') + "\r\n");
                 //-------------------------------------------------------------------------
                 
                 if (DPSplcserialnumber == "" | DPSplcserialnumber == null |DPSplcserialnumber=="000000"|DPSmainserialnumber==""|DPSmainserialnumber==null|DPSmainserialnumber=="000000"|DPSledserialnumber==""|DPSledserialnumber==null|DPSledserialnumber=="000000")
@@ -119,6 +119,7 @@ namespace AutoTester3
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
                 //------------------------------------------------------------------
@@ -451,10 +452,13 @@ namespace AutoTester3
             string folderwithtestfiles = @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\maxiPLC";
             string[] FilesTest = System.IO.Directory.GetFiles(folderwithtestfiles);
 
+            bool chybauploadu = false;
             foreach (String file in FilesTest)
             {
                 this.FTPUploadfile(file, "ftp", "ftp");
+                chybauploadu = chybauploadu || error;
             }
+            error = error || chybauploadu;
             if (!error)
             {
                 Writeprotocol("FILES", "Upload test files from " + folderwithtestfiles, "OK");
@@ -609,6 +613,7 @@ namespace AutoTester3
                 ftpDeleteFiles.Method = WebRequestMethods.Ftp.DeleteFile;
 
                 FtpWebResponse getResponsedf = (FtpWebResponse)ftpDeleteFiles.GetResponse();
+                getResponsedf.Close();
                 ftpDeleteFiles = null;
                
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|OK|\r\n");
@@ -616,6 +621,7 @@ namespace AutoTester3
             catch
             {
                 TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + "|ERROR|\r\n");
+                error = true;
             }
         }
 
