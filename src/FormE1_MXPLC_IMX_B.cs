@@ -121,6 +121,7 @@ namespace AutoTester3
 						continue;
 					}
 					Close();
+					return;
 				}
 				if (!this.Test())
 				{
@@ -329,10 +330,13 @@ namespace AutoTester3
 			string text = datafromserver[0].Replace("\\\\", "\\");
 			string[] files = Directory.GetFiles(text);
 			string[] array = files;
+			bool chybauploadu = false;
 			foreach (string filetoupload in array)
 			{
 				FTPUploadfile(filetoupload, "ftp", "ftp");
+				chybauploadu = chybauploadu || error;
 			}
+			error = error || chybauploadu;
 			if (!error)
 			{
 				Writeprotocol("FILES", "Upload test files from " + text, "OK");
@@ -360,10 +364,13 @@ namespace AutoTester3
 			DeleteFiles(node);
 			string[] files = Directory.GetFiles(text);
 			string[] array = files;
+			bool chybauploadu = false;
 			foreach (string filetoupload in array)
 			{
 				FTPUploadfile(filetoupload, "ftp", "ftp");
+				chybauploadu = chybauploadu || error;
 			}
+			error = error || chybauploadu;
 			if (!error)
 			{
 				Writeprotocol("FILES", "Upload final files from " + text, "OK");
@@ -464,11 +471,13 @@ namespace AutoTester3
 				ftpWebRequest.KeepAlive = true;
 				ftpWebRequest.EnableSsl = false;
                 var ftpWebResponse = (FtpWebResponse)ftpWebRequest.GetResponse();
+				ftpWebResponse.Close();
 				TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |OK|\r\n");
 			}
 			catch
 			{
 				TbLog.AppendText(DateTime.Now.ToString() + " Deleting file : " + filename + " |ERROR|\r\n");
+				error = true;
 			}
 		}
 
