@@ -461,7 +461,7 @@ namespace AutoTester3
                     Thread.Sleep(500);
                     for (int i = 0; i < numberoflines; i++)
                     {
-                        if (buffer.IndexOf(text[i], 0) > 0) { Writelog("Nalezen text: \"" + text[i] + "\"");  ctiznovu = false; adress = i + 1; break; }
+                        if (buffer.IndexOf(text[i], 0) > -1) { Writelog("Nalezen text: \"" + text[i] + "\"");  ctiznovu = false; adress = i + 1; break; }
                     }
                 }while (ctiznovu);
                     
