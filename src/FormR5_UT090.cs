@@ -93,6 +93,7 @@ namespace AutoTester3
                 else
                 {
                     this.Close();
+                    return;
                 }
             }
             //ZAVRIT DVEREJE OTECRI KAZETU
@@ -112,6 +113,7 @@ namespace AutoTester3
                 else
                 {
                     Close();
+                    return;
                 }
             }
             else
@@ -657,7 +659,7 @@ namespace AutoTester3
             datafromserver[0] = "";
             //vem radek
             int j = 0;
-            FormStart.FW = new string[((datafromserver.Length) - 1), 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string datum in datafromserver)
             {
                 if (datum != "")
@@ -927,7 +929,7 @@ namespace AutoTester3
             ushort[] values = new ushort[1];
             values[0] = setvalue;
             MODBUS.SendFc16(address, (ushort)(register - 1),1, values);
-            if (MODBUSMASTER.readerror == true)
+            if (MODBUS.writeerror == true)
             {
                 ShowError("ModbusWriteFunction: " +MODBUS.ToString()+ ",adresa:" + address + "reg:" + register + "data:" + setvalue);
             }
@@ -948,6 +950,7 @@ namespace AutoTester3
             if (MODBUS.readerror == true)
             {
                 Writelog(MODBUS.modbusStatus);
+                if (mask != 0xFFFF) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror == true)
