@@ -151,6 +151,7 @@ namespace AutoTester3
                     goto automatickyvstup;
                 }
                 Close();
+                return;
             }
             else
             {
@@ -457,7 +458,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string radka in datafromserver)
             {
                 if (radka != "")
