@@ -73,6 +73,7 @@ float frekvencefinal = 0;
         restart:
             BtInfo.Visible = false;          
             FWID = "";           
+            FWNAME = "";
             SERVER.CREATEPROTOCOLANDLOG(TbLog, TbProtokol);
             foreach (TreeNode node in treeView1.Nodes)
             {
@@ -96,7 +97,7 @@ float frekvencefinal = 0;
             if (DPSmainserialnumber == "" | DPSmainserialnumber == null | DPSmainserialnumber == "000000")
             {
                 if (counter < 2) { counter++; goto restart; }
-                else this.Close();
+                else { this.Close(); return; }
             }
             else
             { 
@@ -353,7 +354,7 @@ float frekvencefinal = 0;
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int pomocik = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 
             foreach (string radka in datafromserver)
             {
