@@ -278,6 +278,7 @@ namespace AutoTester3
                 else
                 {
                     MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + answerfromserver[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                    this.ShowError("Desku nebylo možné uvolnit k programování!\r\n" + answerfromserver[0]);
                 }
                 Application.DoEvents();
             }
@@ -618,7 +619,7 @@ namespace AutoTester3
                     Thread.Sleep(500);
                     for (int i = 0; i < numberoftext; i++)
                     {
-                        if (stream.IndexOf(text[i], 0) > 0)
+                        if (stream.IndexOf(text[i], 0) > -1)
                         {
                             Writelog("Nalezen text: \"" + text[i] + "\"");
                             a = false;
