@@ -334,6 +334,7 @@ namespace AutoTester3
                 else
                 {
                     this.Close();
+                    return;
                 }
             }
             else
@@ -804,8 +805,8 @@ namespace AutoTester3
 
             int j = 0;
 
-            // The array gets one row for each reply line after the first.
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            // The array gets one row for each non-empty reply line after the first.
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string radka in datafromserver)
             {
 
