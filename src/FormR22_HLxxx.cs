@@ -186,8 +186,7 @@ namespace AutoTester3
                 // unpadded value.
                 Writeprotocol("AUT","PCB board number", (DPSmainserialnumber ?? "").PadLeft(6, '0'));
                 // Empty, null or all-zero numbers are rejected. The first two rejections rescan
-                // through continue. The third calls Close and then falls through to the
-                // returnvalue handling and break.
+                // through continue. The third calls Close and returns.
                 if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000")
                 {
                     if (pocetpokusu < 2)
@@ -198,6 +197,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
                 else
@@ -2118,7 +2118,7 @@ namespace AutoTester3
             {
                 datafromserver[0] = "";
                 int i = 0;
-                FormStart.FW = new string[datafromserver.Length - 1, 6];
+                FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 6];
                 foreach (string s in datafromserver)
                 {
                     if (s != "")
