@@ -191,6 +191,7 @@ namespace AutoTester3
                         continue;
                     }
                     this.Close();
+                    return;
                 }
                 else
                 {
@@ -566,15 +567,13 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid +
                     "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
-            // The first reply line is blanked so the loop below skips it. This matches the row
-            // count of Length − 1 used for the array.
+            // The first reply line is blanked so the loop below skips it.
             datafromserver[0] = "";
 
             int i = 0;
 
-            // Rows are reserved for every line after the first, but only non-empty lines fill one.
-            // Rows left for empty lines keep null entries.
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            // One row is reserved for each non-empty line after the first.
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 
             foreach (string radka in datafromserver)
             {
