@@ -92,6 +92,7 @@ namespace AutoTester3
                     goto StartFromBegining;
                 }
                 this.Close();
+                return;
             }
             else
             {
@@ -395,7 +396,7 @@ namespace AutoTester3
             datafromserver[0] = "";
 
             Int32 pom = 0;
-            FormStart.FW = new string[datafromserver.Length-1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string datafromserveritem in datafromserver)//rozdelit data z databaze podle radku
             {
                 if (datafromserveritem != "")
