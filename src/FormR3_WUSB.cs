@@ -95,6 +95,7 @@ namespace AutoTester3
 						continue;
 					}
 					this.Close();
+					return;
 				}
 				else
 				{
@@ -377,7 +378,7 @@ namespace AutoTester3
 			datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 			datafromserver[0] = "";
 			int x = 0;
-			FormStart.FW = new string[datafromserver.Length - 1, 4];
+			FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 			foreach (string line in datafromserver)
 			{
 				if (line != "")
