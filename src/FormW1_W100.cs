@@ -124,7 +124,7 @@ namespace AutoTester3
                 {
                     goto RESTARTTEST;
                 }
-                else this.Close();
+                else { this.Close(); return; }
                 
             }
             else
@@ -291,6 +291,7 @@ namespace AutoTester3
                 {
                 treeView1.Nodes[4].Checked = false;
                 treeView1.Nodes[4].BackColor = Color.Gray;   
+                ShowError("TestRFChannelUsage - ERROR");
                 
                 }
             }
@@ -488,7 +489,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length-1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
                     foreach (var item in datafromserver)
                     {
                         if (item != "")
@@ -1533,7 +1534,7 @@ namespace AutoTester3
             values[0] = (ushort)(values[0] & ~mask);
             values[0] = (ushort)(values[0] | setvalue);
 
-            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); }
+            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); if (mask != 0xffff) return; }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror)
             {
