@@ -116,6 +116,7 @@ namespace AutoTester3 //replacenamespace
                         continue;
                     }
                     Close();
+                    return;
                 }
                 else
                 {
@@ -476,7 +477,7 @@ namespace AutoTester3 //replacenamespace
             datafromserver[0] = "";     //zruseni prvniho radku
             int count = 0;
 
-            FormStart.FW = new string[datafromserver.Length-1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             //ulození do pole seznamu FW
             foreach (string row in datafromserver)
             {
@@ -1631,6 +1632,7 @@ namespace AutoTester3 //replacenamespace
             if (MODBUS.readerror)
             {
                 Writelog(MODBUS.modbusStatus);
+                if (mask != 0xffff) return;
             }
             MODBUS.SendFc16(address, Convert.ToUInt16(register - 1), (UInt16)1, values);
             if (MODBUS.writeerror)
