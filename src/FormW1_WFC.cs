@@ -138,6 +138,7 @@ namespace AutoTester3
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
                 else
@@ -501,7 +502,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string row in datafromserver)
             {
                 if (row != "")
@@ -1663,6 +1664,7 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 Writelog(MODBUS.modbusStatus);
+                if (mask != 0xFFFF) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror)
