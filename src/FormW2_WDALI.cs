@@ -145,6 +145,7 @@ namespace AutoTester3
                 else
                 {
                     Close();
+                    return;
                 }
             }
             else
@@ -545,7 +546,7 @@ namespace AutoTester3
             datafromserver[0] = "";
 
             int ph = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 
             foreach (string row in datafromserver)
             {
@@ -1597,7 +1598,7 @@ namespace AutoTester3
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);
             values[0] &= (ushort)~mask;
             values[0] |= setvalue;
-            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); }
+            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); if (mask != 0xFFFF) return; }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror) { Writelog(MODBUS.modbusStatus); }
         }
