@@ -131,11 +131,12 @@ Znova:
             QR.ShowDialog();
 
             DPSmainserialnumber = FormStart.qrcode;
-            Writeprotocol("AUT", "PCB board number", DPSmainserialnumber.PadLeft(6, '0'));
+            Writeprotocol("AUT", "PCB board number", (DPSmainserialnumber ?? "").PadLeft(6, '0'));
             if (DPSmainserialnumber == "" | DPSmainserialnumber == null | DPSmainserialnumber=="000000")
             {
                 if (OpakovaniKontroly < 2) { OpakovaniKontroly++; goto Znova; }
                 Close();
+                return;
             }
             else
             {
@@ -491,7 +492,7 @@ Znova:
             datafromserver[0]="";
 
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 
             foreach (string radka in datafromserver)
             {
@@ -2071,7 +2072,7 @@ Znova:
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);
             values[0] = (ushort)(values[0] & (~mask));
             values[0] = (ushort)(values[0] | setvalue);
-            if (MODBUS.readerror) Writelog(MODBUS.modbusStatus);
+            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); if (mask != 0xFFFF) return; }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror) Writelog(MODBUS.modbusStatus);
         }
