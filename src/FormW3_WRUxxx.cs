@@ -98,6 +98,7 @@ namespace AutoTester3
                 {
                     if (retry < 2) { retry += 1; goto takeanotherboard; }
                     Close();
+                    return;
                 }
                 else
                 {
@@ -300,7 +301,7 @@ namespace AutoTester3
             {
                 treeView1.SelectedNode = treeView1.Nodes[12];
                 Writelog("Parametrization sector");
-                UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[12]);
+                if (UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[12]) == 0) { ShowError("Parametrization upload ERROR"); }
             }///konec parametrizacniho sektoru
                         
                         
@@ -479,7 +480,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int x = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (String stringR in datafromserver)
             {
                 if (stringR != "")
@@ -1502,7 +1503,7 @@ namespace AutoTester3
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);   //read
             values[0] &= (ushort)~mask;   //clear bits that i want rewrite 
             values[0] |= setvalue;              //write changes
-            if (MODBUS.readerror == true) { Writelog(MODBUS.modbusStatus); }
+            if (MODBUS.readerror == true) { Writelog(MODBUS.modbusStatus); if (mask != 0xffff) return; }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);    //write
             if (MODBUS.writeerror == true) { Writelog(MODBUS.modbusStatus); }
         }
