@@ -231,6 +231,7 @@ namespace AutoTester3
                     else
                     {
                         Close();
+                        return;
                     }
                 }
                 else
@@ -484,9 +485,11 @@ namespace AutoTester3
             {
                 treeView1.SelectedNode = treeView1.Nodes[7];
                 Writelog("Parametrization sector");
-                // The return value is not used here. UploadParametrization colours the node itself
-                // and returns 0 on a failed upload.
-                UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[7]);
+                // UploadParametrization colours the node itself and returns 0 on a failed upload.
+                if (UploadParametrization("-c SWD UR -P", "", treeView1.Nodes[7]) == 0)
+                {
+                    ShowError("Parametrization upload ERROR");
+                }
 
             }
 
@@ -728,7 +731,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int i = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4]; // -1 because 0 row is blank
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
 
             foreach (string n in datafromserver)
             {
@@ -1963,15 +1966,15 @@ namespace AutoTester3
         /// <summary>
         /// Read-modify-write of one holding register: bits set in mask are cleared and setvalue is
         /// ORed in. For example, reading 0x00F5 with mask 15 and value 3 gives 0x00F3, and with
-        /// mask 65535 the register simply becomes setvalue. A read error is logged, but the write
-        /// still goes out.
+        /// mask 65535 the register simply becomes setvalue. A read error is logged, and the write
+        /// then goes out only with mask 65535.
         /// </summary>
         private void ModbusMaskWriteFunction(Modbus_Poll_CS.modbus MODBUS, byte address, ushort register, ushort mask, ushort setvalue)
         {
             MODBUS.SendFc3(address, (ushort)(register - 1), 1, ref values);
             values[0] &= (ushort)~mask;
             values[0] |= setvalue;
-            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); }
+            if (MODBUS.readerror) { Writelog(MODBUS.modbusStatus); if (mask != 65535) return; }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror) { Writelog(MODBUS.modbusStatus); }
 
