@@ -135,6 +135,7 @@ namespace AutoTester3
                         continue;
                     }
                     Close();
+                    return;
                 }
                 else
                 {
@@ -451,7 +452,7 @@ namespace AutoTester3
             datafromserver = SERVER.SEND("sklad/komponenty_info.php?id_vyrobku=" + moduleid + "&type=fw", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             datafromserver[0] = "";
             int count = 0;
-            FormStart.FW = new string[datafromserver.Length - 1, 4];
+            FormStart.FW = new string[Array.FindAll(datafromserver, s => s != "").Length, 4];
             foreach (string line in datafromserver)
             {
                 if (line != "")
@@ -493,7 +494,7 @@ namespace AutoTester3
                     Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                     if (datafromserver[0].Contains("error;1"))
                     {
-                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         return;
                     }
                     else if (datafromserver[0].Contains("error;2"))
@@ -501,13 +502,14 @@ namespace AutoTester3
                         DialogResult answer = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
                         if (answer != DialogResult.Yes)
                         {
+                            ShowError(datafromserver[0].Replace("error;", ""));
                             return;
                         }
                         string[] release = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                         if (!release[0].Contains("OK"))
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + release[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + release[0]);
                             return;
                         }
                     }
@@ -516,19 +518,20 @@ namespace AutoTester3
                         DialogResult answer = MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Chcete uvolnit desku pro nahrání nového FW?", "Uvolnit desku?", MessageBoxButtons.YesNo);
                         if (answer != DialogResult.Yes)
                         {
+                            ShowError(datafromserver[0].Replace("error;", ""));
                             return;
                         }
                         string[] release = SERVER.SEND("galsavel_vyroba/dps_info.php?type=uvolnit_k_programovani&vyrobni_cislo_dps=" + FormStart.qrcode + "&id_zamestnance=" + FormStart.UzivatelID, "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                         if (!release[0].Contains("OK"))
                         {
-                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + release[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + release[0]);
                             return;
                         }
                     }
                     else if (datafromserver[0].Contains("error;4") || datafromserver[0].Contains("error;5"))
                     {
-                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         return;
                     }
                     else if (datafromserver[0].Contains("error;"))
@@ -1360,6 +1363,7 @@ namespace AutoTester3
             if (MODBUS.readerror)
             {
                 Writelog(MODBUS.modbusStatus);
+                if (mask != 65535) return;
             }
             MODBUS.SendFc16(address, (ushort)(register - 1), 1, values);
             if (MODBUS.writeerror)
