@@ -1629,9 +1629,8 @@ namespace AutoTester3
             // Both times are UTC, compared to the minute. Example: start 10:59:58, PLC reads 11:00:01,
             // the next minute, and it passes. A mismatch is only logged and written to the protocol,
             // without ShowError.
-            DateTime tMin = new DateTime(localDate.Year, localDate.Month, localDate.Day, localDate.Hour, localDate.Minute, 0);
-            DateTime cMin = new DateTime(cas.Year, cas.Month, cas.Day, cas.Hour, cas.Minute, 0);
-            if (cMin == tMin || cMin == tMin.AddMinutes(1)) { }
+            long rozdilMinut = cas.Ticks / TimeSpan.TicksPerMinute - localDate.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut == 0 || rozdilMinut == 1) { }
             else { Writelog("Vyčtený čas neodpovídá nastavenému!"); Writeprotocol("RTC", "Nastavení času", "ERROR"); }
 
 

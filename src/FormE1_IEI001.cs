@@ -649,9 +649,8 @@ namespace AutoTester3
                 return false;
             }
 
-            DateTime tMin = new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, 0);
-            DateTime cMin = new DateTime(ctime.Year, ctime.Month, ctime.Day, ctime.Hour, ctime.Minute, 0);
-            if (cMin != tMin && cMin != tMin.AddMinutes(1))
+            long rozdilMinut = ctime.Ticks / TimeSpan.TicksPerMinute - t.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut != 0 && rozdilMinut != 1)
             {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");
@@ -706,9 +705,8 @@ namespace AutoTester3
                     return false;
                 }
 
-            DateTime tMin = new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, 0);
-            DateTime cMin = new DateTime(ctime.Year, ctime.Month, ctime.Day, ctime.Hour, ctime.Minute, 0);
-            if (cMin != tMin && cMin != tMin.AddMinutes(1))
+            long rozdilMinut = ctime.Ticks / TimeSpan.TicksPerMinute - t.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut != 0 && rozdilMinut != 1)
             {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");

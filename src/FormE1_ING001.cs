@@ -807,8 +807,8 @@ namespace AutoTester3
 
             //Comparing time read from RTC with PC time
 
-            DateTime minuta_pc = timenow.AddTicks(-(timenow.Ticks % TimeSpan.TicksPerMinute));
-            if (utcTime >= minuta_pc && utcTime < minuta_pc.AddMinutes(2))//pridana moznost rozdilu 1 minuty
+            long rozdilMinut = utcTime.Ticks / TimeSpan.TicksPerMinute - timenow.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut == 0 || rozdilMinut == 1)//pridana moznost rozdilu 1 minuty
             {
 
             }
@@ -880,8 +880,8 @@ namespace AutoTester3
 
             //Comparing time read from RTC with PC time
 
-            DateTime minuta_pc = timenow.AddTicks(-(timenow.Ticks % TimeSpan.TicksPerMinute));
-            if (utcTime >= minuta_pc && utcTime < minuta_pc.AddMinutes(2))//pridana moznost rozdilu 1 minuty
+            long rozdilMinut = utcTime.Ticks / TimeSpan.TicksPerMinute - timenow.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut == 0 || rozdilMinut == 1)//pridana moznost rozdilu 1 minuty
             {
 
             }

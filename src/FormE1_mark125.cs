@@ -623,8 +623,8 @@ namespace AutoTester3 {
                 return false;
             }
 
-            DateTime minuta_pc = datum_pc.AddTicks(-(datum_pc.Ticks % TimeSpan.TicksPerMinute));
-            if (plc_RTC_a >= minuta_pc && plc_RTC_a < minuta_pc.AddMinutes(2)) { }
+            long rozdilMinut = plc_RTC_a.Ticks / TimeSpan.TicksPerMinute - datum_pc.Ticks / TimeSpan.TicksPerMinute;
+            if (rozdilMinut == 0 || rozdilMinut == 1) { }
             else {
                 Writelog("Vyčtený čas neodpovídá nastavenému!");
                 Writeprotocol("RTC", "Read", "ERROR");

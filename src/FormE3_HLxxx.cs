@@ -1621,10 +1621,8 @@ namespace AutoTester3
 
          // Passes when the read-back falls in the same minute as the reference or in the next
          // one, also across an hour or day boundary.
-         if (
-            readedtime.Ticks / TimeSpan.TicksPerMinute - time1.Ticks / TimeSpan.TicksPerMinute >= 0 &&
-            readedtime.Ticks / TimeSpan.TicksPerMinute - time1.Ticks / TimeSpan.TicksPerMinute <= 1
-            )
+         long rozdilMinut = readedtime.Ticks / TimeSpan.TicksPerMinute - time1.Ticks / TimeSpan.TicksPerMinute;
+         if (rozdilMinut == 0 || rozdilMinut == 1)
          {
          }
          else
