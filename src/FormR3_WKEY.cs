@@ -1326,6 +1326,10 @@ namespace AutoTester3
             if (answ != "X1\r\nX 1\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + answ);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
             else
             {
@@ -1449,6 +1453,10 @@ namespace AutoTester3
             if (answ != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + answ);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
             else
             {
