@@ -1967,10 +1967,11 @@ namespace AutoTester3
          
                 string returnvalue = function_UCA(UCA_FC.SetRFModulation, "1");
                 // The transmit measurements run only when the modulation reply matches exactly.
-                // Otherwise they are skipped with a log line, and the receive checks still follow.
+                // Otherwise the step fails.
                 if (returnvalue != "X1\r\nX 1\r\n")
                 {
                     Writelog("Invalid response on Modulation ON, resp: " + returnvalue);
+                    return false;
                 }
                 else
                 {
@@ -2097,8 +2098,7 @@ namespace AutoTester3
 
                 }
 
-                // Modulation is switched off on every path that reaches here, including when the
-                // on command was rejected.
+                // Modulation is switched off on every path that reaches here.
                 returnvalue = function_UCA(UCA_FC.SetRFModulation, "0");
                 string respref = "X0\r\nX 0\r\n";
                 if (returnvalue != respref)
@@ -2109,11 +2109,11 @@ namespace AutoTester3
                 // RX ON
                 //**************************
                 returnvalue = function_UCA(UCA_FC.SetRFRx, "1");
-                // Receive must answer exactly "F1\r\nF 1\r\n". Otherwise both receive-emission
-                // checks are skipped with a log line.
+                // Receive must answer exactly "F1\r\nF 1\r\n". Otherwise the step fails.
                 if (returnvalue != "F1\r\nF 1\r\n")
                 {
                     Writelog("Invalid response on Rx ON, resp: " + returnvalue);
+                    return false;
                 }
                 else
                 {
