@@ -1642,11 +1642,11 @@ namespace AutoTester3
             string data = function_UCA(UCA_FC.SetRFModulation, "1");
             string pozadovanaodpoved;
 
-            // An unexpected reply to 'X1' skips all transmit checks and goes straight to switching
-            // modulation off.
+            // An unexpected reply to 'X1' fails the step.
             if (data != "X1" + "\r" + "\n" + "X 1" + "\r" + "\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + data);
+                return false;
             }
             else
             {
@@ -1817,11 +1817,11 @@ namespace AutoTester3
             //********************************************************************************
             //******************************Manual Tx*****************************************
             data = function_UCA(UCA_FC.SetRFRx, "1");
-                // Receive mode must answer 'F1', CRLF, 'F 1', CRLF. Otherwise both receive
-                // emission checks are skipped.
+                // Receive mode must answer 'F1', CRLF, 'F 1', CRLF. Otherwise the step fails.
                 if (data != "F1" + "\r" + "\n" + "F 1" + "\r" + "\n")
                 {
                     Writelog("Invalid response on Rx ON, resp: " + data);
+                    return false;
                 }
                 else
                 {
