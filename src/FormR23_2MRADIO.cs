@@ -1664,12 +1664,12 @@ namespace AutoTester3
 
 
 
-            // The reply must be exactly "X1\r\nX 1\r\n". Otherwise all transmit measurements are
-            // skipped and the method goes straight to the receive part.
+            // The reply must be exactly "X1\r\nX 1\r\n". Otherwise the step fails.
             string pom = function_UCA(UCA_FC.SetRFModulation, "1");
             if (pom != "X1\r\nX 1\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + pom);
+                return false;
             }
             else
             {
@@ -1816,12 +1816,12 @@ namespace AutoTester3
             }
 
             // The receiver must confirm with exactly "F1\r\nF 1\r\n" for the receive emission
-            // checks to run. With any other reply they are skipped, and the method still returns
-            // true.
+            // checks to run. With any other reply the step fails.
             pom = function_UCA(UCA_FC.SetRFRx, "1");
             if (pom != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + pom);
+                return false;
             }
             else
             {

@@ -256,6 +256,19 @@ public class Stations6Tests : IDisposable
         }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void R23_2MRADIO_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
+        using (var station = new FormR23_2MRADIO())
+        {
+            Put(station, "error", true); // keeps ShowError's dialog away
+            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+        }
+    }
 
     [Fact]
     public void R22_HLxxx_MainFirmwareStepGivesTheBoardAMacAndFlashesTheMainProcessor()
