@@ -2,7 +2,8 @@
  * Group 7's stations (the W-series radio boards W1_*, W2_*, W3_* and W12_UI31x): the steps that rest on the radio
  * board's UCA firmware stand-in (stubs/BoardSerial/uca.py) and on what it shares with the fixture: the fixture's
  * writes driving the board's inputs, the board's outputs sensed by the fixture; the W2 stations' GW Instek AC source;
- * a station's session: waiting for the board in the fixture, the label of its second board. The fixture, the board's
+ * a station's session: the chip protection its product asks for, waiting for the board in the fixture, the label of its
+ * second board. The fixture, the board's
  * serial stand-in and the instruments run with their up.sh in one temporary working folder; needs the serial shim
  * preloaded (tests/run.sh).
  * The production server is a refusing port unless a test starts its own.
@@ -22,7 +23,7 @@ public sealed class Group7StandIns : IDisposable
             "uca.A;A T_int [C]: ---   T: {temperature:>5} RH%: {humidity:>5} CO2: {co2:>4}");
         Up(Run, "Fixture"); // fails if 127.0.0.1:502 is taken
         Up(Run, "BoardSerial");
-        Up(Run, "Instruments", FreePort() + " " + FreePort()); // the GW Instek AC source on COM30
+        Up(Run, "Instruments", "5555 " + FreePort()); // the GW Instek AC source on COM30; the DP832A the W1 stations connect to on 127.0.0.1:5555 (fails if it is taken)
     }
 
     // Sets what the fixture senses, as the operator edits fixture.txt.
@@ -48,7 +49,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         this.standins = standins;
         UseSettings("STLinkport", Path.Combine(standins.Run, "COM10"), "MasterCOM", Path.Combine(standins.Run, "COM3"),
             "MasterBaudrate", "19200", "GWInstekPort", Path.Combine(standins.Run, "COM30"), "ServerURL", "http://127.0.0.1:9/",
-            "ProductFolder", standins.Run, "STlinksoftware", "Programmers/stlink.sh");
+            "ProductFolder", standins.Run, "STlinksoftware", "Programmers/stlink.sh", "RigolDP832AIP", "127.0.0.1");
     }
 
     readonly System.Collections.Generic.List<Form> stations = new System.Collections.Generic.List<Form>();
@@ -109,6 +110,28 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         using (var station = Station<FormW1_WDALI01>())
         using (Operator(CloseQuestions))
             Assert.True((bool)Call(station, "TestDALI", new TreeNode()));
+    }
+
+    [Theory]
+    [InlineData(typeof(FormW1_W100))]
+    public void W1_ProductProtectedAgainstReadingAndWritingGetsRdpLevel2(Type type)
+    {
+        using (var server = new ServerStandIn())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            string parameters = Path.Combine(server.Data, "parametry.txt");
+            File.WriteAllText(parameters, File.ReadAllText(parameters).Replace("7101;143;žádná", "7101;143;proti vyčtení a zápisu"));
+            FormStart.moduleID = "7101";
+            var station = (Form)Activator.CreateInstance(type);
+            stations.Add(station);
+            using (station)
+            {
+                // The operator closes the scan dialog three times without a board, and every notice.
+                using (Operator(() => Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToList().ForEach(f => f.Close())))
+                    Call(station, "Start");
+                Assert.Equal("2", Get(station, "RDP"));
+            }
+        }
     }
 
     [Fact]
