@@ -105,13 +105,13 @@ namespace AutoTester3
                 {
                     RDP = "0";
                 }
-                else if (datafromserver[0].Contains("proti vyčtení"))
-                {
-                    RDP = "1";
-                }
                 else if (datafromserver[0].Contains("proti vyčtení a zápisu"))
                 {
                     RDP = "2";
+                }
+                else if (datafromserver[0].Contains("proti vyčtení"))
+                {
+                    RDP = "1";
                 }
                 else
                 {

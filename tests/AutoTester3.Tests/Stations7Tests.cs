@@ -115,6 +115,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     [Theory]
     [InlineData(typeof(FormW1_W100))]
     [InlineData(typeof(FormW1_WDALI01))]
+    [InlineData(typeof(FormW1_WFC))]
     public void W1_ProductProtectedAgainstReadingAndWritingGetsRdpLevel2(Type type)
     {
         using (var server = new ServerStandIn())
