@@ -1218,6 +1218,7 @@ float frekvencefinal = 0;
             if (odpoved != "X1" + "\r\n" + "X 1" + "\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + odpoved);
+                return false;
             }
             else
             {
@@ -1344,6 +1345,7 @@ float frekvencefinal = 0;
             if (odpoved != "F1" + "\r\n" + "F 1" + "\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + odpoved);
+                return false;
             }
              else
             {

@@ -291,6 +291,21 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void R18_BBS_ChannelUsageStepFailsWhenTheBoardDoesNotConfirmModulationOn()
+    {
+        standins.Board("uca.silent;X"); // the board echoes X1 but sends no "X 1"
+        using (var station = new FormR18_BBS())
+        {
+            Failed(station);
+            var node = new TreeNode();
+            bool passed = (bool)Call(station, "TestRFChannelUsage", node);
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+            Assert.NotEqual(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
     public void R19_SC145_RTOSStepUpdatesTheModuleWithTheProductsImage()
     {
         const string rtos = @"L:\WORK-Elektro\ISO\FW\F5190\V203\VYROBA\ID_591\sc145_rtos_v203.hex";
