@@ -174,9 +174,9 @@ namespace AutoTester3
 
             findpic.FIND("automat", splitContainer5.Panel2, Name);
 
-            // Rebuilt on every pass because EndTest disconnects it. The output is switched off
-            // right after connecting, so the fixture stays unpowered while the operator inserts
-            // the board.
+            // Rebuilt on every pass because EndTest, or a failed scan, disconnects it. The output
+            // is switched off right after connecting, so the fixture stays unpowered while the
+            // operator inserts the board.
             diametralAC250 = new DiametralAC250(findsetting.FindValueOf("DiametralAC250 port"), 9600);
             if (diametralAC250.Connect())
             {
@@ -219,6 +219,7 @@ namespace AutoTester3
             // scan the form is closed instead of going back to start.
             if (DPSmainserialnumber == "" | DPSmainserialnumber == null | DPSmainserialnumber == "000000")
             {
+                diametralAC250.Disconnect();
                 if (attemps < 2) { attemps++; goto start; }
                 else { Close(); return; }
             }

@@ -245,6 +245,31 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void F2_IO316A_EmptyScanLetsGoOfTheACSourceItConnected()
+    {
+        UseSettings("ServerURL", standins.Server.Url, "STLinkport", Path.Combine(standins.Run, "COM10"),
+            "DiametralAC250 port", "COM31");
+        FormStart.moduleID = "5150";
+        var sources = new System.Collections.Generic.List<object>();
+        // The operator closes the scan three times without a serial, and every other window.
+        using (var station = new FormF2_IO316A())
+        {
+            using (Operator(() =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())
+                {
+                    if (f is FormQRCode) sources.Add(Get(station, "diametralAC250"));
+                    f.Close();
+                }
+            }))
+                Call(station, "Start");
+            ((SerialPort)Get(station, "STLinkport")).Close();
+        }
+        Assert.Equal(3, sources.Count);
+        Assert.All(sources, source => Assert.False((bool)Get(source, "connected")));
+    }
+
+    [Fact]
     public void R13_WWIN_MagnetTestSeesTheSensorOffAndOn()
     {
         standins.Board("uca.V;0,0,0");
