@@ -1574,13 +1574,14 @@ namespace AutoTester3
         {
             float freq = 0, lev = 0, freqLo = 0, levLo = 0, freqCenter = 0, levCenter = 0, freqHi = 0, levHi = 0;
 
-            // If the X1 reply differs, only a log line is written; all transmit measurements are
-            // skipped and the method continues with the X0 command.
+            // If the X1 reply differs, the board fails before any transmit measurement.
             string resp = function_UCA(UCA_FC.SetRFModulation, "1");
             string reqresp = "X1" + "\r\nX 1" + "\r\n";
             if (resp != reqresp)
             {
                 Writelog("Invalid response on Modulation ON, resp: " + resp);
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
             else
             {
@@ -1793,11 +1794,12 @@ namespace AutoTester3
             //@set_rf_rx
             // > F:1\r\nF 1\r\n
             resp = function_UCA(UCA_FC.SetRFRx, "1");
-            // If the F1 reply differs, both receive measurements are skipped and the method goes
-            // on to the F0 command.
+            // If the F1 reply differs, the board fails before both receive measurements.
             if (resp != "F1" + "\r\nF 1" + "\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + resp);
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
             else
             {

@@ -270,6 +270,19 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
+    public void F2_IO316A_ChannelUsageStepFailsWhenTheBoardDoesNotConfirmModulationOn()
+    {
+        standins.Board("uca.silent;X"); // the board echoes X1 but sends no "X 1"
+        using (var station = new FormF2_IO316A())
+        {
+            Failed(station);
+            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+        }
+    }
+
+    [Fact]
     public void R13_WWIN_MagnetTestSeesTheSensorOffAndOn()
     {
         standins.Board("uca.V;0,0,0");
