@@ -165,6 +165,7 @@ namespace AutoTester3
                     Writelog("Processor U17a upload ERROR.");
                     treeView1.Nodes[3].BackColor = Color.Red;
                     treeView1.Nodes[3].Checked = false;
+                    ShowError("Processor U17a upload ERROR.");
                 }
 
                 treeView1.Refresh();
@@ -184,6 +185,7 @@ namespace AutoTester3
                     Writelog("Processor U17c upload ERROR.");
                     treeView1.Nodes[4].BackColor = Color.Red;
                     treeView1.Nodes[4].Checked = false;
+                    ShowError("Processor U17c upload ERROR.");
                 }
 
                 treeView1.Refresh();

@@ -2,7 +2,7 @@
  * Group 2's stations (C3 MIDI/RCIO, C4 MARKMX/RXIO, C5 TORLALOR, C6 BMIDI and the older D1001, P400, MXPLC,
  * MXPLC_BECK): the steps that rest on the older stations' savedata files and the programmers they name, on the
  * steps of RXIO, P400, MARKMX (a board the server does not know), MIDI (a tested board not released) and
- * MXPLC/MXPLC_BECK (the supply's port on the next board), the programming steps of RCIO, MARKMX and BMIDI, and TORLALOR's FENTEVO number tool, with the
+ * MXPLC/MXPLC_BECK (the supply's port on the next board), the programming steps of RCIO, MARKMX and BMIDI, TORLALOR's firmware upload to a board that does not answer, and TORLALOR's FENTEVO number tool, with the
  * production server on a fresh copy of its data; RXIO's DI test and TORLALOR's PCB number check on the fixture stand-in. The programs started with a file or a Windows folder as working directory need the shim preloaded
  * (tests/run.sh).
  */
@@ -20,7 +20,8 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
         @"L:\WORK-Elektro\ISO\FW\F2401\V100\VYROBA\ID_211", @"C:\Pracovni\AT\Tempfiles\ic31_2401_v100.hex",
         @"L:\WORK-Elektro\ISO\FW\F3120\V210\VYROBA\ID_61", @"C:\Pracovni\AT\Tempfiles\main_3120_v210.hex",
         @"C:\Pracovni\AT\Tempfiles\main_3120_v210.rpj", @"L:\WORK-Elektro\ISO\FW\F2601\TEST\VYROBA",
-        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj", "necscript_killed.sh" };
+        @"C:\Pracovni\AT\Tempfiles\test_2601.hex", @"C:\Pracovni\AT\Tempfiles\test_2601.rpj", "necscript_killed.sh",
+        @"L:\WORK-Elektro\ISO\FW\F2501\V100\VYROBA\ID_217", @"C:\Pracovni\AT\Tempfiles\test_2501_v100.hex" };
 
     public Stations2Tests(FixtureStandIn fixture)
     {
@@ -356,5 +357,27 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
             ((Modbus_Poll_CS.modbus)Get(station, "MODBUSSLAVE")).Close();
         }
         fixture.SetState("");
+    }
+
+    // The test firmware's upload (U17c) to a board whose debug port does not answer: the board ends failed.
+    [Fact]
+    public void TORLALOR_board_whose_processor_takes_no_firmware_ends_failed()
+    {
+        FormStart.moduleID = "2501";
+        Firmware(@"F2501\V100\VYROBA\ID_217");
+        using (new BoardState("swd;dead\n"))
+        using (var supply = new SilentPort())
+        using (var station = new FormC5_TORLALOR())
+        using (StandIns.Operator(ThirdButton))
+        {
+            ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            Put(station, "DPSmainserialnumber", "250009");
+            Put(station, "values", new ushort[] { 1000 }); // the board is out when EndTest waits for it
+            Call(station, "FindFWs", "2501");
+            Steps(station, 4);
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
+        Assert.Contains(server.Protocols("250009"), f => f.EndsWith("_protocol_chyba.txt"));
     }
 }
