@@ -1259,10 +1259,9 @@ namespace AutoTester3
 
             string check;
 
-            // If the modulation echo is wrong, all transmit checks are skipped with only a log
-            // line and the method goes on to the receive checks.
+            // If the modulation echo is wrong, the step fails without the transmit checks.
             String pom2 = function_UCA(UCA_FC.SetRFModulation, "1");
-            if ("X1\r\nX 1\r\n" != pom2) { Writelog("Invalid response on Modulation ON, resp: " + pom2); }
+            if ("X1\r\nX 1\r\n" != pom2) { Writelog("Invalid response on Modulation ON, resp: " + pom2); ShowError("Invalid response on Modulation ON"); return false; }
             else
             {
                 // At one channel bandwidth, both side peaks must be more than 30 dB below the
@@ -1378,9 +1377,9 @@ namespace AutoTester3
             if (pom2 != check) { Writelog("ERROR command X0"); }
 
             // In receive mode the limits are absolute: under -57 dBm below 1 GHz and under -47 dBm
-            // above 1 GHz. A wrong echo for receiver on skips both checks.
+            // above 1 GHz. A wrong echo for receiver on fails the step without both checks.
             pom2 = function_UCA(UCA_FC.SetRFRx, "1");
-            if ("F1\r\nF 1\r\n" != pom2) { Writelog("Invalid response on Rx ON, resp: " + pom2); }
+            if ("F1\r\nF 1\r\n" != pom2) { Writelog("Invalid response on Rx ON, resp: " + pom2); ShowError("Invalid response on Rx ON"); return false; }
             else
             {
                 spektrak.SAConfigEmissionLB();

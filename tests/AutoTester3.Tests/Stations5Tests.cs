@@ -134,6 +134,20 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void F3_IO316A_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent;X");
+        using (var station = new FormF3_IO316A())
+        {
+            Failed(station);
+            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+        }
+    }
+
     [Fact]
     public void R12_WSL_LowPowerStepSeesTheRestartedBoardDrawLessAfterP1()
     {
