@@ -1206,7 +1206,7 @@ Writeprotocol("FW","FW not uploaded to PCB." + DPSmainserialnumber, "ERROR");
         if (res != "X1\r\nX 1\r\n")
         {
             Writelog("Invalid response on Modulation ON, resp: " + res);
-            goto rftesty_fin;
+            return false;
         }
 
         spektrak.SAConfig1chBW();
@@ -1314,14 +1314,13 @@ Writeprotocol("FW","FW not uploaded to PCB." + DPSmainserialnumber, "ERROR");
             return false;
         }
 
-        rftesty_fin:
         res2 = function_UCA(UCA_FC.SetRFModulation, "0");
         if (res2 != "X0\r\nX 0\r\n") Writelog("ERROR command X0");
         res = function_UCA(UCA_FC.SetRFRx, "1");
         if (res != "F1\r\nF 1\r\n")
         {
             Writelog("Invalid response on Rx ON, resp: " + res);
-            goto rftesty_fin2;
+            return false;
         }
 
         spektrak.SAConfigEmissionLB();
@@ -1360,7 +1359,6 @@ Writeprotocol("FW","FW not uploaded to PCB." + DPSmainserialnumber, "ERROR");
             return false;
         }
 
-        rftesty_fin2:
         STLinkport.ReadExisting();
 
         res = function_UCA(UCA_FC.SetRFRx, "0");

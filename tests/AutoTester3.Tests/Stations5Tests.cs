@@ -165,6 +165,20 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void R12_WSL_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent;X");
+        using (var station = new FormR12_WSL())
+        {
+            Failed(station);
+            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+        }
+    }
+
     [Fact]
     public void R15_EM_EthernetStepStopsTheBootAndGetsAnAddress()
     {
