@@ -581,6 +581,10 @@ namespace AutoTester3
 			if (pom1 != "X1\r\nX 1\r\n")
 			{
 				Writelog("Invalid response on Modulation ON, resp: " + pom1);
+				node.BackColor = Color.Red;
+				node.Checked = false;
+				ShowError("Invalid response on Modulation ON");
+				return false;
 			}
 			else
 			{
@@ -700,6 +704,10 @@ namespace AutoTester3
 			if (pom1 != "F1\r\nF 1\r\n")
 			{
 				Writelog("Invalid response on Rx ON, resp: " + pom1);
+				node.BackColor = Color.Red;
+				node.Checked = false;
+				ShowError("Invalid response on Rx ON");
+				return false;
 			}
 			else
 			{

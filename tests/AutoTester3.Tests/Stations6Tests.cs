@@ -203,6 +203,22 @@ public class Stations6Tests : IDisposable
         Assert.False(Directory.Exists(Path.Combine(server.Data, "stitky", "600053")));
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void R3_WUSB_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
+        using (var station = new FormR3_WUSB())
+        {
+            Put(station, "error", true); // keeps ShowError's dialog away
+            var node = new TreeNode();
+            bool passed = (bool)Call(station, "TestRFChannelUsage", node);
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.False(passed, Text(station, "TbLog"));
+            Assert.Equal(Color.Red, node.BackColor);
+        }
+    }
+
     [Fact]
     public void R21_BEGW_FinalFirmwareStepColoursItsOwnNode()
     {
