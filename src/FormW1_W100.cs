@@ -1322,6 +1322,7 @@ namespace AutoTester3
                 if (respond != "X1\r\nX 1\r\n")
                 {
                     Writelog("Invalid response on Modulation ON, resp: " + respond);
+                    return false;
                 }
                 else
                 {
@@ -1426,6 +1427,7 @@ namespace AutoTester3
                 if (respond != "F1\r\nF 1\r\n")
                 {
                     Writelog("Invalid response on Rx ON, resp: " + respond);
+                    return false;
                 }
                 else
                 {

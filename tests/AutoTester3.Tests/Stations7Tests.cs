@@ -86,6 +86,19 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             Assert.Equal("C31\r\nC 31\r\n", Call(station, "function_UCA", Uca(station, "WriteRFCal"), "31"));
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void W1_W100_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent", "X");
+        try
+        {
+            using (var station = Station<FormW1_W100>())
+                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
+        }
+        finally { standins.Board("uca.silent", ""); }
+    }
+
     [Fact]
     public void W1_WFC_CalibrationWriteTakesTheEchoAloneOfItsFirmware()
     {
