@@ -1321,6 +1321,10 @@ namespace AutoTester3
             if (resp_modulation != str_needed_answer)
             {
                 Writelog("Invalid response on Modulation ON, resp: " + resp_modulation);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
             else
             {
@@ -1438,6 +1442,10 @@ namespace AutoTester3
             if (resp_rx != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + resp_rx);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
 
             }
             else
