@@ -1393,6 +1393,10 @@ namespace AutoTester3 //replacenamespace
             if (odpoved != "X1\r\nX 1\r\n")                //vrati value pokud je connect ok
             {
                 Writelog("Invalid response on Modulation ON, resp: " + odpoved);
+                node.BackColor = System.Drawing.Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
             else
             {
@@ -1517,6 +1521,10 @@ namespace AutoTester3 //replacenamespace
             if (odpoved != "F1\r\nF 1\r\n")                //vrati value pokud je connect ok
             {
                 Writelog("Invalid response on Rx ON, resp: " + odpoved);
+                node.BackColor = System.Drawing.Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
             else
             {
