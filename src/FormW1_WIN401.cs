@@ -1186,6 +1186,10 @@ namespace AutoTester3
             if (response != "X1\r\nX 1\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + response);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
             else
             {
@@ -1293,6 +1297,10 @@ namespace AutoTester3
             if (response != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + response);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
             else
             {

@@ -197,6 +197,24 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void W1_WIN401_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent", "X");
+        try
+        {
+            using (var supply = new SilentPort())
+            using (var station = Station<FormW1_WIN401>())
+            {
+                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port); // ShowError switches CH1 off
+                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
+                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Close();
+            }
+        }
+        finally { standins.Board("uca.silent", ""); }
+    }
+
     [Fact]
     public void W2_WOUT_OutputTestSeesTheBoardsOutputsInTheFixture()
     {
