@@ -446,8 +446,9 @@ namespace AutoTester3
                     //ERROR
                     treeView1.Nodes[4].Checked = false;
                     treeView1.Nodes[4].BackColor = Color.Red;
-                    // Every failing limit inside TestRFChannelUsage calls ShowError first, so this
-                    // call adds nothing but another output-off command.
+                    // Every failing limit inside TestRFChannelUsage calls ShowError first, so there this
+                    // call adds nothing but another output-off command; an unconfirmed modulation or Rx
+                    // on is shown here alone.
                     ShowError("TestRFChannelUsage - ERROR");
                 }
             }
@@ -1763,6 +1764,7 @@ namespace AutoTester3
             if (res != "X1\r\nX 1\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + res);
+                return false;
             }
             else
             {
@@ -1890,6 +1892,7 @@ namespace AutoTester3
             if (res != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + res);
+                return false;
             }
             else
             {// measure Rx emissiom
