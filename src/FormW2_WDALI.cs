@@ -1396,7 +1396,10 @@ namespace AutoTester3
             if (Mresponse != Mreq)
             {
                 Writelog("Invalid response on Modulation ON, resp: " + Mresponse);
-                goto B2;
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
             }
 
             //TEST 1
@@ -1493,7 +1496,6 @@ namespace AutoTester3
                 return false;
             }
 
-        B2:
             Mresponse = function_UCA(UCA_FC.SetRFModulation, "0");
             Mreq = @"X0" + "\r\nX 0\r\n";
             if (Mresponse != Mreq)
@@ -1506,7 +1508,10 @@ namespace AutoTester3
             if (Mresponse != Mreq)
             {
                 Writelog("Invalid response on Rx ON, resp: " + Mresponse);
-                goto B3;
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
 
             /////test 3
@@ -1547,7 +1552,6 @@ namespace AutoTester3
                 return false;
             }
 
-        B3:
             string dummy = STLinkport.ReadExisting();
             Mresponse = function_UCA(UCA_FC.SetRFRx, "0");
             Mreq = @"F0" + "\r\nF 0\r\n";

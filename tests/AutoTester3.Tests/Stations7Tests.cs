@@ -254,6 +254,22 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         finally { supply.Close(); }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void W2_WDALI_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent", "X");
+        try
+        {
+            using (var station = Station<FormW2_WDALI>())
+            {
+                Call(station, "StartTestGWinstek"); // ShowError switches the AC source off
+                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
+            }
+        }
+        finally { standins.Board("uca.silent", ""); FormW2_WDALI.GWINSTEKPort.Close(); }
+    }
+
     [Fact]
     public void W2_WCOM_WaitsOnTheInsertPromptUntilTheBoardIsIn()
     {
