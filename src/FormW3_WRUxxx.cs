@@ -1220,6 +1220,7 @@ namespace AutoTester3
             if (response != "X1\r\nX 1\r\n")
             {
                 Writelog("Invalid response on Modulation ON, resp: " + response);
+                return false;
             }
             else
             {
@@ -1334,6 +1335,7 @@ namespace AutoTester3
             if (response != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + response);
+                return false;
             }
             else
             {

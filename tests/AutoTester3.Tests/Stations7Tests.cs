@@ -234,6 +234,19 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         }
     }
 
+    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
+    [Fact]
+    public void W3_WRUxxx_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    {
+        standins.Board("uca.silent", "X");
+        try
+        {
+            using (var station = Station<FormW3_WRUxxx>())
+                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
+        }
+        finally { standins.Board("uca.silent", ""); }
+    }
+
     [Fact]
     public void W2_WDALI_SupplyOfTheNextBoardIsSetOnThePortStillOpen()
     {
