@@ -1396,6 +1396,10 @@ Znova:
               if (odpoved != "X1\r\nX 1\r\n")
               {
                 Writelog("Invalid response on Modulation ON, resp: " + odpoved);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Modulation ON");
+                return false;
               }
             else
             {
@@ -1539,6 +1543,10 @@ Znova:
             if (odpoved != "F1\r\nF 1\r\n")
             {
                 Writelog("Invalid response on Rx ON, resp: " + odpoved);
+                node.BackColor = Color.Red;
+                node.Checked = false;
+                ShowError("Invalid response on Rx ON");
+                return false;
             }
             else
             {
