@@ -449,6 +449,7 @@ namespace AutoTester3
         }
         private void UploadTestFiles(TreeNode node)
         {
+            bool errorbefore = error;
             string folderwithtestfiles = @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\maxiPLC";
             string[] FilesTest = System.IO.Directory.GetFiles(folderwithtestfiles);
 
@@ -472,11 +473,13 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError();
             }
+            error = errorbefore | error;
         }
 
         private void UploadFinalFiles(TreeNode node)
         {
             string folderwithfinalfiles = @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_maxi_PLC";
+            bool errorbefore = error;
             
             FTPGetFileList(filelist, "<ftp-user>", "<ftp-password>");
             foreach (string s in filelist)
@@ -492,6 +495,7 @@ namespace AutoTester3
             {
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");
             }
+            error = errorbefore | error;
 
             Writeprotocol("FILES", "Upload final files from " + folderwithfinalfiles, "OK");
             
@@ -692,7 +696,7 @@ namespace AutoTester3
             }
             txt += " Otestovat Znovu ? ";
 
-            if (com1 != 1)
+            if (com1 != PLCport)
             {
                 Writeprotocol("COM", PLCport.ToString() + " communication test ", "BAD");
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport.ToString() + " ERROR\r\n");
