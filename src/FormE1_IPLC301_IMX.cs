@@ -356,6 +356,7 @@ namespace AutoTester3
 
         private void UploadTestFiles(TreeNode node)
         {
+            bool errorbefore = error;
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=73", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             Writelog("Testovací Projekt - parametr 73: " + datafromserver[0]);
             string testfolder = datafromserver[0].Replace("\\\\", "\\");
@@ -381,10 +382,12 @@ namespace AutoTester3
                 node.Checked = false;
                 this.ShowError();
             }
+            error = errorbefore | error;
         }
 
         private void UploadFinalFiles(TreeNode node)
         {
+            bool errorbefore = error;
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=114", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             Writelog("Testovací Projekt - parametr 114: " + datafromserver[0]);
             string testfolder = datafromserver[0].Replace("\\\\", "\\");
@@ -411,6 +414,7 @@ namespace AutoTester3
                 node.Checked = false;
                 this.ShowError();
             }
+            error = errorbefore | error;
 
             Thread.Sleep(2000);
         }
@@ -622,7 +626,7 @@ namespace AutoTester3
             }
             zprava += " Otestovat Znovu ? ";
 
-            if (com1 != 1)
+            if (com1 != PLCport)
             {
                 Writeprotocol("COM", PLCport.ToString() + " communication test ", "BAD");
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport.ToString() + " ERROR" + "\r\n");

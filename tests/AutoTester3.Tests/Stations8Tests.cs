@@ -252,6 +252,36 @@ public class Stations8Tests : IDisposable
     }
 
     [Fact]
+    public void E1_IPLC301_IMX_board_that_failed_an_earlier_step_stays_bad_after_the_test_files_upload()
+    {
+        string project = Path.Combine(run, @"L:\WORK-Elektro\ISO\FW\F8102\TEST\VYROBA");   // the product's parameter 73
+        Directory.CreateDirectory(project);
+        File.WriteAllText(Path.Combine(project, "autoexec.bat"), "");
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the test project's folder on L:
+        try
+        {
+            using (var board = new BoardStandIn())
+            using (var server = new ServerStandIn())
+            {
+                UseSettings("ServerURL", server.Url);
+                FormStart.moduleID = "8102";
+                using (var station = new FormE1_IPLC301_IMX())
+                {
+                    Put(station, "moduleip", BoardStandIn.Beck);
+                    Put(station, "error", true);   // an earlier step failed (DeleteFiles: a file the board kept)
+                    var node = new TreeNode();
+                    Call(station, "UploadTestFiles", node);
+                    Assert.Equal(Color.LightGreen, node.BackColor);   // the upload itself went well
+                    Assert.True((bool)Get(station, "error"));
+                }
+                Assert.True(File.Exists(board.Board("ftp/A:/autoexec.bat")));
+            }
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Fact]
     public void E1_IPLCxx1_IMX_judges_the_boards_power_by_the_limits_of_its_product()
     {
         int rigol = FreePort();
