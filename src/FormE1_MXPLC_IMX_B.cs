@@ -321,6 +321,7 @@ namespace AutoTester3
 
 		private void UploadTestFiles(TreeNode node)
 		{
+			bool errorbefore = error;
 			datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=73", "").Split(new string[2]
 			{
 				"\r\n",
@@ -350,10 +351,12 @@ namespace AutoTester3
 				node.Checked = false;
 				ShowError();
 			}
+			error = errorbefore | error;
 		}
 
 		private void UploadFinalFiles(TreeNode node)
 		{
+			bool errorbefore = error;
 			datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=114", "").Split(new string[2]
 			{
 				"\r\n",
@@ -384,6 +387,7 @@ namespace AutoTester3
 				node.Checked = false;
 				ShowError();
 			}
+			error = errorbefore | error;
 			Thread.Sleep(2000);
 		}
 
@@ -536,7 +540,7 @@ namespace AutoTester3
 			Thread.Sleep(8000);
 			com1 = 0;
 			com1 = testcom(PLCport, PCcom);
-			if (com1 != 1)
+			if (com1 != PLCport)
 			{
 				Writeprotocol("COM", PLCport + " communication test ", "BAD");
 				TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport + " ERROR\r\n");

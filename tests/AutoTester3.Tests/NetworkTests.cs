@@ -3,6 +3,8 @@
  * up.sh in a temporary working folder, on loopback addresses of its own) at the addresses their settings name:
  * FTP and the finder tool (Beck family), Telnet, the web port and SCP (i.MX).
  * Needs Debian's python3-pyftpdlib, python3-paramiko and xclip, and Xvfb for the clipboard (tests/run.sh).
+ * Also MXPLC_IMX_B's COM test on the board's test program polling par_com2 (stubs/BoardSerial/parcom.py; the serial
+ * shim preloaded).
  */
 using System.Net;
 using System.Text;
@@ -60,6 +62,27 @@ public class NetworkTests : IClassFixture<BoardStandIn>
             Call(form, "Writetelnet", "date 2.3.2031");
             Assert.Contains("02.03.2031", (string)Call(form, "Writetelnet", "date"));
         }
+    }
+
+    [Fact]
+    public void MxplcImxStationPassesTheBoardsCom2WhenItPollsWithItsOwnRegister()
+    {
+        string run = RunFolder();
+        try
+        {
+            State(run, "boardserial.txt", "port;COM22;parcom", "parcom;COM22;0B");   // 0B: the board's COM2
+            Up(run, "BoardSerial");
+            var node = new TreeNode { Checked = true };
+            using (var supply = new SilentPort())
+            using (var form = new FormE1_MXPLC_IMX_B())
+            {
+                ((scpioverlan.LANSCPI)Get(form, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                Assert.True((bool)Call(form, "testKomunikace", 2, Path.Combine(run, "COM22"), node));
+                Assert.False((bool)Get(form, "error"));
+                Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
+            }
+        }
+        finally { Down(run); }
     }
 
     [Fact]
