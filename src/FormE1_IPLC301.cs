@@ -327,6 +327,7 @@ namespace AutoTester3
         }
         private void UploadTestFiles(TreeNode node)
         {
+            bool errorbefore = this.error;
             string str = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\miniPLC";
             bool chybauploadu = false;
             foreach (string file in Directory.GetFiles(str))
@@ -348,6 +349,7 @@ namespace AutoTester3
                 node.Checked = false;
                 this.ShowError();
             }
+            this.error = errorbefore | this.error;
         }
         private void UploadFinalFiles(TreeNode node)
         {
@@ -521,7 +523,7 @@ namespace AutoTester3
                     break;
             }
             string str1 = str + " Otestovat Znovu ? ";
-            if (this.com1 == 1)
+            if (this.com1 == PLCport)
             {
                 this.Writeprotocol("COM", PLCport.ToString() + " communication test ", "OK");
                 this.TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport.ToString() + " OK\r\n");

@@ -211,8 +211,8 @@ public class Stations4Tests : IDisposable
     [Fact]
     public void E1_IPLC301_tests_the_boards_COM2_too_and_answers_its_poll()
     {
-        // iPLC201 tests only the board's COM4; iPLC301 tests its COM1 to COM4, here COM2 on par_com2.
-        State(run, "boardserial.txt", "port;COM22;parcom", "parcom;COM22;0A");
+        // iPLC201 tests only the board's COM4; iPLC301 tests its COM1 to COM4, here COM2 (register 0B) on par_com2.
+        State(run, "boardserial.txt", "port;COM22;parcom", "parcom;COM22;0B");
         Up(run, "BoardSerial");
         UseSettings("par_com2", Path.Combine(run, "COM22"));
         var node = new TreeNode { Checked = true };
@@ -223,7 +223,7 @@ public class Stations4Tests : IDisposable
             Assert.True((bool)Call(station, "testKomunikace", 2, Path.Combine(run, "COM22"), node));
             Assert.False((bool)Get(station, "error"));
             Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor);
-            Assert.True(BoardLogged("COM22: register 0A answered 0103020001"));
+            Assert.True(BoardLogged("COM22: register 0B answered 0103020002"));
             // The next board's COM2 is silent: what the last board sent while the port was closed does not pass it.
             System.Threading.Thread.Sleep(2000);
             File.AppendAllText(Path.Combine(run, "boardserial.txt"), "parcom;COM22;-\n");
