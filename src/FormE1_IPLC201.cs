@@ -315,7 +315,7 @@ namespace AutoTester3
                     break;
             }
             zprávakom += " Otestovat Znovu ? ";
-            if (com1 == 1)
+            if (com1 == PLCport)
             {
                 Writeprotocol("COM", PLCport.ToString() + " communication test ", "OK"); 
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport.ToString() + " OK\r\n");
@@ -772,6 +772,7 @@ namespace AutoTester3
         private void UploadTestFiles(TreeNode node)
         {
             string uploadfolder = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\miniPLC";
+            bool errorbefore = error;
             string[] files = Directory.GetFiles(uploadfolder);
             foreach (string file in files) { FTPUploadfile(file, "ftp", "ftp"); }
             if (error == false)
@@ -787,6 +788,7 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError();
             }
+            error = errorbefore | error;
         }
 
         private void UploadFinalFiles(TreeNode node)
