@@ -487,6 +487,7 @@ namespace AutoTester3
         #region --------------  FTP FILES UPLOAD  --------------
         private void UploadTestFiles(TreeNode node)
         {
+            bool errorbefore = error;
             //nahrani souboru do zarizeni
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID.ToString() + "&id_param=73", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             Writelog("Testovací Projekt - parametr 73: " + datafromserver[0]);
@@ -512,10 +513,12 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError();
             }
+            error = errorbefore | error;
         }
 
         private void UploadFinalFiles(TreeNode node)
         {
+            bool errorbefore = error;
             //nahrani souboru do zarizeni
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID.ToString() + "&id_param=114", "").Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
             Writelog("Testovací Projekt - parametr 114: " + datafromserver[0]);
@@ -542,6 +545,7 @@ namespace AutoTester3
                 node.Checked = false;
                 ShowError();
             }
+            error = errorbefore | error;
             Thread.Sleep(2000);
         }
         private void FTPUploadfile(string filetoupload, string user, string password)
@@ -765,7 +769,7 @@ namespace AutoTester3
             DialogText += " Otestovat Znovu ? ";
 
 
-            if (com1 != 1)
+            if (com1 != PLCport)
             {
                 Writeprotocol("COM", PLCport.ToString() + " communication test ", "BAD");
                 TbLog.AppendText(DateTime.Now.ToString() + ": Test COM" + PLCport.ToString() + " ERROR" + "\r\n");
