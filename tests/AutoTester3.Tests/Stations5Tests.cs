@@ -134,20 +134,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         }
     }
 
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void F3_IO316A_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent;X");
-        using (var station = new FormF3_IO316A())
-        {
-            Failed(station);
-            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
-        }
-    }
-
     [Fact]
     public void R12_WSL_LowPowerStepSeesTheRestartedBoardDrawLessAfterP1()
     {
@@ -162,20 +148,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             rigol.writeLine(":OUTP CH1,OFF");
             ((SerialPort)Get(station, "STLinkport")).Close();
             Assert.True(passed, Text(station, "TbLog"));
-        }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R12_WSL_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent;X");
-        using (var station = new FormR12_WSL())
-        {
-            Failed(station);
-            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
         }
     }
 
@@ -298,19 +270,6 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     }
 
     [Fact]
-    public void F2_IO316A_ChannelUsageStepFailsWhenTheBoardDoesNotConfirmModulationOn()
-    {
-        standins.Board("uca.silent;X"); // the board echoes X1 but sends no "X 1"
-        using (var station = new FormF2_IO316A())
-        {
-            Failed(station);
-            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
-        }
-    }
-
-    [Fact]
     public void R13_WWIN_MagnetTestSeesTheSensorOffAndOn()
     {
         standins.Board("uca.V;0,0,0");
@@ -356,11 +315,15 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         Assert.Equal("lowpower", standins.BoardKey("uca.mode"));
     }
 
-    [Fact]
-    public void R18_BBS_ChannelUsageStepFailsWhenTheBoardDoesNotConfirmModulationOn()
+    [Theory]
+    [InlineData(typeof(FormF2_IO316A))]
+    [InlineData(typeof(FormF3_IO316A))]
+    [InlineData(typeof(FormR12_WSL))]
+    [InlineData(typeof(FormR18_BBS))]
+    public void ChannelUsageStepFailsWhenTheBoardDoesNotConfirmModulationOn(Type type)
     {
         standins.Board("uca.silent;X"); // the board echoes X1 but sends no "X 1"
-        using (var station = new FormR18_BBS())
+        using (var station = (Form)Activator.CreateInstance(type))
         {
             Failed(station);
             var node = new TreeNode();

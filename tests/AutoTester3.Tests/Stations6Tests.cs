@@ -115,11 +115,14 @@ public class Stations6Tests : IDisposable
     }
 
     // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R3_WKEY_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    // WKEY and WUSB colour the step's node red themselves.
+    [Theory]
+    [InlineData(typeof(FormR3_WKEY))]
+    [InlineData(typeof(FormR3_WUSB))]
+    public void R3_ChannelUsageFailsWhenModulationOnIsNotConfirmed(Type type)
     {
         StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
-        using (var station = new FormR3_WKEY())
+        using (var station = (Form)Activator.CreateInstance(type))
         {
             Put(station, "error", true); // keeps ShowError's dialog away
             var node = new TreeNode();
@@ -203,22 +206,6 @@ public class Stations6Tests : IDisposable
         Assert.False(Directory.Exists(Path.Combine(server.Data, "stitky", "600053")));
     }
 
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R3_WUSB_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
-        using (var station = new FormR3_WUSB())
-        {
-            Put(station, "error", true); // keeps ShowError's dialog away
-            var node = new TreeNode();
-            bool passed = (bool)Call(station, "TestRFChannelUsage", node);
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
-            Assert.Equal(Color.Red, node.BackColor);
-        }
-    }
-
     [Fact]
     public void R21_BEGW_FinalFirmwareStepColoursItsOwnNode()
     {
@@ -245,39 +232,14 @@ public class Stations6Tests : IDisposable
     }
 
     // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R21_BEGW_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    [Theory]
+    [InlineData(typeof(FormR21_BEGW))]
+    [InlineData(typeof(FormR22_HLxxx))]
+    [InlineData(typeof(FormR23_2MRADIO))]
+    public void ChannelUsageFailsWhenModulationOnIsNotConfirmed(Type type)
     {
         StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
-        using (var station = new FormR21_BEGW())
-        {
-            Put(station, "error", true); // keeps ShowError's dialog away
-            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
-        }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R22_HLxxx_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
-        using (var station = new FormR22_HLxxx())
-        {
-            Put(station, "error", true); // keeps ShowError's dialog away
-            bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());
-            ((SerialPort)Get(station, "STLinkport")).Close();
-            Assert.False(passed, Text(station, "TbLog"));
-        }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void R23_2MRADIO_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        StartBoard("port;COM10;uca", "uca.echo;1", "uca.silent;X");
-        using (var station = new FormR23_2MRADIO())
+        using (var station = (Form)Activator.CreateInstance(type))
         {
             Put(station, "error", true); // keeps ShowError's dialog away
             bool passed = (bool)Call(station, "TestRFChannelUsage", new TreeNode());

@@ -66,9 +66,11 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     }
 
     // A failed step shows no error dialog when the board has already failed; the step's own result is then read.
-    T Station<T>() where T : Form, new()
+    T Station<T>() where T : Form, new() => (T)Station(typeof(T));
+
+    Form Station(Type type)
     {
-        T station = new T();
+        var station = (Form)Activator.CreateInstance(type);
         Put(station, "error", true);
         stations.Add(station);
         return station;
@@ -87,13 +89,16 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     }
 
     // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W1_W100_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    [Theory]
+    [InlineData(typeof(FormW1_W100))]
+    [InlineData(typeof(FormW2_WCOM))]
+    [InlineData(typeof(FormW3_WRUxxx))]
+    public void ChannelUsageFailsWhenModulationOnIsNotConfirmed(Type type)
     {
         standins.Board("uca.silent", "X");
         try
         {
-            using (var station = Station<FormW1_W100>())
+            using (var station = Station(type))
                 Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
         }
         finally { standins.Board("uca.silent", ""); }
@@ -118,14 +123,17 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
     }
 
     // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W1_WFC_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
+    [Theory]
+    [InlineData(typeof(FormW1_WDALI01))]
+    [InlineData(typeof(FormW1_WFC))]
+    [InlineData(typeof(FormW1_WIN401))]
+    public void ChannelUsageOfAStationWhoseErrorSwitchesItsSupplyOffFailsWhenModulationOnIsNotConfirmed(Type type)
     {
         standins.Board("uca.silent", "X");
         try
         {
             using (var supply = new SilentPort())
-            using (var station = Station<FormW1_WFC>())
+            using (var station = Station(type))
             {
                 ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port); // ShowError switches CH1 off
                 Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
@@ -167,24 +175,6 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         }
     }
 
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W1_WDALI01_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent", "X");
-        try
-        {
-            using (var supply = new SilentPort())
-            using (var station = Station<FormW1_WDALI01>())
-            {
-                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port); // ShowError switches CH1 off
-                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
-                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Close();
-            }
-        }
-        finally { standins.Board("uca.silent", ""); }
-    }
-
     [Fact]
     public void W1_WIN401_InputTestSeesTheInputsTheFixtureDrives()
     {
@@ -195,24 +185,6 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             Assert.Contains("Vstup 1 a 3 OK", log);
             Assert.Contains("vstup 2 a 4 OK", log);
         }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W1_WIN401_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent", "X");
-        try
-        {
-            using (var supply = new SilentPort())
-            using (var station = Station<FormW1_WIN401>())
-            {
-                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port); // ShowError switches CH1 off
-                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
-                ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Close();
-            }
-        }
-        finally { standins.Board("uca.silent", ""); }
     }
 
     [Fact]
@@ -232,19 +204,6 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             Call(station, "TestTemperature", node);
             Assert.Equal(Color.LightGreen, node.BackColor);
         }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W3_WRUxxx_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent", "X");
-        try
-        {
-            using (var station = Station<FormW3_WRUxxx>())
-                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
-        }
-        finally { standins.Board("uca.silent", ""); }
     }
 
     [Fact]
@@ -376,19 +335,6 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
             Directory.Delete(fw, true);
             File.Delete(copy);
         }
-    }
-
-    // The board takes modulation on with the echo alone, no confirmation: the channel and emission step fails.
-    [Fact]
-    public void W2_WCOM_ChannelUsageFailsWhenModulationOnIsNotConfirmed()
-    {
-        standins.Board("uca.silent", "X");
-        try
-        {
-            using (var station = Station<FormW2_WCOM>())
-                Assert.False((bool)Call(station, "TestRFChannelUsage", new TreeNode()), Text(station, "TbLog"));
-        }
-        finally { standins.Board("uca.silent", ""); }
     }
 
     [Fact]
