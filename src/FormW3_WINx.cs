@@ -1634,6 +1634,8 @@ Znova:
             bool t2 = false;
             bool t3 = false;
             bool t4 = false;
+            bool t5 = false;
+            bool t6 = false;
 
             datafromserver = SERVER.SEND("skripty/param_vyrobku.php?id=" + FormStart.moduleID + "&id_param=60", "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             Writelog("Počet tlačítek - parametr 60: " + datafromserver[0]);
@@ -1843,7 +1845,7 @@ Znova:
                     dataSTLINK = STLinkport.ReadExisting();
                     if (dataSTLINK.Contains("V 0000100"))
                     {
-                        t1 = true;
+                        t5 = true;
                         Writelog("Tlačítko 2 OK");
                         break;
                     }
@@ -1949,7 +1951,7 @@ Znova:
                     dataSTLINK = STLinkport.ReadExisting();
                     if (dataSTLINK.Contains("V 0000010"))
                     {
-                        t4 = true;
+                        t6 = true;
                         Writelog("Tlačítko 5 OK");
                         break;
                     }
@@ -2008,7 +2010,7 @@ Znova:
 
                 }
 
-                if (t2 && t4 && t3 && t1)
+                if (t2 && t4 && t3 && t1 && t5 && t6)
                 {
                     node.Checked = false;
                     node.BackColor = Color.LightGreen;

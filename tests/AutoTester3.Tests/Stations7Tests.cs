@@ -393,13 +393,18 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
         }
     }
 
-    [Fact]
-    public void W3_WINx_KeyStepPressesEachKeyThroughTheFixture()
+    // A board of four keys, all wired to the fixture, passes; one of six whose key 2 (bit 16) is not wired fails.
+    [Theory]
+    [InlineData("4 tlačítka", "32,4,8,1,0,0,0", "LightGreen")]
+    [InlineData("6 tlačítek", "32,4,8,1,0,2,0", "Red")]
+    public void W3_WINx_KeyStepPressesEachKeyThroughTheFixture(string keys, string wiring, string colour)
     {
-        standins.Board("uca.V", "32,4,8,1,0,0,0");
+        standins.Board("uca.V", wiring);
         using (var server = new ServerStandIn())
         {
             ChangeSetting("ServerURL", server.Url);
+            string parameters = Path.Combine(server.Data, "parametry.txt");
+            File.WriteAllText(parameters, File.ReadAllText(parameters).Replace("7108;60;4 tlačítka", "7108;60;" + keys));
             FormStart.moduleID = "7108";
             try
             {
@@ -409,7 +414,7 @@ public class Stations7Tests : IClassFixture<Group7StandIns>, IDisposable
                 {
                     var node = new TreeNode();
                     Call(station, "TestKeys", node);
-                    Assert.Equal(Color.LightGreen, node.BackColor);
+                    Assert.Equal(Color.FromName(colour), node.BackColor);
                 }
             }
             finally { standins.Board("uca.V", "8,4,8,4,0,0,0"); }
