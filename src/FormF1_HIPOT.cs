@@ -71,7 +71,7 @@ namespace AutoTester3
 
         /// <summary>
         /// FWID is a comma-terminated list of firmware ids that FindFWs appends to, e.g. "12,13,";
-        /// Start empties it for each board and Evidence sends it to the server unchanged.
+        /// Start empties it for each board; Evidence empties it again before its own FindFWs and sends it.
         /// </summary>
         string FWNAME;
         string FWID;
@@ -514,8 +514,9 @@ namespace AutoTester3
         {
             if (!error)
             {
-                // FindFWs runs again before FWID is sent with the serial, order item, the "Kazeta"
-                // fixture setting and the user id; id_adresace is sent empty.
+                // FindFWs runs again on an emptied FWID, so each firmware id is sent once, with the
+                // serial, order item, the "Kazeta" fixture setting and the user id; id_adresace is sent empty.
+                FWID = "";
                 FindFWs(FormStart.moduleID);
                 datafromserver = SERVER.SEND("galsavel_vyroba/dps_info.php?type=nahran_fw_do_dps&vyrobni_cislo_dps=" + DPSmainserialnumber + "&id_polozky_objednavky=" + FormStart.polozkaobjednavkyID + "&id_adresace=&id_fixtury=" + findsetting.FindValueOf("Kazeta") + "&id_zamestnance=" + FormStart.UzivatelID + "&id_firmwaru=" + FWID, "null").Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 Writelog(datafromserver[0]);

@@ -4,8 +4,8 @@
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
- * a board with nothing uploaded and console of R15 EM's second board. The stand-ins run with their up.sh in a
- * temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * a board with nothing uploaded, the firmware ids HIPOT registers and console of R15 EM's second board. The
+ * stand-ins run with their up.sh in a temporary working folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -119,6 +119,24 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Assert.True((bool)Get(station, "error"));
         }
         State(standins.Run, "gpt9803.txt", "impedance;10");
+    }
+
+    [Fact]
+    public void F1_HIPOT_PassedBoardIsRegisteredWithEachFirmwareOnce()
+    {
+        FormStart.moduleID = "5110";
+        using (var server = new ServerStandIn())
+        using (var station = new FormF1_HIPOT())
+        using (Dismiss())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            Put(station, "FWID", "");
+            Put(station, "DPSmainserialnumber", "511001");
+            Call(station, "FindFWs", "5110"); // as the HIPOT step leaves it
+            Call(station, "Evidence", "5110");
+            Assert.Equal("510,", Get(station, "FWID"));
+            Assert.Equal("otestovana", server.Dps("511001")[2]);
+        }
     }
 
     [Fact]
