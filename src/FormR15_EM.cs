@@ -143,8 +143,8 @@ namespace AutoTester3
                     ReleaseFW(DPSmainserialnumber);             // Uvolnit FW k DPS
                     FindFWs(FormStart.moduleID);                // najdi FW k DPS
                     RIGOLDP832A.writeLine(":OUTP CH1,OFF");     // Vypni napájení
-                    Spustkonzoli();                         // Spustit konzoli
-                    TestETH(treeView1.Nodes[1]);        //Test ETH
+                    if (Spustkonzoli() == 1)                // Spustit konzoli; bez otevřené konzole se test ETH neprovede
+                        TestETH(treeView1.Nodes[1]);    //Test ETH
                     Application.DoEvents();
                 }
                 //////////////////////////////////

@@ -4,8 +4,9 @@
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
- * a board with nothing uploaded, the firmware ids HIPOT registers and console of R15 EM's second board. The
- * stand-ins run with their up.sh in a temporary working folder; needs the serial shim preloaded (tests/run.sh).
+ * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board and a console
+ * port that won't open (R15 EM). The stand-ins run with their up.sh in a temporary working folder;
+ * needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -216,6 +217,25 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Call(station, "Start");
         string console = File.ReadAllText(Directory.GetFiles(Path.Combine(standins.Server.Data, "protokoly", "514002"), "*_console.txt").Single());
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(console, "Hit any key to stop autoboot"));
+    }
+
+    [Theory]
+    [InlineData(typeof(FormR15_EM), "5140", "514001", 1)]
+    public void ConsoleThatWillNotOpenFailsTheBoardWithoutACrash(Type type, string product, string board, int step)
+    {
+        FormStart.moduleID = product;
+        using (var server = new ServerStandIn())
+        using (var station = (Form)Activator.CreateInstance(type))
+        using (Dismiss())
+        {
+            ChangeSetting("ServerURL", server.Url);
+            ChangeSetting("ConsoleCOM", Path.Combine(standins.Run, "COM99")); // no such port
+            foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = node.Index == step;
+            Put(station, "DPSmainserialnumber", board);
+            Call(station, "StartTestRigol");
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+        }
     }
 
     [Fact]
