@@ -633,7 +633,7 @@ namespace AutoTester3
         
         private void MinPowerTest(TreeNode node)
         {
-            Spustkonzoli();
+            if (Spustkonzoli() == 0) { return; }
             Writelog("Připojení napájení"); RIGOLDP832A.writeLine(":OUTP CH1,ON");
             Thread.Sleep(4000);
             konzdata = (ConsolePort.ReadExisting()).ToString();

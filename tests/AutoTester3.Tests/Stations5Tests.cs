@@ -5,7 +5,7 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board and a console
- * port that won't open (R15 EM). The stand-ins run with their up.sh in a temporary working folder;
+ * port that won't open (R15 EM, R16 IMX_UBOOT). The stand-ins run with their up.sh in a temporary working folder;
  * needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
@@ -221,6 +221,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
 
     [Theory]
     [InlineData(typeof(FormR15_EM), "5140", "514001", 1)]
+    [InlineData(typeof(FormR16_IMX_UBOOT), "8108", "800511", 0)]
     public void ConsoleThatWillNotOpenFailsTheBoardWithoutACrash(Type type, string product, string board, int step)
     {
         FormStart.moduleID = product;
