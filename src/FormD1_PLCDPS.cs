@@ -1059,8 +1059,8 @@ namespace AutoTester3
         /// <summary>
         /// Waits until the test project runs, gives it 5 s, then reads a result code from register
         /// 12 on Modbus unit 1. Code 3 means the board passed. Codes 2, 1 and 0 each go to
-        /// ShowError with a message naming a different failing peripheral group. Any other value is
-        /// only logged. Test does not use the returned value.
+        /// ShowError with a message naming a different failing peripheral group. A failed read or
+        /// any other value goes to ShowError too. Test does not use the returned value.
         /// </summary>
         private bool TestPeriferiibezram(TreeNode node)
         {
@@ -1070,21 +1070,26 @@ namespace AutoTester3
             Thread.Sleep(5000);
             ModbusReadFunction(1, 12);
             Writelog("Hodnoty: " + values[0].ToString());
-            if (values[0] == 3)
+            if (MODBUS.readerror || values[0] > 3)
+            {
+                Writelog("Nepodařilo se přečíst výsledek testu");
+                ShowError("Nepodařilo se přečíst výsledek testu");
+            }
+            else if (values[0] == 3)
             {
                 Writelog("Deska funguje správně");
             }
-            if (values[0] == 2)
+            else if (values[0] == 2)
             {
                 Writelog("nefunguje AI nebo AO ");
                 ShowError("nefunguje AI nebo AO ");
             }
-            if (values[0] == 1)
+            else if (values[0] == 1)
             {
                 Writelog("nefunguje DI8");
                 ShowError("nefunguje DI8");
             }
-            if (values[0] == 0)
+            else if (values[0] == 0)
             {
                 Writelog("nefungují DO");
                 ShowError("nefungují DO");

@@ -16,7 +16,7 @@ public class SscpTests
     const byte plcAddr = 1;
 
     // A fresh board at the stations' address, connected and logged in as the stations do.
-    static SharkTcpClient Connect()
+    internal static SharkTcpClient Connect()
     {
         PlcDevice.Devices["192.168.1.10:12346"] = new PlcDevice { Accounts = { ["admin"] = "rw" } };
         var client = new SharkTcpClient(508, TimeSpan.FromSeconds(120), TimeSpan.FromSeconds(120));
@@ -39,6 +39,16 @@ public class SscpTests
     {
         using (var stream = new MemoryStream(image))
             Assert.True(client.SendData(plcAddr, stream, "/sys/sexm", (uint)stream.Length, DateTime.UtcNow));
+    }
+
+    // Such a board with its test project running, as the stations' peripheral tests expect it.
+    internal static SharkTcpClient Running()
+    {
+        var client = Connect();
+        SendProject(client, new byte[] { 1 });
+        client.AcceptNewImage(plcAddr, false, true);
+        client.StartPlcApplication(plcAddr, RunMode.StartFromScratch, false, false);
+        return client;
     }
 
     [Fact]
@@ -90,6 +100,23 @@ public class SscpTests
         using (Operator(() => { foreach (Form f in Application.OpenForms.OfType<FormWhatDoNext>().ToList()) f.Close(); }))
         {
             Call(station, "UploadWEB", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+        }
+    }
+
+    // PLCDPS's peripheral test on a fixture whose result register cannot be read: the buffer still holds the
+    // power-on value of the step before, which is no result code; the board must fail.
+    [Fact]
+    public void PLCDPS_PeripheralTestWhoseResultIsNotReadIsAnError()
+    {
+        new FormStart().Dispose();
+        using (var station = new FormD1_PLCDPS())
+        using (Operator(ThirdButton))
+        {
+            ((Modbus_Poll_CS.modbus)Get(station, "MODBUS")).Close(); // the master module does not answer
+            Put(station, "client", Running());
+            Call(station, "ModbusMaskWriteFunction", (byte)1, (ushort)9, (ushort)0xFF, (ushort)0x11);
+            Call(station, "TestPeriferiibezram", new TreeNode());
             Assert.True((bool)Get(station, "error"));
         }
     }
