@@ -599,7 +599,7 @@ namespace AutoTester3
             string serialstring;
             SerialPort mySerialPort1 = new SerialPort();
             // COM1 and the Modbus master are never open at the same time here. The master is
-            // reopened at 9600 baud on both return paths.
+            // reopened at the MasterBaudrate setting on every return path.
             MODBUS.Close();
 
             //otevreni portu
@@ -624,7 +624,7 @@ namespace AutoTester3
                 catch
                 {
                     Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort"));
-                    MODBUS.Open(findsetting.FindValueOf("MasterPort"), 9600, 8, Parity.None, StopBits.One);
+                    MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                     node.Checked = false;
                     node.BackColor = System.Drawing.Color.Red;
                     ShowError("Nefungují periferie.");
@@ -676,7 +676,7 @@ namespace AutoTester3
                 Writelog("Deska funguje správně");
                 errorAllread += "Deska funguje správně\r\n";
                 //otevreni master portu
-                MODBUS.Open(findsetting.FindValueOf("MasterPort"), 9600, 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
 
                 node.Checked = false;
                 node.BackColor = System.Drawing.Color.LightGreen;
@@ -746,7 +746,7 @@ namespace AutoTester3
                 }
 
                 //otevreni master portu
-                MODBUS.Open(findsetting.FindValueOf("MasterPort"), 9600, 8, Parity.None, StopBits.One);
+                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);
                 return false;
 
             }

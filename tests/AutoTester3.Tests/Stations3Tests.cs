@@ -2,8 +2,9 @@
  * Group 3's stations (D1/D2 PLC DPS, i.MX RT and gateway boards): the steps that rest on Windows' command
  * interpreter and its commands (stubs/WindowsTools, put on the PATH here as start.sh and run.sh do), on the
  * programmers' stand-ins, on the FW rows of the production server's data (a fresh copy for every test) and on the
- * fixture stand-in (stubs/Fixture, needs the serial shim preloaded: tests/run.sh); and a station's loop for one
- * board the operator scans, where the server refuses it or its serial is unknown or too short.
+ * fixture stand-in (stubs/Fixture, needs the serial shim preloaded: tests/run.sh), the PLC DPS boards' peripheral test
+ * on their RS-485 bus (stubs/BoardSerial/plcbus.py); and a station's loop for one board the operator scans, where the
+ * server refuses it or its serial is unknown or too short.
  */
 using System.IO.Ports;
 using System.Text;
@@ -191,6 +192,43 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal("volna", server.Dps("321003")[2]);
         Assert.EndsWith("_protocol_chyba.txt", server.Protocols("321003").Single());
         Assert.Equal(flashed, ProgrammersLog().Length);
+    }
+
+    // The peripheral test listens to the board's RS-485 bus (plcbus.py on COM1, or no bus) with the master module's
+    // port closed, then gives the port back as it was opened, at MasterBaudrate (19200 in settings.txt).
+    [Theory]
+    [InlineData(typeof(FormD1_PLCDPSEXTRAM), true)]
+    [InlineData(typeof(FormD1_PLCDPSEXTRAM), false)]
+    public void PLCDPS_peripheral_test_reopens_the_master_module_at_its_baud_rate(Type type, bool bus)
+    {
+        string board = RunFolder(), cwd = Environment.CurrentDirectory, master = Path.Combine(fixture.Run, "COM3");
+        if (bus)
+        {
+            State(board, "boardserial.txt", "port;COM1;plcbus");
+            Up(board, "BoardSerial");
+        }
+        ChangeSetting("MasterPort", master);
+        try
+        {
+            using (var station = (Form)Activator.CreateInstance(type))
+            using (Operator(ThirdButton))
+            {
+                var link = (Modbus_Poll_CS.modbus)Get(station, "MODBUS");
+                Assert.True(link.Open(master, 19200, 8, Parity.None, StopBits.One), link.modbusStatus);
+                Put(station, "client", SscpTests.Running());
+                Environment.CurrentDirectory = board; // the station opens "COM1" in its working folder
+                Assert.Equal(bus, (bool)Call(station, "TestPeriferiisram", new TreeNode()));
+                var port = (SerialPort)Get(link, "sp");
+                Assert.True(port.IsOpen);
+                Assert.Equal(19200, port.BaudRate);
+                link.Close();
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            Down(board);
+        }
     }
 
     [Fact]
