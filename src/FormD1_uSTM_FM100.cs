@@ -54,7 +54,7 @@ namespace AutoTester3
         SendDataToServer SERVER = new SendDataToServer();
         /// <summary>
         /// Test opens this Modbus master for each board. TestPeriferiisram closes it while
-        /// listening on COM1 and reopens it at 9600 baud only when the check passes, and EndTest
+        /// listening on COM1 and reopens it at MasterBaudrate when the check ends, and EndTest
         /// closes it.
         /// </summary>
         Modbus_Poll_CS.modbus MODBUS = new modbus();
@@ -1280,8 +1280,8 @@ namespace AutoTester3
             string hexa;
             int pocitadlo = 0;
             SerialPort spt = new SerialPort();
-            // The Modbus master stays closed while listening and is reopened at 9600 baud only
-            // when the success frame is found.
+            // The Modbus master stays closed while listening and is reopened at MasterBaudrate
+            // on every return path.
             MODBUS.Close();
 
             if (!spt.IsOpen)
@@ -1302,7 +1302,7 @@ namespace AutoTester3
                     // loop below.
                     spt.ReadTimeout = 12000;
                 }
-                catch { Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort")); node.Checked = false; node.BackColor = Color.Red; ShowError("Nefungují periferie."); return false; }
+                catch { Writelog("Nedošlo ke sledovani " + findsetting.FindValueOf("MasterPort")); MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One); node.Checked = false; node.BackColor = Color.Red; ShowError("Nefungují periferie."); return false; }
             }
             else
             {
@@ -1355,7 +1355,7 @@ namespace AutoTester3
             {
                 Writelog("Deska funguje správně");
                 protokol += "Deska funguje správně\r\n";
-                MODBUS.Open(findsetting.FindValueOf("MasterPort"), 9600, 8, Parity.None, StopBits.One);//otevreni modbusu
+                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);//otevreni modbusu
                 node.Checked = false;
                 node.BackColor = Color.LightGreen;
                 return true;
@@ -1433,6 +1433,7 @@ namespace AutoTester3
 
                 // Any capture without the success frame returns false, even when none of the known
                 // failure frames matched.
+                MODBUS.Open(findsetting.FindValueOf("MasterPort"), Convert.ToInt32(findsetting.FindValueOf("MasterBaudrate")), 8, Parity.None, StopBits.One);//otevreni modbusu
                 return false;
             }
 

@@ -199,6 +199,8 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
     [Theory]
     [InlineData(typeof(FormD1_PLCDPSEXTRAM), true)]
     [InlineData(typeof(FormD1_PLCDPSEXTRAM), false)]
+    [InlineData(typeof(FormD1_uSTM_FM100), true)]
+    [InlineData(typeof(FormD1_uSTM_FM100), false)]
     public void PLCDPS_peripheral_test_reopens_the_master_module_at_its_baud_rate(Type type, bool bus)
     {
         string board = RunFolder(), cwd = Environment.CurrentDirectory, master = Path.Combine(fixture.Run, "COM3");
