@@ -516,7 +516,7 @@ namespace AutoTester3
                 Writeprotocol("FW", "Je dps volná k programování?", datafromserver[0]);
                 if (datafromserver[0].Contains("error;1"))
                 {
-                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                     return false;
                 }
                 else
@@ -534,12 +534,13 @@ namespace AutoTester3
                             }
                             else
                             {
-                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
                                 return false;
                             }
                         }
                         else
                         {
+                            ShowError(datafromserver[0].Replace("error;", ""));
                             return false;
                         }
                     }
@@ -557,28 +558,29 @@ namespace AutoTester3
                             }
                             else
                             {
-                                MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                                ShowError("Desku nebylo možné uvolnit k programování!\r\n" + datafromserver2[0]);
                                 return false;
                             }
                         }
                         else
                         {
+                            ShowError(datafromserver[0].Replace("error;", ""));
                             return false;
                         }
                     }
                     else if (datafromserver[0].Contains("error;4"))
                     {
-                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         return false;
                     }
                     else if (datafromserver[0].Contains("error;5"))
                     {
-                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         return false;
                     }
                     else if (datafromserver[0].Contains("error;6"))
                     {
-                        MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                        ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                         return false;
                     }
                     else if (datafromserver[0].Contains("error;"))

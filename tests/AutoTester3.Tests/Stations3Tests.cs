@@ -175,19 +175,23 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal("00000040", Board("efuse0"));
     }
 
-    [Fact]
-    public void PLCDPSIMXRT_board_of_another_product_is_refused_ends_failed_and_is_not_registered()
+    // The board's scan and steps begin in Test (PLCDPSIMXRT), in Start (TORLALOR); no step follows the refusal.
+    [Theory]
+    [InlineData(typeof(FormD2_PLCDPSIMXRT), "3160", "Test")]
+    [InlineData(typeof(FormD2_TORLALOR), "3170", "Start")]
+    public void Board_of_another_product_is_refused_ends_failed_and_is_not_registered(Type type, string product, string loop)
     {
-        FormStart.moduleID = "3160";
+        FormStart.moduleID = product;
         ImxrtFirmware();
         int flashed = ProgrammersLog().Length;
-        using (var station = new FormD2_PLCDPSIMXRT())
+        using (var station = (Form)Activator.CreateInstance(type))
         using (Bench("321003")) // a board of product 3210
         {
-            Call(station, "Test");
+            Call(station, loop);
             Assert.True((bool)Get(station, "error"));
             Assert.Equal("ERROR", ((Button)Get(station, "BtInfo")).Text);
             Assert.False(station.IsDisposed);
+            Assert.DoesNotContain("ping", Text(station, "TbLog"));
         }
         Assert.Equal("volna", server.Dps("321003")[2]);
         Assert.EndsWith("_protocol_chyba.txt", server.Protocols("321003").Single());
