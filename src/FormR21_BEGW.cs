@@ -131,8 +131,8 @@ namespace AutoTester3
         /// </summary>
         private string mode = "rx";
         /// <summary>
-        /// Stays null until the five-bandwidth measurement or CreateSpectrogram fills it. EndTest
-        /// uploads an empty string while it is still null.
+        /// Null at the start of each Test until the five-bandwidth measurement or CreateSpectrogram
+        /// fills it. EndTest uploads an empty string while it is still null.
         /// </summary>
         private float[] spectrogram = null;
         sadev.SAdev spektrak = new sadev.SAdev();
@@ -388,8 +388,10 @@ namespace AutoTester3
 
            
            
-            // Cleared for each Test, so each run again allows exactly one error dialog.
+            // Cleared for each Test, so each run again allows exactly one error dialog, and EndTest
+            // uploads no spectrum of the previous board.
             error = false;
+            spectrogram = null;
 
 
             

@@ -248,6 +248,39 @@ public class Stations6Tests : IDisposable
         }
     }
 
+    // A radio station's Test on the next board (600002), with the steps the theory names checked, after the board
+    // before left its spectrum; the supply takes commands and answers none; the operator prints no error label and
+    // keeps the station open. The station's error flag after it.
+    bool TestNextBoard(Type type, Func<TreeNode, bool> check)
+    {
+        StartBoard("port;COM10;uca", "uca.echo;1");
+        Serve("6110");
+        using (var supply = new SilentPort())
+        using (var station = (Form)Activator.CreateInstance(type))
+        using (Answers(prompt => prompt.StartsWith("Jak") ? "Nezavírat" : "Netisknout"))
+        {
+            Put(station, "DPSmainserialnumber", "600002");
+            Put(station, "spectrogram", new float[] { -42 });
+            ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+            foreach (TreeNode node in ((TreeView)Get(station, "treeView1")).Nodes) node.Checked = check(node);
+            Call(station, "Test");
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            ((LANSCPI)Get(station, "RIGOLDP832A")).Close();
+            return (bool)Get(station, "error");
+        }
+    }
+
+    // The next board's spectrogram step fails (no analyser): what goes up as its spectrum is empty, not the board
+    // before's.
+    [Theory]
+    [InlineData(typeof(FormR21_BEGW), 5)]
+    public void NextBoardWhoseSpectrumFailsUploadsNoneOfTheBoardBefore(Type type, int spectrogram)
+    {
+        Assert.True(TestNextBoard(type, node => node.Index == spectrogram));
+        string spectrum = Directory.GetFiles(Path.Combine(server.Data, "protokoly", "600002"), "*_spektrogram*.txt").Single();
+        Assert.Equal("", File.ReadAllText(spectrum));
+    }
+
     [Fact]
     public void R22_HLxxx_MainFirmwareStepGivesTheBoardAMacAndFlashesTheMainProcessor()
     {
