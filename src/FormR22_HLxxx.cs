@@ -321,8 +321,8 @@ namespace AutoTester3
             if (treeView1.Nodes[4].Checked)
             {
                 Writelog("SA44A init");
-                // A Connect failure stops the run through ShowError. A SAConfig failure is only
-                // logged and the calibration is skipped.
+                // A Connect or SAConfig failure stops the run through ShowError, so the
+                // calibration and its write are skipped.
                 if (!spektrak.Connect())
                 {
                     ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
@@ -333,6 +333,7 @@ namespace AutoTester3
                     if (!spektrak.SAConfig())
                     {
                         Writelog("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
+                        ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
                     }
                     else
                     {

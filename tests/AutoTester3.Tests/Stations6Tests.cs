@@ -281,6 +281,18 @@ public class Stations6Tests : IDisposable
         Assert.Equal("", File.ReadAllText(spectrum));
     }
 
+    // The analyser refuses its configuration (the board's channel beyond its 4.4 GHz): the board fails there, and
+    // its calibration is not written (before, the step after it wrote the board before's, or -1, and passed).
+    [Theory]
+    [InlineData(typeof(FormR22_HLxxx), 4)]
+    public void AnalyserRefusingItsConfigurationFailsTheBoardBeforeItsCalibrationIsWritten(Type type, int analyser)
+    {
+        made.Add("sadev.txt");
+        File.WriteAllText("sadev.txt", "channel;4400000000;25000\n");
+        Assert.True(TestNextBoard(type, node => node.Index == analyser || node.Index == analyser + 1));
+        Assert.DoesNotContain("uca.calibration;", File.ReadAllText(Path.Combine(run, "boardserial.txt")));
+    }
+
     [Fact]
     public void R22_HLxxx_MainFirmwareStepGivesTheBoardAMacAndFlashesTheMainProcessor()
     {

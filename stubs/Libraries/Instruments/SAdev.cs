@@ -7,7 +7,7 @@
  *   channel;867950000;25000           the radio channel the station measures: centre and bandwidth in Hz
  *   carrier;867950000;-10;10000       a signal: frequency Hz, level dBm, occupied bandwidth Hz (any number)
  * A signal keeps its level over its occupied bandwidth and falls 60 dB per occupied bandwidth (at least one
- * RBW) beyond it.
+ * RBW) beyond it. Like the SA44A, it tunes up to 4.4 GHz: a configuration reaching beyond fails (returns false).
  */
 using System;
 using System.Collections.Generic;
@@ -20,6 +20,7 @@ namespace sadev
     public class SAdev
     {
         private const string StateFile = "sadev.txt";
+        private const double MaxFrequency = 4.4e9;
         private double start, stop, rbw;
         private bool connected;
 
@@ -70,7 +71,7 @@ namespace sadev
         private bool Band(double from, double to, double resolution)
         {
             start = from; stop = to; rbw = resolution;
-            return connected;
+            return connected && to <= MaxFrequency;
         }
 
         // the channel in the middle and, on either side, the n-th neighbouring channel
