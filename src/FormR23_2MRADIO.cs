@@ -294,9 +294,8 @@ namespace AutoTester3
             }
 
 
-            // The analyser is connected and configured first. A failed Connect goes to ShowError,
-            // while a failed SAConfig is only logged and skips calibration, leaving this node
-            // checked.
+            // The analyser is connected and configured first. A failed Connect or SAConfig goes to
+            // ShowError, which skips calibration and its write.
             if (treeView1.Nodes[2].Checked == true)      // test RF Calibrate
             {
                 Writelog("SA44A init");
@@ -312,6 +311,7 @@ namespace AutoTester3
                     if (!spektrak.SAConfig())
                     {
                         Writelog("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
+                        ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
                     }
                     else
                     {

@@ -285,6 +285,7 @@ public class Stations6Tests : IDisposable
     // its calibration is not written (before, the step after it wrote the board before's, or -1, and passed).
     [Theory]
     [InlineData(typeof(FormR22_HLxxx), 4)]
+    [InlineData(typeof(FormR23_2MRADIO), 2)]
     public void AnalyserRefusingItsConfigurationFailsTheBoardBeforeItsCalibrationIsWritten(Type type, int analyser)
     {
         made.Add("sadev.txt");
