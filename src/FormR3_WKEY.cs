@@ -186,6 +186,7 @@ namespace AutoTester3
                     MessageBoxButtons dlgbuttons = MessageBoxButtons.OK;
                     MessageBoxIcon dlgicon = MessageBoxIcon.Hand;
                     DialogResult dlgresult = MessageBox.Show(dlgtext, dlgcaption, dlgbuttons, dlgicon);
+                    ShowError(dlgtext);
                 }
                 else
                 {
@@ -193,6 +194,7 @@ namespace AutoTester3
                     if (spektrak.SAConfig() !=true)
                     {
                         Writelog("ERROR not possible configure spectrum analyser");
+                        ShowError("Not possible configure spectrum analyser!");
                     }
                     else
                     {

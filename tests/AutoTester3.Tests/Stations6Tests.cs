@@ -286,6 +286,7 @@ public class Stations6Tests : IDisposable
     [Theory]
     [InlineData(typeof(FormR22_HLxxx), 4)]
     [InlineData(typeof(FormR23_2MRADIO), 2)]
+    [InlineData(typeof(FormR3_WKEY), 2)]
     public void AnalyserRefusingItsConfigurationFailsTheBoardBeforeItsCalibrationIsWritten(Type type, int analyser)
     {
         made.Add("sadev.txt");
