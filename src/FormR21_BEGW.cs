@@ -467,8 +467,8 @@ namespace AutoTester3
             if (treeView1.Nodes[2].Checked)
             {
                 Writelog("SA44A init");
-                // A Connect failure ends the run through ShowError. A failed SAConfig is only
-                // logged, which skips calibration and leaves node 2 checked and grey.
+                // A Connect or SAConfig failure ends the run through ShowError, which skips
+                // calibration and its write.
                 if (!spektrak.Connect())
                 {
                     ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
@@ -480,7 +480,7 @@ namespace AutoTester3
                     if (!spektrak.SAConfig())
                     {
                         Writelog("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
-                       
+                        ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
                     }
                     else
                     {

@@ -284,6 +284,7 @@ public class Stations6Tests : IDisposable
     // The analyser refuses its configuration (the board's channel beyond its 4.4 GHz): the board fails there, and
     // its calibration is not written (before, the step after it wrote the board before's, or -1, and passed).
     [Theory]
+    [InlineData(typeof(FormR21_BEGW), 2)]
     [InlineData(typeof(FormR22_HLxxx), 4)]
     [InlineData(typeof(FormR23_2MRADIO), 2)]
     [InlineData(typeof(FormR3_WKEY), 2)]
