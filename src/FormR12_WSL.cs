@@ -195,6 +195,7 @@ namespace AutoTester3
                     if (!spektrak.SAConfig())
                     {
                         Writelog("ERROR not possible configure spectrum analyser");
+                        ShowError("Not possible configure spectrum analyser!");
                     }
                     else
                     {

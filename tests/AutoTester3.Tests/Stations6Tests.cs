@@ -288,6 +288,7 @@ public class Stations6Tests : IDisposable
     [InlineData(typeof(FormR22_HLxxx), 4)]
     [InlineData(typeof(FormR23_2MRADIO), 2)]
     [InlineData(typeof(FormR3_WKEY), 2)]
+    [InlineData(typeof(FormR12_WSL), 2)]
     public void AnalyserRefusingItsConfigurationFailsTheBoardBeforeItsCalibrationIsWritten(Type type, int analyser)
     {
         made.Add("sadev.txt");
