@@ -256,6 +256,7 @@ namespace AutoTester3
                     if (spektrak.SAConfig() == false)
                     {
                         Writelog("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
+                        ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
                     }
                     else
                     {
