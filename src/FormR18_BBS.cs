@@ -184,6 +184,7 @@ float frekvencefinal = 0;
                     if (!spektrak.SAConfig())
                     {
                         Writelog("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
+                        ShowError("Not possible configure spectrum analyser! (Debug for 32 bit or 64 bit system!)");
                     }
                     else
                     {

@@ -290,6 +290,7 @@ public class Stations6Tests : IDisposable
     [InlineData(typeof(FormR3_WKEY), 2)]
     [InlineData(typeof(FormR12_WSL), 2)]
     [InlineData(typeof(FormR13_WWIN), 2)]
+    [InlineData(typeof(FormR18_BBS), 2)]
     public void AnalyserRefusingItsConfigurationFailsTheBoardBeforeItsCalibrationIsWritten(Type type, int analyser)
     {
         made.Add("sadev.txt");
