@@ -247,6 +247,7 @@ namespace AutoTester3
 
             //Spácháme test
             error = false;
+            spectrogram = null;
 
             //Minimální spotřeba
             if (treeView1.Nodes[0].Checked)
@@ -383,8 +384,8 @@ namespace AutoTester3
                 treeView1.SelectedNode = treeView1.Nodes[7];
                 CreateSpectrogram(treeView1.Nodes[7]);
                 // Joins the samples one per line and uploads them a second time as a 'spektrogram'
-                // record, together with the run's error flag.
-                SERVER.SENDPROTOCOLANDLOG(DPSmainserialnumber, "spektrogram", String.Join("\n", spectrogram), error);
+                // record, together with the run's error flag (an empty one when the sweep failed).
+                SERVER.SENDPROTOCOLANDLOG(DPSmainserialnumber, "spektrogram", String.Join("\n", spectrogram ?? new float[0]), error);
             }
             if (treeView1.Nodes[8].Checked)
             {

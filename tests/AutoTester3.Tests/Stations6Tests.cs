@@ -274,6 +274,7 @@ public class Stations6Tests : IDisposable
     // before's.
     [Theory]
     [InlineData(typeof(FormR21_BEGW), 5)]
+    [InlineData(typeof(FormR22_HLxxx), 7)]
     public void NextBoardWhoseSpectrumFailsUploadsNoneOfTheBoardBefore(Type type, int spectrogram)
     {
         Assert.True(TestNextBoard(type, node => node.Index == spectrogram));
