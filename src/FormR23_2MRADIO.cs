@@ -77,7 +77,8 @@ namespace AutoTester3
 
         /// <summary>
         /// Filled by the 5×ChBW channel measurement or by CreateSpectrogram. EndTest uploads it as
-        /// newline-separated values, or as an empty string while it is still null.
+        /// newline-separated values, or as an empty string while it is still null (Test clears it
+        /// for each board).
         /// </summary>
         private float[] spectrogram = null;
         private sadev.SAdev spektrak = new sadev.SAdev();
@@ -241,6 +242,7 @@ namespace AutoTester3
 
             treeView1.SelectedNode = null;
             error = false;
+            spectrogram = null;
 
             // Bootloader step. The board is powered, the firmware list is fetched, the firmware
             // for designation "U1a" is flashed, and the board is power-cycled so the bootloader
