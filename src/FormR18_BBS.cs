@@ -127,6 +127,7 @@ float frekvencefinal = 0;
 
             treeView1.SelectedNode = null;
             error = false;
+            spectrogram = null;
             #region upload firmware - STlink         
             if (treeView1.Nodes[0].Checked == true)
             {

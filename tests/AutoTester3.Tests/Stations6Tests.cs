@@ -276,6 +276,7 @@ public class Stations6Tests : IDisposable
     [InlineData(typeof(FormR21_BEGW), 5)]
     [InlineData(typeof(FormR22_HLxxx), 7)]
     [InlineData(typeof(FormR23_2MRADIO), 5)]
+    [InlineData(typeof(FormR18_BBS), 5)]
     public void NextBoardWhoseSpectrumFailsUploadsNoneOfTheBoardBefore(Type type, int spectrogram)
     {
         Assert.True(TestNextBoard(type, node => node.Index == spectrogram));
