@@ -256,8 +256,9 @@ namespace AutoTester3
             // FW upload ST - load BL
             treeView1.SelectedNode = null;
             // Reset here so that ShowError can still show its dialog and mark this board as
-            // failed.
+            // failed, and so that EndTest uploads no spectrogram of the previous board.
             error = false;
+            spectrogram = null;
             if (treeView1.Nodes[0].Checked)
             {
                 treeView1.SelectedNode = treeView1.Nodes[0];
