@@ -251,8 +251,9 @@ namespace AutoTester3
             SERVER.SERVICECOUNTERADD(FormStart.kazetaNAME);
             treeView1.SelectedNode = null;
             // Cleared per board so one board's failure does not suppress ShowError dialogs for the
-            // next.
+            // next, nor its spectrogram go up under the next board's number.
             error = false;
+            spectrogram = null;
 
             //FW
             if (treeView1.Nodes[0].Checked == true)
