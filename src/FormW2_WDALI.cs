@@ -202,6 +202,7 @@ namespace AutoTester3
             treeView1.SelectedNode = null;
 
             error = false;
+            spectrogram = null;
 
             if (treeView1.Nodes[0].Checked == true)
             {
