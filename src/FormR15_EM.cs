@@ -523,6 +523,11 @@ namespace AutoTester3
                         }
                     }
                 }
+                else
+                {
+                    MessageBox.Show("Chyba při přiřazení FW k DPS!" + "\r\n" + datafromserver[0], "Pozor", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                    TbProtokol.AppendText(DateTime.Now + " AUT: Chyba při přiřazení FW k DPS!" + "\r\n" + datafromserver[0] + "\r\n");
+                }
             }
         }
 
