@@ -721,6 +721,7 @@ namespace AutoTester3
             catch
             {
                 TbLog.AppendText(DateTime.Now.ToString() + " Uploading file ERROR : " + filetoupload.ToString() + "\r\n");
+                error = true;
             }
         }
 
@@ -774,7 +775,9 @@ namespace AutoTester3
             string uploadfolder = "L:\\WORK-Elektro\\GALSAVEL\\programovani\\iPLC\\power_beck\\miniPLC";
             bool errorbefore = error;
             string[] files = Directory.GetFiles(uploadfolder);
-            foreach (string file in files) { FTPUploadfile(file, "ftp", "ftp"); }
+            bool chybauploadu = false;
+            foreach (string file in files) { FTPUploadfile(file, "ftp", "ftp"); chybauploadu = chybauploadu || error; }
+            error = error || chybauploadu;
             if (error == false)
             {
                 Writeprotocol("FILES", "Upload test files from " + uploadfolder, "OK");
@@ -798,9 +801,10 @@ namespace AutoTester3
             FTPGetFileList(filelist, "FTP_USER", "FTP_PASSWORD");
             foreach (string file in filelist) { FTPDeleteFile(file, "FTP_USER", "FTP_PASSWORD"); }
             string[] files = Directory.GetFiles(uploadfolder);
-            foreach (string file in files) { FTPUploadfile(file, "FTP_USER", "FTP_PASSWORD"); }
-            error = errorbefore | error;
-            Writeprotocol("FILES", "Upload final files from " + uploadfolder, "OK");
+            bool chybauploadu = false;
+            foreach (string file in files) { FTPUploadfile(file, "FTP_USER", "FTP_PASSWORD"); chybauploadu = chybauploadu || error; }
+            error = errorbefore | error | chybauploadu;
+            Writeprotocol("FILES", "Upload final files from " + uploadfolder, chybauploadu ? "BAD" : "OK");
 
             RestartModule();
         }

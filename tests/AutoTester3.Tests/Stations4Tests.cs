@@ -3,7 +3,8 @@
  * board's test program polling the par_com links (stubs/BoardSerial/parcom.py), on the IXXAT CAN adapter with
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
  * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
- * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board).
+ * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board) or whose FTP refuses
+ * one of the files uploaded to it (iPLC201).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -203,6 +204,37 @@ public class Stations4Tests : IDisposable
                 }
                 Assert.True(File.Exists(board.Board("ftp/A:/autoexec.bat")));
                 Assert.Equal("", server.Dps("406101")[8]);
+            }
+        }
+        finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Theory]
+    [InlineData(typeof(FormE1_IPLC201), "UploadTestFiles", "miniPLC")]
+    [InlineData(typeof(FormE1_IPLC201), "UploadFinalFiles", "_clean_project_mini_PLC")]
+    public void E1_iPLC_file_the_board_refuses_fails_the_upload_though_the_next_file_goes(Type type, string step, string project)
+    {
+        string folder = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\" + project);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "autoexec.bat"), "");
+        File.WriteAllText(Path.Combine(folder, "menu.ini"), "");
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = run; // the project's folder on L:
+        try
+        {
+            using (var board = new BoardStandIn())
+            using (var supply = new SilentPort())
+            using (var station = (Form)Activator.CreateInstance(type))
+            {
+                // The board's A: holds a folder named as the file the station sends first, so it refuses that file.
+                string[] files = Directory.GetFiles(folder).Select(Path.GetFileName).ToArray();
+                Directory.CreateDirectory(board.Board("ftp/A:/" + files[0]));
+                ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
+                Put(station, "moduleip", BoardStandIn.Beck);
+                Call(station, step, new TreeNode { Checked = true });
+                Assert.True(File.Exists(board.Board("ftp/A:/" + files[1])));
+                Assert.True((bool)Get(station, "error"));
+                Assert.Contains("|BAD|", Text(station, "TbProtocol"));
             }
         }
         finally { Environment.CurrentDirectory = cwd; }
