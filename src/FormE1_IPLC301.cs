@@ -358,10 +358,14 @@ namespace AutoTester3
             this.FTPGetFileList(this.filelist, "<ftp-user>", "<ftp-password>");
             foreach (string server in this.filelist)
                 this.FTPDeleteFile(server, "<ftp-user>", "<ftp-password>");
+            bool chybauploadu = false;
             foreach (string file in Directory.GetFiles(str))
+            {
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");
-            this.error = errorbefore | this.error;
-            this.Writeprotocol("FILES", "Upload final files from " + str, "OK");
+                chybauploadu = chybauploadu || this.error;
+            }
+            this.error = errorbefore | this.error | chybauploadu;
+            this.Writeprotocol("FILES", "Upload final files from " + str, chybauploadu ? "BAD" : "OK");
             this.RestartModule();
         }
         private void FTPUploadfile(string filetoupload, string user, string password)
