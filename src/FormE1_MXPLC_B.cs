@@ -491,13 +491,15 @@ namespace AutoTester3
             string[] FilesFinal = System.IO.Directory.GetFiles(folderwithfinalfiles);
 
 
+            bool chybauploadu = false;
             foreach (String file in FilesFinal)
             {
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");
+                chybauploadu = chybauploadu || error;
             }
-            error = errorbefore | error;
+            error = errorbefore | error | chybauploadu;
 
-            Writeprotocol("FILES", "Upload final files from " + folderwithfinalfiles, "OK");
+            Writeprotocol("FILES", "Upload final files from " + folderwithfinalfiles, chybauploadu ? "BAD" : "OK");
             
                 RestartModule();
             

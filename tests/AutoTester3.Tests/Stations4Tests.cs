@@ -4,7 +4,7 @@
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
  * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
  * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board) or whose FTP refuses
- * one of the files uploaded to it (iPLC201, iPLC301).
+ * one of the files uploaded to it (iPLC201, iPLC301, MXPLC_B).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -213,6 +213,7 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_IPLC201), "UploadTestFiles", "miniPLC")]
     [InlineData(typeof(FormE1_IPLC201), "UploadFinalFiles", "_clean_project_mini_PLC")]
     [InlineData(typeof(FormE1_IPLC301), "UploadFinalFiles", "_clean_project_mini_PLC")]
+    [InlineData(typeof(FormE1_MXPLC_B), "UploadFinalFiles", "_clean_project_maxi_PLC")]
     public void E1_iPLC_file_the_board_refuses_fails_the_upload_though_the_next_file_goes(Type type, string step, string project)
     {
         string folder = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\" + project);
