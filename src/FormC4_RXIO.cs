@@ -2295,7 +2295,7 @@ namespace AutoTester3
                                 Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                 if (datafromserver[0].Contains("error;1"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 if (datafromserver[0].Contains("error;2"))
@@ -2307,13 +2307,13 @@ namespace AutoTester3
                                         Writelog("Je dps volná k programování ? " + datafromserver[0] + "OK");
                                         if (!releaseresult[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + releaseresult[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + releaseresult[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
-
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                     
@@ -2328,24 +2328,24 @@ namespace AutoTester3
                                         Writeprotocol("DPS", "Uvolnit DPS k programování ? " + datafromserver[0].Replace("error;", ""), "ERROR");
                                         if (!releaseresult[0].Contains("OK"))
                                         {
-                                            MessageBox.Show("Desku nebylo možné uvolnit k programování!\r\n" + releaseresult[0], "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                            ShowError("Desku nebylo možné uvolnit k programování!\r\n" + releaseresult[0]);
                                             return;
                                         }
                                     }
                                     else
                                     {
-
+                                        ShowError(datafromserver[0].Replace("error;", ""));
                                         return;
                                     }
                                 }
                                 else if (datafromserver[0].Contains("error;4"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;5"))
                                 {
-                                    MessageBox.Show(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    ShowError(datafromserver[0].Replace("error;", "") + "\r\n Je nutné opravit v databázi. V tuto chvíli není možné desku použít!");
                                     return;
                                 }
                                 else if (datafromserver[0].Contains("error;"))

@@ -380,4 +380,30 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
         }
         Assert.Contains(server.Protocols("250009"), f => f.EndsWith("_protocol_chyba.txt"));
     }
+
+    // The server refuses the board for the inputs' firmware (another product's board: error 4; a tested board whose
+    // release the operator declines: error 2, No): the board ends failed, unprogrammed and as the server had it.
+    [Theory]
+    [InlineData("241001", "volna")]
+    [InlineData("240001", "otestovana")]
+    public void RXIO_board_refused_for_programming_ends_failed(string sn, string state)
+    {
+        FormStart.moduleID = "2402";
+        FormStart.qrcode = sn;
+        string dps = Path.Combine(server.Data, "dps.txt");
+        File.WriteAllLines(dps, File.ReadAllLines(dps).Select(l => l.StartsWith(sn + ";") ? l.Replace(";volna;;", ";" + state + ";2025-01-02 10:00:00;") : l));
+        int flashed = ProgrammersLog().Length;
+        ChangeSetting("MasterCOM", Path.Combine(fixture.Run, "COM3"));
+        using (var station = new FormC4_RXIO())
+        using (Operator())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Call(station, "FindFWs", "2402");
+            Call(station, "UploadChip", "IC31", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+            Call(station, "Form_Closed", null, null);
+        }
+        Assert.Equal(flashed, ProgrammersLog().Length);
+        Assert.Equal(state, server.Dps(sn)[2]);
+    }
 }
