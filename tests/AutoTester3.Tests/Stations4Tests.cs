@@ -170,10 +170,12 @@ public class Stations4Tests : IDisposable
         finally { Environment.CurrentDirectory = cwd; }
     }
 
-    [Fact]
-    public void E1_IPLC301_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload()
+    [Theory]
+    [InlineData(typeof(FormE1_IPLC301), "_clean_project_mini_PLC")]
+    [InlineData(typeof(FormE1_MXPLC_B), "_clean_project_maxi_PLC")]
+    public void E1_iPLC_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload(Type type, string folder)
     {
-        string project = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_mini_PLC");
+        string project = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\" + folder);
         Directory.CreateDirectory(project);
         File.WriteAllText(Path.Combine(project, "autoexec.bat"), "");
         string cwd = Environment.CurrentDirectory;
@@ -187,7 +189,7 @@ public class Stations4Tests : IDisposable
                 // The board's FTP takes the final files, so the refused MAC alone makes the board bad.
                 UseSettings("ServerURL", server.Url, "iPLCIP", BoardStandIn.Beck);
                 FormStart.printOKlabel = false;
-                using (var station = new FormE1_IPLC301())
+                using (var station = (Form)Activator.CreateInstance(type))
                 using (Operator(() =>
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != station && f.Visible).ToArray())

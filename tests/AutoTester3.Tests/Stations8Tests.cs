@@ -44,40 +44,6 @@ public class Stations8Tests : IDisposable
     }
 
     [Fact]
-    public void E1_MXPLC_B_board_whose_MAC_the_server_refuses_stays_bad_after_the_final_upload()
-    {
-        string project = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\_clean_project_maxi_PLC");
-        Directory.CreateDirectory(project);
-        File.WriteAllText(Path.Combine(project, "autoexec.bat"), "");
-        string cwd = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = run; // the final project's folder on L:
-        try
-        {
-            using (var board = new BoardStandIn())
-            using (var server = new ServerStandIn())
-            using (var supply = new SilentPort())
-            {
-                // The board's FTP takes the final files, so the refused MAC alone makes the board bad.
-                UseSettings("ServerURL", server.Url, "iPLCIP", BoardStandIn.Beck);
-                FormStart.printOKlabel = false;
-                using (var station = new FormE1_MXPLC_B())
-                using (Answer(station, "Netisknout", "Yes"))
-                {
-                    ((scpioverlan.LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
-                    Put(station, "DPSmainserialnumber", "406001");
-                    Put(station, "DPSplcserialnumber", "406101");
-                    Put(station, "macaddress", "02AB31400001"); // board 314001's
-                    Call(station, "EvidenceMAC");
-                    Call(station, "FinalTest", ((TreeView)Get(station, "treeView1")).Nodes[8]);
-                    Assert.True((bool)Get(station, "error"));
-                }
-                Assert.True(File.Exists(board.Board("ftp/A:/autoexec.bat")));
-            }
-        }
-        finally { Environment.CurrentDirectory = cwd; }
-    }
-
-    [Fact]
     public void E1_IMX_5xx_stops_the_boards_autoboot_and_erases_its_flash_behind_U_Boot()
     {
         int rigol = FreePort();
