@@ -2372,11 +2372,11 @@ namespace AutoTester3
                         while (true)
                         {
                             MODBUSUART.WriteFunction(1, registr, data, TbLog);
-                            if (MODBUS.writeerror == false)
+                            if (MODBUSUART.writeerror == false)
                                 break;
                             Writelog("Parametrizace - REG: " + registr.ToString() + " VALUE: " + data.ToString() + "(0x" + data.ToString("X2") + ") - ERROR");
                             Writeprotocol("PARAM", registr.ToString() + " VALUE: " + data.ToString() + "(0x" + data.ToString("X2") + ")", "ERROR");
-                            if (writeretry >= 3) { throw new ArgumentException(MODBUS.modbusStatus, "Error"); }
+                            if (writeretry >= 3) { throw new ArgumentException(MODBUSUART.modbusStatus, "Error"); }
                             writeretry++;
                         }
                         Writelog("Parametrizace - REG: " + registr.ToString() + " VALUE: " + data.ToString() + "(0x" + data.ToString("X2") + ") - OK");
@@ -2389,15 +2389,15 @@ namespace AutoTester3
                     while (true)
                     {
                         MODBUSUART.MaskWriteFunction(1, 0x3EA, 1, 0x1, TbLog);
-                        if (MODBUS.writeerror == false)
+                        if (MODBUSUART.writeerror == false)
                         {
                             MODBUSUART.WriteFunction(1, registr, data, TbLog);
-                            if (MODBUS.writeerror == false)
+                            if (MODBUSUART.writeerror == false)
                             {
                                 break;
                             }
                         }
-                        if (finalretry >= 3) { throw new ArgumentException(MODBUS.modbusStatus, "Error"); }
+                        if (finalretry >= 3) { throw new ArgumentException(MODBUSUART.modbusStatus, "Error"); }
                         finalretry++;
                     }
                     Writelog("Parametrizace: Nahrán parametrizační soubor.");

@@ -194,6 +194,25 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal(new[] { "programovani", "" }, new[] { server.Dps("261001")[2], server.Dps("261001")[10] });
     }
 
+    // The two-port variant with no board answering on its UART link (the fixture's master module on COM3).
+    [Fact]
+    public void BMIDI_UART_variant_fails_a_board_that_does_not_answer_on_its_UART_link()
+    {
+        FormStart.moduleID = "2611";
+        FormStart.polozkaobjednavkyID = "19002";
+        ChangeSetting("MasterCOM", Path.Combine(fixture.Run, "COM3"));
+        ChangeSetting("UARTCOM", Path.Combine(fixture.Run, "none"));
+        using (var station = new FormC6_BMIDI())
+        using (StandIns.Operator(ThirdButton))
+        {
+            Call(station, "Findperiferie");
+            var node = new TreeNode();
+            Call(station, "UploadParametrizace", node);
+            Assert.Equal(Color.Red, node.BackColor);
+            Call(station, "Form_FormClosed", null, null);
+        }
+    }
+
     [Fact]
     public void RXIO_registers_the_board_with_the_address_its_SetAddress_step_reserved()
     {
