@@ -1237,13 +1237,13 @@ namespace AutoTester3
 
                 // Unit 1 register 4 should read 0x1F45 (8005 counts). The deviation divided by 10
                 // is reported in ohms: a reading of 8012 is 7 counts, +0.700 Ohm, and passes; 8030
-                // is 25 counts and fails. The pass also requires MODBUS.readerror to be clear.
+                // is 25 counts and fails. The pass also requires MODBUSUART.readerror to be clear.
                 MODBUSUART.ReadFunction(1, 4, TbLog, ref values); //one wide measure ai 1
                 rozdil = Math.Abs(values[0] - 0x1F45);
                 double vlozenarozdil = values[0] - 0x1F45;
                 vlozenarozdil = vlozenarozdil / 10;
                 vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-                if (rozdil < 20 & !MODBUS.readerror)
+                if (rozdil < 20 & !MODBUSUART.readerror)
                 {
                     Writelog("Test AI1 (800 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                     Writeprotocol("CAL", "Test AI1(800 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1341,7 +1341,7 @@ namespace AutoTester3
                 double vlozenarozdil = values[0] - 0x1F45; //AI1 measure
                 vlozenarozdil = vlozenarozdil / 10;
                 vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-                if (rozdil < 20 & !MODBUS.readerror)
+                if (rozdil < 20 & !MODBUSUART.readerror)
                 {
                     Writelog("Test AI1 (800 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                     Writeprotocol("CAL", "Test AI1(800 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1433,7 +1433,7 @@ namespace AutoTester3
                 double vlozenarozdil = values[0] - 0x1388; //AI1 measure
                 vlozenarozdil = vlozenarozdil / 100;
                 vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-                if (rozdil < 20 & !MODBUS.readerror)
+                if (rozdil < 20 & !MODBUSUART.readerror)
                 {
                     Writelog("Test AI1 (5V)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " V\t|OK|");
                     Writeprotocol("CAL", "Test AI1(5V)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " V","OK");
@@ -1527,7 +1527,7 @@ namespace AutoTester3
                 double vlozenarozdil = values[0] - 0x2710; //AI1 measure
                 vlozenarozdil = vlozenarozdil / 100;
                 vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-                if (rozdil < 20 & !MODBUS.readerror)
+                if (rozdil < 20 & !MODBUSUART.readerror)
                 {
                     Writelog("Test AI1 (10mA)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " mA\t|OK|");
                     Writeprotocol("CAL", "Test AI1(10mA)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " mA", "OK");
@@ -1590,7 +1590,7 @@ namespace AutoTester3
             double vlozenarozdil = values[0] - 0x1F40; //AI2 measure
             vlozenarozdil = vlozenarozdil / 10;
             string vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI2 (800 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI2(800 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1615,7 +1615,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x1F40; //AI3 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI3 (800 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI3(800 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1639,7 +1639,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x1F40; //AI4 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI4 (800 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI4(800 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1667,7 +1667,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x26A2; //AI5 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI5 (1000 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI5(1000 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1687,7 +1687,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x26B6; //AI6 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI6 (1000 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI6(1000 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1708,7 +1708,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x26FC; //AI7 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI7 (1000 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI7(1000 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");
@@ -1730,7 +1730,7 @@ namespace AutoTester3
             vlozenarozdil = values[0] - 0x26CA; //AI8 measure
             vlozenarozdil = vlozenarozdil / 10;
             vlozenarozdilstring = string.Format("{0:F3}", vlozenarozdil);
-            if (rozdil < 20 & !MODBUS.readerror)
+            if (rozdil < 20 & !MODBUSUART.readerror)
             {
                 Writelog("Test AI8 (1000 Ohm)\tDev. pieces: " + rozdil.ToString() + "\tDevi. range: " + vlozenarozdilstring + " Ohm\t|OK|");
                 Writeprotocol("CAL", "Test AI8(1000 Ohm)\tDev.pieces: " + rozdil.ToString() + "\tDevi.range: " + vlozenarozdilstring + " Ohm", "OK");

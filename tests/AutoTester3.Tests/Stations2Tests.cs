@@ -209,6 +209,11 @@ public class Stations2Tests : IClassFixture<FixtureStandIn>, IDisposable
             var node = new TreeNode();
             Call(station, "UploadParametrizace", node);
             Assert.Equal(Color.Red, node.BackColor);
+            // The shared buffer still holds the last reading (AI1's 8005 counts): no input may pass.
+            Put(station, "setcalibtime", 0);
+            Put(station, "values", new ushort[] { 0x1F45 });
+            Call(station, "TESTAI2AI8", new TreeNode());
+            Assert.DoesNotContain("|OK|", Text(station, "TbLog"));
             Call(station, "Form_FormClosed", null, null);
         }
     }
