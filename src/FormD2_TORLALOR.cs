@@ -790,7 +790,7 @@ namespace AutoTester3
             }
             else
             {
-                Writelog("Prideleni hash z managementu - ERROR");
+                ShowError("Prideleni hash z managementu - ERROR");
                 goto start;
             }
 

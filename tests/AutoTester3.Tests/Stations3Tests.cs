@@ -175,6 +175,19 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal("00000040", Board("efuse0"));
     }
 
+    [Fact]
+    public void TORLALOR_board_the_server_gives_no_password_ends_failed()
+    {
+        FormStart.moduleID = "3170";
+        using (var station = new FormD2_TORLALOR())
+        using (Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "999999"); // not in the database
+            Call(station, "LockJTAG", "COM11", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
+        }
+    }
+
     // The board's scan and steps begin in Test (PLCDPSIMXRT), in Start (TORLALOR); no step follows the refusal.
     [Theory]
     [InlineData(typeof(FormD2_PLCDPSIMXRT), "3160", "Test")]
