@@ -1009,7 +1009,7 @@ namespace AutoTester3
                     hashhex = hashhex + b.ToString("x");  //MCII ma opacne v registrech (konec 1. registru a prvnich 8 z druheho)
                 }
             }else{
-                Writelog("Prideleni hash z managementu - ERROR");
+                ShowError("Prideleni hash z managementu - ERROR");
                 node.Checked = false;
                 return;
             }

@@ -1046,7 +1046,7 @@ namespace AutoTester3
             }
             else
             {
-                Writelog("Prideleni hash z managementu - ERROR");
+                ShowError("Prideleni hash z managementu - ERROR");
                 goto konec;
             }
 

@@ -1117,7 +1117,7 @@ namespace AutoTester3
             }
             else
             {
-                Writelog("Prideleni hash z managementu - ERROR");
+                ShowError("Prideleni hash z managementu - ERROR");
                 node.Checked = false;
                 return;
             }

@@ -175,14 +175,18 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal("00000040", Board("efuse0"));
     }
 
-    [Fact]
-    public void TORLALOR_board_the_server_gives_no_password_ends_failed()
+    [Theory]
+    [InlineData(typeof(FormD2_TORLALOR), "3170", "DPSmainserialnumber")]
+    [InlineData(typeof(FormD2_IFG2), "3150", "DPSplcserialnumber")]
+    [InlineData(typeof(FormR20_IFG2), "3200", "DPSplcserialnumber")]
+    [InlineData(typeof(FormR20_DMINI), "3190", "DPSplcserialnumber")]
+    public void JTAG_lock_of_a_board_the_server_gives_no_password_ends_failed(Type type, string product, string serialField)
     {
-        FormStart.moduleID = "3170";
-        using (var station = new FormD2_TORLALOR())
+        FormStart.moduleID = product;
+        using (var station = (Form)Activator.CreateInstance(type))
         using (Operator(ThirdButton))
         {
-            Put(station, "DPSmainserialnumber", "999999"); // not in the database
+            Put(station, serialField, "999999"); // not in the database
             Call(station, "LockJTAG", "COM11", new TreeNode());
             Assert.True((bool)Get(station, "error"));
         }
