@@ -225,10 +225,11 @@ namespace AutoTester3
                 else
                 {
                     /*Zkontroluji funkčnost zdroje RigolDP832A*/
-                    this.StartTestRigol();
-
-                    /*Spustí test na stanovených portech*/
-                    this.Test();
+                    if (this.StartTestRigol())
+                    {
+                        /*Spustí test na stanovených portech*/
+                        this.Test();
+                    }
                 }
 
                 /*Hlášení po skončení test*/

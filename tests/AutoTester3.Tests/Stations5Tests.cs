@@ -4,8 +4,9 @@
  * on the instruments (the DP832A that feeds the board on 127.0.0.1:5555, as these stations connect, and the hipot
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
- * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board and a console
- * port that won't open (R15 EM, R16 IMX_UBOOT). The stand-ins run with their up.sh in a temporary working folder;
+ * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
+ * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R19 SC145).
+ * The stand-ins run with their up.sh in a temporary working folder;
  * needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
@@ -237,6 +238,33 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             Call(station, "Test");
             Assert.True((bool)Get(station, "error"));
         }
+    }
+
+    [Theory]
+    [InlineData(typeof(FormR19_SC145), "5190", "519001", 1)]
+    public void SupplyThatIsNotThereStopsTheBoardWithoutACrash(Type type, string product, string board, int scans)
+    {
+        FormStart.moduleID = product;
+        ChangeSetting("RigolDP832AIP", "127.0.0.2"); // nothing listens there
+        int scanned = 0;
+        // The operator scans the board; at a second scan the supply is there and the console port won't open.
+        using (var station = (Form)Activator.CreateInstance(type))
+        using (Dismiss())
+        using (Operator(() =>
+        {
+            foreach (FormQRCode f in Application.OpenForms.OfType<FormQRCode>().Where(f => f.Visible).ToList())
+            {
+                if (scanned++ > 0)
+                {
+                    ChangeSetting("RigolDP832AIP", "127.0.0.1");
+                    ChangeSetting("ConsoleCOM", Path.Combine(standins.Run, "COM99"));
+                }
+                f.Controls.Find("TbCode", true)[0].Text = board;
+                ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
+            }
+        }))
+            Call(station, "Start");
+        Assert.Equal(scans, scanned);
     }
 
     [Fact]
