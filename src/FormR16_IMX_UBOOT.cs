@@ -135,7 +135,7 @@ namespace AutoTester3
             if (DPSmainserialnumber == "" || DPSmainserialnumber == null || DPSmainserialnumber == "000000") { Writelog("Načtena deska: " + DPSmainserialnumber); goto START; }
 
             //jidzeni
-            StartTestRigol();
+            if (!StartTestRigol()) { goto START; }
             Test();
             if (FormStart.returnvalue == 1) { goto START; }//znova
             if (FormStart.returnvalue == 2) { FormStart.work = "mechanical"; Close(); }

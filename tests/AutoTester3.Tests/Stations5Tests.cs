@@ -5,7 +5,7 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
- * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R19 SC145).
+ * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R16, R19 SC145).
  * The stand-ins run with their up.sh in a temporary working folder;
  * needs the serial shim preloaded (tests/run.sh).
  */
@@ -242,6 +242,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
 
     [Theory]
     [InlineData(typeof(FormR19_SC145), "5190", "519001", 1)]
+    [InlineData(typeof(FormR16_IMX_UBOOT), "8108", "800511", 2)]
     public void SupplyThatIsNotThereStopsTheBoardWithoutACrash(Type type, string product, string board, int scans)
     {
         FormStart.moduleID = product;
