@@ -689,7 +689,8 @@ namespace AutoTester3
         /// Finds each firmware row whose processor type matches a FormStart.PROCESORTYPE entry and
         /// whose designation contains oznaceninaDPS. It asks the server whether the board may be
         /// programmed, then calls the upload method named in the processor table. The first
-        /// successful upload returns at once and records the firmware in FWID and FWNAME.
+        /// successful upload returns at once and records the firmware in FWID and FWNAME; with no
+        /// matching row the board fails through ShowError.
         /// </summary>
         void UploadChip(string oznaceninaDPS, string preargs, string postargs, TreeNode node)
         {
@@ -826,6 +827,9 @@ namespace AutoTester3
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         /// <summary>

@@ -5,8 +5,8 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
- * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R16, R19 SC145).
- * The stand-ins run with their up.sh in a temporary working folder;
+ * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R16, R19 SC145) and a firmware list
+ * without the chip's row (F2 IO316A). The stand-ins run with their up.sh in a temporary working folder;
  * needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
@@ -266,6 +266,19 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
         }))
             Call(station, "Start");
         Assert.Equal(scans, scanned);
+    }
+
+    [Fact]
+    public void F2_IO316A_FirmwareListWithoutTheChipsRowFailsTheBoard()
+    {
+        FormStart.FW = new[,] { { "U1a", "STM32F030C8", "fw", "57" } }; // no final firmware (U1c)
+        using (var station = new FormF2_IO316A())
+        using (Dismiss())
+        {
+            Call(station, "UploadChip", "U1c", "-c SWD UR -P", "", new TreeNode { Checked = true });
+            ((SerialPort)Get(station, "STLinkport")).Close();
+            Assert.True((bool)Get(station, "error"));
+        }
     }
 
     [Fact]
