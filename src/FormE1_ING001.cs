@@ -1851,7 +1851,7 @@ namespace AutoTester3
             devs[0].canmask = UCAN_MSGID_EXT | UCAN_MSGID_MASK29;
             devs[0].canid = 0x601;
             GetReg(devs[0], nodeid, register, subindex, ref val, ref msgrec);
-            values[0] = Convert.ToUInt16(val);
+            values[0] = (UInt16)val;
             Writelog("CAN data: " + msgrec);
             if (msgrec.Contains("received"))
             {

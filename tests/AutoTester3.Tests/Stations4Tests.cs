@@ -268,12 +268,14 @@ public class Stations4Tests : IDisposable
         }
     }
 
-    [Fact]
-    public void E1_ING001_Test_CAN_reads_the_boards_node_36_alone()
+    [Theory]
+    [InlineData("00000191")]
+    [InlineData("00020191")] // a device type with more than 16 bits
+    public void E1_ING001_Test_CAN_reads_the_boards_node_36_alone(string deviceType)
     {
         // A board whose CAN nodes 34 and 35 are silent (IEI001 and IFG001 read them) and whose node 36 answers.
         Up(Path.GetDirectoryName(typeof(FormE1_ING001).Assembly.Location), "Can");
-        File.WriteAllText("can.txt", "adapter;USB-to-CAN V2 compact\nbitrate;250000\nnode;36;1000;0;00000191\n");
+        File.WriteAllText("can.txt", "adapter;USB-to-CAN V2 compact\nbitrate;250000\nnode;36;1000;0;" + deviceType + "\n");
         try
         {
             using (var station = new FormE1_ING001())
