@@ -1744,8 +1744,7 @@ namespace AutoTester3
             devs[0].canmask = 0x9FFFFFFF;
             devs[0].canid = 1537;
             GetReg(devs[0], nodeid, register, subindex, ref val, ref msgrec);
-            // Convert.ToUInt16 throws when the register value is above 65535.
-            values[0] = Convert.ToUInt16(val);
+            values[0] = (ushort)val;
             Writelog("CAN data: " + msgrec);
             if (msgrec.Contains("received"))
             {

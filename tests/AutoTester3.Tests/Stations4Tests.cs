@@ -88,7 +88,8 @@ public class Stations4Tests : IDisposable
     public void E1_IFG001_board_whose_CAN_node_35_is_silent_fails_Test_CAN()
     {
         Up(Path.GetDirectoryName(typeof(FormE1_IFG001).Assembly.Location), "Can");
-        State(run, "can.txt", "adapter;USB-to-CAN V2 compact", "bitrate;250000", "node;34;1000;0;00000191", "node;36;1000;0;00000191");
+        // Node 34 answers a device type with more than 16 bits.
+        State(run, "can.txt", "adapter;USB-to-CAN V2 compact", "bitrate;250000", "node;34;1000;0;00020191", "node;36;1000;0;00000191");
         Directory.CreateDirectory(Path.Combine(run, @"C:\Pracovni\AT\Tempfiles"));
         string cwd = Environment.CurrentDirectory;
         Environment.CurrentDirectory = run; // the adapter reads can.txt, EndTest empties its temp folder here
