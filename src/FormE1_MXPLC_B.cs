@@ -401,6 +401,7 @@ namespace AutoTester3
        
         private void DeleteFiles(TreeNode node)
         {
+            bool errorbefore = error;
             try
             {
                 FTPGetFileList(filelist, "ftp", "ftp");
@@ -446,6 +447,7 @@ namespace AutoTester3
             catch
             {
             }
+            error = errorbefore | error;
         }
         private void UploadTestFiles(TreeNode node)
         {

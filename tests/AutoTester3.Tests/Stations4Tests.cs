@@ -4,7 +4,8 @@
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
  * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
  * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board) or whose FTP refuses
- * one of the files uploaded to it (iPLC201, iPLC301, MXPLC_B).
+ * one of the files uploaded to it (iPLC201, iPLC301, MXPLC_B), and for a board that failed an earlier step when its
+ * files are deleted (iPLC201, iPLC301, MXPLC_B, MXPLC_IMX_B).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -243,6 +244,25 @@ public class Stations4Tests : IDisposable
             }
         }
         finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Theory]
+    [InlineData(typeof(FormE1_MXPLC_B), "DeleteFiles", "A:/autoexec.bat")]
+    public void E1_iPLC_board_that_failed_an_earlier_step_stays_bad_after_its_files_are_listed(Type type, string step, string file, string nlst = "")
+    {
+        using (var board = new BoardStandIn())
+        using (var station = (Form)Activator.CreateInstance(type))
+        {
+            File.AppendAllText(board.Board("board.txt"), nlst + "\n");
+            Directory.CreateDirectory(Path.GetDirectoryName(board.Board("ftp/" + file)));
+            File.WriteAllText(board.Board("ftp/" + file), "");
+            Put(station, "moduleip", BoardStandIn.Beck);
+            Put(station, "error", true); // an earlier step failed
+            var node = new TreeNode { Checked = true };
+            Call(station, step, node);
+            Assert.Equal(System.Drawing.Color.LightGreen, node.BackColor); // the step itself went
+            Assert.True((bool)Get(station, "error"));
+        }
     }
 
     [Fact]
