@@ -209,7 +209,7 @@ namespace AutoTester3
 
         private void DeleteFiles(TreeNode node)
         {
-
+            bool errorbefore = error;
             try
             {
                 FTPGetFileList(filelist, "ftp", "ftp");
@@ -242,6 +242,7 @@ namespace AutoTester3
                 }
             }
             catch { }
+            error = errorbefore | error;
         }
 
         private void MinPowerTest(TreeNode node)
