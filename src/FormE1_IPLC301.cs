@@ -284,6 +284,7 @@ namespace AutoTester3
         }
         private void DeleteFiles(TreeNode node)
         {
+            bool errorbefore = this.error;
             try
             {
                 this.FTPGetFileList(this.filelist, "ftp", "ftp");
@@ -324,6 +325,7 @@ namespace AutoTester3
             catch
             {
             }
+            this.error = errorbefore | this.error;
         }
         private void UploadTestFiles(TreeNode node)
         {
