@@ -265,6 +265,7 @@ namespace AutoTester3
 
 		private void DeleteFiles(TreeNode node)
 		{
+			bool errorbefore = error;
 			try
 			{
 				FTPGetFileList(filelist, "ftp", "ftp");
@@ -317,6 +318,7 @@ namespace AutoTester3
 			{
 				Writelog(ex.ToString());
 			}
+			error = errorbefore | error;
 		}
 
 		private void UploadTestFiles(TreeNode node)

@@ -250,6 +250,7 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_IPLC201), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_IPLC301), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_MXPLC_B), "DeleteFiles", "A:/autoexec.bat")]
+    [InlineData(typeof(FormE1_MXPLC_IMX_B), "DeleteFiles", "A:/autoexec.bat", "ftp.nlst;drive")]
     public void E1_iPLC_board_that_failed_an_earlier_step_stays_bad_after_its_files_are_listed(Type type, string step, string file, string nlst = "")
     {
         using (var board = new BoardStandIn())
