@@ -360,7 +360,7 @@ namespace AutoTester3
             this.FTPGetFileList(this.filelist, "<ftp-user>", "<ftp-password>");
             foreach (string server in this.filelist)
                 this.FTPDeleteFile(server, "<ftp-user>", "<ftp-password>");
-            bool chybauploadu = false;
+            bool chybauploadu = this.error;
             foreach (string file in Directory.GetFiles(str))
             {
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");

@@ -4,8 +4,8 @@
  * the board's CANopen nodes (stubs/Can: built beside the program, its state can.txt in the working folder) and
  * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
  * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board) or whose FTP refuses
- * one of the files uploaded to it (iPLC201, iPLC301, MXPLC_B), and for a board that failed an earlier step when its
- * files are deleted (iPLC201, iPLC301, MXPLC_B, MXPLC_IMX_B).
+ * one of the files uploaded to it or an old file that the final step deletes (iPLC201, iPLC301, MXPLC_B), and for a
+ * board that failed an earlier step when its files are listed (iPLC201, iPLC301, MXPLC_B, MXPLC_IMX_B).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -218,7 +218,8 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_IPLC201), "UploadFinalFiles", "_clean_project_mini_PLC")]
     [InlineData(typeof(FormE1_IPLC301), "UploadFinalFiles", "_clean_project_mini_PLC")]
     [InlineData(typeof(FormE1_MXPLC_B), "UploadFinalFiles", "_clean_project_maxi_PLC")]
-    public void E1_iPLC_file_the_board_refuses_fails_the_upload_though_the_next_file_goes(Type type, string step, string project)
+    [InlineData(typeof(FormE1_IPLC301), "UploadFinalFiles", "_clean_project_mini_PLC", "old")]
+    public void E1_iPLC_file_the_board_refuses_fails_the_upload_though_the_next_file_goes(Type type, string step, string project, string old = null)
     {
         string folder = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\" + project);
         Directory.CreateDirectory(folder);
@@ -232,9 +233,10 @@ public class Stations4Tests : IDisposable
             using (var supply = new SilentPort())
             using (var station = (Form)Activator.CreateInstance(type))
             {
-                // The board's A: holds a folder named as the file the station sends first, so it refuses that file.
+                // The board's A: holds a folder named as the file the station sends first, so it refuses that file
+                // (or an old one, which the final step cannot delete).
                 string[] files = Directory.GetFiles(folder).Select(Path.GetFileName).ToArray();
-                Directory.CreateDirectory(board.Board("ftp/A:/" + files[0]));
+                Directory.CreateDirectory(board.Board("ftp/A:/" + (old ?? files[0])));
                 ((LANSCPI)Get(station, "RIGOLDP832A")).Connect("127.0.0.1", supply.Port);
                 Put(station, "moduleip", BoardStandIn.Beck);
                 Call(station, step, new TreeNode { Checked = true });
