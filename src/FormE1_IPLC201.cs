@@ -802,7 +802,7 @@ namespace AutoTester3
             FTPGetFileList(filelist, "FTP_USER", "FTP_PASSWORD");
             foreach (string file in filelist) { FTPDeleteFile(file, "FTP_USER", "FTP_PASSWORD"); }
             string[] files = Directory.GetFiles(uploadfolder);
-            bool chybauploadu = false;
+            bool chybauploadu = error;
             foreach (string file in files) { FTPUploadfile(file, "FTP_USER", "FTP_PASSWORD"); chybauploadu = chybauploadu || error; }
             error = errorbefore | error | chybauploadu;
             Writeprotocol("FILES", "Upload final files from " + uploadfolder, chybauploadu ? "BAD" : "OK");
