@@ -493,7 +493,7 @@ namespace AutoTester3
             string[] FilesFinal = System.IO.Directory.GetFiles(folderwithfinalfiles);
 
 
-            bool chybauploadu = false;
+            bool chybauploadu = error;
             foreach (String file in FilesFinal)
             {
                 this.FTPUploadfile(file, "<ftp-user>", "<ftp-password>");

@@ -220,6 +220,7 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_MXPLC_B), "UploadFinalFiles", "_clean_project_maxi_PLC")]
     [InlineData(typeof(FormE1_IPLC201), "UploadFinalFiles", "_clean_project_mini_PLC", "old")]
     [InlineData(typeof(FormE1_IPLC301), "UploadFinalFiles", "_clean_project_mini_PLC", "old")]
+    [InlineData(typeof(FormE1_MXPLC_B), "UploadFinalFiles", "_clean_project_maxi_PLC", "old")]
     public void E1_iPLC_file_the_board_refuses_fails_the_upload_though_the_next_file_goes(Type type, string step, string project, string old = null)
     {
         string folder = Path.Combine(run, @"L:\WORK-Elektro\GALSAVEL\programovani\iPLC\power_beck\" + project);
