@@ -346,6 +346,7 @@ namespace AutoTester3
         /// </summary> 
         private void DeleteFiles(TreeNode node)
         {
+            bool errorbefore = error;
             try
             {
                 FTPGetFileList(filelist, "ftp", "ftp", "//A:"); //zjisti pouze jmena souboru v danem adresari
@@ -368,7 +369,7 @@ namespace AutoTester3
                 }
             }
             catch { }
-
+            error = errorbefore | error;
         }
 
         /// <summary> 
@@ -1035,6 +1036,7 @@ namespace AutoTester3
 
         private void TestSD(TreeNode node)
         {
+            bool errorbefore = error;
             try
             {
                 FTPGetFileList(filelist, "ftp", "ftp", "//B:"); //zjisti pouze jmena souboru v danem adresari
@@ -1073,6 +1075,7 @@ namespace AutoTester3
                 node.BackColor = Color.Red;
                 error = true;
             }
+            error = errorbefore | error;
         }
 
         private void TestRTC(TreeNode node)

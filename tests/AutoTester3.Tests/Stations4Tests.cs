@@ -5,7 +5,7 @@
  * on the verdicts for a board that does not belong to the product and for a board whose MAC the production
  * server refuses (iPLC201, iPLC301: the board stand-in's FTP takes the final files, stubs/Board) or whose FTP refuses
  * one of the files uploaded to it or an old file that the final step deletes (iPLC201, iPLC301, MXPLC_B), and for a
- * board that failed an earlier step when its files are listed (iPLC201, iPLC301, MXPLC_B, MXPLC_IMX_B).
+ * board that failed an earlier step when its files are listed (iPLC201, iPLC301, MXPLC_B, MXPLC_IMX_B, HGP115).
  * Needs the serial shim preloaded (tests/run.sh).
  */
 using scpioverlan;
@@ -255,6 +255,8 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_IPLC301), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_MXPLC_B), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_MXPLC_IMX_B), "DeleteFiles", "A:/autoexec.bat", "ftp.nlst;drive")]
+    [InlineData(typeof(FormE1_HGP115), "DeleteFiles", "A:/autoexec.bat")]
+    [InlineData(typeof(FormE1_HGP115), "TestSD", "B:/test_SD_card.txt")]
     public void E1_iPLC_board_that_failed_an_earlier_step_stays_bad_after_its_files_are_listed(Type type, string step, string file, string nlst = "")
     {
         using (var board = new BoardStandIn())
