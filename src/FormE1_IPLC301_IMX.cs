@@ -297,6 +297,7 @@ namespace AutoTester3
 
         private void DeleteFiles(TreeNode node)
         {
+            bool errorbefore = error;
             try
             {
                 Writelog("Pokus o přihlášení FTP pomocí ftp ftp");
@@ -352,6 +353,7 @@ namespace AutoTester3
                 Writelog(ex.ToString());
 
             }
+            error = errorbefore | error;
         }
 
         private void UploadTestFiles(TreeNode node)

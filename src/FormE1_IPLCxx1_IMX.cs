@@ -429,6 +429,7 @@ namespace AutoTester3
         #region --------------  Delete files within module via FTP -------------- 
         private void DeleteFiles(TreeNode node)
         {
+            bool errorbefore = error;
             try
             {
                 Writelog("Pokus o přihlášení FTP pomocí ftp ftp");
@@ -480,6 +481,7 @@ namespace AutoTester3
             {
                 Writelog(ex.ToString());
             }
+            error = errorbefore | error;
         }
 
         #endregion

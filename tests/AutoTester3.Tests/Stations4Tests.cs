@@ -255,6 +255,8 @@ public class Stations4Tests : IDisposable
     [InlineData(typeof(FormE1_IPLC301), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_MXPLC_B), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_MXPLC_IMX_B), "DeleteFiles", "A:/autoexec.bat", "ftp.nlst;drive")]
+    [InlineData(typeof(FormE1_IPLC301_IMX), "DeleteFiles", "A:/autoexec.bat", "ftp.nlst;drive")]
+    [InlineData(typeof(FormE1_IPLCxx1_IMX), "DeleteFiles", "A:/autoexec.bat", "ftp.nlst;drive")]
     [InlineData(typeof(FormE1_HGP115), "DeleteFiles", "A:/autoexec.bat")]
     [InlineData(typeof(FormE1_HGP115), "TestSD", "B:/test_SD_card.txt")]
     public void E1_iPLC_board_that_failed_an_earlier_step_stays_bad_after_its_files_are_listed(Type type, string step, string file, string nlst = "")
