@@ -60,7 +60,7 @@ namespace AutoTester3
             BtInfo.Visible = false;
             Text = FormStart.moduleNAME;
             findpic.FIND("automat", splitContainer5.Panel2, Name);
-            StartTestRigol();
+            if (!StartTestRigol()) { Close(); return; }
 
             ////////////////////////
             bool runtest = true;
