@@ -200,8 +200,8 @@ namespace AutoTester3
             this.Text = FormStart.moduleNAME;
             findpic.FIND("automat", splitContainer5.Panel2, this.Name);
             // Reconnects on every pass; when identification succeeds, both channels are left off
-            // until a step switches channel 1 on.
-            StartTestRigol();
+            // until a step switches channel 1 on. Without the supply the form closes.
+            if (!StartTestRigol()) { this.Close(); return; }
             // Cleared first so a code from the previous board is not read again unless the dialog
             // stores a new one.
             FormStart.qrcode = null;
