@@ -187,8 +187,8 @@ namespace AutoTester3
                 findpic.FIND("automat", splitContainer5.Panel2, this.Name);
 
                 // Reconnects and reconfigures the supply on every pass, leaving both outputs off
-                // before the board is inserted. Its result is not checked here.
-                StartTestRigol();
+                // before the board is inserted. Without the supply the form closes.
+                if (!StartTestRigol()) { this.Close(); return; }
                 // Cleared before the QR dialog, so the value read after the dialog is not the
                 // previous board's code.
                 FormStart.qrcode = null;
@@ -1282,8 +1282,8 @@ namespace AutoTester3
             }
             catch (Exception exp)
             {
-                // Connection or read failures are logged and shown but not rethrown, and `Start`
-                // continues to the QR dialog either way.
+                // Connection or read failures are logged and shown but not rethrown; `Start` then
+                // closes the form.
                 Writelog("Power source RigolDP832 not connected! " + exp.ToString());
                 System.Windows.Forms.MessageBox.Show("Power source RigolDP832 not connected!\r\n" + exp.ToString());
                 return false;

@@ -5,9 +5,9 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
- * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R15 EM, R16, R19 SC145, R20 DMINI) and a
- * firmware list without the chip's row (F2 IO316A). The stand-ins run with their up.sh in a temporary working
- * folder; needs the serial shim preloaded (tests/run.sh).
+ * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R15 EM, R16, R19 SC145, R20 DMINI and
+ * IFG2) and a firmware list without the chip's row (F2 IO316A). The stand-ins run with their up.sh in a temporary
+ * working folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -245,6 +245,7 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     [InlineData(typeof(FormR16_IMX_UBOOT), "8108", "800511", 2)]
     [InlineData(typeof(FormR15_EM), "5140", "514001", 0)]
     [InlineData(typeof(FormR20_DMINI), "3190", "319001", 0)]
+    [InlineData(typeof(FormR20_IFG2), "3200", "320001", 0)]
     public void SupplyThatIsNotThereStopsTheBoardWithoutACrash(Type type, string product, string board, int scans)
     {
         FormStart.moduleID = product;
