@@ -210,7 +210,8 @@ namespace AutoTester3
 
         /// <summary>
         /// Runs once when the form loads: it resets the per-board state, configures the supply in a
-        /// safe off state, shows the fixture picture and then hands control to Test.
+        /// safe off state (or closes the form when the supply is not found), shows the fixture
+        /// picture and then hands control to Test.
         /// </summary>
         private void Start()
         {
@@ -219,7 +220,7 @@ namespace AutoTester3
             uploadedFW = "";
             FormR10_PLCDPSEXTRAMCOMAP.mac = "";
             Text = FormStart.moduleNAME;
-            StartTestRigol();
+            if (!StartTestRigol()) { Close(); return; }
             findpic.FIND("automat", splitContainer5.Panel2, Name);
             Test();           
         }
