@@ -77,7 +77,8 @@ namespace AutoTester3
             treeView1.Refresh();
             Text = FormStart.moduleNAME;
             findpic.FIND("automat", splitContainer5.Panel2, Name);
-            StartTestRigol();
+            try { StartTestRigol(); }
+            catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); Close(); return; }
 
             FormStart.qrcode = null;
 

@@ -137,7 +137,8 @@ namespace AutoTester3
                 RDP = "1";
             else
                 RDP = "1";
-            StartTestRigol();
+            try { StartTestRigol(); }
+            catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); Close(); return; }
             // request BarCode of board
             FormStart.qrcode = null;
             FormQRCode formqr = new FormQRCode("Načti DPS");

@@ -85,7 +85,8 @@ float frekvencefinal = 0;
 
             Text = AutoTester3.FormStart.moduleNAME;
             findpic.FIND("automat",splitContainer5.Panel2,this.Name);
-            StartTestRigol();
+            try { StartTestRigol(); }
+            catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); this.Close(); return; }
 
 
             FormStart.qrcode = null;

@@ -307,7 +307,8 @@ namespace AutoTester3
 
             // Start Rigol
             //*******************************
-            StartTestRigol();
+            try { StartTestRigol(); }
+            catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); this.Close(); return; }
 
            
             // ------------ QR CODE 1. testovací DPS -------------------------

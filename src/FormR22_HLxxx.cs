@@ -172,7 +172,8 @@ namespace AutoTester3
                 FindPeriferie(FormStart.moduleID); //Najde periferie k ověření a zapne check jen u nich
                 // Leaves both supply outputs switched off. MinPowerTest is the first step that
                 // turns channel 1 on.
-                StartTestRigol();//Inicializace zdroje
+                try { StartTestRigol(); }//Inicializace zdroje
+                catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); this.Close(); return; }
 
                 //Načtení čísla DPS
                 FormStart.qrcode = null;

@@ -171,7 +171,8 @@ namespace AutoTester3
 
                 // Sets both supply channels to a known state with the outputs off before the
                 // operator connects the board.
-                StartTestRigol();
+                try { StartTestRigol(); }
+                catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); this.Close(); return; }
 
                 // Clears the shared code first, so a dialog closed without scanning leaves null
                 // rather than the previous board's number.

@@ -76,7 +76,8 @@ namespace AutoTester3
             this.Text = FormStart.moduleNAME;
             findpic.FIND(@"automat", splitContainer5.Panel2, this.Name);
 
-            StartTestRigol();//spustění zdroje
+            try { StartTestRigol(); }//spustění zdroje
+            catch (Exception ex) { MessageBox.Show("Power source RigolDP832 not connected!\r\n" + ex.Message); this.Close(); return; }
             FormStart.qrcode = null;
             FormQRCode formqrcode = new FormQRCode("Načti DPS");
             formqrcode.ShowDialog();

@@ -5,12 +5,13 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
- * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R15 EM, R16, R19 SC145, R20 DMINI and
- * IFG2) and a firmware list without the chip's row (F2 IO316A). The stand-ins run with their up.sh in a temporary
- * working folder; needs the serial shim preloaded (tests/run.sh).
+ * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R12, R13, R15, R16, R18, R19, R20) and a
+ * firmware list without the chip's row (F2 IO316A). The stand-ins run with their up.sh in a temporary working
+ * folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
+using System.Reflection;
 using System.Threading;
 using scpioverlan;
 
@@ -246,6 +247,9 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     [InlineData(typeof(FormR15_EM), "5140", "514001", 0)]
     [InlineData(typeof(FormR20_DMINI), "3190", "319001", 0)]
     [InlineData(typeof(FormR20_IFG2), "3200", "320001", 0)]
+    [InlineData(typeof(FormR12_WSL), "5120", "512001", 0)]
+    [InlineData(typeof(FormR13_WWIN), "5170", "517001", 0)]
+    [InlineData(typeof(FormR18_BBS), "5180", "518001", 0)]
     public void SupplyThatIsNotThereStopsTheBoardWithoutACrash(Type type, string product, string board, int scans)
     {
         FormStart.moduleID = product;
@@ -268,7 +272,10 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
                 ((Button)f.Controls.Find("BtOK", true)[0]).PerformClick();
             }
         }))
+        {
             Call(station, "Start");
+            (type.GetField("STLinkport", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(station) as SerialPort)?.Close();
+        }
         Assert.Equal(scans, scanned);
     }
 
