@@ -572,7 +572,8 @@ namespace AutoTester3
         /// Scans every firmware row against every processor type. A row matches when its column 1
         /// contains the type name and its column 0 contains the board marking. For a match it asks
         /// the server whether the board may be programmed, then runs the upload method named in the
-        /// processor table. The first successful upload ends the call.
+        /// processor table. The first successful upload ends the call; with no matching row the
+        /// board fails through ShowError.
         /// </summary>
         private void UploadChip(string oznaceninaDPS, string preargs, string postargs, TreeNode node)
         {
@@ -656,6 +657,9 @@ namespace AutoTester3
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         /// <summary>
