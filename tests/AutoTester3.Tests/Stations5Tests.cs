@@ -6,8 +6,8 @@
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
  * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R12, R13, R15, R16, R18, R19, R20) and a
- * firmware list without the chip's row (F2, F3 IO316A). The stand-ins run with their up.sh in a temporary working
- * folder; needs the serial shim preloaded (tests/run.sh).
+ * firmware list without the chip's row (F2, F3 IO316A, R13 WWIN). The stand-ins run with their up.sh in a temporary
+ * working folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -282,7 +282,8 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
     [Theory]
     [InlineData(typeof(FormF2_IO316A))]
     [InlineData(typeof(FormF3_IO316A))]
-    public void IO316A_FirmwareListWithoutTheChipsRowFailsTheBoard(Type type)
+    [InlineData(typeof(FormR13_WWIN))]
+    public void FirmwareListWithoutTheChipsRowFailsTheBoard(Type type)
     {
         FormStart.FW = new[,] { { "U1a", "STM32F030C8", "fw", "57" } }; // no final firmware (U1c)
         using (var station = (Form)Activator.CreateInstance(type))
