@@ -519,6 +519,9 @@ Writeprotocol("FW","FW not uploaded to PCB." + DPSmainserialnumber, "ERROR");
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         public int UploadSILAB(string oznaceniprocesoru)

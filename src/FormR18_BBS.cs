@@ -474,6 +474,9 @@ float frekvencefinal = 0;
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         public int UploadSILAB(string oznaceniprocesoru)
