@@ -607,6 +607,9 @@ namespace AutoTester3 //replacenamespace
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         //nahrani firmware pres stlink

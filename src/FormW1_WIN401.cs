@@ -556,6 +556,9 @@ namespace AutoTester3
                     ShowError("FW nelze nahrát do DPS" + DPSmainserialnumber);
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         public int UploadSTlink(string oznaceniprocesoru, string preargs, string postargs)

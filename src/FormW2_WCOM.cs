@@ -885,6 +885,9 @@ namespace AutoTester3
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
 
         }
 

@@ -619,6 +619,9 @@ Znova:
                     }
                 }
             }
+            // Reached when no upload succeeded; a board not failed yet had no row for the designation
+            // and a known processor type, so nothing was uploaded.
+            ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID);
         }
 
         public int UploadSTlink(string oznaceniprocesoru, string preargs, string postargs)
