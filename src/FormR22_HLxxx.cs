@@ -595,6 +595,7 @@ namespace AutoTester3
         /// Finds the firmware row for the given board position, such as 'U1a', whose processor text
         /// contains a known processor type. It checks with the server that the board may be
         /// programmed, then calls the upload method named in the processor table by reflection.
+        /// With no row for the position, the board fails through ShowError.
         /// </summary>
         private void UploadChip(string oznaceninaDPS, TreeNode node)
         {
@@ -620,7 +621,7 @@ namespace AutoTester3
                                 if (funkce == "")
                                 {
                                     MessageBox.Show("Nebyla nalezena fce pro programování procesoru.\r\n Doplňte fci do tabulky procesorů nebo naprogramujte desku ručně.", "POZOR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                    break;
+                                    return;
                                 }
 
 
@@ -747,6 +748,9 @@ namespace AutoTester3
 
                     }
                 }
+                // A node still checked had no row for the position and a known processor type, so
+                // nothing was uploaded.
+                if (node.Checked) { ShowError("Nebyl nalezen FW " + oznaceninaDPS + " pro výrobek " + FormStart.moduleID); }
 
         }
 
