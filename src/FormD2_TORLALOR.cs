@@ -217,7 +217,7 @@ namespace AutoTester3
             {
                 ShowShortcut();
                 UploadLockingprogram(this.findsetting.FindValueOf("ConsoleCOM"));
-                LockJTAG(findsetting.FindValueOf("ConsoleCOM"), treeView1.Nodes[2]);
+                if (!error) { LockJTAG(findsetting.FindValueOf("ConsoleCOM"), treeView1.Nodes[2]); }
                 Application.DoEvents();
             }
             

@@ -175,6 +175,24 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         Assert.Equal("00000040", Board("efuse0"));
     }
 
+    // A board that refuses the locking flashloader (HAB enabled): the Shortcut step ends it failed, no fuse programmed.
+    [Fact]
+    public void TORLALOR_board_that_refuses_the_flashloader_ends_failed_without_programming_fuses()
+    {
+        FormStart.moduleID = "3170";
+        State(Directory.CreateDirectory(Path.Combine(run, "board")).FullName, "board.txt", "hab;enabled");
+        using (var station = new FormD2_TORLALOR())
+        using (Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "317001");
+            foreach (TreeNode n in ((TreeView)Get(station, "treeView1")).Nodes)
+                n.Checked = n.Index == 2;
+            Call(station, "Test");
+            Assert.True((bool)Get(station, "error"));
+            Assert.DoesNotContain("efuse-program-once", Text(station, "TbLog"));
+        }
+    }
+
     [Theory]
     [InlineData(typeof(FormD2_TORLALOR), "3170", "DPSmainserialnumber")]
     [InlineData(typeof(FormD2_IFG2), "3150", "DPSplcserialnumber")]
