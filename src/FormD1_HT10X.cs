@@ -188,6 +188,7 @@ namespace AutoTester3
                 treeView1.SelectedNode = null;
                 error = false;
                 uploadedFWfile = "";
+                FWID = "";
                 mac = "";
                 // Prepares the log and protocol text boxes for the new board, before any Writelog
                 // call.
@@ -605,6 +606,8 @@ namespace AutoTester3
                                 if (UploadSTlink(firmwareFiles[0]))
                                 {
                                     Writeprotocol("FW", FormStart.FW[fwIndex, 2].ToString(), "OK");
+                                    FWID = FormStart.FW[fwIndex, 3];
+                                    uploadedFWfile = FormStart.FW[fwIndex, 2];
                                     node.BackColor = Color.LightGreen;
                                     // The node is unchecked after the attempt whether it worked or
                                     // not; the colour shows the result.
@@ -625,6 +628,8 @@ namespace AutoTester3
                                 if (FTPUploadfile(FormStart.FW[fwIndex, 2], "root", "<ftp-password>"))
                                 {
                                     Writeprotocol("FW", FormStart.FW[fwIndex, 2].ToString(), "OK");
+                                    FWID = FormStart.FW[fwIndex, 3];
+                                    uploadedFWfile = FormStart.FW[fwIndex, 2];
                                     node.BackColor = Color.LightGreen;
                                     node.Checked = false;
                                 }

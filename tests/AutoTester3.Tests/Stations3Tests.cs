@@ -98,6 +98,24 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
     }
 
     [Fact]
+    public void HT10X_board_programmed_is_registered_with_its_firmware_id()
+    {
+        FormStart.moduleID = "3110";
+        Directory.CreateDirectory(@"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300");
+        File.WriteAllText(@"L:\WORK-Elektro\ISO\FW\F3110\V100\VYROBA\ID_300/ht10x_v100.bin", "HT10X");
+        using (var station = new FormD1_HT10X())
+        using (Operator(ThirdButton))
+        {
+            Put(station, "DPSmainserialnumber", "311002");
+            Put(station, "printlabel", false);
+            Assert.True((bool)Call(station, "FindFWs", "3110"));
+            Call(station, "UploadChip", "U1", new TreeNode());
+            Call(station, "CreateLabel", "3110", new TreeNode());
+        }
+        Assert.Equal(new[] { "otestovana", "300" }, new[] { server.Dps("311002")[2], server.Dps("311002")[10] });
+    }
+
+    [Fact]
     public void PLCDPSEXTRAM_test_RT_reaches_STLINK_by_its_unquoted_path_and_the_ARP_cache_is_cleared()
     {
         FormStart.moduleID = "3130";
