@@ -668,7 +668,7 @@ namespace AutoTester3
         /// <param name="node">node</param>
         private void UploadIMX(TreeNode node)
         {
-            this.SpustkonzoliLINUX();
+            if (this.SpustkonzoliLINUX() == 0) { return; }
 
             Writelog("Připojení napájení");
             RIGOLDP832A.writeLine(":OUTP CH1,ON");

@@ -5,9 +5,9 @@
  * tester), on the fixture's polling board, on the production server (a fresh copy of its data where a test writes
  * to it), on the CHIPTOOL stand-in (programmers.log) and on the Cancel of the hipot test, registration of
  * a board with nothing uploaded, the firmware ids HIPOT registers, console of R15 EM's second board, a console
- * port that won't open (R15 EM, R16 IMX_UBOOT), a supply that isn't there (R12, R13, R15, R16, R18, R19, R20) and a
- * firmware list without the chip's row (F2, F3 IO316A, R13 WWIN). The stand-ins run with their up.sh in a temporary
- * working folder; needs the serial shim preloaded (tests/run.sh).
+ * port that won't open (R15 EM, R16 IMX_UBOOT, R19 SC145), a supply that isn't there (R12, R13, R15, R16, R18, R19,
+ * R20) and a firmware list without the chip's row (F2, F3 IO316A, R13 WWIN). The stand-ins run with their up.sh in a
+ * temporary working folder; needs the serial shim preloaded (tests/run.sh).
  */
 using System.Drawing;
 using System.IO.Ports;
@@ -426,6 +426,19 @@ public class Stations5Tests : IClassFixture<Group5StandIns>, IClassFixture<Fixtu
             ((SerialPort)Get(station, "STLinkport")).Close();
             Assert.False(passed, Text(station, "TbLog"));
             Assert.NotEqual(Color.LightGreen, node.BackColor);
+        }
+    }
+
+    [Fact]
+    public void R19_SC145_LinuxConsoleThatWillNotOpenFailsTheBoardWithoutACrash()
+    {
+        UseSettings("RigolDP832AIP", "127.0.0.1", "ConsoleLINUX", Path.Combine(standins.Run, "COM99")); // no such port
+        using (var station = new FormR19_SC145())
+        using (Dismiss())
+        {
+            Call(station, "StartTestRigol");
+            Call(station, "UploadIMX", new TreeNode());
+            Assert.True((bool)Get(station, "error"));
         }
     }
 
