@@ -820,8 +820,9 @@ namespace AutoTester3
         void Smazaniprojektu()
         {
             // Wipes the board after the peripheral test: connect again, stop the application, wait
-            // for the stopped state, reset to factory defaults and wait 20 s. Connect and reset
-            // failures go through ShowError, while a failed stop only adds a 5 s wait.
+            // for the stopped state, reset to factory defaults and wait 20 s. A failed connect or
+            // login ends the wipe there through ShowError, a failed reset goes through ShowError,
+            // while a failed stop only adds a 5 s wait.
             try
             {
                 this.client.Disconnect();
@@ -838,6 +839,7 @@ namespace AutoTester3
             {
                 Writelog("Nepodařilo se připojit a přihlásit plc.");
                 ShowError("Nepodařilo se připojit a přihlásit plc.");
+                return;
             }
             try
             {

@@ -290,6 +290,25 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
         }
     }
 
+    // The wipe after the peripheral test with no PLC at the board's address: the connect fails and the wipe ends
+    // there with the board failed, instead of the wait for the stopped state polling a client with no connection.
+    [Theory]
+    [InlineData(typeof(FormD1_PLCDPSEXTRAM))]
+    public void PLCDPS_wipe_of_a_board_whose_PLC_does_not_answer_ends_it_failed(Type type)
+    {
+        ESG.Drivers.SSCP.PlcDevice.Devices.Remove("192.168.1.10:12346");
+        try
+        {
+            using (var station = (Form)Activator.CreateInstance(type))
+            using (Operator(ThirdButton))
+            {
+                Call(station, "Smazaniprojektu");
+                Assert.True((bool)Get(station, "error"));
+            }
+        }
+        finally { SscpTests.Connect(); } // a PLC at the address again
+    }
+
     [Fact]
     public void PLCDPSIMXRT_test_RT_is_flashed_by_J_Flash_with_its_project_at_the_FlexSPI_address()
     {
