@@ -1174,9 +1174,9 @@ namespace AutoTester3
         }
         /// <summary>
         /// Clears the test project after the peripheral check. It reconnects and logs in, stops the
-        /// application, waits for Stopped, then resets to factory defaults. Connection and reset
-        /// failures go to ShowError, while a failed stop only logs and waits 5 s more before the
-        /// wait for Stopped.
+        /// application, waits for Stopped, then resets to factory defaults. A failed connection
+        /// ends it there through ShowError, a failed reset goes to ShowError, while a failed stop
+        /// only logs and waits 5 s more before the wait for Stopped.
         /// </summary>
         private void Smazaniprojektu() 
         {
@@ -1195,6 +1195,7 @@ namespace AutoTester3
             {
                 Writelog("Nepodařilo se připojit a přihlásit plc.");
                 ShowError("Nepodařilo se připojit a přihlásit plc.");
+                return;
             }
             try
             {

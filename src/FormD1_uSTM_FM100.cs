@@ -1650,7 +1650,9 @@ namespace AutoTester3
         /// Removes the test project after the peripheral check. It reconnects and logs in, stops
         /// the application after a three-second pause (sleeping five more after a failed stop), and
         /// waits without a limit for Idle. It then resets to factory defaults and cuts power.
-        /// Failures go to ShowError, but every later call still runs.
+        /// A failed connect or login ends it there through ShowError (FinalniNastaveni, which
+        /// Test runs for every board, still cuts power); after a failed reset every later call
+        /// still runs.
         /// </summary>
         private void Smazaniprojektu()
         {
@@ -1673,6 +1675,7 @@ namespace AutoTester3
             {
                 Writelog("Nepodařilo se připojit a přihlásit plc.");
                 ShowError("Nepodařilo se připojit a přihlásit plc.");
+                return;
             }
 
             try

@@ -294,6 +294,8 @@ public class Stations3Tests : IClassFixture<FixtureStandIn>, IDisposable
     // there with the board failed, instead of the wait for the stopped state polling a client with no connection.
     [Theory]
     [InlineData(typeof(FormD1_PLCDPSEXTRAM))]
+    [InlineData(typeof(FormD1_PLCDPS))]
+    [InlineData(typeof(FormD1_uSTM_FM100))]
     public void PLCDPS_wipe_of_a_board_whose_PLC_does_not_answer_ends_it_failed(Type type)
     {
         ESG.Drivers.SSCP.PlcDevice.Devices.Remove("192.168.1.10:12346");
